@@ -1,0 +1,12 @@
+using System.Runtime.CompilerServices;
+using LORRIRIA.Chart.Alerts;
+using LORRIRIA.Chart.Collections;
+using LORRIRIA.Chart.Indicator;
+using LORRIRIA.Interfaces;
+
+namespace LORRIRIA {
+	/// <summary>
+	/// Unknown is zero, so a default or unset BarState reads as Unknown.
+	/// </summary>
+	public enum BarState { Unknown = 0, Current = 1, Previous = 2, Next = 3 }
+}

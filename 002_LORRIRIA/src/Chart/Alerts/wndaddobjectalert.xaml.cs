@@ -1,0 +1,69 @@
+using System.Linq.Expressions;
+using System.Windows.Controls.DataVisualization.Charting;
+using System.Windows.Media;
+using LORRIRIA.Chart.Alerts;
+using Xceed.Wpf.Toolkit;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+using LORRIRIA.Chart.Main;
+using LORRIRIA.Chart.Indicators;
+using ModulusFE;
+using ModulusFE.Alerts;
+using ModulusFE.Drawings.Tools;
+using ModulusFE.Indicators;
+using LORRIRIA.Chart.ColorPicker;
+using LORRIRIA.Chart.PropertyGridComponent;
+using Microsoft.Win32;
+using LORRIRIA.SoundManager;
+using Color = System.Windows.Media.Color;
+using Point = ModulusFE.Point;
+using Series = ModulusFE.Series;
+
+namespace LORRIRIA.Chart.Alerts
+{
+    /// <summary>
+    /// Interaction logic for wndAddObjectAlert.xaml
+    /// </summary>
+    public partial class wndAddObjectAlert : Window
+    {
+        readonly Core _core;
+
+        public wndAddObjectAlert()
+        {
+            _core = Core.GlobalCore;
+            InitializeComponent();
+        }
+        
+        /// <summary>
+        /// Runs on PreviewMouseLeftButtonDown from the row style, so it acts before the grid's own
+        /// selection logic.
+        /// </summary>
+        private void AccountRowClick_OnHandler(object sender, MouseButtonEventArgs e)
+        {
+            // Only a plain click toggles; with Ctrl or Shift held the grid's normal extended
+            // selection handles the click.
+            if (sender is DataGridRow && Keyboard.Modifiers == ModifierKeys.None)
+            {
+                DependencyObject dep = VisualTreeHelper.GetParent((DataGridRow)sender);
+                // Walks up the visual tree to the owning grid; stops at null if the row is
+                // detached.
+                while (!(dep is DataGrid) && dep != null)
+                {
+                    dep = VisualTreeHelper.GetParent(dep);
+                }
+                DataGrid dtGrd = dep as DataGrid;
+
+                if (dtGrd != null && !dtGrd.IsFocused)
+                {
+                    dtGrd.Focus();
+                }
+                ((DataGridRow) sender).IsSelected = !((DataGridRow) sender).IsSelected;
+                // Marking the event handled keeps the grid from clearing the other selected rows
+                // afterwards.
+                e.Handled = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using LORRIRIA.Interfaces;
+using System.ComponentModel;
+
+namespace LORRIRIA.Chart
+{
+    public class PriceStyleSettings
+    {
+        public PriceStyleSettings()
+        {
+            MPDSettings = new MPDSettings();
+            SSLSettings = new SSLSettings();
+        }
+
+        [DisplayName("Renko Settings")]
+        public MPDSettings MPDSettings { get; set; }  
+        [DisplayName("Line Break Settings")]
+        public SSLSettings SSLSettings { get; set; }
+
+        public PriceStyleSettings Clone()
+        {
+            return new PriceStyleSettings() { MPDSettings = this.MPDSettings.Clone(), SSLSettings = this.SSLSettings.Clone() };
+        }
+
+        /// <summary>
+        /// Compares only the settings that affect the chart type currently shown; a null argument
+        /// counts as unchanged.
+        /// </summary>
+        public bool AreCurrentApplicableSettingsChanged(PriceStyleSettings newPriceStyleSettings, EChartType currentChartType)
+        {
+            if (newPriceStyleSettings != null)
+            {
+                if (currentChartType == EChartType.MPD)
+                {
+                    if (newPriceStyleSettings.MPDSettings.SelectedRenkoStyle != this.MPDSettings.SelectedRenkoStyle)
+                        return true;
+
+                    // The box size matters only for Traditional style, and the ATR length only for
+                    // ATR style, so a change to an unused value is ignored.
+                    if (newPriceStyleSettings.MPDSettings.SelectedRenkoStyle == RenkoStyle.Traditional &&
+                        newPriceStyleSettings.MPDSettings.BoxSize != this.MPDSettings.BoxSize)
+                        return true;
+
+                    if (newPriceStyleSettings.MPDSettings.SelectedRenkoStyle == RenkoStyle.ATR &&
+                        newPriceStyleSettings.MPDSettings.ATRLength != this.MPDSettings.ATRLength)
+                        return true;
+                }
+                else if (currentChartType == EChartType.SSL)
+                {
+                    if (newPriceStyleSettings.SSLSettings.NumberOfLines != this.SSLSettings.NumberOfLines)
+                        return true;
+                }
+                
+            }
+
+            return false;
+        }
+
+    }
+}

@@ -1,0 +1,14 @@
+using LORRIRIA.Settings;
+
+namespace LORRIRIA.Chart.TimeframeOverlay
+{
+    /// <summary>
+    /// Holds no state and has no members beyond the constructor.
+    /// </summary>
+    public class TimeframeOverlayManager
+    {
+        public TimeframeOverlayManager()
+        {
+        }
+    }
+}

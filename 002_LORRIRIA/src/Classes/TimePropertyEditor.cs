@@ -1,0 +1,88 @@
+using LORRIRIA.PropertyGrid;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Xceed.Wpf.Toolkit;
+
+namespace LORRIRIA.Classes
+{
+    /// <summary>
+    /// Property-grid editor that edits a time of day with separate hour and minute spinners.
+    /// </summary>
+    internal class TimePropertyEditor : ICustomEditor
+    {
+        private IntegerUpDown _h;
+        private IntegerUpDown _m;
+        private DateTime dt;
+        private System.Windows.Controls.Grid _grid;
+
+        public event RoutedEventHandler OnDataChanged;
+
+        public FrameworkElement GetEditor(object value, GetDefaulEditor defaulEditor, GetValueFromEditor valueFromEditor,
+            ParseObject parseObject, string uid)
+        {
+            _grid = new Grid() { Margin = new Thickness(0,10,0,0) };
+
+            
+            // Throws if the edited value is not a DateTime. Only hour and minute are shown;
+            // seconds and the date are dropped.
+            dt = (DateTime)value;
+
+            // Range 0-23 and 0-59 matches what the TimeSpan in GetValue accepts.
+            _h = new IntegerUpDown() { Minimum = 0, Increment = 1, Maximum = 23, Value = dt.Hour,Margin = new Thickness(10,3,20,3)};
+            _m = new IntegerUpDown() { Minimum = 0, Increment = 1, Maximum = 59, Value = dt.Minute, Margin = new Thickness(10, 3, 20, 3) };
+
+            _h.Uid = uid;
+            _m.Uid = uid;
+
+            _h.ValueChanged += HOnValueChanged;
+            // Both spinners share one handler that forwards to OnDataChanged.
+            _m.ValueChanged += HOnValueChanged;
+
+            _grid.RowDefinitions.Add(new RowDefinition() {Height = GridLength.Auto});
+            _grid.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
+            _grid.ColumnDefinitions.Add(new ColumnDefinition() {Width = GridLength.Auto});
+            _grid.ColumnDefinitions.Add(new ColumnDefinition());
+
+            var th = new TextBlock() {Text = "Hour:", TextAlignment = TextAlignment.Right, Margin = new Thickness(30, 3, 10, 3) };
+            var tm = new TextBlock() { Text = "Minute:", TextAlignment = TextAlignment.Right, Margin = new Thickness(30, 3, 10, 3) };
+
+            Grid.SetColumn(th,0);
+            Grid.SetRow(th, 0);
+            Grid.SetColumn(tm, 0);
+            Grid.SetRow(tm, 1);
+
+            Grid.SetColumn(_h, 1);
+            Grid.SetRow(_h, 0);
+            Grid.SetColumn(_m, 1);
+            Grid.SetRow(_m, 1);
+
+
+            _grid.Children.Add(th);
+            _grid.Children.Add(tm);
+            _grid.Children.Add(_h);
+            _grid.Children.Add(_m);
+            return _grid;
+        }
+
+        private void HOnValueChanged(object sender, RoutedPropertyChangedEventArgs<object> args)
+        {
+            if (OnDataChanged != null)
+            {
+                OnDataChanged(sender, args);
+            }
+        }
+
+        /// <summary>
+        /// Result is today's date plus the chosen hour and minute, so the original date is never
+        /// returned. Throws if a spinner is cleared, since Value would be null.
+        /// </summary>
+        public object GetValue()
+        {
+            DateTime res = DateTime.Now;
+            TimeSpan ts = new TimeSpan(_h.Value.Value, _m.Value.Value, 0);
+
+            return res.Date+ts;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace LORRIRIA.Helpers
+{
+    public enum EFeatureGroup
+    {
+        Indicators,
+        SmartTools,
+        CandlestickTools,
+        LineTools,
+        PatternTools,
+        FiboTools,
+        LabelTools,
+        OtherDrawings
+    }
+}

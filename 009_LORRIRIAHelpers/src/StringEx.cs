@@ -1,0 +1,10 @@
+namespace LORRIRIA.Helpers
+{
+    public static class StringEx
+    {
+        public static bool IsNullOrWhiteSpace(string str)
+        {
+            return string.IsNullOrWhiteSpace(str);
+        }
+    }
+}

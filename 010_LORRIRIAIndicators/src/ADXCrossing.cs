@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using LORRIRIA.Interfaces;
+
+
+namespace LORRIRIA.Indicators
+{
+	/// <summary>
+	/// Based on the ADX_crossing indicator from Pro-RealTime:
+	/// 
+	// ADX parameters
+	// Period=param1
+	// Min limit for trend ADX strength=param2
+
+	// PDI line
+	// intrPDM = iff(high-high[1] > low[1]-low,(High - High[1]),0)
+	// intrPDM = iff(intrPDM<0,0,intrPDM)
+	// Max_PDI_MDI = maxlist(abs(High - High[1]),abs(High - Close[1]),abs(Low - Close[1]))
+	// p1 = iff(Max_PDI_MDI=0,0,100 * intrPDM/Max_PDI_MDI)
+	// plus=smooth[param1](p1)
+	// //--------------------------------------------------------------------------------
+	// // MDI Line
+	// intrMDM = iff(low[1]-low > High - High[1],(low[1]-low),0)
+	// intrMDM = iff(intrMDM<0,0,intrMDM)
+	// p2 = iff(Max_PDI_MDI=0,0,100 * intrMDM/Max_PDI_MDI)
+	// minus=smooth[param1](p2)
+	// //--------------------------------------------------------------------------------
+	// ADX Line
+	// absol = iff(abs(abs(M_PDI_MDI-M_PDI_MDI)/1=0,0,abs(M_PDI_MDI-M_PDI_MDI)/1)
+	// xDxADX = 100*abs(plus-minus)/(plus+minus)
+	// ADX = smooth[param1](xDxADX)
+	// //--------------------------------------------------------------------------------
+	// Trend verification
+	// If plus is greater than minus and ADX>=param2 then trend is detected
+	// If minus is greater than plus and ADX>=param2 then trend is detected
+	// //--------------------------------------------------------------------------------
+	// // return plus(1)
+	// return minus(2)
+	// //--------------------------------------------------------------------------------
+
+	// C# version: based on the ADX indicator of StockCharts.com
+	// http://stockcharts.com/school/doku.php?id=chart_school:technical_indicators:average_directional_index_adx
+
+	// DX = 100 * [|(DIP - DIN)| / (DIP + DIN)] - directional movement index
+	// ADX = (Prior ADX * 13 + DX) / 14
+	//
+	// DIP = +DI = 14-Period Smoothed +DM / ATR * 100
+	// DIN = -DI = 14-Period Smoothed -DM / ATR *100
+	// with ATR = 14-Period Wilder Exponential Moving Average of True Range
+	//
+	// +DM = Current High - Prior High[1], if > Prior Low[1] - Current Low[, else 0
+	// -DM = Prior Low[1] - Current Low, if > Current High - Prior High, else 0
+	//
+	// The smoothed +DM/-DM is calculated by summing +DM/-DM over 14 days
+	// And then perform the following calculation:
+	// 14 Day Smoothed +DM = Prior 14-day Smoothed +DM - (Prior 14day Smoothed +DM/14) + Current +DM
+	//
+	// and if the ADX goes above 30, the trend is stong; while if the ADX goes below 20, there is no trend		
+	/// </summary>	
+
+    public class ADXCrossing  : CustomCalculatedIndicator
+	{
+		#region Definitions
+	
+		#endregion
+		#region Constructors
+
+		public ADXCrossing(IndicatorManager indicatorManager)
+            : base(indicatorManager, ModulusFE.IndicatorType.Potential1)
+		{
+			
+		}
+
+		#endregion
+
+		#region Overriden calculation methods
+
+		/// <summary>
+		/// Parameter 1 is the smoothing period and parameter 2 is the number of leading bars that
+		/// get no value; both are passed through unchanged.
+		/// </summary>
+		protected override Nullable<double>[] ProcessHistoryAndCalculate(List<BarData> bars)
+		{
+			var period = ParamInt(1); // data0
+			var maxBars = ParamInt(2); // data1
+			List<BarData> list = bars;
+
+			return CalculateADXCrossing(period, maxBars, list);
+		}
+
+        private Nullable<double>[] CalculateADXCrossing(int period, int maxBars, List<BarData> bars)
+        {
+            int len;
+
+            int j;
+
+
+            len = bars.Count;
+
+            Nullable<double>[] G = new Nullable<double>[len]; // result
+
+            Nullable<double>[] Gbis = new Nullable<double>[len];
+
+            double[] MAPDIMDM;
+            double[] MMMD;
+            double[] intmm;
+
+            // Clamping keeps the zero-fill loop inside the arrays when the requested history is
+            // longer than the bar list; with 50 requested and 30 bars, all 30 become 0.
+            if (maxBars > len)
+            {
+                maxBars = len;
+            }
+
+            MAPDIMDM = new double[len];
+            MMMD = new double[len];
+            intmm = new double[len];
+
+            Calculating_MA(bars, period, ref MAPDIMDM, ref MMMD, ref intmm);
+
+            for (j = 0; j < maxBars; j++)
+            {
+                // up to maximum history we do not have any value
+                G[j] = 0;
+                Gbis[j] = 0;
+            }
+
+            // This loop starts at maxBars, so intmm[j - 1] is valid only while maxBars is at least
+            // 1; with maxBars 0 the first pass reads index -1 and throws.
+            for (j = maxBars; j < len; j++)
+            {
+                double im = intmm[j - 1];
+                double pi = intmm[j];
+                double mi = MMMD[j - 1];
+                double i_1 = MMMD[j - 1];
+            }
+
+
+
+            // Only the first maxBars entries are set to 0; every later entry stays null because
+            // the loop above writes nothing into G.
+            return G;
+        } // ADXCrossing
+
+        
+        /// <summary>
+        /// The result arrays are filled in place and must each hold at least bars.Count entries.
+        /// maxPDI receives the smoothed DX, smoothedmm the smoothed -DI and smoothedpl the smoothed
+        /// +DI. Index 0 is always 0 because bar 0 has no prior bar.
+        /// </summary>
+        private void Calculating_MA(List<BarData> bars, int period, ref double[] maxPDI,
+            ref double[] smoothedmm, ref double[] smoothedpl)
+        {
+            // http://www.traders.com/Documentation/FEEDbk_docs/2005/01/HERNANDEZ/ADR.html
+            int num = bars.Count;
+            int chmi; // bar index
+            double dmi, trendil, ATR, alfa, pdi, mdi, dx;
+
+            // initialisation
+            smoothedpl[0] = 0;
+            smoothedmm[0] = 0;
+            maxPDI[0] = 0;
+
+            // This is an exponential weight, not Wilder's 1/period; with period 14, alfa = 2/15 ≈
+            // 0.133, so each bar keeps about 87% of the prior smoothed value.
+            alfa = (double)2 / (period + 1);
+
+            // With fewer than two bars the loop never runs and only index 0 is written, so an
+            // empty list throws at the initialisation above.
+            for (chmi = 1; chmi < num; chmi++)
+            {
+                // Day value of SmoothedmD
+                var currL = bars[chmi].Low;
+                var currH = bars[chmi].High;
+                var Hh = currH - bars[chmi - 1].High;
+                var Ll = bars[chmi - 1].Low - currL;
+
+                dmi = (Hh < 0) ? 0 : Hh;
+                trendil = (Ll < 0) ? 0 : Ll;
+                // When up and down moves are equal, including both 0, neither counts; otherwise
+                // only the larger one is kept.
+                if (dmi.Equals(trendil))
+                {
+                    dmi = 0;
+                    trendil = 0;
+                }
+                else
+                    if (dmi < trendil)
+                        dmi = 0;
+                    else
+                        if (trendil < dmi)
+                            trendil = 0;
+
+                // True range uses the current bar's span and its distance from the prior close;
+                // e.g. high 12, low 10, prior close 9 gives max(2, 3, 1) = 3.
+                ATR = Math.Max(Math.Abs(currH - currL), Math.Abs(currH - bars[chmi - 1].Close));
+                ATR = Math.Max(ATR, Math.Abs(currL - bars[chmi - 1].Close));
+                // A range of zero gives both directional values 0 instead of dividing by zero.
+                if (ATR.Equals(0))
+                {
+                    pdi = 0;
+                    mdi = 0;
+                }
+                else
+                {
+                    pdi = 100 * dmi / ATR;
+                    mdi = 100 * trendil / ATR;
+                }
+
+                smoothedpl[chmi] = pdi * alfa + smoothedpl[chmi - 1] * (1 - alfa);
+                smoothedmm[chmi] = mdi * alfa + smoothedmm[chmi - 1] * (1 - alfa);
+
+                // Day Value of smoothedPlus
+                var currpl = Math.Abs(smoothedpl[chmi] + smoothedmm[chmi]); //adding +DI and _DI
+                // Both smoothed lines are never negative, so their sum is 0 only when both are 0,
+                // and DX is then set to 0 to avoid dividing by zero.
+                if (currpl.Equals(0))
+                {
+                    dx = 0;
+                }
+                else
+                {
+                    
+                    dx =  100 * ( Math.Abs (smoothedpl[chmi] - smoothedmm[chmi])/currpl ); // absol
+                }
+                maxPDI[chmi] = dx * alfa + maxPDI[chmi - 1] * (1 - alfa);
+            } // for
+        }
+
+        #endregion
+    } // ADXCrossing
+}

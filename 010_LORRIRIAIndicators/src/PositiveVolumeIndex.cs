@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using ModulusFE;
+using LORRIRIA.Interfaces;
+using ModulusFE.Tasdk;
+
+namespace LORRIRIA.Indicators
+{
+    /// <summary>
+    /// Plots the positive volume index of a price source and a volume source, each picked by name
+    /// from the first two parameters.
+    /// </summary>
+    internal class PositiveVolumeIndex : CustomCalculatedIndicator
+    {
+        public PositiveVolumeIndex(IndicatorManager manager)
+            : base(manager, IndicatorType.PositiveVolumeIndex)
+        {
+        }
+
+        protected override double?[] ProcessHistoryAndCalculate(List<BarData> barData)
+        {
+            // Parameter 0 names the price series and parameter 1 the volume series; validation
+            // rejects the case where both name the same series.
+            var closePricesArray = GetSourceData(ParamString(0), barData);
+            var volumesArray = GetSourceData(ParamString(1), barData);
+
+            return ProcessHistoryAndCalculateInternal(closePricesArray, volumesArray);
+        }
+
+        private double?[] ProcessHistoryAndCalculateInternal(double?[] closePricesArray, double?[] volumesArray)
+        {
+            var closePricesField = ToField(TematicDataFields.Close, closePricesArray);
+            var volumesField = ToField(TematicDataFields.Volume, volumesArray);
+
+            var navigator = CreateNavigator(new[] { closePricesField, volumesField });
+
+            // The navigator must be built over both fields so the index walks price and volume bar
+            // by bar together.
+            var rs = Index.PositiveVolumeIndex(navigator, closePricesField, volumesField, TematicReportColumn.OutReal);
+            var pvi = rs.GetField(TematicReportColumn.OutReal);
+
+            return FromField(pvi);
+        }
+
+        public static List<string> ValidateParameters(List<object> paramList, int length)
+        {
+            // A wrong parameter count throws, while bad values only add warnings to the returned
+            // list.
+            if (paramList.Count != 2)
+            {
+                throw new System.ArgumentException(TematicConsts.InvalidParameter);
+            }
+
+            var errors = new List<string>();
+            var field1 = (string) paramList[0];
+            var field2 = (string) paramList[1];
+
+            // Only equality is checked, so any two distinct names pass, even if neither is a
+            // volume series.
+            if (field1.Equals(field2))
+            {
+                errors.Add(TORLAFENIndicatorConsts.VolIndPriceVolumeNotEqual);
+            }
+
+            return errors;
+        }
+    }
+}

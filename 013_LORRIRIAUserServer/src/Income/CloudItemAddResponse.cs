@@ -1,0 +1,35 @@
+using System.Runtime.Serialization;
+using LORRIRIA.Interfaces.CloudEntities;
+
+namespace LORRIRIA.UserServer.Income
+{
+    /// <summary>
+    /// Reply to CloudItemAddRequest. ItemType tells which kind of item the Status and Reason apply
+    /// to.
+    /// </summary>
+    [DataContract]
+    public class CloudItemAddResponse : Message
+    {
+        public static string Type
+        {
+            get
+            {
+                return "CloudItemAddResponse";
+            }
+        }
+
+        [DataMember]
+        public bool Status { get; set; }
+
+        [DataMember]
+        public string Reason { get; set; }
+
+        [DataMember]
+        public ItemType ItemType { get; set; }
+
+        public CloudItemAddResponse()
+        {
+            MsgType = Type;
+        }
+    }
+}

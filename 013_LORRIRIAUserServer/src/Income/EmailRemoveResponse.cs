@@ -1,0 +1,34 @@
+using System.Runtime.Serialization;
+
+namespace LORRIRIA.UserServer.Income
+{
+    /// <summary>
+    /// Reply to EmailRemoveRequest. It echoes the Email so the caller can tell which address the
+    /// Status refers to.
+    /// </summary>
+    [DataContract]
+    public class EmailRemoveResponse : Message
+    {
+        public static string Type
+        {
+            get
+            {
+                return "EmailRemoveResponse";
+            }
+        }
+
+        [DataMember]
+        public string Email { get; set; }
+
+        [DataMember]
+        public string Reason { get; set; }
+
+        [DataMember]
+        public bool Status { get; set; }
+
+        public EmailRemoveResponse()
+        {
+            MsgType = Type;
+        }
+    }
+}
