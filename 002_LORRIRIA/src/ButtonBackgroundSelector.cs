@@ -44,8 +44,8 @@ namespace LORRIRIA
                 switch (selectedModifier)
                 {
                     case ShortCutModifiers.Alt:
-                    case ShortCutModifiers.AltCtrl:
-                    case ShortCutModifiers.AltShift:
+                    case ShortCutModifiers.CtrlAndAlt:
+                    case ShortCutModifiers.ShiftAndAlt:
                         return SelectedBackground;
                     default:
                         return NotSelectedBackground;
@@ -57,8 +57,8 @@ namespace LORRIRIA
                 switch (selectedModifier)
                 {
                     case ShortCutModifiers.Shift:
-                    case ShortCutModifiers.CtrlShift:
-                    case ShortCutModifiers.AltShift:
+                    case ShortCutModifiers.CtrlAndShift:
+                    case ShortCutModifiers.ShiftAndAlt:
                         return SelectedBackground;
                     default:
                         return NotSelectedBackground;
@@ -69,9 +69,9 @@ namespace LORRIRIA
             {
                 switch (selectedModifier)
                 {
-                    case ShortCutModifiers.Control:
-                    case ShortCutModifiers.CtrlShift:
-                    case ShortCutModifiers.AltCtrl:
+                    case ShortCutModifiers.Ctrl:
+                    case ShortCutModifiers.CtrlAndShift:
+                    case ShortCutModifiers.CtrlAndAlt:
                         return SelectedBackground;
                     default:
                         return NotSelectedBackground;

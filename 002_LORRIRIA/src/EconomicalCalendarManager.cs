@@ -366,7 +366,7 @@ namespace LORRIRIA
       if (result == ECEventOrderPlacingState.None)
         return;
       string res = String.Empty;
-      if (result == ECEventOrderPlacingState.CancelOrder)
+      if (result == ECEventOrderPlacingState.Cancel)
       {
         res = "Trade condition was not met";
       }
@@ -415,14 +415,14 @@ namespace LORRIRIA
         // loop.
         foreach (ECEconomicEventTrade order in orders.ToList())
         {
-          if (order.State != ECEconomicEventOrderState.WaitOnSprdNEvtStrt)
+          if (order.State != ECEconomicEventOrderState.WaitForEvent)
             continue;
 
           ECEventOrderPlacingState result = order.SetActualIsReady(ecEconomicEvent);
           if (result == ECEventOrderPlacingState.None)
             continue;
           ProcessAlert(order, result);
-          if (result == ECEventOrderPlacingState.CancelOrder)
+          if (result == ECEventOrderPlacingState.Cancel)
           {
             _ordersHolder.RemoveTradeOrders(order.RemovedTradeOrders);
             AddToHistorical(order.CreateHistoricalOrdersFromRemoved("Order canceled by actual condition"));
@@ -688,7 +688,7 @@ namespace LORRIRIA
       bool retVal = false;
       // Buys fill at the ask and sells at the bid, so the reference price matches the side that
       // would actually be filled.
-      double currentPrice = tradeOrder.PlaceSide == ECEventOrderPlacingState.CreateBuyOrder ? quote.AskPrice : quote.BidPrice;
+      double currentPrice = tradeOrder.PlaceSide == ECEventOrderPlacingState.Buy ? quote.AskPrice : quote.BidPrice;
       // The first pass after the actual value arrives fixes the baseline price. Later passes
       // measure drift from it, so a zero here means "not yet captured", not a real price.
       if (tradeOrder.PriceAtEventStart == 0)
@@ -711,7 +711,7 @@ namespace LORRIRIA
       double stoploss = currentPrice - tradeOrder.OrderInfo.StopLoss * pipSize;
       double takeProfit = currentPrice + tradeOrder.OrderInfo.TakeProfit * pipSize;
       // For sells the distances are mirrored: the stop goes above the price and the target below.
-      if (tradeOrder.PlaceSide == ECEventOrderPlacingState.CreateSellOrder)
+      if (tradeOrder.PlaceSide == ECEventOrderPlacingState.Sell)
       {
         stoploss = currentPrice + tradeOrder.OrderInfo.StopLoss * pipSize;
         takeProfit = currentPrice - tradeOrder.OrderInfo.TakeProfit * pipSize;
@@ -735,12 +735,12 @@ namespace LORRIRIA
           new Order
           {
             Symbol = SymbolToBrokerFormat(tradeOrder.OrderInfo.Symbol, tradeOrder.BrokerID),
-            Side = tradeOrder.PlaceSide == ECEventOrderPlacingState.CreateBuyOrder ? EOrderSide.BUY : EOrderSide.SELL,
+            Side = tradeOrder.PlaceSide == ECEventOrderPlacingState.Buy ? EOrderSide.Buy : EOrderSide.Sell,
             BrokerID = tradeOrder.BrokerID,
             Comment = "Economic event",
             PlacedBy = EPlaceBy.API,
             Size = tradeOrder.OrderInfo.Amount,
-            Type = EOrderType.MARKET,
+            Type = EOrderType.Market,
             SL = stoploss,
             TP = takeProfit
           });
@@ -754,16 +754,16 @@ namespace LORRIRIA
           // The ticket is kept so a later ORDER_CLOSED update can be matched back to this trade
           // order.
           tradeOrder.FilledOrderID = result.Obj.Ticket;
-          tradeOrder.State = ECEconomicEventOrderState.Open;
+          tradeOrder.State = ECEconomicEventOrderState.Filled;
           // Only the stop loss trails. Take profit trailing is always turned off here.
-          if (tradeOrder.OrderInfo.TrailingType != ETrailingType.TraillingNone)
+          if (tradeOrder.OrderInfo.TrailingType != ETrailingType.None)
             _core.TrailingManager.AddOrder(result.Obj.Clone(),
               new TrailingDescription
               {
                 OrderSide = result.Obj.Side,
                 PipSize = (decimal)pipSize,
                 SLTrailingType = tradeOrder.OrderInfo.TrailingType,
-                TPTrailingType = ETrailingType.TraillingNone,
+                TPTrailingType = ETrailingType.None,
                 SLMgn = (decimal)tradeOrder.OrderInfo.TrailingMargin
               });
 
@@ -836,7 +836,7 @@ namespace LORRIRIA
     {
       if (orderUpdateEventArgs != null && orderUpdateEventArgs.Order != null)
       {
-        if (orderUpdateEventArgs.Action == EUpdateAction.ORDER_CLOSED)
+        if (orderUpdateEventArgs.Action == EUpdateAction.Closed)
         {
           // Orders are kept under data-feed symbol names, so the broker symbol is converted before
           // the lookup.

@@ -332,7 +332,7 @@ namespace LORRIRIA
 
             // Buy/sell annotations are added for every symbol-matched chart, before the
             // SystemRules filter below, so rule-placed orders still get them.
-            if (e.Action == EUpdateAction.NewOrder)
+            if (e.Action == EUpdateAction.Opened)
             {
                 var artType = e.Order.Side == EOrderSide.Buy ? ArtToolType.BuyAnnotation : ArtToolType.SellAnnotation;
                 foreach (var chart in charts)
@@ -340,7 +340,7 @@ namespace LORRIRIA
                     chart.AddATSSymbol(artType, ATSSystem.GetOrderDesc(e.Order));
                 }
             }
-            else if (e.Action == EUpdateAction.OrderClosed || e.Action == EUpdateAction.OrderCanceled)
+            else if (e.Action == EUpdateAction.Closed || e.Action == EUpdateAction.Deleted)
             {
                 foreach (var chart in charts)
                 {
@@ -354,13 +354,13 @@ namespace LORRIRIA
                 return;
             }
 
-            if (e.Action == EUpdateAction.NewOrder || e.Action == EUpdateAction.OrderOpened)
+            if (e.Action == EUpdateAction.Opened || e.Action == EUpdateAction.Activated)
             {
                 foreach (var chart in charts)
                 {
                     // When a pending order fills, its pending line and any predefined SL/TP lines
                     // are removed before open-order lines are drawn, so none is shown twice.
-                    if (e.Action == EUpdateAction.OrderOpened)
+                    if (e.Action == EUpdateAction.Activated)
                     {
                         chart.RemoveHorizontalLine(order.Ticket.ToString(CultureInfo.InvariantCulture), LORRIRIA.Chart.EHLineType.PendingOrder);
                         chart.RemoveHorizontalLine(order.Ticket + "_SL", LORRIRIA.Chart.EHLineType.PredefinedStopLossValues);
@@ -383,7 +383,7 @@ namespace LORRIRIA
                     chart.AddOrderHorizontalLine(order.Ticket.ToString(CultureInfo.InvariantCulture), order.OpenPrice, FormOrderLineText(order, order.OpenPrice), LORRIRIA.Chart.EHLineType.OpenOrder);
                 }
             }
-            else if (e.Action == EUpdateAction.OrderClosed)
+            else if (e.Action == EUpdateAction.Closed)
             {
                 foreach (var chart in charts)
                 {
@@ -392,7 +392,7 @@ namespace LORRIRIA
                     chart.RemoveHorizontalLine(order.Ticket + "_TP", LORRIRIA.Chart.EHLineType.PredefinedTakeProfitValues);
                 }
             }
-            else if (e.Action == EUpdateAction.OrderModified)
+            else if (e.Action == EUpdateAction.Changed)
             {
                 // A modified order is removed and drawn again in full, so an SL or TP changed to
                 // zero loses its line.
@@ -419,14 +419,14 @@ namespace LORRIRIA
 
             // This is a second, separate if-chain, because pending-order actions are handled apart
             // from the open/close/modify actions above.
-            if (e.Action == EUpdateAction.PendingOrderPlaced)
+            if (e.Action == EUpdateAction.Accepted)
             {
                 foreach (var chart in charts)
                 {
                     chart.AddOrderHorizontalLine(order.Ticket.ToString(CultureInfo.InvariantCulture), order.OpenPrice, FormOrderLineText(order, order.OpenPrice), LORRIRIA.Chart.EHLineType.PendingOrder);
                 }
             }
-            else if (e.Action == EUpdateAction.OrderCanceled)
+            else if (e.Action == EUpdateAction.Deleted)
             {
                 foreach (var chart in charts)
                 {
@@ -461,7 +461,7 @@ namespace LORRIRIA
             // Symbols are compared with "/" removed from both sides, so "EUR/USD" matches
             // "EURUSD". This first query takes orders that are still live, are not pending, and
             // are not placed by a pending-order rule.
-            var orders = Core.Broker.CurrentBroker.GetOrders(p => !p.IsCanceled && !p.IsClosed && !p.IsPlaced && !p.IsRejected && p.PlacedBy != EPlaceBy.PendingOrderRule && p.Type != EOrderType.Market && chart.Symbol.Replace("/", "").Equals(p.Symbol.Replace("/", "")));
+            var orders = Core.Broker.CurrentBroker.GetOrders(p => p.PlacedBy != EPlaceBy.PendingOrderRule && p.Type == EOrderType.Market && chart.Symbol.Replace("/", "").Equals(p.Symbol.Replace("/", "")));
 
             foreach (var order in orders)
             {
@@ -503,7 +503,7 @@ namespace LORRIRIA
             }
 
             // Pending (placed) orders get a pending line unless system rules placed them.
-            orders = Core.Broker.CurrentBroker.GetOrders(p => p.IsPlaced && chart.Symbol.Replace("/", "").Equals(p.Symbol.Replace("/", "")));
+            orders = Core.Broker.CurrentBroker.GetOrders(p => p.Type != EOrderType.Market && chart.Symbol.Replace("/", "").Equals(p.Symbol.Replace("/", "")));
             foreach (var order in orders)
             {
                 if (order.PlacedBy != EPlaceBy.SystemRules)

@@ -161,7 +161,7 @@ namespace LORRIRIA
         {
             const int limit = 500;
             // Forex charts open with 500 bars at an interval of 30 on the hourly periodicity.
-            var chSel = new ChartSelection {Symbol = symbol, BarsAmount = limit, Periodicity = EPeriodicity.Hourly, Interval = 30};
+            var chSel = new ChartSelection {Symbol = symbol, BarsAmount = limit, Periodicity = EPeriodicity.Hour, Interval = 30};
             var ch = new ucChart(Core, chSel, null);
             Core.MainWindow.AddChart(ch, string.Format("{0} - {1} - {2}", chSel.Symbol, chSel.Interval, chSel.Periodicity));
         }

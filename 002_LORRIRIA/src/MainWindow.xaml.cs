@@ -158,84 +158,84 @@ namespace LORRIRIA {
                     if (OpenChart.CanExecute(this))
                         OpenChart.Execute(this);
                     break;
-                case UserActions.OpenCloudChart:
+                case UserActions.OpenChartFromCloud:
                     if (OpenCloudChartCommand.CanExecute(this))
                         OpenCloudChartCommand.Execute(this);
                     break;
-                case UserActions.AppTemplatesAndLayouts:
+                case UserActions.TemplateLayout:
                     if (ChartTemplateLayout.CanExecute(this))
                         ChartTemplateLayout.Execute(this);
                     break;
-                case UserActions.NewAlert:
+                case UserActions.GlobalAlertWindow:
                     AddAlertWindow();
                     break;
-                case UserActions.MarketWatch:
+                case UserActions.MarketWantch:
                     AddMarketWatchWindows();
                     break;
                 // Named arguments leave the order type at AddTradeWindow's default, so only the
                 // side is fixed here; the pending-order cases below pass both type and side.
-                case UserActions.NewBuy:
+                case UserActions.Buy:
                     AddTradeWindow(position: EOrderSide.Buy);
                     break;
-                case UserActions.NewSell:
+                case UserActions.Sell:
                     AddTradeWindow(position: EOrderSide.Sell);
                     break;
-                case UserActions.NewBuyLimitOrder:
+                case UserActions.EntryBuyLimit:
                     AddTradeWindow(EOrderType.Limit, EOrderSide.Buy);
                     break;
-                case UserActions.NewBuyStopOrder:
+                case UserActions.EntryBuyStop:
                     AddTradeWindow(EOrderType.Stop, EOrderSide.Buy);
                     break;
-                case UserActions.NewSellLimitOrder:
+                case UserActions.EntrySellLimit:
                     AddTradeWindow(EOrderType.Limit, EOrderSide.Sell);
                     break;
-                case UserActions.NewSellStopOrder:
+                case UserActions.EntrySellStop:
                     AddTradeWindow(EOrderType.Stop, EOrderSide.Sell);
                     break;
-                case UserActions.NewBasketOrder:
+                case UserActions.BasketOrders:
                     BasketOrdersExecute();
                     break;
                 case UserActions.ClosePositions:
                     ClosePositionsExecute();
                     break;
-                case UserActions.NewSimpleOCO:
+                case UserActions.SimpleOCO:
                     if (CmdSimpleOCO.CanExecute(this))
                         CmdSimpleOCO.Execute(this);
                     break;
-                case UserActions.NewComplexOCO:
+                case UserActions.ComplexOCO:
                     if (CmdComplexOCO.CanExecute(this))
                         CmdComplexOCO.Execute(this);
                     break;
-                case UserActions.GroupedOrders:
+                case UserActions.OrdersInfo:
                     ShowGroupedOrders();
                     break;
-                case UserActions.AdvancedRate:
+                case UserActions.AdvancedMarketRate:
                     ShowAdvancedRateWindow();
                     break;
-                // AccountInfo and AccountManager both lead to the same account login window.
+                // AccountInfo and AccountLogin both lead to the same account login window.
                 case UserActions.AccountInfo:
                     ShowAccountLogin();
                     break;
-                case UserActions.AccountManager:
+                case UserActions.AccountLogin:
                     ShowAccountLogin();
                     break;
-                case UserActions.ViewCascade:
+                case UserActions.Cascade:
                     ArrangeWindows(ETileType.Cascade);
                     break;
-                case UserActions.ViewHorizontal:
+                case UserActions.Horizontal:
                     ArrangeWindows(ETileType.Horizontal);
                     break;
-                case UserActions.ViewVertical:
+                case UserActions.Vertical:
                     ArrangeWindows(ETileType.Vertical);
                     break;
-                case UserActions.ViewTile:
+                case UserActions.Tile:
                     ArrangeWindows(ETileType.Tile);
                     break;
-                case UserActions.NewWorkspace:
+                case UserActions.AddNew:
                     if (CmdNewWorkspace.CanExecute(this))
                         CmdNewWorkspace.Execute(this);
                     break;
-                case UserActions.RenameWorkspace:
+                case UserActions.SaveAsWorkspace:
                     if (CmdRenameWorkspace.CanExecute(this))
                         CmdRenameWorkspace.Execute(this);
                     break;
@@ -248,11 +248,11 @@ namespace LORRIRIA {
                 case UserActions.SaveWorkspaceToCloud:
                     ExecuteSaveWspToCloud();
                     break;
-                case UserActions.LoadWorkspace:
+                case UserActions.OpenWorkspace:
                     if (CmdLoadWorkspace.CanExecute(this))
                         CmdLoadWorkspace.Execute(this);
                     break;
-                case UserActions.LoadWorkspaceFromCloud:
+                case UserActions.OpenWorkspaceFromCloud:
                     if (CmdLoadWorkspaceFromCloud.CanExecute(this))
                         CmdLoadWorkspaceFromCloud.Execute(this);
                     break;
@@ -260,7 +260,7 @@ namespace LORRIRIA {
                     if (CmdSaveAllWorkspace.CanExecute(this))
                         CmdSaveAllWorkspace.Execute(this);
                     break;
-                case UserActions.SaveAllWorkspacesToCloud:
+                case UserActions.SaveAllWorkspaceToCloud:
                     if (CmdSaveAllWorkspaceToCloud.CanExecute(this))
                         CmdSaveAllWorkspaceToCloud.Execute(this);
                     break;
@@ -274,15 +274,15 @@ namespace LORRIRIA {
                 case UserActions.Journal:
                     ShowJournal();
                     break;
-                case UserActions.News:
+                case UserActions.NewsWindow:
                     if (ShowNewsCommand.CanExecute(this))
                         ShowNewsCommand.Execute(this);
                     break;
-                case UserActions.AppLayout:
+                case UserActions.ApplicationLayout:
                     if (CmdAppLayout.CanExecute(this))
                         CmdAppLayout.Execute(this);
                     break;
-                case UserActions.AnalystAlerts:
+                case UserActions.ATSSystems:
                     ShowAtsWindow();
                     break;
                 case UserActions.Backtest:

@@ -513,7 +513,7 @@ namespace LORRIRIA
                                    Symbol = symbol,
                                    SL = 0,
                                    TP = 0,
-                                   Type = EOrderType.MarketOrder,
+                                   Type = EOrderType.Market,
                                    Side = side,
                                    Expiration = DateTime.Now.AddDays(1),
                                    Size = order.Amount,

@@ -652,7 +652,7 @@ namespace LORRIRIA.Broker
                     }
                 }
             }
-            else if (action == EUpdateAction.Changed || action == EUpdateAction.Partial)
+            else if (action == EUpdateAction.Changed || action == EUpdateAction.PendingOrderModified)
             {
                 lock (_locker2)
                 {
@@ -667,7 +667,7 @@ namespace LORRIRIA.Broker
                     {
                         currentOrder.Comment = e.Order.Comment;
                     }
-                    if (action == EUpdateAction.Partial)
+                    if (action == EUpdateAction.PendingOrderModified)
                     {
                         currentOrder.Rate = e.Order.OpenPrice;
                         // For pending modifications, an epoch expiration is copied unchanged and
@@ -684,7 +684,7 @@ namespace LORRIRIA.Broker
                     }
                 }
             }
-            else if (action == EUpdateAction.ConvertedToStop)
+            else if (action == EUpdateAction.Activated)
             {
                 lock (_locker2)
                 {
@@ -750,7 +750,7 @@ namespace LORRIRIA.Broker
             {
                 return EOrderType.Market;
             }
-            return EOrderType.Undefined;
+            return EOrderType.None;
         }
 
         /// <summary>
@@ -766,7 +766,7 @@ namespace LORRIRIA.Broker
             {
                 return EOrderSide.Sell;
             }
-            return EOrderSide.Undefined;
+            return EOrderSide.None;
         }
 
         /// <summary>
@@ -815,7 +815,7 @@ namespace LORRIRIA.Broker
         private EUpdateAction ConvertToUpdateAction(UpdateAction action)
         {
             // Balance and credit changes map to None and are filtered out by OnAccountUpdate.
-            // Pending fill maps to ConvertedToStop, which turns the order into a market order.
+            // Pending fill maps to Activated, which turns the order into a market order.
             switch (action)
             {
                 case UpdateAction.Balance:
@@ -828,10 +828,10 @@ namespace LORRIRIA.Broker
                     return EUpdateAction.Deleted;
 
                 case UpdateAction.PendingFill:
-                    return EUpdateAction.ConvertedToStop;
+                    return EUpdateAction.Activated;
 
                 case UpdateAction.PendingModify:
-                    return EUpdateAction.Partial;
+                    return EUpdateAction.PendingOrderModified;
 
                 case UpdateAction.PendingOpen:
                     return EUpdateAction.Accepted;
@@ -1177,7 +1177,7 @@ namespace LORRIRIA.Broker
                 High = t.High,
                 Low = t.Low,
                 Open = t.Open,
-                Time = t.Time,
+                Date = t.Time,
                 Volume = t.Volume
             }).ToList();
 

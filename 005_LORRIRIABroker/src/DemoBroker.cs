@@ -98,10 +98,10 @@ namespace LORRIRIA.Broker
 			// An account is listed only if its feed exists. The forex account is the default one.
 			if (_dataFeed != null)
 			{
-				_forexSymbols.AddRange(_dataFeed.AllowedSymbols.Select(x => x.Symbol));
+				_forexSymbols.AddRange(_dataFeed.AllowedSymbols.Select(x => x.Name));
 				_dataFeed.OnQuote += DataFeed_OnQuote;
 				_dataFeed.OnBars += DataFeed_OnBars;
-				AllowedSymbols = _dataFeed.AllowedSymbols.Select(x => x.Symbol).ToList();
+				AllowedSymbols = _dataFeed.AllowedSymbols.Select(x => x.Name).ToList();
 				_accountA.AccountInfo.AllowedSymbols = AllowedSymbols.ToList();
 				_connectionAndFeed.Add(_accountA, dataFeed);
 				Accounts.Add(_accountA);
@@ -609,7 +609,7 @@ namespace LORRIRIA.Broker
 				return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(3), false, order.BrokerID);
 			}
 
-			if (!_connectionAndFeed[connection].AllowedSymbols.Any(x => x.Symbol.Equals(order.Symbol, StringComparison.OrdinalIgnoreCase)))
+			if (!_connectionAndFeed[connection].AllowedSymbols.Any(x => x.Name.Equals(order.Symbol, StringComparison.OrdinalIgnoreCase)))
 			{
 				return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(30), false, connection.AccountID);
 			}
@@ -623,9 +623,9 @@ namespace LORRIRIA.Broker
 
 			lock (_orderLock)
 			{
-				// A duplicate OrderID is rejected. This check and the Add below take the lock
+				// A duplicate ticket is rejected. This check and the Add below take the lock
 				// separately.
-				if (Orders.Any(x => x.OrderID.Equals(order.OrderID, StringComparison.OrdinalIgnoreCase)))
+				if (Orders.Any(x => x.Ticket == order.Ticket))
 				{
 					return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(1005), false, order.BrokerID);
 				}
@@ -671,7 +671,7 @@ namespace LORRIRIA.Broker
 			// queued events is not fixed.
 			ThreadPool.QueueUserWorkItem(w =>
 			{
-				OnOrderUpdate(new OrderUpdateEventArgs(demoOrder, EUpdateAction.Placement, demoOrder.BrokerID));
+				OnOrderUpdate(new OrderUpdateEventArgs(demoOrder, demoOrder.Type == EOrderType.Market ? EUpdateAction.Opened : EUpdateAction.Accepted, demoOrder.BrokerID));
 				OnOrderCollectionChanged();
 			});
 
@@ -709,7 +709,7 @@ namespace LORRIRIA.Broker
 
 			lock (_orderLock)
 			{
-				original = Orders.FirstOrDefault(x => x.OrderID.Equals(order.OrderID, StringComparison.OrdinalIgnoreCase));
+				original = Orders.FirstOrDefault(x => x.Ticket == order.Ticket);
 			}
 
 			if (original == null)
@@ -742,7 +742,7 @@ namespace LORRIRIA.Broker
 			{
 				OnOrderUpdate(new OrderUpdateEventArgs(
 								original,
-								EUpdateAction.Modified,
+								original.Type == EOrderType.Market ? EUpdateAction.Changed : EUpdateAction.PendingOrderModified,
 								original.BrokerID));
 			});
 			ProcessOrders();
@@ -770,14 +770,14 @@ namespace LORRIRIA.Broker
 
 			lock (_orderLock)
 			{
-				current = Orders.FirstOrDefault(x => x.OrderID.Equals(order.OrderID, StringComparison.OrdinalIgnoreCase));
+				current = Orders.FirstOrDefault(x => x.Ticket == order.Ticket);
 
 				if (current == null)
 				{
 					return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(40), false, order.BrokerID);
 				}
 
-				if (Orders.Any(x => x.OrderID.Equals(order.OrderID, StringComparison.OrdinalIgnoreCase)))
+				if (Orders.Any(x => x.Ticket == order.Ticket))
 				{
 					return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(1005), false, current.BrokerID);
 				}
@@ -801,7 +801,7 @@ namespace LORRIRIA.Broker
 			{
 				OnOrderUpdate(new OrderUpdateEventArgs(
 								current,
-								EUpdateAction.Cloused,
+								EUpdateAction.Closed,
 								current.BrokerID));
 				OnOrderCollectionChanged();
 			});
@@ -829,7 +829,7 @@ namespace LORRIRIA.Broker
 				{
 					OnOrderUpdate(new OrderUpdateEventArgs(
 									newOrder,
-									EUpdateAction.Placement,
+									newOrder.Type == EOrderType.Market ? EUpdateAction.Opened : EUpdateAction.Accepted,
 									newOrder.BrokerID));
 				});
 			}
@@ -856,7 +856,7 @@ namespace LORRIRIA.Broker
 
 			lock (_orderLock)
 			{
-				var current = Orders.FirstOrDefault(x => x.OrderID.Equals(order.OrderID, StringComparison.OrdinalIgnoreCase));
+				var current = Orders.FirstOrDefault(x => x.Ticket == order.Ticket);
 				if (current == null)
 				{
 					return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(40), false, order.BrokerID);
@@ -867,7 +867,7 @@ namespace LORRIRIA.Broker
 
 			ThreadPool.QueueUserWorkItem(w =>
 			{
-				OnOrderUpdate(new OrderUpdateEventArgs(order, EUpdateAction.Cloused, order.BrokerID));
+				OnOrderUpdate(new OrderUpdateEventArgs(order, EUpdateAction.Deleted, order.BrokerID));
 			});
 			ProcessOrders();
 			return new ActionResult(order, string.Empty, true, order.BrokerID);
@@ -1275,7 +1275,7 @@ namespace LORRIRIA.Broker
 					this._historyOrders.Add(order);
 					ThreadPool.QueueUserWorkItem(w =>
 					{
-						OnOrderUpdate(new OrderUpdateEventArgs(order, EUpdateAction.Cloused, order.BrokerID));
+						OnOrderUpdate(new OrderUpdateEventArgs(order, EUpdateAction.Deleted, order.BrokerID));
 						OnOrderCollectionChanged();
 					});
 
@@ -1294,7 +1294,7 @@ namespace LORRIRIA.Broker
 					{
 						ThreadPool.QueueUserWorkItem(w =>
 						{
-							OnOrderUpdate(new OrderUpdateEventArgs(order, EUpdateAction.Executed, order.BrokerID));
+							OnOrderUpdate(new OrderUpdateEventArgs(order, EUpdateAction.Activated, order.BrokerID));
 							OnOrderCollectionChanged();
 						});
 					}

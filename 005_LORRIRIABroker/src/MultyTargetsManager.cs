@@ -46,8 +46,8 @@ namespace LORRIRIA.Broker
 			// A cancel, close, delete or modify drops both the target and the trailing entry.
 			// Orders are matched by broker ID and ticket, not by reference, since the event
 			// carries its own order object.
-			if (e.Action == EUpdateAction.Canceled || e.Action == EUpdateAction.Closed || e.Action == EUpdateAction.Deleted ||
-				e.Action == EUpdateAction.Modify)
+			if (e.Action == EUpdateAction.Closed || e.Action == EUpdateAction.Deleted ||
+				e.Action == EUpdateAction.PendingOrderModified)
 			{
 				lock (_orderToTarget)
 				{
@@ -95,14 +95,14 @@ namespace LORRIRIA.Broker
 			// Quotes for a symbol with no registered order on the current broker return here
 			// before any list is built.
 			lock (_orderToTarget)
-				if (!_orderToTarget.Keys.Any(a => a.BrokerID.Equals(_broker.CurrentBroker.ID) && a.Symbol.Code.Equals(e.Symbol)))
+				if (!_orderToTarget.Keys.Any(a => a.BrokerID.Equals(_broker.CurrentBroker.ID) && a.Symbol.Equals(e.Symbol)))
 					return;
 
 			List<Order> orders = null;
 			var trailings = new Dictionary<Order, TrailingDescription>();
 
 			lock (_orderToTarget)
-				orders = _orderToTarget.Keys.Where(a => a.BrokerID.Equals(_broker.CurrentBroker.ID) && a.Symbol.Code.Equals(e.Symbol)).ToList();
+				orders = _orderToTarget.Keys.Where(a => a.BrokerID.Equals(_broker.CurrentBroker.ID) && a.Symbol.Equals(e.Symbol)).ToList();
 
 			if (orders.Count == 0)
 				return;

@@ -66,8 +66,8 @@ namespace LORRIRIA.Broker
 				return string.Empty;
 
 			var ocoOrders = orders.ToList();
-			// A group needs at least two orders, each with a positive ticket that is currently in
-			// the Placed state.
+			// A group needs at least two orders, each with a positive ticket of a pending order that
+			// is currently placed.
 			if (ocoOrders.Count < 2 || !CheckTickets(ocoOrders.Select(a => a.Ticket).ToList()))
 				return string.Empty;
 
@@ -79,15 +79,15 @@ namespace LORRIRIA.Broker
 				// title x give "OCO A-B-x".
 				var str = string.Format("OCO {0}-{1}", string.Join("-", names), title);
 
-				// Descriptions stay unique: a clash appends -1, -2 and so on, e.g. "OCO A-x" taken
+				// IDs stay unique: a clash appends -1, -2 and so on, e.g. "OCO A-x" taken
 				// gives "OCO A-x-1".
-				if (_groups.Any(a => a.Description.Equals(str, StringComparison.InvariantCulture)))
+				if (_groups.Any(a => a.ID.Equals(str, StringComparison.InvariantCulture)))
 				{
 					var num = 1;
 					var name = str;
 					do
 						str = name + "-" + num++;
-					while (_groups.Any(a => a.Description.Equals(str, StringComparison.InvariantCulture)));
+					while (_groups.Any(a => a.ID.Equals(str, StringComparison.InvariantCulture)));
 				}
 
 				var group = new OCOGroup(str, title, ocoOrders);
@@ -161,7 +161,7 @@ namespace LORRIRIA.Broker
 		[UsedImplicitly]
 		public List<Order> GetAvailableOrders()
 		{
-			var orders = _broker.CurrentBroker.GetOrders(a => a.State == EOrderState.Placed);
+			var orders = _broker.CurrentBroker.GetOrders(a => a.Type != EOrderType.Market);
 			// Orders already in any group are left out, compared by ticket.
 			var groupOrders = _groups.ToList().SelectMany(a => a.Orders).Select(a => a.Ticket);
 			return orders.Where(a => !groupOrders.Contains(a.Ticket)).ToList();
@@ -230,9 +230,9 @@ namespace LORRIRIA.Broker
 			if (tickets.Any(a => a <= 0) || _broker == null || !_broker.CurrentBroker.IsConnected)
 				return false;
 
-			var all = _broker.CurrentBroker.GetOrders(a => a.State == EOrderState.Placed).Select(a => a.Ticket).ToList();
+			var all = _broker.CurrentBroker.GetOrders(a => a.Type != EOrderType.Market).Select(a => a.Ticket).ToList();
 
-			// True only when every ticket is among the placed ones.
+			// True only when every ticket is among the placed pending ones.
 			return !tickets.Any(a => !all.Contains(a));
 		}
 
@@ -241,7 +241,7 @@ namespace LORRIRIA.Broker
 			lock(_locker)
 			{
 				// обновляем состояние групп ордеров
-				if (e.Action != EUpdateAction.Activated && e.Action != EUpdateAction.Closed && e.Action != EUpdateAction.Modify)
+				if (e.Action != EUpdateAction.Activated && e.Action != EUpdateAction.Closed && e.Action != EUpdateAction.PendingOrderModified)
 					return;
 
 				var order = e.Order;
@@ -274,7 +274,7 @@ namespace LORRIRIA.Broker
 
 				// обновляем параметры ордеров
 				var updated = group.Orders.ToList().FirstOrDefault(a => a.Ticket == order.Ticket);
-				if (updated != null && e.Action == EUpdateAction.Modify)
+				if (updated != null && e.Action == EUpdateAction.PendingOrderModified)
 				{
 					// A modify copies rate, SL, TP and expiration into the group's own order
 					// object.

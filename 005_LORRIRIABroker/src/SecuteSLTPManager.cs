@@ -73,12 +73,12 @@ namespace LORRIRIA.Broker
       {
         if ((decimal)order.SL != 0 && order.SL >= bid)
         {
-          CloseAsync(order);
+          CloseAsync(order, true);
           return;
         }
         if ((decimal)order.TP != 0 && order.TP <= bid)
         {
-          CloseAsync(order);
+          CloseAsync(order, false);
           return;
         }
       }
@@ -86,12 +86,12 @@ namespace LORRIRIA.Broker
       {
         if ((decimal)order.SL != 0 && order.SL <= ask)
         {
-          CloseAsync(order);
+          CloseAsync(order, true);
           return;
         }
         if ((decimal)order.TP != 0 && order.TP >= ask)
         {
-          CloseAsync(order);
+          CloseAsync(order, false);
         }
       }
     }
@@ -100,16 +100,16 @@ namespace LORRIRIA.Broker
     /// The close runs on a thread pool thread, so a quote that arrives before the close completes
     /// can queue a second close for the same order.
     /// </summary>
-    private void CloseAsync(Order order)
+    private void CloseAsync(Order order, bool slTriggered)
     {
       System.Threading.ThreadPool.QueueUserWorkItem(o =>
                                                       {
                                                         // The journal message shows the stop-loss price only
-                                                        // when it is non-zero and SLTriggered is set;
+                                                        // when it is non-zero and the stop-loss triggered;
                                                         // otherwise it shows the take-profit price.
                                                         if(_broker.CurrentBroker.ClosePosition(order.Ticket))
-                                                          OnJournalEvent(string.Format("Close {0} order of {1} volume by {2}$ price", order.Side, order.Volume,
-                                                                      (decimal)order.SL != 0 && order.SLTriggered ? (double)order.SL : order.TP));
+                                                          OnJournalEvent(string.Format("Close {0} order of {1} volume by {2}$ price", order.Side, order.Size,
+                                                                      (decimal)order.SL != 0 && slTriggered ? (double)order.SL : order.TP));
                                                         else
                                                           OnJournalEvent("Failure while closing by sl/tp");
                                                       });

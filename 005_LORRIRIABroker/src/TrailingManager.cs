@@ -37,10 +37,10 @@ namespace LORRIRIA.Broker
     {
       // Orders are matched by Ticket and not by reference, because the broker sends its own Order
       // instances.
-      if(e.Action == EUpdateAction.NewOrder || 
-         e.Action == EUpdateAction.OpenOrder ||
-         e.Action == EUpdateAction.UpdateOrder ||
-         e.Action == EUpdateAction.ClosedOrder)
+      if(e.Action == EUpdateAction.Closed || 
+         e.Action == EUpdateAction.Deleted ||
+         e.Action == EUpdateAction.Changed ||
+         e.Action == EUpdateAction.PendingOrderModified)
       {
         lock (_orderToTrailing)
         {
@@ -49,12 +49,12 @@ namespace LORRIRIA.Broker
             return;
           // A level the broker reports as zero turns its trailing off. A changed level resets the
           // trailing distance to the new gap from the current price.
-          if (e.Action == EUpdateAction.UpdateOrder || e.Action == EUpdateAction.ClosedOrder)
+          if (e.Action == EUpdateAction.Changed || e.Action == EUpdateAction.PendingOrderModified)
           {
             if ((decimal)e.Order.SL == 0)
-              _orderToTrailing[order].SLTrailingType = ETrailingType.Off;
+              _orderToTrailing[order].SLTrailingType = ETrailingType.None;
             if ((decimal)e.Order.TP == 0)
-              _orderToTrailing[order].TPTrailingType = ETrailingType.Off;
+              _orderToTrailing[order].TPTrailingType = ETrailingType.None;
 
             // Without a known current price the distance cannot be measured, so it stays as it is.
             if ((decimal)order.CurrentPrice != 0)
@@ -73,12 +73,12 @@ namespace LORRIRIA.Broker
           }
           else
           {
-            // New and open updates remove the order from tracking.
+            // Close and delete updates remove the order from tracking.
             _orderToTrailing.Remove(order);
           }
         }
       }
-      if (e.Action == EUpdateAction.ExecuteOrder)
+      if (e.Action == EUpdateAction.Activated)
       {
         lock (_orderToTrailing)
         {
@@ -104,7 +104,7 @@ namespace LORRIRIA.Broker
       List<Order> ordersToUnsubscribe = null;
       lock (_orderToTrailing)
       {
-        ordersToUnsubscribe = _orderToTrailing.Keys.Where(order => order.Symbol == e.Symbol.Name).ToList();
+        ordersToUnsubscribe = _orderToTrailing.Keys.Where(order => order.Symbol == e.Symbol).ToList();
       }
       if (ordersToUnsubscribe.Count == 0) return;
       _calculationIsInProgress = true;
@@ -159,7 +159,7 @@ namespace LORRIRIA.Broker
             double.IsNaN(trailingDescription.TPTrailingDif))
           continue;
         double slNew;
-        if (trailingDescription.SLTrailingType != ETrailingType.Off && TrailingHelper.SLTriggered(trailingDescription, order.SL, out slNew))
+        if (trailingDescription.SLTrailingType != ETrailingType.None && TrailingHelper.SLTriggered(trailingDescription, order.SL, out slNew))
         {
           // A clone is modified so the tracked order keeps its old level until the broker confirms
           // the change through an update.
@@ -168,7 +168,7 @@ namespace LORRIRIA.Broker
           _brokerContainer.CurrentBroker.ModifyOrder(clone);
         }
         double tpNew;
-        if (trailingDescription.TPTrailingType != ETrailingType.Off && TrailingHelper.TPTriggered(trailingDescription, order.TP, out tpNew))
+        if (trailingDescription.TPTrailingType != ETrailingType.None && TrailingHelper.TPTriggered(trailingDescription, order.TP, out tpNew))
         {
           var clone = order.Clone();
           clone.TP = tpNew;

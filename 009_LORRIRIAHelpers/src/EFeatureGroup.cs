@@ -4,11 +4,18 @@ namespace LORRIRIA.Helpers
     {
         Indicators,
         SmartTools,
-        CandlestickTools,
+        Candlestick,
         LineTools,
         PatternTools,
         FiboTools,
         LabelTools,
-        OtherDrawings
+        Other,
+        ATS,
+        Arrows,
+        Charting,
+        ChartMarker,
+        ClassicTools,
+        FibonacciEnhancedSuite,
+        MitSuite
     }
 }

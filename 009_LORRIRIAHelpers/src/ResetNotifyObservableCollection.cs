@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -13,6 +14,12 @@ namespace LORRIRIA.Helpers
     public class ResetNotifyObservableCollection<T> : ObservableCollection<T>
     {
         List<T> _clearedItems;
+
+        public void ForEach(Action<T> action)
+        {
+            foreach (var item in this)
+                action(item);
+        }
 
         protected override void ClearItems()
         {

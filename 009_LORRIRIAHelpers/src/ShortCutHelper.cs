@@ -73,10 +73,10 @@ namespace LORRIRIA.Helpers
         /// </summary>
         public static ShortCutModifiers? ConvertModifiers(ModifierKeys key)
         {
-            if (key == (ModifierKeys.Control | ModifierKeys.Shift)) return ShortCutModifiers.Control_Shift;
-            if (key == (ModifierKeys.Alt | ModifierKeys.Control)) return ShortCutModifiers.Alt_Control;
-            if (key == (ModifierKeys.Alt | ModifierKeys.Shift)) return ShortCutModifiers.Alt_Shift;
-            if (key == ModifierKeys.Control) return ShortCutModifiers.Control;
+            if (key == (ModifierKeys.Control | ModifierKeys.Shift)) return ShortCutModifiers.CtrlAndShift;
+            if (key == (ModifierKeys.Alt | ModifierKeys.Control)) return ShortCutModifiers.CtrlAndAlt;
+            if (key == (ModifierKeys.Alt | ModifierKeys.Shift)) return ShortCutModifiers.ShiftAndAlt;
+            if (key == ModifierKeys.Control) return ShortCutModifiers.Ctrl;
             if (key == ModifierKeys.Shift) return ShortCutModifiers.Shift;
             if (key == ModifierKeys.Alt) return ShortCutModifiers.Alt;
             if (key == ModifierKeys.None) return ShortCutModifiers.None;

@@ -20,7 +20,7 @@ namespace LORRIRIA.Indicators
         {
             // On a daily chart a daily pivot would be trivial, so the main series stays empty and
             // only the weekly and monthly targets are shown.
-            if (IndicatorManager.DefaultPeriodicity == EPeriodicity.Daily)
+            if (IndicatorManager.DefaultPeriodicity == EPeriodicity.Day)
             {
                 double?[] ret = new double?[bars.Count];
 
@@ -35,7 +35,7 @@ namespace LORRIRIA.Indicators
 
                 return ret;
             }
-            else if (IndicatorManager.DefaultPeriodicity == EPeriodicity.Weekly)
+            else if (IndicatorManager.DefaultPeriodicity == EPeriodicity.Week)
             {
                 double?[] ret = new double?[bars.Count];
 
@@ -48,7 +48,7 @@ namespace LORRIRIA.Indicators
                 Twins[1].Values = CalculateClassicTargetsMonth(bars).Cast<double?>().ToArray();
                 return ret;
             }
-            else if (IndicatorManager.DefaultPeriodicity == EPeriodicity.Monthly)
+            else if (IndicatorManager.DefaultPeriodicity == EPeriodicity.Month)
             {
                 double? []ret = new double?[bars.Count];
 
@@ -91,7 +91,7 @@ namespace LORRIRIA.Indicators
 
                 // On weekly data every bar is treated as a new period, so each week gets its own
                 // pivot.
-                if (bars[i].Date.Month != bars[i - 1].Date.Month || IndicatorManager.DefaultPeriodicity == EPeriodicity.Weekly || (Periodicity != null && Periodicity.Value == EPeriodicity.Weekly))
+                if (bars[i].Date.Month != bars[i - 1].Date.Month || IndicatorManager.DefaultPeriodicity == EPeriodicity.Week || (Periodicity != null && Periodicity.Value == EPeriodicity.Week))
                 {
                     // The pivot uses the closing bar's close together with the high and low of the
                     // whole period. Example: H 12, L 9, C 11 gives 32/3 ≈ 10.67.
@@ -163,7 +163,7 @@ namespace LORRIRIA.Indicators
 
                 // A drop in day-of-week marks the start of a new week. Weekends with no bars still
                 // work, but a gap longer than a week that lands on a later weekday is missed.
-                if ((int)bars[i].Date.DayOfWeek < (int)bars[i-1].Date.DayOfWeek || IndicatorManager.DefaultPeriodicity == EPeriodicity.Daily || (Periodicity != null && Periodicity.Value == EPeriodicity.Daily))
+                if ((int)bars[i].Date.DayOfWeek < (int)bars[i-1].Date.DayOfWeek || IndicatorManager.DefaultPeriodicity == EPeriodicity.Day || (Periodicity != null && Periodicity.Value == EPeriodicity.Day))
                 {
                     double cl = bars[i - 1].Close;
                     double target = (hh + ll + cl)/ 3;
@@ -224,9 +224,9 @@ namespace LORRIRIA.Indicators
             
             for (i = 1; i < bars.Count; ++i)
             {
-                // A change of day-of-month starts a new day; on intraday periodicity every bar
-                // counts as a new period.
-                if (bars[i].Date.Day != bars[i - 1].Date.Day || IndicatorManager.DefaultPeriodicity == EPeriodicity.Intraday || (Periodicity != null && Periodicity.Value == EPeriodicity.Intraday))
+                // A change of day-of-month starts a new day; on hourly periodicity every bar counts
+                // as a new period.
+                if (bars[i].Date.Day != bars[i - 1].Date.Day || IndicatorManager.DefaultPeriodicity == EPeriodicity.Hour || (Periodicity != null && Periodicity.Value == EPeriodicity.Hour))
                 {
                     double cl = bars[i - 1].Close;
                     double target = (hh + ll + cl) / 3;

@@ -38,6 +38,11 @@ namespace LORRIRIA.Interfaces
 
 		void DownloadDayQuoteHistory(string symbol, short count);
 
+		/// <summary>
+		/// Drops the quotes and history the client keeps in memory.
+		/// </summary>
+		void ClearCache();
+
 		SymbolInfo GetSymbolInfo(string symbol);
 
 		string TempFilesDirectory { get; set; }

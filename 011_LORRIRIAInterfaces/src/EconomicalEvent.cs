@@ -1,4 +1,5 @@
 using System;
+using LORRIRIA.Interfaces.EconomicCalendar;
 
 namespace LORRIRIA.Interfaces
 {
@@ -24,7 +25,7 @@ namespace LORRIRIA.Interfaces
     public DateTime Day { get; set; }
 
     /// <summary>Gets or sets the country of the event. </summary>
-    public ECountry Country { get; set; }
+    public ECCountry Country { get; set; }
 
     /// <summary>Gets or sets the unit of the event values. </summary>
     public string Unit { get; set; }
@@ -33,10 +34,10 @@ namespace LORRIRIA.Interfaces
     public string Pot { get; set; }
 
     /// <summary>Gets or sets the category of the event. </summary>
-    public EEconomicEventCategory Category { get; set; }
+    public ECEconomicEventCategory Category { get; set; }
 
     /// <summary>Gets or sets the volatility of the event. </summary>
-    public EEconomicEventVolatility Volatility { get; set; }
+    public ECEconomicEventVolatility Volatility { get; set; }
 
     /// <summary>Gets or sets the actual value of the event. </summary>
     public double? Actual { get; set; }

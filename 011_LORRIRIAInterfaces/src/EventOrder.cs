@@ -20,7 +20,7 @@ namespace LORRIRIA.Interfaces
     public EventTradeSettings EconomicEventTradeSettings { get; set; }
 
     /// <summary>Gets or sets the details of the order, including price, SL/TP, ticket number and others. </summary>
-    public OrderInfo OrderInfo { get; set; }
+    public ECOrderInfo OrderInfo { get; set; }
 
     /// <summary>Gets or sets the ticket number of the order. </summary>
     public int FilledOrderID { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using LORRIRIA.Interfaces.EconomicCalendar;
 
 namespace LORRIRIA.Interfaces
 {
@@ -28,7 +29,7 @@ namespace LORRIRIA.Interfaces
     }
 
     /// <summary> Gets or sets value that tells us on what basis the manual trading will work, ex. Consensus or Previous values. </summary>
-    public EEManualTradeOn ManualTradeType { get; set; }
+    public ECManualTradeOn ManualTradeType { get; set; }
 
     /// <summary>Gets or sets the previous value of Economic Calendar event that has the manual trading settings object. </summary>
     public double? Previous { get; set; }

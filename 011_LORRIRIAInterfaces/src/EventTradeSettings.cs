@@ -1,4 +1,5 @@
 using System;
+using LORRIRIA.Interfaces.EconomicCalendar;
 
 namespace LORRIRIA.Interfaces
 {
@@ -19,7 +20,7 @@ namespace LORRIRIA.Interfaces
     }
 
     /// <summary>Gets or sets value that tells us the type (history or manual) of the trading settings object. </summary>
-    public EECompareTo SettingsType { get; set; }
+    public ECCompareTo SettingsType { get; set; }
 
     /// <summary>Gets or sets the historical data of the Economic Calendar event, used in TradeSettings property. </summary>
     public EventHistoryDetails HistoryDetails { get; set; }
@@ -32,7 +33,7 @@ namespace LORRIRIA.Interfaces
     {
       // History mode takes the extreme Actual values from HistoryDetails, which must be set before
       // this is called.
-      if (SettingsType == EECompareTo.History)
+      if (SettingsType == ECCompareTo.Historical)
       {
         EconomicalEvent e = HistoryDetails.EventWithLowestValue;
         // Returns null when no historical event has an Actual value, and the order is then
@@ -46,7 +47,7 @@ namespace LORRIRIA.Interfaces
     /// <summary>Gets the highest value among the trade settings object. </summary>
     public double? GetHighest()
     {
-      if (SettingsType == EECompareTo.History)
+      if (SettingsType == ECCompareTo.Historical)
       {
         EconomicalEvent e = HistoryDetails.EventWithHighestValue;
         if (e != null) return e.Actual;

@@ -1,4 +1,5 @@
 using System;
+using LORRIRIA.Interfaces.EconomicCalendar;
 
 namespace LORRIRIA.Interfaces
 {
@@ -16,16 +17,16 @@ namespace LORRIRIA.Interfaces
     public int Amount { get; set; }
 
     /// <summary>Gets or sets the intervar between the events. </summary>
-    public EHistoryInterval Interval { get; set; }
+    public ECHistoryInterval Interval { get; set; }
 
     /// <summary>Gets or sets the Economic Calendar event ID for historical events. </summary>
     public string EventID { get; set; }
 
     /// <summary>Gets or sets the country of events for historical events. </summary>
-    public ECountry Country { get; set; }
+    public ECCountry Country { get; set; }
 
     /// <summary>Gets or sets the Economic Calendar event category of events for historical events. </summary>
-    public EEconomicEventCategory Category { get; set; }
+    public ECEconomicEventCategory Category { get; set; }
 
     /// <summary> Gets the string representation of amount and interval </summary>
     public override string ToString()

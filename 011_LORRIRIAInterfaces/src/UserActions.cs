@@ -320,5 +320,54 @@ namespace LORRIRIA.Interfaces
         [Description("Application layout"), ActionGroup("Global"), ActionDefinition(ShortCutModifiers.None, Key.None)]
         ApplicationLayout,
 
+        // Drawings
+        [Description("Image from clipboard"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddImageFromClipboard,
+        [Description("Half line"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddHalfLine,
+        [Description("Ray line"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddRayLine,
+        [Description("Extended line"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddExtendedLine,
+        [Description("Arrow line"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddArrowLine,
+        [Description("Arrow head"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddArrowHead,
+        [Description("Star line"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddStarLine,
+        [Description("Channel tool"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddChannelTool,
+        [Description("Gann fan"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddGannFan,
+        [Description("Gann box"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddGannBox,
+        [Description("Gann grid"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddGannGrid,
+        [Description("Indian fan"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddIndianFan,
+        [Description("Powerfundy fan"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddPowerfundyFan,
+        [Description("Price alert"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddPriceAlert,
+        [Description("Time alert"), ActionGroup("Drawings"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddTimeAlert,
+
+        // Patterns
+        [Description("Impulse tool"), ActionGroup("Patterns"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddImpulseTool,
+        [Description("Reverse Elliot wave"), ActionGroup("Patterns"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        AddReverseElliottWaveTool,
+        [Description("Historical events"), ActionGroup("Patterns"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        DrawHistoryPatternTool,
+
+        // Tools
+        [Description("Info box"), ActionGroup("Tools"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        InfoBox,
+        [Description("Remove all drawings"), ActionGroup("Tools"), ActionDefinition(ShortCutModifiers.None, Key.None)]
+        RemoveAllDrawings,
+
+        // No attributes: it has no shortcut and stays out of the scheme.
+        NewSellLimitOrderClick,
+
     }
 }

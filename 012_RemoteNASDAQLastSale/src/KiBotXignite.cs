@@ -51,8 +51,8 @@ sealed class HistoricalBarFeed
                     new TimeFrame(1, EPeriodicity.Minute), new TimeFrame(5, EPeriodicity.Minute),
                     new TimeFrame(10, EPeriodicity.Minute), new TimeFrame(15, EPeriodicity.Minute),
                     new TimeFrame(30, EPeriodicity.Minute), new TimeFrame(1, EPeriodicity.Hour),
-                    new TimeFrame(1, EPeriodicity.Daily), new TimeFrame(1, EPeriodicity.Weekly),
-                    new TimeFrame(1, EPeriodicity.Monthly), new TimeFrame(1, EPeriodicity.Yearly)
+                    new TimeFrame(1, EPeriodicity.Day), new TimeFrame(1, EPeriodicity.Week),
+                    new TimeFrame(1, EPeriodicity.Month), new TimeFrame(1, EPeriodicity.Year)
                     }));
     }
 
@@ -176,13 +176,13 @@ sealed class HistoricalBarFeed
                     days = chartSelection.BarsAmount * chartSelection.Interval / 2;
                     break;
                 }
-            case EPeriodicity.Daily:
+            case EPeriodicity.Day:
                 {
                     period = KiBotPeriodicity.Daily;
                     days = chartSelection.BarsAmount * chartSelection.Interval * 3;
                     break;
                 }
-            case EPeriodicity.Weekly:
+            case EPeriodicity.Week:
                 {
                     period = KiBotPeriodicity.Weekly;
                     // The extra days are padding so enough whole periods are requested. For
@@ -190,13 +190,13 @@ sealed class HistoricalBarFeed
                     days = chartSelection.BarsAmount * chartSelection.Interval * 7 + 14;
                     break;
                 }
-            case EPeriodicity.Monthly:
+            case EPeriodicity.Month:
                 {
                     period = KiBotPeriodicity.Monthly;
                     days = chartSelection.BarsAmount * chartSelection.Interval * 31 + 60;
                     break;
                 }
-            case EPeriodicity.Yearly:
+            case EPeriodicity.Year:
                 {
                     period = KiBotPeriodicity.Yearly;
                     days = chartSelection.BarsAmount * chartSelection.Interval * 365 + 365;

@@ -157,29 +157,29 @@ namespace LORRIRIA.UserServer
                             return;
 
                         //open active position
-                        if (action == EUpdateAction.Open)
+                        if (action == EUpdateAction.Opened)
                         {
                             SendOpenPositions(new[] { order });
                             return;
                         }
 
                         //closed position
-                        if (action == EUpdateAction.Close)
+                        if (action == EUpdateAction.Closed)
                         {
                             SendClosedTrades(new[] { order });
                             return;
                         }
 
                         //modify price for already placed order
-                        if (action == EUpdateAction.Modify)
+                        if (action == EUpdateAction.PendingOrderModified)
                         {
-                            // Modify and ModifySL both resend the whole order as an open position,
+                            // Both kinds of modification resend the whole order as an open position,
                             // so the receiver has to treat positions as upserts keyed by ticket.
                             SendOpenPositions(new[] { order });
                             return;
                         }
 
-                        if (action == EUpdateAction.ModifySL)
+                        if (action == EUpdateAction.Changed)
                         {
                             SendOpenPositions(new[] { order });
                         }
@@ -224,7 +224,7 @@ namespace LORRIRIA.UserServer
                         Comment = order.Comment,
                         BrokerName = accountInfo.BrokerName,
                         ServerName = accountInfo.ServerName,
-                        IsAutoTrade = order.PlacedBy == EPlaceBy.Api_User,
+                        IsAutoTrade = order.PlacedBy == EPlaceBy.API,
                         PipSize = order.PipSize,
                     });
             }
@@ -263,7 +263,7 @@ namespace LORRIRIA.UserServer
                         Comment = order.Comment,
                         BrokerName = accountInfo.BrokerName,
                         ServerName = accountInfo.ServerName,
-                        IsAutoTrade = order.PlacedBy == EPlaceBy.Api_User,
+                        IsAutoTrade = order.PlacedBy == EPlaceBy.API,
                         PipSize = order.PipSize,
                     });
             }

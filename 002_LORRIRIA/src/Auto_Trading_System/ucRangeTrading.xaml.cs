@@ -132,7 +132,7 @@ namespace LORRIRIA.Auto_Trading_System
 
                     TimeFrequency.Add(range);
                     break;
-                case RangeType.Days:
+                case RangeType.Day:
                     if (DaysFrequency == null)
                         DaysFrequency = new ObservableCollection<DaysRange>();
 

@@ -338,7 +338,7 @@ namespace LORRIRIA.Auto_Trading_System
             SlValue = 1;
             TpValue = 1;
             TrailingMargin = 5;
-            TrailingType = ETrailingType.Fixed;
+            TrailingType = ETrailingType.Stop;
         }
 
         private void OkCommand_Executed(object obj)

@@ -266,7 +266,7 @@ namespace LORRIRIA.BackTest
             {
                 switch(order.Type)
                 {
-                    case EOrderType.General:
+                    case EOrderType.Market:
                         OpenGeneralOrder(order);
                         break;
                     case EOrderType.Limit:

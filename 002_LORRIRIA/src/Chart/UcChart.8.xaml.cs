@@ -384,37 +384,37 @@ namespace LORRIRIA.Chart
                 return string.Format("{0} - M{1}", Symbol, Interval);
             }
 
-            if (Periodicity == EPeriodicity.Hourly)
+            if (Periodicity == EPeriodicity.Hour)
             {
                 return string.Format("{0} - H{1}", Symbol, Interval);
             }
 
-            if (Periodicity == EPeriodicity.Daily)
+            if (Periodicity == EPeriodicity.Day)
             {
                 return string.Format("{0} - D{1}", Symbol, Interval);
             }
 
-            if (Periodicity == EPeriodicity.Weekly)
+            if (Periodicity == EPeriodicity.Week)
             {
                 return string.Format("{0} - W{1}", Symbol, Interval);
             }
 
-            if (Periodicity == EPeriodicity.Monthly && Interval != 1)
+            if (Periodicity == EPeriodicity.Month && Interval != 1)
             {
                 return string.Format("{0} - MN{1}", Symbol, Interval);
             }
 
-            if (Periodicity == EPeriodicity.Monthly && Interval == 1)
+            if (Periodicity == EPeriodicity.Month && Interval == 1)
             {
                 return string.Format("{0} - MN", Symbol);
             }
 
-            if (Periodicity == EPeriodicity.Yearly && Interval != 1)
+            if (Periodicity == EPeriodicity.Year && Interval != 1)
             {
                 return string.Format("{0} - YR{1}", Symbol, Interval);
             }
 
-            if (Periodicity == EPeriodicity.Yearly && Interval == 1)
+            if (Periodicity == EPeriodicity.Year && Interval == 1)
             {
                 return string.Format("{0} - YR", Symbol);
             }
@@ -443,15 +443,15 @@ namespace LORRIRIA.Chart
             {
                 case EPeriodicity.Minute:
                     return 250;
-                case EPeriodicity.Hourly:
+                case EPeriodicity.Hour:
                     return 250;
-                case EPeriodicity.Daily:
+                case EPeriodicity.Day:
                     return 250;
-                case EPeriodicity.Weekly:
+                case EPeriodicity.Week:
                     return 100;
-                case EPeriodicity.Monthly:
+                case EPeriodicity.Month:
                     return 100;
-                case EPeriodicity.Yearly:
+                case EPeriodicity.Year:
                     return 100;
                 default:
                     return 100;

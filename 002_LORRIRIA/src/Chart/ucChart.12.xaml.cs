@@ -265,24 +265,24 @@ namespace LORRIRIA.Chart
 		{
 			switch (action)
 			{
-				case UserActions.AddFiboRetracementTool:
+				case UserActions.FiboRetracement:
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.FiboRetracementTool);
 					break;
 
-				case UserActions.AddTrendLineTool:
+				case UserActions.TrendLine:
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.TrendLineTool);
 					break;
 
-				case UserActions.AddFiboTimeZone:
+				case UserActions.FiboTimezone:
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.FiboTimeZone);
 					break;
 
-				case UserActions.AddImage:
+				case UserActions.Image:
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.Picture);
 					break;
 
 				// Image from clipboard goes through a command rather than AddLineStudyOnChart,
-				// unlike AddImage above.
+				// unlike Image above.
 				case UserActions.AddImageFromClipboard:
 					if (AddImageCommand.CanExecute(this))
 					{
@@ -302,7 +302,7 @@ namespace LORRIRIA.Chart
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.ImpulseTool);
 					break;
 
-				case UserActions.AddElliottWaveTool:
+				case UserActions.ElliotWave:
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.ElliottWaveTool);
 					break;
 
@@ -315,42 +315,42 @@ namespace LORRIRIA.Chart
 					break;
 
 				//Arrows
-				case UserActions.AddArrowUp:
+				case UserActions.ArrowUp:
 					if (AddArrowUpCommand.CanExecute(this))
 					{
 						AddArrowUpCommand.Execute(this);
 					}
 					break;
 
-				case UserActions.AddArrowDn:
+				case UserActions.ArrowDown:
 					if (AddArrowDnCommand.CanExecute(this))
 					{
 						AddArrowDnCommand.Execute(this);
 					}
 					break;
 
-				case UserActions.AddArrowLf:
+				case UserActions.ArrowLeft:
 					if (AddArrowLfCommand.CanExecute(this))
 					{
 						AddArrowLfCommand.Execute(this);
 					}
 					break;
 
-				case UserActions.AddArrowRg:
+				case UserActions.ArrowRight:
 					if (AddArrowRgCommand.CanExecute(this))
 					{
 						AddArrowRgCommand.Execute(this);
 					}
 					break;
 
-				case UserActions.AddArrowBuy:
+				case UserActions.ArrowBuy:
 					if (AddArrowBuyCommand.CanExecute(this))
 					{
 						AddArrowBuyCommand.Execute(this);
 					}
 					break;
 
-				case UserActions.AddArrowSell:
+				case UserActions.ArrowSell:
 					if (AddArrowSellCommand.CanExecute(this))
 					{
 						AddArrowSellCommand.Execute(this);
@@ -367,11 +367,11 @@ namespace LORRIRIA.Chart
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.VerticalLine);
 					break;
 
-				case UserActions.AddHLine:
+				case UserActions.HLine:
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.HLine);
 					break;
 
-				case UserActions.AddVLine:
+				case UserActions.VLine:
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.VLine);
 					break;
 
@@ -379,7 +379,7 @@ namespace LORRIRIA.Chart
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.HalfHLine);
 					break;
 
-				case UserActions.AddAndrewPitchfork:
+				case UserActions.AndrewsPitchfork:
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.AndrewsPitchfork);
 					break;
 
@@ -387,7 +387,7 @@ namespace LORRIRIA.Chart
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.TironeLevels);
 					break;
 
-				case UserActions.AddFibonacciArc:
+				case UserActions.FiboArc:
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.FibonacciArcTool);
 					break;
 
@@ -411,7 +411,7 @@ namespace LORRIRIA.Chart
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.ArrowHeadTool);
 					break;
 
-				case UserActions.AddFibChannelTool:
+				case UserActions.FiboChannel:
 					AddLineStudyOnChart(ModulusFE.LineStudies.LineStudy.StudyTypeEnum.FiboChannelTool2Points);
 					break;
 
@@ -429,29 +429,29 @@ namespace LORRIRIA.Chart
 
 				//SR
 				//real time 
-				case UserActions.SupportResistanceAuto:
+				case UserActions.SmartSupport:
 					IsAutoSupportLine = !IsAutoSupportLine;
 					break;
 
-				case UserActions.ResistanceAuto:
+				case UserActions.SmartResistance:
 					IsAutoResistanceLine = !IsAutoResistanceLine;
 					break;
 
-				case UserActions.PivotPointsAuto:
+				case UserActions.SmartPivot:
 					IsAutoPivotLine = !IsAutoPivotLine;
 					break;
 
 				//on timeframe
-				case UserActions.SupportResisDaiy:
+				case UserActions.DailyEncaps:
 					IsDailyEnabled = !IsDailyEnabled;
 					break;
 
-				case UserActions.SupportResisWeekly:
+				case UserActions.WeeklyEncaps:
 					IsWeeklyEnabled = !IsWeeklyEnabled;
 					break;
 
 				//overlay bars 
-				case UserActions.OverlayBars:
+				case UserActions.CandleOverlay:
 					if (OverlayBarsCommand.CanExecute(this))
 					{
 						OverlayBarsCommand.Execute(this);
@@ -466,44 +466,44 @@ namespace LORRIRIA.Chart
 					IsBullishEngulfing = !IsBullishEngulfing;
 					break;
 
-				case UserActions.BearishShootingstar:
+				case UserActions.BearishShootingStar:
 					IsBearishShootingStar = !IsBearishShootingStar;
 					break;
 
-				case UserActions.BullishShootingstar:
+				case UserActions.BullishShootingStar:
 					IsBullishShootingStar = !IsBullishShootingStar;
 					break;
 
-				case UserActions.Bearishtweezertops:
+				case UserActions.TweezerTops:
 					IsBearishTweezerTops = !IsBearishTweezerTops;
 					break;
 
-				case UserActions.Bullishtweezerbottoms:
+				case UserActions.TweezerBottoms:
 					IsBullishTweezerBottoms = !IsBullishTweezerBottoms;
 					break;
 
-				case UserActions.BearishEveningStar:
+				case UserActions.EveningStars:
 					IsBearishEveningStars = !IsBearishEveningStars;
 					break;
 
-				case UserActions.BullishMorningStar:
+				case UserActions.MorningStars:
 					IsBullishMorningStars = !IsBullishMorningStars;
 					break;
 
-				case UserActions.BullishPiercingLine:
+				case UserActions.PiercingLine:
 					IsBullishPiercingLine = !IsBullishPiercingLine;
 					break;
 
-				case UserActions.BearishDarkCloudCover:
+				case UserActions.DarkCloudCover:
 					IsBearishDarkCloudCover = !IsBearishDarkCloudCover;
 					break;
 
-				case UserActions.AllCandlesticksInChart:
+				case UserActions.SelectAllCandlesticks:
 					IsAllcandlestickSelected = !IsAllcandlestickSelected;
 					break;
 
 				//chart tools
-				case UserActions.Crosshair:
+				case UserActions.CrossHair:
 					IsCrosshairActive = !IsCrosshairActive;
 					break;
 
@@ -541,17 +541,17 @@ namespace LORRIRIA.Chart
 					break;
 
 				//Chart Properties
-				case UserActions.ChartProperties:
+				case UserActions.IndicatorWindow:
 					// null is passed here, not a chosen indicator.
 					ShowIndicatorsPropertyWindow(null);
 					break;
 
-				case UserActions.ATS:
+				case UserActions.ATSWindow:
 					ATSDeployWindow();
 					break;
 
 				//Alarm
-				case UserActions.Alarm:
+				case UserActions.ChartAlertWindow:
 					if (AlarmCommand.CanExecute(this))
 					{
 						AlarmCommand.Execute(this);
@@ -566,14 +566,14 @@ namespace LORRIRIA.Chart
 					}
 					break;
 
-				case UserActions.ShowCommands:
+				case UserActions.ChartMenu:
 					if (CommandsVM.ShowCommandsCommand.CanExecute(this))
 					{
 						CommandsVM.ShowCommandsCommand.Execute(this);
 					}
 					break;
 
-				case UserActions.ShowProperties:
+				case UserActions.ObjectProperties:
 					if (ShowPropertiesCommand.CanExecute(this))
 					{
 						ShowPropertiesCommand.Execute(this);
@@ -581,7 +581,7 @@ namespace LORRIRIA.Chart
 					break;
 
 				//Refreshing
-				case UserActions.Refresh:
+				case UserActions.RefreshChart:
 					if (RefreshChartCommand.CanExecute(this))
 					{
 						RefreshChartCommand.Execute(this);
@@ -589,11 +589,11 @@ namespace LORRIRIA.Chart
 					break;
 
 				//Drawings
-				case UserActions.CopyDrawings:
+				case UserActions.CopyObject:
 					CopyObject_Executed();
 					break;
 
-				case UserActions.PasteDrawings:
+				case UserActions.PastObject:
 					PastObject_Executed();
 					break;
 
@@ -612,21 +612,21 @@ namespace LORRIRIA.Chart
 					}
 					break;
 
-				case UserActions.ResetScrolling:
+				case UserActions.RefreshZoom:
 					if (ResetZoomCommand.CanExecute(this))
 					{
 						ResetZoomCommand.Execute(this);
 					}
 					break;
 
-				case UserActions.ResetScale:
+				case UserActions.AutoScale:
 					if (ResetScaleCommand.CanExecute(this))
 					{
 						ResetScaleCommand.Execute(this);
 					}
 					break;
 
-				case UserActions.ZoomIntoUserArea:
+				case UserActions.UserZoom:
 					if (ZoomUserAreaCommand.CanExecute(this))
 					{
 						ZoomUserAreaCommand.Execute(this);
@@ -648,7 +648,7 @@ namespace LORRIRIA.Chart
 					}
 					break;
 
-				case UserActions.ExportToCSV:
+				case UserActions.ExportToExcel:
 					if (ExportToCSVCommand.CanExecute(this))
 					{
 						ExportToCSVCommand.Execute(this);
@@ -669,34 +669,34 @@ namespace LORRIRIA.Chart
 					}
 					break;
 
-				case UserActions.ExportTemplate:
+				case UserActions.SaveChartTemplate:
 					if (SaveTemplateCommand.CanExecute(this))
 					{
 						SaveTemplateCommand.Execute(this);
 					}
 					break;
 
-				case UserActions.ExportCloudTemplate:
+				case UserActions.SaveChartTemplateToCloud:
 					if (SaveCloudTemplateCommand.CanExecute(this))
 					{
 						SaveCloudTemplateCommand.Execute(this);
 					}
 					break;
 
-				case UserActions.ImportTemplate:
+				case UserActions.OpenChartTemplate:
 					if (LoadTemplateCommand.CanExecute(this))
 					{
 						LoadTemplateCommand.Execute(this);
 					}
 					break;
 
-				case UserActions.ImportCloudTemplate:
+				case UserActions.OpenChartTemplateFromCloud:
 					if (LoadCloudTemplateCommand.CanExecute(this))
 					{
 						LoadCloudTemplateCommand.Execute(this);
 					}
 					break;
-				case UserActions.OpenContextMenu:
+				case UserActions.ContextMenu:
 					ShowContextMenu();
 					break;
 			}

@@ -515,7 +515,7 @@ namespace LORRIRIA.Chart
                         var per = EPeriodicity.Minute;
                         if (_specSymbols.Contains(SelectedSymbol.Name))
                         {
-                            per = EPeriodicity.TwentyFourHour;
+                            per = EPeriodicity.Day;
                         }
                          SelectedTimeFrame = new TimeFrame { Interval = 1, Periodicity = per };
                     }
@@ -592,7 +592,7 @@ namespace LORRIRIA.Chart
                             if ((!_specSymbols.Contains(SelectedSymbol.Name) && tmp.Interval == 1 && tmp.Periodicity == EPeriodicity.Minute)
                                 ||
                                 (_specSymbols.Contains(SelectedSymbol.Name) && tmp.Interval == 1 &&
-                                 tmp.Periodicity == EPeriodicity.TwentyFourHour))
+                                 tmp.Periodicity == EPeriodicity.Day))
                             {
                                 _selectedTimeFrame = tmp;
                                 OnPropertyChanged("SelectedTimeFrame");
@@ -692,7 +692,7 @@ namespace LORRIRIA.Chart
                             var per = EPeriodicity.Minute;
                             if (_specSymbols.Contains(SelectedSymbol.Name))
                             {
-                                per = EPeriodicity.TwentyFourHour;
+                                per = EPeriodicity.Day;
                             }
                             SelectedTimeFrame = new TimeFrame { Interval = 1, Periodicity = per };
 

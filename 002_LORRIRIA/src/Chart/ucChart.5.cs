@@ -98,11 +98,11 @@ namespace LORRIRIA.Chart
         {
             string symbol = StockChartX.Symbol;
             string interval = string.Empty;
-            if (Periodicity == EPeriodicity.Minutes)
+            if (Periodicity == EPeriodicity.Minute)
             {
                 interval = string.Format("{0} Min", Interval);
             }
-            else if (Periodicity == EPeriodicity.Hours)
+            else if (Periodicity == EPeriodicity.Hour)
             {
                 interval = string.Format("{0} hr", Interval);
             }

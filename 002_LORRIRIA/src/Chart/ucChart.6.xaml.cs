@@ -148,7 +148,7 @@ namespace LORRIRIA.Chart
                             PriceStyleSettings = this.PriceStyleSettings != null ? this.PriceStyleSettings.Clone() : null,
                             ShowBarsOverlay = _timeframeOverlayBuilder != null ? _timeframeOverlayBuilder.IsStarted : false,
                             BarsOverlayInterval = _timeframeOverlayBuilder != null ? (_timeframeOverlayBuilder.UsedTF != null ? _timeframeOverlayBuilder.UsedTF.Interval : 0) : 0,
-                            BarsOverlayPeriodicity = _timeframeOverlayBuilder != null ? (_timeframeOverlayBuilder.UsedTF != null ? _timeframeOverlayBuilder.UsedTF.Periodicity : EPeriodicity.Minutes) : EPeriodicity.Minutes,
+                            BarsOverlayPeriodicity = _timeframeOverlayBuilder != null ? (_timeframeOverlayBuilder.UsedTF != null ? _timeframeOverlayBuilder.UsedTF.Periodicity : EPeriodicity.Minute) : EPeriodicity.Minute,
                             BarsOverlayStyle = _timeframeOverlayBuilder != null ? (_timeframeOverlayBuilder.UsedBarStyle != null ? _timeframeOverlayBuilder.UsedBarStyle.Clone() : new TimeframeOverlay.OverlayBarStyle()) : new TimeframeOverlay.OverlayBarStyle()
                         }
                         );

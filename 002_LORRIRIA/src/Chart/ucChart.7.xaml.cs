@@ -478,13 +478,13 @@ namespace LORRIRIA.Chart
                                 periodicity = Interfaces.EPeriodicity.Day;
                                 break;
                             case "WEEK":
-                                periodicity = Interfaces.EPeriodicity.Weekly;
+                                periodicity = Interfaces.EPeriodicity.Week;
                                 break;
                             case "MONTH":
-                                periodicity = Interfaces.EPeriodicity.Monthly;
+                                periodicity = Interfaces.EPeriodicity.Month;
                                 break;
                             case "YEAR":
-                                periodicity = Interfaces.EPeriodicity.Yearly;
+                                periodicity = Interfaces.EPeriodicity.Year;
                                 break;
                             default:
                                 // An unknown unit throws into the empty catch below, so the

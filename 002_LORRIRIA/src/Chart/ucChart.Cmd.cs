@@ -522,7 +522,7 @@ namespace LORRIRIA.Chart
         /// </summary>
         private void SaveCloudTemplateExecute(object o)
         {
-            CloudDescriptor ts = new CloudDescriptor() { ItemType = ItemType.ChartTemplate, Extension = "stt" };
+            CloudDescriptor ts = new CloudDescriptor() { ItemType = ItemType.Template, Extension = "stt" };
             int itemsCount;
 
             using (new BusyIndicator())
@@ -571,7 +571,7 @@ namespace LORRIRIA.Chart
             }
 
             // The name goes on the same descriptor that was used to refresh the list, so the
-            // upload keeps the ChartTemplate item type and the "stt" extension.
+            // upload keeps the Template item type and the "stt" extension.
             ts.Name = templateName;
 
             TaskResult r = null;
@@ -628,9 +628,9 @@ namespace LORRIRIA.Chart
             // The cloud list is refreshed before the picker opens, so the dialog shows what the
             // server holds at this moment.
             using (new BusyIndicator())
-                _core.CloudItemsManager.UpdateCloudItemsList(new CloudDescriptor() { ItemType = ItemType.ChartTemplate, Extension = "stt" });
+                _core.CloudItemsManager.UpdateCloudItemsList(new CloudDescriptor() { ItemType = ItemType.Template, Extension = "stt" });
 
-            var w = new wndCloudItems(ItemType.ChartTemplate);
+            var w = new wndCloudItems(ItemType.Template);
             w.Owner = _core.MainWindow;
 
             bool? result = w.ShowDialog();

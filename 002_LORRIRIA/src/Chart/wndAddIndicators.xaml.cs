@@ -314,23 +314,23 @@ namespace LORRIRIA.Chart
                 case IndicatorTimeFrame.m30:
                     return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Minute, Interval = 30 };
                 case IndicatorTimeFrame.H1:
-                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hourly, Interval = 1 };
+                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hour, Interval = 1 };
                 case IndicatorTimeFrame.H2:
-                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hourly, Interval = 2 };
+                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hour, Interval = 2 };
                 case IndicatorTimeFrame.H3:
-                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hourly, Interval = 3 };
+                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hour, Interval = 3 };
                 case IndicatorTimeFrame.H4:
-                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hourly, Interval = 4 };
+                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hour, Interval = 4 };
                 case IndicatorTimeFrame.H6:
-                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hourly, Interval = 6 };
+                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hour, Interval = 6 };
                 case IndicatorTimeFrame.H8:
-                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hourly, Interval = 8 };
+                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Hour, Interval = 8 };
                 case IndicatorTimeFrame.D1:
-                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Daily, Interval = 1 };
+                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Day, Interval = 1 };
                 case IndicatorTimeFrame.W1:
-                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Weekly, Interval = 1 };
+                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Week, Interval = 1 };
                 case IndicatorTimeFrame.M1:
-                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Monthly, Interval = 1 };
+                    return new TimeFrame { Periodicity = LORRIRIA.Interfaces.EPeriodicity.Month, Interval = 1 };
                 default:
                     return null;
             }
@@ -357,23 +357,23 @@ namespace LORRIRIA.Chart
                 return IndicatorTimeFrame.m15;
             if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Minute && interval == 30)
                 return IndicatorTimeFrame.m30;
-            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hourly && interval == 1)
+            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hour && interval == 1)
                 return IndicatorTimeFrame.H1;
-            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hourly && interval == 2)
+            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hour && interval == 2)
                 return IndicatorTimeFrame.H2;
-            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hourly && interval == 3)
+            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hour && interval == 3)
                 return IndicatorTimeFrame.H3;
-            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hourly && interval == 4)
+            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hour && interval == 4)
                 return IndicatorTimeFrame.H4;
-            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hourly && interval == 6)
+            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hour && interval == 6)
                 return IndicatorTimeFrame.H6;
-            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hourly && interval == 8)
+            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Hour && interval == 8)
                 return IndicatorTimeFrame.H8;
-            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Daily && interval == 1)
+            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Day && interval == 1)
                 return IndicatorTimeFrame.D1;
-            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Weekly && interval == 1)
+            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Week && interval == 1)
                 return IndicatorTimeFrame.W1;
-            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Monthly && interval == 1)
+            if (periodicity == LORRIRIA.Interfaces.EPeriodicity.Month && interval == 1)
                 return IndicatorTimeFrame.M1;
 
             return IndicatorTimeFrame.Chart;

@@ -167,7 +167,7 @@ namespace LORRIRIA.Classes
                 Symbol = marketinfo.Symbol,
                 BarsAmount = 500,//show chart with this amount of bars (what was previously the default).
                 Interval = 1,
-                Periodicity = EPeriodicity.Daily,
+                Periodicity = EPeriodicity.Day,
             };
 
             // Stops before building the chart control when one more chart would exceed the
@@ -367,7 +367,7 @@ namespace LORRIRIA.Classes
                     {
                         Symbol = quote.Symbol,
                         BarsAmount = 10,
-                        Periodicity = EPeriodicity.Daily,
+                        Periodicity = EPeriodicity.Day,
                         Interval = 1
                     };
                     

@@ -1422,7 +1422,7 @@ namespace LORRIRIA.CustomControls
                 return;
             }
 
-            CloudDescriptor cloudDescriptor = new CloudDescriptor { ItemType = ItemType.CustomIndicator, Extension = "cind" };
+            CloudDescriptor cloudDescriptor = new CloudDescriptor { ItemType = ItemType.Indicator, Extension = "cind" };
 
             int cloudIndicatorsCount;
             using (new BusyIndicator(true))
@@ -1512,9 +1512,9 @@ namespace LORRIRIA.CustomControls
 
             using (new BusyIndicator(true))
             {
-                Core.GlobalCore.CloudItemsManager.UpdateCloudItemsList(new CloudDescriptor { ItemType = ItemType.CustomIndicator, Extension = "cind" });
+                Core.GlobalCore.CloudItemsManager.UpdateCloudItemsList(new CloudDescriptor { ItemType = ItemType.Indicator, Extension = "cind" });
             }
-            var wnd = new Cloud.wndCloudItems(ItemType.CustomIndicator);
+            var wnd = new Cloud.wndCloudItems(ItemType.Indicator);
 
             bool? dialogResult = wnd.ShowDialog();
 
@@ -1523,7 +1523,7 @@ namespace LORRIRIA.CustomControls
 
             using (new BusyIndicator(true))
             {
-                var byteArray = Core.GlobalCore.CloudItemsManager.DownloadCloudItem(new CloudDescriptor() { ID = wnd.CloudItemsViewModel.SelectedItem.ID, ItemType = ItemType.CustomIndicator });
+                var byteArray = Core.GlobalCore.CloudItemsManager.DownloadCloudItem(new CloudDescriptor() { ID = wnd.CloudItemsViewModel.SelectedItem.ID, ItemType = ItemType.Indicator });
                 // A zero-length download is treated as failure.
                 if (byteArray.Length == 0)
                 {

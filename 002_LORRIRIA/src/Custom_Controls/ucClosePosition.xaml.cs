@@ -85,11 +85,11 @@ namespace LORRIRIA.Custom_Controls
 
             lock (_orders)
             {
-                if (data.Action == EUpdateAction.NewOrder || data.Action == EUpdateAction.UpdateAccount)
+                if (data.Action == EUpdateAction.Opened || data.Action == EUpdateAction.Activated)
                 {
                     _orders.Add(data.Order);
                 }
-                else if (data.Action == EUpdateAction.CloseOrder)
+                else if (data.Action == EUpdateAction.Closed)
                 {
                     var delOrder = _orders.FirstOrDefault(p => p.Ticket == data.Order.Ticket);
                     if (delOrder != null)
@@ -97,7 +97,7 @@ namespace LORRIRIA.Custom_Controls
                         _orders.Remove(delOrder);
                     }
                 }
-                else if (data.Action == EUpdateAction.ModifiOrder)
+                else if (data.Action == EUpdateAction.Changed)
                 {
                     var updatedOrder = _orders.FirstOrDefault(p => p.Ticket == data.Order.Ticket);
                     if (updatedOrder == null || data.Order == null)
@@ -202,7 +202,7 @@ namespace LORRIRIA.Custom_Controls
             lock (_orders)
             {
                 _orders.Clear();
-                foreach (var curOrder in Core.Broker.CurrentBroker.GetOrders(order => order.Type == EOrderType.Buy))
+                foreach (var curOrder in Core.Broker.CurrentBroker.GetOrders(order => order.Type == EOrderType.Market))
                 {
                     _orders.Add(curOrder);
                 }

@@ -178,7 +178,7 @@ namespace LORRIRIA.Custom_Controls
                     {
                         // This requests 10 daily bars back from 10 days ago. HistoryCallback shows
                         // only the last bar's OHLC.
-                        this._core.Broker.CurrentBroker.LoadQuoteHistory(smb, new TimeFrame(1, EPeriodicity.Daily), DateTime.Now.AddDays(-10), 10, HistoryCallback);
+                        this._core.Broker.CurrentBroker.LoadQuoteHistory(smb, new TimeFrame(1, EPeriodicity.Day), DateTime.Now.AddDays(-10), 10, HistoryCallback);
                     }
 
                     // This is set only after the history requests are issued, so quote updates

@@ -57,7 +57,7 @@ namespace LORRIRIA.Custom_Controls
                 return;
             }
             // Qty is the value the spinner writes back through its two-way binding.
-            Core.GlobalCore.MainWindow.AddTradeWindow(EOrderType.OT_Market, EOrderSide.BUY, symbol, null, market.Qty);
+            Core.GlobalCore.MainWindow.AddTradeWindow(EOrderType.Market, EOrderSide.Buy, symbol, null, market.Qty);
         }   
 
         private void Sell_OnClick(object sender, MouseButtonEventArgs e)
@@ -71,7 +71,7 @@ namespace LORRIRIA.Custom_Controls
                 MessageBox.Show(core.MainWindow, "Broker doesn't contain symbol " + market.Symbol);
                 return;
             }
-            Core.GlobalCore.MainWindow.AddTradeWindow(EOrderType.OT_Market, EOrderSide.SELL, symbol, null, market.Qty);
+            Core.GlobalCore.MainWindow.AddTradeWindow(EOrderType.Market, EOrderSide.Sell, symbol, null, market.Qty);
         }
 
         private void Border_MouseDown(object sender, MouseButtonEventArgs e)

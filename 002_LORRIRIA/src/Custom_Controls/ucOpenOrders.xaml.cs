@@ -138,7 +138,7 @@ namespace LORRIRIA.Custom_Controls
 			// later.
 			lock (_sourceInfo)
 			{
-				foreach (var oOrder in _core.Broker.CurrentBroker.GetOrders(p=> p.Type == EOrderType.Open))
+				foreach (var oOrder in _core.Broker.CurrentBroker.GetOrders(p=> p.Type == EOrderType.Market))
 				{
 					_sourceInfo.Add(oOrder);				
 				}
@@ -239,7 +239,7 @@ namespace LORRIRIA.Custom_Controls
 			lock (_sourceInfo)
 			{
 				_sourceInfo.Clear();
-				var orders = _core.Broker.CurrentBroker.GetOrders(p => p.Type== EOrderType.Open);
+				var orders = _core.Broker.CurrentBroker.GetOrders(p => p.Type== EOrderType.Market);
 				// An empty filter means every open order is listed; otherwise only orders whose
 				// symbol matches the stored filter.
 				if (!string.IsNullOrEmpty(_symbolOrig))
@@ -264,7 +264,7 @@ namespace LORRIRIA.Custom_Controls
 			lock (_sourceInfo)
 			{
 				_sourceInfo.Clear();
-				foreach (var oOrder in _core.Broker.CurrentBroker.GetOrders(p => (p.Type == EOrderType.Open && p.Symbol.AreSymbolsEqual(_symbolOrig))).ToList())
+				foreach (var oOrder in _core.Broker.CurrentBroker.GetOrders(p => (p.Type == EOrderType.Market && p.Symbol.AreSymbolsEqual(_symbolOrig))).ToList())
 				{
 					_sourceInfo.Add(oOrder);
 				}
@@ -696,8 +696,8 @@ namespace LORRIRIA.Custom_Controls
 				desc.TPTrailingType = wnd.TPSelectedTrailingType;
 				// A margin from the dialog is kept only for the Point trailing type; any other
 				// type gets a fixed 0.1.
-				desc.SLMgn = desc.SLTrailingType == ETrailingType.Point ? wnd.SLSelectedTrailingMgn : 0.1M;
-				desc.TPMgn = desc.TPTrailingType == ETrailingType.Point ? wnd.TPSelectedTrailingMgn : 0.1M;
+				desc.SLMgn = desc.SLTrailingType == ETrailingType.Stop ? wnd.SLSelectedTrailingMgn : 0.1M;
+				desc.TPMgn = desc.TPTrailingType == ETrailingType.Stop ? wnd.TPSelectedTrailingMgn : 0.1M;
 				if (trailAdded)
 				{
 					// A clone of the order is registered, not the row shown in the grid.

@@ -458,8 +458,8 @@ namespace LORRIRIA.Custom_Controls
                 description.TPTrailingType = editWindow.TPSelectedTrailingType;
 
                 // Only pips trailing keeps the user's margin; other types store a fixed 0.1.
-                description.SLMgn = description.SLTrailingType == ETrailingType.PipsTrail ? editWindow.SLSelectedTrailingMgn : 0.1m;
-                description.TPMgn = description.TPTrailingType == ETrailingType.PipsTrail ? editWindow.TPSelectedTrailingMgn : 0.1m;
+                description.SLMgn = description.SLTrailingType == ETrailingType.Stop ? editWindow.SLSelectedTrailingMgn : 0.1m;
+                description.TPMgn = description.TPTrailingType == ETrailingType.Stop ? editWindow.TPSelectedTrailingMgn : 0.1m;
 
                 // An existing description is edited in place; only a newly built one is
                 // registered, with a copy of the order.

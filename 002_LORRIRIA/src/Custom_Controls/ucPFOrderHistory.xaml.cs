@@ -239,11 +239,11 @@ namespace LORRIRIA.Custom_Controls
                 // For Invalid-side rows, SL and TP come from the order settings as a pip shift,
                 // for example "20 pips shift". Other rows show the actual price level to 5
                 // decimals.
-                csv.Append(String.Format("{0},", (item.Side == EOrderSide.Invalid) ? item.OrderInfo.StopLoss + " pips shift" : item.SL.ToString("N5").Replace(',', '.')));
-                csv.Append(String.Format("{0},", (item.Side == EOrderSide.Invalid) ? item.OrderInfo.TakeProfit + " pips shift" :item.TP.ToString("N5").Replace(',', '.')));
+                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? item.OrderInfo.StopLoss + " pips shift" : item.SL.ToString("N5").Replace(',', '.')));
+                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? item.OrderInfo.TakeProfit + " pips shift" :item.TP.ToString("N5").Replace(',', '.')));
                 // NetPL and PipPL have no meaning without a side, so Invalid rows show "-".
-                csv.Append(String.Format("{0},", (item.Side == EOrderSide.Invalid) ? "-" : item.NetPL.ToString("N5").Replace(',', '.')));
-                csv.Append(String.Format("{0},", (item.Side == EOrderSide.Invalid) ? "-" : item.PipPL.ToString("N2").Replace(',', '.')));
+                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? "-" : item.NetPL.ToString("N5").Replace(',', '.')));
+                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? "-" : item.PipPL.ToString("N2").Replace(',', '.')));
                 csv.Append(String.Format("{0},", item.OrderInfo.SpreadProtector.ToString("N1").Replace(',', '.')));
                 csv.Append(String.Format("{0},", item.OrderInfo.ZoneEntryProtector.ToString("N1").Replace(',', '.')));
                 csv.Append(String.Format("{0}", item.Comment));
@@ -415,16 +415,16 @@ namespace LORRIRIA.Custom_Controls
                 cell1.Phrase = new Phrase(String.Format("{0}", item.CloseTime.ToString("g")));
                 SetCell(cell1, backGroundColor, table);
                 
-                cell1.Phrase = new Phrase(String.Format("{0}", (item.Side == EOrderSide.Invalid) ? item.OrderInfo.StopLoss + " pips shift" : item.SL.ToString("N5").Replace(',', '.')));
+                cell1.Phrase = new Phrase(String.Format("{0}", (item.Side == EOrderSide.None) ? item.OrderInfo.StopLoss + " pips shift" : item.SL.ToString("N5").Replace(',', '.')));
                 SetCell(cell1, backGroundColor, table);
                 
-                cell1.Phrase = new Phrase(String.Format("{0}", (item.Side == EOrderSide.Invalid) ? item.OrderInfo.TakeProfit + " pips shift" : item.TP.ToString("N5").Replace(',', '.')));
+                cell1.Phrase = new Phrase(String.Format("{0}", (item.Side == EOrderSide.None) ? item.OrderInfo.TakeProfit + " pips shift" : item.TP.ToString("N5").Replace(',', '.')));
                 SetCell(cell1, backGroundColor, table);
 
-                cell1.Phrase = new Phrase(String.Format("{0}", (item.Side == EOrderSide.Invalid) ? "-" : item.NetPL.ToString("N5").Replace(',', '.')));
+                cell1.Phrase = new Phrase(String.Format("{0}", (item.Side == EOrderSide.None) ? "-" : item.NetPL.ToString("N5").Replace(',', '.')));
                 SetCell(cell1, backGroundColor, table);
                 
-                cell1.Phrase = new Phrase(String.Format("{0}", (item.Side == EOrderSide.Invalid) ? "-" : item.PipPL.ToString("N2").Replace(',', '.')));
+                cell1.Phrase = new Phrase(String.Format("{0}", (item.Side == EOrderSide.None) ? "-" : item.PipPL.ToString("N2").Replace(',', '.')));
                 SetCell(cell1, backGroundColor, table);
                 
                 cell1.Phrase = new Phrase(String.Format("{0}", item.OrderInfo.SpreadProtector.ToString("N1").Replace(',', '.')));

@@ -67,10 +67,10 @@ namespace LORRIRIA.GridTrading
                         // market order ticket, which may carry a different comment.
                         var allOrders = _broker.CurrentBroker
                             .GetOrders(a => a.Comment == matrix.ID || a.Ticket == matrix.MarketOrderToken).ToList();
-                        var matrixMarketOrders = allOrders.Where(a => a.Type == EOrderType.Buy)
+                        var matrixMarketOrders = allOrders.Where(a => a.Type == EOrderType.Market)
                             .OrderBy(a => a.OpenTime)
                             .ToList();
-                        var matrixOrders = allOrders.Where(a => a.Type == EOrderType.Sell || a.Type == EOrderType.Stop)
+                        var matrixOrders = allOrders.Where(a => a.Type == EOrderType.Limit || a.Type == EOrderType.Stop)
                             .OrderBy(a => a.OpenTime).ToList();
 
                         // Pending orders are deleted before positions are closed.
@@ -519,7 +519,7 @@ namespace LORRIRIA.GridTrading
                     {
                         matrix.AddToLog(wrapped.OrderPlacedDescription(result.Obj.OpenPrice, result.Obj.Ticket));
                         matrix.Orders.Add(result.Obj);
-                        if (result.Obj.Type == EOrderType.Buy)
+                        if (result.Obj.Type == EOrderType.Market)
                         {
                             matrix.SetMarketOrderDetails(result.Obj);
                         }
@@ -553,9 +553,9 @@ namespace LORRIRIA.GridTrading
 
             var allOrders = _broker.CurrentBroker
                 .GetOrders(a => a.Comment == matrix.ID || a.Ticket == matrix.MarketOrderToken).ToList();
-            var matrixMarketOrders = allOrders.Where(a => a.Type == EOrderType.Buy).OrderBy(a => a.OpenTime)
+            var matrixMarketOrders = allOrders.Where(a => a.Type == EOrderType.Market).OrderBy(a => a.OpenTime)
                 .ToList();
-            var matrixOrders = allOrders.Where(a => a.Type == EOrderType.Sell || a.Type == EOrderType.Stop)
+            var matrixOrders = allOrders.Where(a => a.Type == EOrderType.Limit || a.Type == EOrderType.Stop)
                 .OrderBy(a => a.OpenTime).ToList();
 
             if (matrix.TradingSet.ActivationAlert != null)
@@ -688,7 +688,7 @@ namespace LORRIRIA.GridTrading
                         {
                             var allOrders = _broker.CurrentBroker
                                 .GetOrders(a => a.Comment == matrix.ID || a.Ticket == matrix.MarketOrderToken).ToList();
-                            var matrixMarketOrders = allOrders.Where(a => a.Type == EOrderType.Buy).OrderBy(a => a.OpenTime)
+                            var matrixMarketOrders = allOrders.Where(a => a.Type == EOrderType.Market).OrderBy(a => a.OpenTime)
                                 .ToList();
 
                             if (matrixMarketOrders.Count > 0)
@@ -699,7 +699,7 @@ namespace LORRIRIA.GridTrading
                                 var net = matrixMarketOrders.Sum(a => a.PipProfit);
                                 if (net > matrix.CloseOnNet)
                                 {
-                                    var matrixOrders = allOrders.Where(a => a.Type == EOrderType.Sell || a.Type == EOrderType.Stop)
+                                    var matrixOrders = allOrders.Where(a => a.Type == EOrderType.Limit || a.Type == EOrderType.Stop)
                                                                 .OrderBy(a => a.OpenTime).ToList();
                                     foreach (var order in matrixOrders)
                                     {

@@ -229,7 +229,7 @@ namespace LORRIRIA.GridTrading
                 {
                     var order = orders.FirstOrDefault();
 
-                    if (order.Side == LORRIRIA.Interfaces.EOrderSide.BUY)
+                    if (order.Side == LORRIRIA.Interfaces.EOrderSide.Buy)
                     {
                         SelectedOrderSide = OrderSide.Buy;
                     }

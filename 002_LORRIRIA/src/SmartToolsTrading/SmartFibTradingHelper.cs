@@ -27,7 +27,7 @@ namespace LORRIRIA.SmartToolsTrading
 			var distanceBeyond = 0.0;
 			// A percentage is taken of the absolute span between levels 0 and 1. Otherwise the
 			// distance is counted in pips.
-			if (style.DistanceBeyondAStopType == Interfaces.SmartFibDistance.Percentage)
+			if (style.DistanceBeyondAStopType == PercentageBeyondAStop.Percent)
 			{
 				distanceBeyond = (Math.Abs((levelOne.Price - levelZero.Price))) / 100 * style.DistanceBeyondAStop;
 			}
@@ -52,7 +52,7 @@ namespace LORRIRIA.SmartToolsTrading
 			var levelOne = levels.FirstOrDefault(p => (decimal)p.Level == 1.0m);
 			var levelZero = levels.FirstOrDefault(p => (decimal)p.Level == 0.0m);
 			var distanceFromD = 0.0;
-			if (style.DistanceFromDLimitType == Interfaces.SmartFibDistance.Percentage)
+			if (style.DistanceFromDLimitType == PercentageBeyondAStop.Percent)
 			{
 				distanceFromD = (Math.Abs((levelOne.Price - levelZero.Price))) / 100 * style.DistanceFromDLimit;
 			}

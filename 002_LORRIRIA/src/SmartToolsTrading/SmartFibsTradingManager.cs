@@ -127,13 +127,13 @@ namespace LORRIRIA.SmartToolsTrading
 
         private void CurrentBrokerOnOrderUpdate(object sender, OrderUpdateEventArgs args)
         {
-            if (args.Action == EUpdateAction.Filled || args.Action == EUpdateAction.PendingFilled)
+            if (args.Action == EUpdateAction.Activated)
             {
                 ProcessPendingFilled(args.Order);
             }
             else if (args.Action == EUpdateAction.Closed)
                 ProcessOrderClosed(args.Order);
-            else if (args.Action == EUpdateAction.PendingCancel)
+            else if (args.Action == EUpdateAction.Deleted)
                 ProcessPendingClosed(args.Order);
             else if (args.Action == EUpdateAction.Closed)
                 ProcessMarketClosed(args.Order);

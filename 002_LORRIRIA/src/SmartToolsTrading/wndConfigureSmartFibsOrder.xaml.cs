@@ -484,12 +484,12 @@ namespace LORRIRIA.SmartToolsTrading
 
         private bool IsEntry()
         {
-            return Order.Type == EOrderType.EntryLimit || Order.Type == EOrderType.EntryStop;
+            return Order.Type == EOrderType.Limit || Order.Type == EOrderType.Stop;
         }
 
         private bool IsLimit()
         {
-            return Order.Type == EOrderType.EntryLimit;
+            return Order.Type == EOrderType.Limit;
         }
 
         private bool IsBuy()

@@ -101,7 +101,7 @@ namespace LORRIRIA.Windows
 
             // Validated after subscribing to SymbolUpdateNeeded. Throwing here leaves that handler
             // attached.
-            if (Order.Side == EOrderSide.Undefined) { throw new Exception("Order must have side"); }
+            if (Order.Side == EOrderSide.None) { throw new Exception("Order must have side"); }
             if (Order.Type == EOrderType.None) { throw new Exception("Order must have type"); }
 
             nudAmount.Value = Order.Size;
@@ -517,9 +517,9 @@ namespace LORRIRIA.Windows
             var slmgn = nudStopTrailingPips.Value.HasValue ? nudStopTrailingPips.Value.Value : 0;
             var tpmgn = nudLimitTrailingPips.Value.HasValue ? nudLimitTrailingPips.Value.Value : 0;
 
-            // For pip trailing the margin typed in the box is replaced by a fixed 0.1.
-            if (useSLTrailing == ETrailingType.Pips) slmgn = 0.1;
-            if (useTPTrailing == ETrailingType.Pips) tpmgn = 0.1;
+            // For proximity trailing the margin typed in the box is replaced by a fixed 0.1.
+            if (useSLTrailing == ETrailingType.Proximity) slmgn = 0.1;
+            if (useTPTrailing == ETrailingType.Proximity) tpmgn = 0.1;
 
             ThreadPool.QueueUserWorkItem(state =>
                                          {

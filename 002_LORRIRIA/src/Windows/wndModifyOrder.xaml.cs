@@ -37,23 +37,23 @@ namespace LORRIRIA.Windows
             this._core = core;
             this._order = order;
             this._core.Broker.SymbolUpdateNeeded += this.BrokerOnSymbolUpdateNeeded;
-            this.btnClose.Content = this._order.Type == EOrderType.MARKET ? "Close" : "Delete";
-            this.pnlEntryOrderRate.Visibility = this._order.Type == EOrderType.MARKET ? Visibility.Collapsed : Visibility.Visible;
+            this.btnClose.Content = this._order.Type == EOrderType.Market ? "Close" : "Delete";
+            this.pnlEntryOrderRate.Visibility = this._order.Type == EOrderType.Market ? Visibility.Collapsed : Visibility.Visible;
             // The entry rate is set before the conditions and quote so later offsets use it.
             this.nudRate.Value = this._order.OpenPrice;
-            if (this._order.Side == EOrderSide.BUY)
+            if (this._order.Side == EOrderSide.Buy)
             {
                 // The condition sign shows which way the entry must lie relative to the current
                 // rate, matching the check in BtnOK_Click.
-                this.txtRateCondition.Text = this._order.Type == EOrderType.STOP ? ">" : "<";
+                this.txtRateCondition.Text = this._order.Type == EOrderType.Stop ? ">" : "<";
             }
             else
             {
-                this.txtRateCondition.Text = this._order.Type == EOrderType.STOP ? "<" : ">";
+                this.txtRateCondition.Text = this._order.Type == EOrderType.Stop ? "<" : ">";
             }
 
-            this.txtLimitCondition.Text = this._order.Side == EOrderSide.BUY ? ">" : "<";
-            this.txtStopCondition.Text = this._order.Side == EOrderSide.SELL ? ">" : "<";
+            this.txtLimitCondition.Text = this._order.Side == EOrderSide.Buy ? ">" : "<";
+            this.txtStopCondition.Text = this._order.Side == EOrderSide.Sell ? ">" : "<";
 
             this.Title += $" #{this._order.Ticket} - {this._order.Symbol}";
             this.nudStop.Value = this._order.SL;
@@ -67,7 +67,7 @@ namespace LORRIRIA.Windows
                 this.UpdateUI(quote.Symbol, quote.BidPrice, quote.AskPrice);
             }
 
-            if (this._order.Type != EOrderType.MARKET)
+            if (this._order.Type != EOrderType.Market)
             {
                 this.expirationGrid.Visibility = Visibility.Visible;
                 // An expiration equal to the broker's Unix epoch value means the order has none.
@@ -98,8 +98,8 @@ namespace LORRIRIA.Windows
             }
 
             this.cbxSLTrailingType.SelectedItem = trailing.SLTrailingType;
-            // The margin box shows the stored margin only for DIRECT trailing, otherwise 5.
-            this.nudSLTrailingMargin.Value = trailing.SLTrailingType == ETrailingType.DIRECT ? trailing.SLMgn : 5;
+            // The margin box shows the stored margin only for Stop trailing, otherwise 5.
+            this.nudSLTrailingMargin.Value = trailing.SLTrailingType == ETrailingType.Stop ? trailing.SLMgn : 5;
 
 
         }
@@ -127,7 +127,7 @@ namespace LORRIRIA.Windows
 
             // SelectedItem is cast directly, so the combo box must hold an ETrailingType.
             trailing.SLTrailingType = (ETrailingType)this.cbxSLTrailingType.SelectedItem;
-            if (trailing.SLTrailingType == ETrailingType.DIRECT)
+            if (trailing.SLTrailingType == ETrailingType.Stop)
             {
                 if (this.nudSLTrailingMargin.Value != null)
                 {
@@ -135,14 +135,14 @@ namespace LORRIRIA.Windows
                 }
                 else
                 {
-                    // DIRECT trailing with an empty margin box leaves the trailing state
+                    // Stop trailing with an empty margin box leaves the trailing state
                     // untouched, neither added nor removed.
                     return;
                 }
             }
             else
             {
-                // Non-direct trailing types always get a fixed margin of 0.1.
+                // Other trailing types always get a fixed margin of 0.1.
                 trailing.SLMgn = (decimal)0.1;
             }
 
@@ -170,7 +170,7 @@ namespace LORRIRIA.Windows
 
             // A new description is registered only when trailing is enabled and there is a stop. A
             // clone of the order is passed, not the dialog's instance.
-            if (isNew && trailing.SLTrailingType != ETrailingType.NO_TRAILING && (decimal)sl != 0)
+            if (isNew && trailing.SLTrailingType != ETrailingType.None && (decimal)sl != 0)
             {
                 this._core.TrailingManager.AddOrder(this._order.Clone(), trailing);
             }
@@ -179,7 +179,7 @@ namespace LORRIRIA.Windows
             // trailing is switched off or the stop is cleared.
             if (!isNew)
             {
-                if (trailing.SLTrailingType == ETrailingType.NO_TRAILING || (decimal)sl == 0)
+                if (trailing.SLTrailingType == ETrailingType.None || (decimal)sl == 0)
                 {
                     this._core.TrailingManager.RemoveOrder(this._order.Ticket);
                 }
@@ -231,23 +231,23 @@ namespace LORRIRIA.Windows
 
                 if (this.nudStop.Value == 0)
                 {
-                    this.nudStop.Value = (this._order.Side == EOrderSide.SELL) ? ask : bid;
+                    this.nudStop.Value = (this._order.Side == EOrderSide.Sell) ? ask : bid;
                 }
                 if (this.nudLimit.Value == 0)
                 {
-                    this.nudLimit.Value = this._order.Side == EOrderSide.SELL ? ask : bid;
+                    this.nudLimit.Value = this._order.Side == EOrderSide.Sell ? ask : bid;
                 }
             }
 
             // _rate is the side a new order would fill on: ask for BUY, bid for SELL. BtnOK_Click
             // validates the entry rate against it.
-            this._rate = (this._order.Side == EOrderSide.BUY) ? ask : bid;
+            this._rate = (this._order.Side == EOrderSide.Buy) ? ask : bid;
             var sellRate = this._rate.ToString(this.nudRate.FormatString);
             this.txtRateLimit.Text = sellRate;
             // SL/TP reference price for a market order is the closing side: ask for SELL, bid for
             // BUY.
-            var sltpRate = this._order.Side == EOrderSide.SELL ? ask.ToString(this.nudRate.FormatString) : bid.ToString(this.nudRate.FormatString);
-            if (this._order.Type == EOrderType.MARKET)
+            var sltpRate = this._order.Side == EOrderSide.Sell ? ask.ToString(this.nudRate.FormatString) : bid.ToString(this.nudRate.FormatString);
+            if (this._order.Type == EOrderType.Market)
             {
                 this.txtLimitPrice.Text = sltpRate;
                 this.txtStopPrice.Text = sltpRate;
@@ -294,12 +294,12 @@ namespace LORRIRIA.Windows
                             var pipSize = (double)this.nudLimitPips.Value * this._order.PipSize * 10;
                             // Take-profit sits on the profitable side: above the base for BUY and
                             // below it for SELL. Stop-loss, two lines down, is the mirror image.
-                            var limitPrice = this._order.Side == EOrderSide.BUY ? pipSize + limit : limit - pipSize;
+                            var limitPrice = this._order.Side == EOrderSide.Buy ? pipSize + limit : limit - pipSize;
 
                             this.btnLimitPips.Content = limitPrice.ToString("N" + this._orderParams.Digits);
 
                             pipSize = (double)this.nudStopPips.Value * this._order.PipSize * 10;
-                            var slPrice = this._order.Side == EOrderSide.SELL ? pipSize + sl : sl - pipSize;
+                            var slPrice = this._order.Side == EOrderSide.Sell ? pipSize + sl : sl - pipSize;
                             this.btnStopPips.Content = slPrice.ToString("N" + this._orderParams.Digits);
 
                             pipSize = (double)this.nudRatePips.Value * this._order.PipSize * 10;
@@ -307,13 +307,13 @@ namespace LORRIRIA.Windows
                             // offset is subtracted. BUY STOP and SELL LIMIT lie above it, so it is
                             // added. Any other type leaves slPrice as the stop price computed
                             // above.
-                            if ((this._order.Type == EOrderType.LIMIT && this._order.Side == EOrderSide.BUY)
-                                || (this._order.Type == EOrderType.STOP && this._order.Side == EOrderSide.SELL))
+                            if ((this._order.Type == EOrderType.Limit && this._order.Side == EOrderSide.Buy)
+                                || (this._order.Type == EOrderType.Stop && this._order.Side == EOrderSide.Sell))
                             {
                                 slPrice = rate - pipSize;
                             }
-                            else if ((this._order.Type == EOrderType.STOP && this._order.Side == EOrderSide.BUY)
-                                || (this._order.Type == EOrderType.LIMIT && this._order.Side == EOrderSide.SELL))
+                            else if ((this._order.Type == EOrderType.Stop && this._order.Side == EOrderSide.Buy)
+                                || (this._order.Type == EOrderType.Limit && this._order.Side == EOrderSide.Sell))
                             {
                                 slPrice = rate + pipSize;
                             }
@@ -373,7 +373,7 @@ namespace LORRIRIA.Windows
 
             // Only pending orders send an edited entry rate. Market orders resend their open
             // price.
-            if (this._order.Type == EOrderType.LIMIT || this._order.Type == EOrderType.STOP)
+            if (this._order.Type == EOrderType.Limit || this._order.Type == EOrderType.Stop)
             {
                 if (this.nudRate.Value != null)
                 {
@@ -381,19 +381,19 @@ namespace LORRIRIA.Windows
                     //BUY STOP and SELL LIMIT price value can be greater or euqal then current rate value
 
                     var invalid = false;
-                    if (this._order.Side == EOrderSide.BUY)
+                    if (this._order.Side == EOrderSide.Buy)
                     {
                         // BUY STOP must be at or above the ask, and BUY LIMIT at or below it. SELL
                         // STOP must be at or below the bid, and SELL LIMIT at or above it. An
                         // entry equal to the current rate is accepted.
-                        if (this._order.Type == EOrderType.STOP && (double)this.nudRate.Value < this._rate || this._order.Type != EOrderType.STOP && (double)this.nudRate.Value > this._rate)
+                        if (this._order.Type == EOrderType.Stop && (double)this.nudRate.Value < this._rate || this._order.Type != EOrderType.Stop && (double)this.nudRate.Value > this._rate)
                         {
                             invalid = true;
                         }
                     }
                     else
                     {
-                        if (this._order.Type == EOrderType.STOP && (double)this.nudRate.Value > this._rate || this._order.Type != EOrderType.STOP && (double)this.nudRate.Value < this._rate)
+                        if (this._order.Type == EOrderType.Stop && (double)this.nudRate.Value > this._rate || this._order.Type != EOrderType.Stop && (double)this.nudRate.Value < this._rate)
                         {
                             invalid = true;
                         }
@@ -481,7 +481,7 @@ namespace LORRIRIA.Windows
 
         private void BtnClose_OnClick(object sender, RoutedEventArgs e)
         {
-            var message = string.Format(this._order.Type == EOrderType.MARKET ? "Close order #{0}?" : "Remove order #{0}?", this._order.Ticket);
+            var message = string.Format(this._order.Type == EOrderType.Market ? "Close order #{0}?" : "Remove order #{0}?", this._order.Ticket);
             var result = MessageBox.Show(this, message, string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)
             {
@@ -491,12 +491,12 @@ namespace LORRIRIA.Windows
                         ActionResult close = null;
                         // MARKET orders are closed, and LIMIT and STOP orders are deleted. Any
                         // other type sends nothing and produces no result.
-                        if (this._order.Type == EOrderType.MARKET)
+                        if (this._order.Type == EOrderType.Market)
                         {
                             close = this._core.Broker.CurrentBroker.CloseOrder(this._order);
                         }
 
-                        if (this._order.Type == EOrderType.LIMIT || this._order.Type == EOrderType.STOP)
+                        if (this._order.Type == EOrderType.Limit || this._order.Type == EOrderType.Stop)
                         {
                             close = this._core.Broker.CurrentBroker.DeleteOrder(this._order);
                         }
@@ -609,7 +609,7 @@ namespace LORRIRIA.Windows
         {
             // Market orders take their stop and limit reference from quotes, so entry-rate edits
             // are ignored for them.
-            if (this._order.Type != EOrderType.MARKET)
+            if (this._order.Type != EOrderType.Market)
             {
                 this.txtLimitPrice.Text = this.nudRate.Text;
                 this.txtStopPrice.Text = this.nudRate.Text;

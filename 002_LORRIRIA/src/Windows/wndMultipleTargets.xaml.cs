@@ -148,8 +148,8 @@ namespace LORRIRIA.Windows {
             OkCommand = new DelegateCommand(OkExecute, o => OrderAmount == TotalAmount && ValidateItemsPrice());
             CopyAllCommand = new DelegateCommand(CopyAllExecute);
 
-            SLSelectedTrailingType = ETrailingType.Specific;
-            TPSelectedTrailingType = ETrailingType.Specific;
+            SLSelectedTrailingType = ETrailingType.Stop;
+            TPSelectedTrailingType = ETrailingType.Stop;
             SLSelectedTrailingMgn = 1m;
             TPSelectedTrailingMgn = 1m;
 

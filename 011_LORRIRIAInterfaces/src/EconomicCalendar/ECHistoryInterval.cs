@@ -12,7 +12,8 @@ namespace LORRIRIA.Interfaces.EconomicCalendar
     {
         Day,
         Week,
-        Month
+        Month,
+        Year
     }
     #endregion
 

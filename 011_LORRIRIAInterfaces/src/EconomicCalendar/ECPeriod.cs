@@ -14,7 +14,9 @@ namespace LORRIRIA.Interfaces.EconomicCalendar
         Today,
         Tomorrow,
         ThisWeek,
-        NextWeek
+        NextWeek,
+        Yesterday,
+        LastWeek
     }
     #endregion
 

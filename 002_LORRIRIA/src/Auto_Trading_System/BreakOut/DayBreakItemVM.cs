@@ -242,7 +242,7 @@ namespace LORRIRIA.Auto_Trading_System.BreakOut
 
                 var signal = checkDirection(bars);
 
-                if (signal == EOrderSide.Unknown)
+                if (signal == EOrderSide.None)
                 {
                     return null;
                 }
@@ -321,7 +321,7 @@ namespace LORRIRIA.Auto_Trading_System.BreakOut
                 // Stop and take profit are pip distances from the rate, not prices.
                 var atsOrder = new AtsOrder
                 {
-                    Type = EOrderType.PendingBuy,
+                    Type = EOrderType.Limit,
                     Rate = orderRate,
                     Side = signal,
                     Size = lots,
@@ -388,7 +388,7 @@ namespace LORRIRIA.Auto_Trading_System.BreakOut
 
             if (directionValue == 0 || Math.Abs(directionValue) <= 0)
             {
-                return EOrderSide.Unknown;
+                return EOrderSide.None;
             }
 
             return directionValue > 0 ? EOrderSide.Buy : EOrderSide.Sell;

@@ -63,21 +63,21 @@ namespace LORRIRIA.Chart.TimeframeOverlay
             {
                 _currentSelection.BarsAmount = (int)diff.TotalHours / timeFrame.Interval + 5;
             }
-            if (timeFrame.Periodicity == EPeriodicity.Daily)
+            if (timeFrame.Periodicity == EPeriodicity.Day)
             {
                 _currentSelection.BarsAmount = (int)diff.TotalDays / timeFrame.Interval + 5;
             }
-            if (timeFrame.Periodicity == EPeriodicity.Weekly)
+            if (timeFrame.Periodicity == EPeriodicity.Week)
             {
                 // Weeks, months and years are taken as 7, 30 and 350 days.
                 _currentSelection.BarsAmount = (int)diff.TotalDays / timeFrame.Interval / 7 + 5;
 
             }
-            if (timeFrame.Periodicity == EPeriodicity.Monthly)
+            if (timeFrame.Periodicity == EPeriodicity.Month)
             {
                 _currentSelection.BarsAmount = (int)diff.TotalDays / timeFrame.Interval / 30 + 5;
             }
-            if (timeFrame.Periodicity == EPeriodicity.Yearly)
+            if (timeFrame.Periodicity == EPeriodicity.Year)
             {
                 _currentSelection.BarsAmount = (int)diff.TotalDays / timeFrame.Interval / 350 + 5;
             }

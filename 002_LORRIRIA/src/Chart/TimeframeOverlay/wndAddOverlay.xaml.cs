@@ -84,25 +84,25 @@ namespace LORRIRIA.Chart.TimeframeOverlay
       // builder.UsedBarStyle to tell whether the colours changed.
       BarStyle = builder.UsedBarStyle.Clone();
       AllowedTF = new ObservableCollection<TFDescription>();
-      if (chatPeriodicity < EPeriodicity.hour)
+      if (chatPeriodicity < EPeriodicity.Hour)
       {
-        AllowedTF.Add(new TFDescription(EPeriodicity.hour, 1, "1 Hour"));
-        AllowedTF.Add(new TFDescription(EPeriodicity.hour, 2, "2 Hour"));
-        AllowedTF.Add(new TFDescription(EPeriodicity.hour, 4, "4 Hour"));
-        AllowedTF.Add(new TFDescription(EPeriodicity.hour, 8, "8 Hour"));
+        AllowedTF.Add(new TFDescription(EPeriodicity.Hour, 1, "1 Hour"));
+        AllowedTF.Add(new TFDescription(EPeriodicity.Hour, 2, "2 Hour"));
+        AllowedTF.Add(new TFDescription(EPeriodicity.Hour, 4, "4 Hour"));
+        AllowedTF.Add(new TFDescription(EPeriodicity.Hour, 8, "8 Hour"));
       }
 
-      if (chatPeriodicity < EPeriodicity.day)
-        AllowedTF.Add(new TFDescription(EPeriodicity.day, 1, "1 Day"));
+      if (chatPeriodicity < EPeriodicity.Day)
+        AllowedTF.Add(new TFDescription(EPeriodicity.Day, 1, "1 Day"));
 
-      if (chatPeriodicity < EPeriodicity.week)
-        AllowedTF.Add(new TFDescription(EPeriodicity.week, 1, "1 Week"));
+      if (chatPeriodicity < EPeriodicity.Week)
+        AllowedTF.Add(new TFDescription(EPeriodicity.Week, 1, "1 Week"));
 
-      if (chatPeriodicity < EPeriodicity.month)
-        AllowedTF.Add(new TFDescription(EPeriodicity.month, 1, "1 Month"));
+      if (chatPeriodicity < EPeriodicity.Month)
+        AllowedTF.Add(new TFDescription(EPeriodicity.Month, 1, "1 Month"));
 
-      if (chatPeriodicity < EPeriodicity.year)
-        AllowedTF.Add(new TFDescription(EPeriodicity.year, 1, "1 Year"));
+      if (chatPeriodicity < EPeriodicity.Year)
+        AllowedTF.Add(new TFDescription(EPeriodicity.Year, 1, "1 Year"));
 
       // Preselects the running overlay's timeframe. This stays null if that timeframe is not in
       // AllowedTF, and Apply stays disabled until the user picks one.
@@ -160,7 +160,7 @@ namespace LORRIRIA.Chart.TimeframeOverlay
           _builder.StopAndClear();
           _builder.StartAndDraw(new TimeFrame{Periodicity = SelectedTF.Periodicity, Interval = SelectedTF.Interval }, BarStyle);
           // Tracked only when an overlay is started, not when it is only restyled.
-          AnalyticHelper.TrackFeature(EFeatureGroup.Chart, "ChartOverlay");
+          AnalyticHelper.TrackFeature(EFeatureGroup.Charting, "ChartOverlay");
         }
         else
         {
@@ -170,7 +170,7 @@ namespace LORRIRIA.Chart.TimeframeOverlay
       else
       {
         _builder.StartAndDraw(new TimeFrame{Periodicity = SelectedTF.Periodicity, Interval = SelectedTF.Interval }, BarStyle);
-        AnalyticHelper.TrackFeature(EFeatureGroup.Chart, "ChartOverlay");
+        AnalyticHelper.TrackFeature(EFeatureGroup.Charting, "ChartOverlay");
       }
 
       DialogResult = true;

@@ -142,7 +142,7 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
             {
                 // This relies on the enum order: only events at or above the chosen volatility are
                 // kept.
-                if (ecEvent.Volatility >= this.VolatilityFilter)
+                if ((int)ecEvent.Volatility >= (int)this.VolatilityFilter)
                 {
                     categoryResult.Add(ecEvent);
                 }

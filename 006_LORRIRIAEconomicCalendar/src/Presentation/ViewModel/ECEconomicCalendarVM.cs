@@ -329,7 +329,7 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
             // choices.
             if (this.FilterMode) CancelFilter(null);
             IsLoadingData = true;
-            _calendarManager.GetCalendar(new ECParameters() { Period = periodView },
+            _calendarManager.GetCalendar(new ECParameters() { Period = (ECPeriod)periodView },
                                          HistoryCallBack);
         }
 

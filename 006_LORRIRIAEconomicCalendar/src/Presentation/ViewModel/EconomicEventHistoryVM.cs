@@ -175,13 +175,13 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
             // Amount to 50.
             switch (this.SelectedInterval)
             {
-                case ECHistoryInterval.Days:
+                case ECHistoryInterval.Day:
                     this.MaxAmount = 350;
                     break;
-                case ECHistoryInterval.Months:
+                case ECHistoryInterval.Month:
                     this.MaxAmount = 50;
                     break;
-                case ECHistoryInterval.Years:
+                case ECHistoryInterval.Year:
                     this.MaxAmount = 12;
                     break;
                 default:

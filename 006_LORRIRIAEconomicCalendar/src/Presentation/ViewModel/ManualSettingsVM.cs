@@ -431,7 +431,7 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
       /// </summary>
       bool isValid() 
       {
-         if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.GeneralValue) 
+         if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.Value) 
          {
             double tmpDouble = 0;
 
@@ -451,7 +451,7 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
             }
         
          } 
-         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentConsensus)
+         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentOfConsensus)
          {
             if (ConsensusHigh <= ConsensusLow) 
             {
@@ -459,7 +459,7 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
                return false;
             }
          } 
-         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentPrevious)
+         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentOfPrevious)
          {
             if (PreviousHigh <= PreviousLow)
             {
@@ -526,7 +526,7 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
       /// </summary>
       void SetSettings() 
       {
-         if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.GeneralValue)
+         if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.Value)
          {
             ManualHigh = _settings.GeneralHigh;
             ManualLow = _settings.GeneralLow;
@@ -534,14 +534,14 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
             ManualHighEntered = _settings.GeneralHigh.ToString();
             ManualLowEntered = _settings.GeneralLow.ToString();
          }
-         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentConsensus)
+         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentOfConsensus)
          {
             ConsensusHigh = _settings.GeneralHigh;
             ConsensusPercentHigh = _settings.PercentHigh.HasValue ? _settings.PercentHigh.Value : 0;
             ConsensusLow = _settings.GeneralLow;
             ConsensusPercentLow = _settings.PercentLow.HasValue ? _settings.PercentLow.Value : 0;
          }
-         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentPrevious)
+         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentOfPrevious)
          {
             PreviousHigh = _settings.GeneralHigh;
             PreviousPercentHigh = _settings.PercentHigh.HasValue ? _settings.PercentHigh.Value : 0;
@@ -551,24 +551,24 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
       }
 
       /// <summary>
-      /// GeneralHigh and GeneralLow hold the absolute limits in every mode. In GeneralValue mode,
+      /// GeneralHigh and GeneralLow hold the absolute limits in every mode. In Value mode,
       /// PercentHigh and PercentLow are left as they were.
       /// </summary>
       void SaveSettings() 
       {
-         if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.GeneralValue)
+         if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.Value)
          {
             _settings.GeneralHigh = ManualHigh;
             _settings.GeneralLow = ManualLow;
          }
-         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentConsensus)
+         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentOfConsensus)
          {
             _settings.GeneralHigh = ConsensusHigh;
             _settings.PercentHigh = ConsensusPercentHigh;
             _settings.GeneralLow = ConsensusLow;
             _settings.PercentLow = ConsensusPercentLow;
          }
-         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentPrevious)
+         else if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.PercentOfPrevious)
          {
             _settings.GeneralHigh = PreviousHigh;
             _settings.PercentHigh = PreviousPercentHigh;

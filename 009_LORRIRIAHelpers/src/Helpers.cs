@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+
+namespace LORRIRIA.Helpers
+{
+    public static class Helpers
+    {
+        /// <summary>
+        /// Sets the values from index from to index to (both included) on the straight line from
+        /// fromValue to toValue. Nothing is set when either value is null.
+        /// Example: from 0, to 3, values 1 and 4 give 1, 2, 3, 4.
+        /// </summary>
+        public static void Fillbetween(IList<double?> values, int from, int to, double? fromValue, double? toValue)
+        {
+            if (fromValue == null || toValue == null)
+                return;
+            for (int i = from; i <= to; i++)
+                values[i] = fromValue + (toValue - fromValue) * (i - from) / (to - from);
+        }
+
+        /// <summary>
+        /// Fills the null gap that ends just before index to: the values between the last
+        /// non-null value before from and the value at to are put on the straight line between
+        /// those two. Example: 1, null, null, 4 with from 2 and to 3 becomes 1, 2, 3, 4.
+        /// </summary>
+        public static void Fillbetween(IList<double?> values, int from, int to)
+        {
+            int start = from - 1;
+            while (start > 0 && values[start] == null)
+                start--;
+            Fillbetween(values, start, to, values[start], values[to]);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace LORRIRIA.Interfaces
+{
+  /// <summary>Event arguments carrying one value.</summary>
+  public class EventArgs<T> : EventArgs
+  {
+    public EventArgs(T value)
+    {
+      Value = value;
+    }
+
+    public T Value { get; private set; }
+  }
+}
