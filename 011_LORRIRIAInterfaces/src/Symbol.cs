@@ -2,8 +2,8 @@ using System;
 
 namespace LORRIRIA.Interfaces
 {
-  /// <summary>A symbol offered by a data feed.</summary>
-  public class Symbol
+  /// <summary>A symbol offered by a data feed. Symbols sort by name.</summary>
+  public class Symbol : IComparable<Symbol>
   {
     public string Name { get; set; }
 
@@ -17,6 +17,11 @@ namespace LORRIRIA.Interfaces
     public static bool PartialSymbolMatchByNameAndCompany(string search, Symbol symbol)
     {
       return Contains(symbol.Name, search) || Contains(symbol.Company, search);
+    }
+
+    public int CompareTo(Symbol other)
+    {
+      return other == null ? 1 : string.CompareOrdinal(Name, other.Name);
     }
 
     private static bool Contains(string text, string search)

@@ -235,10 +235,10 @@ sealed class HistoricalBarFeed
 
             bool parsed = false;
             DateTime date;
-            // A reply counts as data only when the text before the first "<htm" parses as a date
-            // in "yyyy-MM-dd,HH:mm" form. A reply without that marker, including the empty string
-            // SynchGetText returns on failure, is sent to the journal and yields an empty list.
-            if (csv.IndexOf(@"<htm") > -1 && DateTime.TryParseExact(csv.Substring(0, csv.IndexOf(@"<htm", StringComparison.Ordinal)), @"yyyy-MM-dd,HH:mm", _ci, DateTimeStyles.None, out date))
+            // A reply counts as data only when it starts with a date and time in
+            // "yyyy-MM-dd,HH:mm" form. Any other reply, including the empty string SynchGetText
+            // returns on failure, is sent to the journal and yields an empty list.
+            if (csv.Length >= 16 && DateTime.TryParseExact(csv.Substring(0, 16), @"yyyy-MM-dd,HH:mm", _ci, DateTimeStyles.None, out date))
             {
                 parsed = true;
             }

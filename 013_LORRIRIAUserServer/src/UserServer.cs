@@ -8,7 +8,7 @@ using System.Timers;
 
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
-using LORRIRIA.Interfaces.Annotations;
+using JetBrains.Annotations;
 using LORRIRIA.Interfaces.CloudEntities;
 using LORRIRIA.UserServer.Classes;
 using LORRIRIA.UserServer.Income;

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using LORRIRIA.Interfaces;
 
-namespace ActTrader
+namespace LORRIRIA.ActTrader
 {
     /// <summary>
     /// Static lookup tables for the platform's symbols, numeric symbol ids, pip sizes and chart

@@ -1,7 +1,7 @@
 using LORRIRIA.Interfaces;
 using System;
 
-namespace ActTrader
+namespace LORRIRIA.ActTrader
 {
     /// <summary>
     /// Turns a chart request into one the platform can serve. Unsupported intervals become a

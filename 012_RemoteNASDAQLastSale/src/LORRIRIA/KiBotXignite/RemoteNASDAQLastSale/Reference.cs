@@ -513,4 +513,379 @@ namespace LORRIRIA.KiBotXignite.RemoteNASDAQLastSale {
             }
         }
     }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.17929")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.xignite.com/services/")]
+    public enum OutcomeTypes {
+        
+        Success,
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.17929")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.xignite.com/services/")]
+    public enum TickPrecisions {
+        
+        Minutes,
+    }
+    
+    [System.Xml.Serialization.XmlIncludeAttribute(typeof(GlobalBars))]
+    [System.Xml.Serialization.XmlIncludeAttribute(typeof(SymbolList))]
+    [System.Xml.Serialization.XmlIncludeAttribute(typeof(LastSaleQuote))]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.17929")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.xignite.com/services/")]
+    public class Common : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        private OutcomeTypes outcomeField;
+        
+        private string messageField;
+        
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public OutcomeTypes Outcome {
+            get {
+                return this.outcomeField;
+            }
+            set {
+                this.outcomeField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Order=1)]
+        public string Message {
+            get {
+                return this.messageField;
+            }
+            set {
+                this.messageField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.17929")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.xignite.com/services/")]
+    public class SymbolList : Common {
+        
+        private SecurityDescription[] securityDescriptionsField;
+        
+        [System.Xml.Serialization.XmlArrayAttribute(Order=0)]
+        public SecurityDescription[] SecurityDescriptions {
+            get {
+                return this.securityDescriptionsField;
+            }
+            set {
+                this.securityDescriptionsField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.17929")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.xignite.com/services/")]
+    public class GlobalBars : Common {
+        
+        private Bar[] barsField;
+        
+        [System.Xml.Serialization.XmlArrayAttribute(Order=0)]
+        public Bar[] Bars {
+            get {
+                return this.barsField;
+            }
+            set {
+                this.barsField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.17929")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.xignite.com/services/")]
+    public class Bar : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        private string startDateField;
+        
+        private string startTimeField;
+        
+        private double uTCOffsetField;
+        
+        private double openField;
+        
+        private double highField;
+        
+        private double lowField;
+        
+        private double closeField;
+        
+        private double volumeField;
+        
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public string StartDate {
+            get {
+                return this.startDateField;
+            }
+            set {
+                this.startDateField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Order=1)]
+        public string StartTime {
+            get {
+                return this.startTimeField;
+            }
+            set {
+                this.startTimeField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Order=2)]
+        public double UTCOffset {
+            get {
+                return this.uTCOffsetField;
+            }
+            set {
+                this.uTCOffsetField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Order=3)]
+        public double Open {
+            get {
+                return this.openField;
+            }
+            set {
+                this.openField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Order=4)]
+        public double High {
+            get {
+                return this.highField;
+            }
+            set {
+                this.highField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Order=5)]
+        public double Low {
+            get {
+                return this.lowField;
+            }
+            set {
+                this.lowField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Order=6)]
+        public double Close {
+            get {
+                return this.closeField;
+            }
+            set {
+                this.closeField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Order=7)]
+        public double Volume {
+            get {
+                return this.volumeField;
+            }
+            set {
+                this.volumeField = value;
+                this.RaisePropertyChanged(null);
+            }
+        }
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="http://www.xignite.com/services/", ConfigurationName="RemoteNASDAQLastSale.XigniteNASDAQLastSaleSoap")]
+    public interface XigniteNASDAQLastSaleSoap {
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.xignite.com/services/ListTradedSymbols", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(Common))]
+        ListTradedSymbolsResponse ListTradedSymbols(ListTradedSymbolsRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.xignite.com/services/GetLastSales", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(Common))]
+        GetLastSalesResponse GetLastSales(GetLastSalesRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.xignite.com/services/GetBars", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(Common))]
+        GetBarsResponse GetBars(GetBarsRequest request);
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="ListTradedSymbols", WrapperNamespace="http://www.xignite.com/services/", IsWrapped=true)]
+    public class ListTradedSymbolsRequest {
+        
+        [System.ServiceModel.MessageHeaderAttribute(Namespace="http://www.xignite.com/services/")]
+        public Header Header;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=0)]
+        public int Count;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=1)]
+        public string Authentication;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=2)]
+        public string Key;
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="ListTradedSymbolsResponse", WrapperNamespace="http://www.xignite.com/services/", IsWrapped=true)]
+    public class ListTradedSymbolsResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=0)]
+        public SymbolList ListTradedSymbolsResult;
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLastSales", WrapperNamespace="http://www.xignite.com/services/", IsWrapped=true)]
+    public class GetLastSalesRequest {
+        
+        [System.ServiceModel.MessageHeaderAttribute(Namespace="http://www.xignite.com/services/")]
+        public Header Header;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=0)]
+        public string Symbols;
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetLastSalesResponse", WrapperNamespace="http://www.xignite.com/services/", IsWrapped=true)]
+    public class GetLastSalesResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=0)]
+        public LastSaleQuote[] GetLastSalesResult;
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetBars", WrapperNamespace="http://www.xignite.com/services/", IsWrapped=true)]
+    public class GetBarsRequest {
+        
+        [System.ServiceModel.MessageHeaderAttribute(Namespace="http://www.xignite.com/services/")]
+        public Header Header;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=0)]
+        public string Symbol;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=1)]
+        public string StartDate;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=2)]
+        public string EndDate;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=3)]
+        public TickPrecisions Precision;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=4)]
+        public int Period;
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetBarsResponse", WrapperNamespace="http://www.xignite.com/services/", IsWrapped=true)]
+    public class GetBarsResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.xignite.com/services/", Order=0)]
+        public GlobalBars GetBarsResult;
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public class XigniteNASDAQLastSaleSoapClient : System.ServiceModel.ClientBase<XigniteNASDAQLastSaleSoap>, XigniteNASDAQLastSaleSoap {
+        
+        public XigniteNASDAQLastSaleSoapClient() {
+        }
+        
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        ListTradedSymbolsResponse XigniteNASDAQLastSaleSoap.ListTradedSymbols(ListTradedSymbolsRequest request) {
+            return base.Channel.ListTradedSymbols(request);
+        }
+        
+        public SymbolList ListTradedSymbols(Header Header, int Count, string Authentication, string Key) {
+            ListTradedSymbolsRequest inValue = new ListTradedSymbolsRequest();
+            inValue.Header = Header;
+            inValue.Count = Count;
+            inValue.Authentication = Authentication;
+            inValue.Key = Key;
+            ListTradedSymbolsResponse retVal = ((XigniteNASDAQLastSaleSoap)(this)).ListTradedSymbols(inValue);
+            return retVal.ListTradedSymbolsResult;
+        }
+        
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        GetLastSalesResponse XigniteNASDAQLastSaleSoap.GetLastSales(GetLastSalesRequest request) {
+            return base.Channel.GetLastSales(request);
+        }
+        
+        public LastSaleQuote[] GetLastSales(Header Header, string Symbols) {
+            GetLastSalesRequest inValue = new GetLastSalesRequest();
+            inValue.Header = Header;
+            inValue.Symbols = Symbols;
+            GetLastSalesResponse retVal = ((XigniteNASDAQLastSaleSoap)(this)).GetLastSales(inValue);
+            return retVal.GetLastSalesResult;
+        }
+        
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        GetBarsResponse XigniteNASDAQLastSaleSoap.GetBars(GetBarsRequest request) {
+            return base.Channel.GetBars(request);
+        }
+        
+        public GlobalBars GetBars(Header Header, string Symbol, string StartDate, string EndDate, TickPrecisions Precision, int Period) {
+            GetBarsRequest inValue = new GetBarsRequest();
+            inValue.Header = Header;
+            inValue.Symbol = Symbol;
+            inValue.StartDate = StartDate;
+            inValue.EndDate = EndDate;
+            inValue.Precision = Precision;
+            inValue.Period = Period;
+            GetBarsResponse retVal = ((XigniteNASDAQLastSaleSoap)(this)).GetBars(inValue);
+            return retVal.GetBarsResult;
+        }
+    }
 }

@@ -1,0 +1,23 @@
+namespace LORRIRIA.KiBotXignite
+{
+    /// <summary>
+    /// Interval values of Kibot history requests
+    /// </summary>
+    static class KiBotPeriodicity
+    {
+        /// <summary>
+        /// One-minute bars. The same text is the date and time format of a bar row's first two
+        /// fields joined by a space, and HistoricalBarFeed parses the rows with it.
+        /// </summary>
+        public const string Minute = "yyyy-MM-dd HH:mm";
+        public const string Minute_5 = "5";
+        public const string Minute_10 = "10";
+        public const string Minute_15 = "15";
+        public const string Minute_30 = "30";
+        public const string Minute_60 = "60";
+        public const string Daily = "daily";
+        public const string Weekly = "weekly";
+        public const string Monthly = "monthly";
+        public const string Yearly = "yearly";
+    }
+}

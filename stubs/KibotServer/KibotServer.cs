@@ -1,0 +1,114 @@
+// Stand-in for Kibot's HTTP service, which HistoricalBarFeed (LORRIRIA.KiBotXignite) reaches through
+// the KiBotClientCreationFormat and KiBotDownloadFormat settings. Kibot can't be had here, so this
+// listens on 127.0.0.1 and answers from a sample file of hourly bars named by DataFile (times UTC):
+//   login?user={0}&password={1}
+//       "1: <user>" for the one account it was started with, an error text otherwise;
+//   history?symbol={0}&interval={1}&days={2}&session={3}
+//       the symbol's bars of its last <days> dates as CSV rows "yyyy-MM-dd,HH:mm,open,high,low,close,volume"
+//       in New York time, oldest first; session "bars" keeps the regular session (09:30-16:00).
+//       Only the file's own interval (60 minutes) is served; anything else gets an error text.
+// Run "KibotServer <port> <user> <password>" and point the two settings at the address it prints.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace KibotServer
+{
+    public sealed class KibotServer : IDisposable
+    {
+        /// <summary>
+        /// The sample data (CSV: Symbol,Time,Open,High,Low,Close,Volume, hourly bars). A relative
+        /// path is taken from the application's folder.
+        /// </summary>
+        public static string DataFile = Path.Combine("MarketData", "bars.csv");
+
+        private static readonly CultureInfo Ci = CultureInfo.InvariantCulture;
+        private readonly TimeZoneInfo _newYork = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly List<string[]> _rows;
+        private readonly string _user;
+        private readonly string _password;
+
+        /// <summary>Starts serving; port 0 takes a free one.</summary>
+        public KibotServer(int port, string user, string password)
+        {
+            _user = user;
+            _password = password;
+            _rows = File.ReadLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DataFile)).Skip(1)
+                .Select(line => line.Split(',')).ToList();
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            Address = "http://127.0.0.1:" + port + "/";
+            _listener.Prefixes.Add(Address);
+            _listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Base address, e.g. "http://127.0.0.1:8080/".</summary>
+        public string Address { get; private set; }
+
+        public void Dispose()
+        {
+            _listener.Close();
+        }
+
+        public static void Main(string[] args)
+        {
+            using (var server = new KibotServer(int.Parse(args[0]), args[1], args[2]))
+            {
+                Console.WriteLine("KiBotClientCreationFormat: " + server.Address + "login?user={0}&password={1}");
+                Console.WriteLine("KiBotDownloadFormat: " + server.Address + "history?symbol={0}&interval={1}&days={2}&session={3}");
+                Console.ReadLine();
+            }
+        }
+
+        private void Serve()
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = _listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                var query = context.Request.QueryString;
+                var reply = context.Request.Url.AbsolutePath == "/login"
+                    ? (query["user"] == _user && query["password"] == _password ? "1: " + _user : "Invalid user or password.")
+                    : History(query["symbol"], query["interval"], int.Parse(query["days"]), query["session"]);
+                var bytes = Encoding.UTF8.GetBytes(reply);
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+        }
+
+        private string History(string symbol, string interval, int days, string session)
+        {
+            if (interval != "60")
+                return "Interval " + interval + " is not available.";
+            var bars = _rows.Where(r => r[0] == symbol)
+                .Select(r => new { Row = r, Time = TimeZoneInfo.ConvertTimeFromUtc(DateTime.ParseExact(r[1], "yyyy-MM-dd HH:mm", Ci), _newYork) })
+                .Where(b => session != "bars" || b.Time.TimeOfDay >= new TimeSpan(9, 30, 0) && b.Time.TimeOfDay < new TimeSpan(16, 0, 0))
+                .ToList();
+            if (bars.Count == 0)
+                return "Symbol " + symbol + " not found.";
+            var dates = bars.Select(b => b.Time.Date).Distinct().OrderByDescending(d => d).Take(days).ToList();
+            return string.Concat(bars.Where(b => dates.Contains(b.Time.Date))
+                .Select(b => b.Time.ToString("yyyy-MM-dd,HH:mm", Ci) + "," + string.Join(",", b.Row.Skip(2)) + "\r\n"));
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using ActTraderServer;
+using LORRIRIA.ActTrader;
+using LORRIRIA.Interfaces;
+using NUnit.Framework;
+
+namespace LORRIRIA.Tests
+{
+    [TestFixture]
+    public class ActTraderTests
+    {
+        ActTraderDataFeed _feed;
+
+        [SetUp]
+        public void CreateFeed()
+        {
+            PriceServer.DataFile = Path.Combine(TestContext.CurrentContext.TestDirectory, "MarketData", "bars.csv");
+            _feed = new ActTraderDataFeed(false);
+        }
+
+        [TearDown]
+        public void Logout()
+        {
+            _feed.Logout();
+        }
+
+        void Login()
+        {
+            var connected = false;
+            _feed.ConnectionStatus += (s, e) => connected = e.IsConnected;
+            Assert.IsNotEmpty(_feed.LoginMain());
+            Assert.IsTrue(connected && _feed.IsConnected);
+        }
+
+        BarsEventArgs History(string symbol, EPeriodicity periodicity, int interval, int barsAmount)
+        {
+            var answers = new BlockingCollection<BarsEventArgs>();
+            _feed.OnBars += (s, e) => answers.Add(e);
+            var id = _feed.GetHistory(new ChartSelection { Symbol = symbol, Periodicity = periodicity, Interval = interval, BarsAmount = barsAmount });
+            BarsEventArgs answer;
+            Assert.IsTrue(answers.TryTake(out answer, 5000), "no answer");
+            Assert.AreEqual(id, answer.Id);
+            return answer;
+        }
+
+        static string[] SampleRow(Func<string, bool> pick)
+        {
+            return File.ReadLines(PriceServer.DataFile).Where(pick).First().Split(',');
+        }
+
+        [Test]
+        public void HourlyHistory_ComesBackThroughOnBarsWithTheSamplesBars()
+        {
+            Login();
+            var answer = History("EUR/USD", EPeriodicity.Hour, 1, 10);
+
+            Assert.IsNull(answer.Error);
+            Assert.AreEqual(12, answer.Bars.Count, "HistoryRequestParams asks two bars more");
+            var last = SampleRow(l => l.StartsWith("EUR/USD,2026-12-09 23:00"));
+            Assert.AreEqual(new DateTime(2026, 12, 9, 23, 0, 0), answer.Bars.Last().Date);
+            Assert.AreEqual(double.Parse(last[5], CultureInfo.InvariantCulture), answer.Bars.Last().Close);
+            Assert.AreEqual(new DateTime(2026, 12, 9, 12, 0, 0), answer.Bars.First().Date);
+        }
+
+        [Test]
+        public void FourHourHistory_IsBuiltFromHourlyBars()
+        {
+            Login();
+            var hourly = History("GBP/USD", EPeriodicity.Hour, 1, 14).Bars;
+            var fourHours = History("GBP/USD", EPeriodicity.Hour, 4, 2).Bars;
+
+            Assert.AreEqual(16, hourly.Count);
+            Assert.AreEqual(4, fourHours.Count, "4*(2+2) hourly bars make four 4-hour bars");
+            for (var i = 0; i < fourHours.Count; i++)
+            {
+                var group = hourly.Skip(4 * i).Take(4).ToList();
+                Assert.AreEqual(0, fourHours[i].Date.Hour % 4);
+                Assert.AreEqual(group[0].Date, fourHours[i].Date);
+                Assert.AreEqual(group[0].Open, fourHours[i].Open);
+                Assert.AreEqual(group.Max(b => b.High), fourHours[i].High);
+                Assert.AreEqual(group.Min(b => b.Low), fourHours[i].Low);
+                Assert.AreEqual(group[3].Close, fourHours[i].Close);
+                Assert.AreEqual(group.Sum(b => b.Volume), fourHours[i].Volume);
+            }
+        }
+
+        [Test]
+        public void QuotesOfASymbolSubscribedBeforeLogin_ReachOnQuote()
+        {
+            var quotes = new BlockingCollection<QuoteData>();
+            _feed.OnQuote += (s, e) => quotes.Add(e.Quota);
+            _feed.Subscribe("USD/JPY");
+            Login();
+
+            QuoteData quote;
+            Assert.IsTrue(quotes.TryTake(out quote, 5000), "no quote");
+            var first = SampleRow(l => l.StartsWith("USD/JPY,"));
+            Assert.AreEqual("USD/JPY", quote.Symbol);
+            Assert.AreEqual("ActTrader", quote.FeedName);
+            Assert.AreEqual(double.Parse(first[5], CultureInfo.InvariantCulture), quote.BidPrice);
+            Assert.AreEqual(quote.BidPrice, quote.Price);
+            Assert.Greater(quote.AskPrice, quote.BidPrice);
+            Assert.AreEqual(0.01, quote.PipSize);
+            Assert.AreEqual("USD/JPY", _feed.GetLastPrice("USD/JPY").Symbol);
+            Assert.IsNull(_feed.GetLastPrice("EUR/USD"));
+        }
+
+        [Test]
+        public void HistoryErrors_ComeBackThroughOnBars()
+        {
+            StringAssert.StartsWith("Not connected", History("EUR/USD", EPeriodicity.Hour, 1, 10).Error);
+
+            Login();
+            var unknown = History("FOO/BAR", EPeriodicity.Hour, 1, 10);
+            Assert.AreEqual("Unknown symbol FOO/BAR", unknown.Error);
+            Assert.IsEmpty(unknown.Bars);
+        }
+    }
+}

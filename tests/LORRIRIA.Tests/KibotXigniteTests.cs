@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using LORRIRIA.Interfaces;
+using LORRIRIA.KiBotXignite;
+using LORRIRIA.KiBotXignite.Properties;
+using NUnit.Framework;
+
+namespace LORRIRIA.Tests
+{
+    /// <summary>The stock feed against the Kibot stand-in (stubs/KibotServer) on 127.0.0.1.</summary>
+    [TestFixture]
+    public class KibotXigniteTests
+    {
+        static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+        KibotServer.KibotServer _server;
+        KibotXigniteDataFeed _feed;
+        string _tzDir;
+
+        [OneTimeSetUp]
+        public void StartKibot()
+        {
+            // Mono on Linux knows only IANA zone names; give it the Windows name the feed asks for.
+            try
+            {
+                TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
+            }
+            catch (TimeZoneNotFoundException)
+            {
+                _tzDir = Path.Combine(Path.GetTempPath(), "kibot-tz-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(_tzDir);
+                File.Copy("/usr/share/zoneinfo/America/New_York", Path.Combine(_tzDir, "Eastern Standard Time"));
+                Environment.SetEnvironmentVariable("TZDIR", _tzDir);
+            }
+            _server = new KibotServer.KibotServer(0, "trader", "secret");
+            Settings.Default["KiBotClientCreationFormat"] = _server.Address + "login?user={0}&password={1}";
+            Settings.Default["KiBotDownloadFormat"] = _server.Address + "history?symbol={0}&interval={1}&days={2}&session={3}";
+        }
+
+        [OneTimeTearDown]
+        public void StopKibot()
+        {
+            _server.Dispose();
+            if (_tzDir == null)
+                return;
+            Environment.SetEnvironmentVariable("TZDIR", null);
+            Directory.Delete(_tzDir, true);
+        }
+
+        [SetUp]
+        public void NewFeed()
+        {
+            _feed = new KibotXigniteDataFeed();
+        }
+
+        [TearDown]
+        public void Logout()
+        {
+            _feed.Logout();
+        }
+
+        BarsEventArgs History(string symbol, int barsAmount)
+        {
+            BarsEventArgs answer = null;
+            var arrived = new ManualResetEventSlim();
+            _feed.OnBars += (s, e) => { answer = e; arrived.Set(); };
+            var id = _feed.GetHistory(new ChartSelection { Symbol = symbol, Periodicity = EPeriodicity.Hour, Interval = 1, BarsAmount = barsAmount });
+            Assert.IsTrue(arrived.Wait(Wait), "no OnBars");
+            Assert.AreEqual(id, answer.Id);
+            return answer;
+        }
+
+        [Test]
+        public void HourlyHistory_ComesBackThroughOnBarsAsTheSamplesBarsOfTheAskedDays()
+        {
+            // Four hourly bars ask Kibot for 4*1/2 = 2 days: the sample's last two AAPL dates.
+            var rows = File.ReadLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MarketData", "bars.csv"))
+                .Select(l => l.Split(',')).Where(r => r[0] == "AAPL").ToList();
+            var lastDates = rows.Select(r => r[1].Substring(0, 10)).Distinct().OrderBy(d => d).Skip(1).ToList();
+            var expected = rows.Where(r => lastDates.Contains(r[1].Substring(0, 10))).ToList();
+
+            var bars = History("AAPL", 4).Bars;
+
+            Assert.AreEqual(expected.Count, bars.Count);
+            for (int i = 0; i < bars.Count; i++)
+            {
+                var row = expected[i];
+                Assert.AreEqual(DateTime.ParseExact(row[1], "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), bars[i].Date);
+                Assert.AreEqual(DateTimeKind.Utc, bars[i].Date.Kind);
+                CollectionAssert.AreEqual(row.Skip(2).Select(v => double.Parse(v, CultureInfo.InvariantCulture)),
+                                          new[] { bars[i].Open, bars[i].High, bars[i].Low, bars[i].Close, bars[i].Volume });
+                // 14:00 UTC is 09:00 in New York in December, before the 09:30 open.
+                Assert.AreEqual(bars[i].Date.Hour == 14, bars[i].IsPostMarketData, row[1]);
+            }
+        }
+
+        [Test]
+        public void UnknownSymbol_PutsKibotsReplyInTheJournalAndAnswersNoBars()
+        {
+            var journal = new List<string>();
+            _feed.DataFeedJournal += (s, e) => journal.Add(e.Msg);
+
+            var answer = History("NOSUCH", 10);
+
+            CollectionAssert.IsEmpty(answer.Bars);
+            CollectionAssert.Contains(journal, "Symbol NOSUCH not found.");
+        }
+
+        [Test]
+        public void WrongKibotPassword_FailsTheLoginAndReportsDisconnected()
+        {
+            var statuses = new List<bool>();
+            _feed.ConnectionStatus += (s, e) => statuses.Add(e.IsConnected);
+
+            Assert.IsFalse(_feed.LoginAdditional("trader,wrong,key"));
+
+            CollectionAssert.AreEqual(new[] { false }, statuses);
+            Assert.IsFalse(_feed.IsConnected);
+        }
+    }
+}
