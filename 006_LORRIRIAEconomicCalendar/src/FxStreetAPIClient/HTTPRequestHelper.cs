@@ -13,9 +13,12 @@ namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
     /// Fetches the auth token and requests data with it; failures are reported through
     /// errorMessage, never thrown.
     /// </summary>
-    class HTTPRequestHelper
+    public class HTTPRequestHelper
     {
-        static string _tokenUrl = @"http://token-server.example:8090/GetToken";
+        /// <summary>
+        /// The token service; a run or test may point it at another server.
+        /// </summary>
+        public static string TokenUrl = @"http://token-server.example:8090/GetToken";
 
         /// <summary>
         /// Returns an empty string when the token or the data request fails; errorMessage then
@@ -87,7 +90,7 @@ namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
                 WebClient wget = new WebClient();
                 wget.Proxy = null;
 
-                var httpResponse = WebRequest.Create(_tokenUrl) as HttpWebRequest;
+                var httpResponse = WebRequest.Create(TokenUrl) as HttpWebRequest;
 
                 using (StreamReader sr = new StreamReader(httpResponse.GetResponse().GetResponseStream(), Encoding.UTF8))
                 {

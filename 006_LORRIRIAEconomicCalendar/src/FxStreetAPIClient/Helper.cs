@@ -10,13 +10,18 @@ namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
     /// Builds request URLs for the calendar service. Every parameter fragment starts with '&amp;'
     /// and is appended after the base query.
     /// </summary>
-    internal class Helper
+    public class Helper
     {
+        /// <summary>
+        /// The calendar service every request goes to; a run or test may point it at another server.
+        /// </summary>
+        public static string CalendarUrl = "http://calendar.fxstreet.com";
+
         #region String Creators
 
         public static string CreateRequestString(ECHistorySelection selection)
         {
-            StringBuilder uriString = new StringBuilder("http://calendar.fxstreet.com/eventdate/?&f=json");
+            StringBuilder uriString = new StringBuilder(CalendarUrl + "/eventdate/?&f=json");
 
             uriString.Append(GetParameter("view", "range"));
 
@@ -66,7 +71,7 @@ namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
         {
             StringBuilder uriString =
                 new StringBuilder(
-                    string.Format("http://calendar.fxstreet.com/event/{0}/historycsv/?f=json&v=2&culture=en-us", eventId));
+                    string.Format("{0}/event/{1}/historycsv/?f=json&v=2&culture=en-us", CalendarUrl, eventId));
             return uriString.ToString();
         }
 
@@ -79,7 +84,7 @@ namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
         /// </summary>
         public static string CreateRequest(ECParameters parameters)
         {
-            StringBuilder uriString = new StringBuilder("http://calendar.fxstreet.com/eventdate/?&f=json");
+            StringBuilder uriString = new StringBuilder(CalendarUrl + "/eventdate/?&f=json");
 
             if (parameters.Period == ECPeriod.Today)
             {

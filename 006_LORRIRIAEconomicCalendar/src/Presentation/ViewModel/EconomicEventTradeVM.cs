@@ -8,7 +8,6 @@ using System.Windows.Input;
 using LORRIRIA.EconomicCalendar.Presentation.View;
 using LORRIRIA.EconomicCalendar.Presentation.ViewModel;
 using LORRIRIA.EconomicCalendar.Presentation.ViewModel.Command;
-using LORRIRIA.EconomicCalendar.Services;
 using LORRIRIA.EconomicCalendar.TradingDataModel;
 using LORRIRIA.Interfaces;
 using LORRIRIA.Interfaces.EconomicCalendar;
