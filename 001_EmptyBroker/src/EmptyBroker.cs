@@ -12,6 +12,14 @@ namespace EmptyBroker
             }
         }
 
+        public string ID
+        {
+            get
+            {
+                return string.Empty;
+            }
+        }
+
         public string LoginMain()
         {
             return string.Empty;
@@ -108,6 +116,11 @@ namespace EmptyBroker
         public LORRIRIA.Interfaces.ActionResult DeleteOrder(LORRIRIA.Interfaces.Order order)
         {
             return new LORRIRIA.Interfaces.ActionResult(order, "Traiding is disabled.", false, String.Empty);
+        }
+
+        public bool ClosePosition(int ticket)
+        {
+            return false;
         }
 
         public void ReloadOrders()

@@ -5,6 +5,10 @@ using System.Linq;
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
 using TradingAPI.MT4Server;
+using Order = TradingAPI.MT4Server.Order;
+using QuoteEventArgs = TradingAPI.MT4Server.QuoteEventArgs;
+using OrderUpdateEventArgs = TradingAPI.MT4Server.OrderUpdateEventArgs;
+using SymbolInfo = LORRIRIA.Interfaces.SymbolInfo;
 
 namespace ForexDemo
 {
@@ -205,6 +209,12 @@ namespace ForexDemo
             }
         }
 
+        public void ClearCache()
+        {
+            lock (_quotecache)
+                _quotecache.Clear();
+        }
+
         public SymbolInfo GetSymbolInfo(string symbol)
         {
             double pip = _dataFeed.GetPipSize(symbol);
@@ -403,8 +413,11 @@ namespace ForexDemo
             if (order == null)
                 throw new Exception("Cant find market order with #" + ticket);
 
-            // The order moves to the history and its last computed profit goes to the balance
-            // before any partial remainder is reopened.
+            // The closed part moves to the history and its share of the last computed profit goes
+            // to the balance before any partial remainder is reopened.
+            decimal lots = (decimal)order.Lots - (decimal)volume;
+            order.Profit = order.Profit * volume / order.Lots;
+            order.Lots = volume;
             order.CloseTime = DateTime.UtcNow;
             lock (_orders)
                 _orders.Remove(order);
@@ -416,12 +429,10 @@ namespace ForexDemo
 
             // The lots are compared as decimal so that small binary float differences don't force
             // a remainder.
-            if ((decimal)volume == (decimal)order.Lots)
+            if (lots == 0m)
                 return order;
             // A partial close reopens the rest as a new ticket at the original open price, e.g.
-            // closing 0.3 of 1.0 leaves a 0.7 order with comment "from #ticket". The whole order
-            // has already gone to the history.
-            decimal lots = (decimal)order.Lots - (decimal)volume;
+            // closing 0.3 of 1.0 leaves a 0.7 order with comment "from #ticket".
             var newOrder = CreateOrder(RandomGeneratorHelper.GetOrderTicket(), order.Symbol, order.OpenPrice, DateTime.UtcNow, (double)lots, order.StopLoss, order.TakeProfit,
                 order.Type, "from #" + order.Ticket, order.MagicNumber, order.Expiration);
             lock (_orders)

@@ -18,6 +18,7 @@ using Timer = System.Timers.Timer;
 using Order = LORRIRIA.Interfaces.Order;
 using OrderUpdateEventArgs = LORRIRIA.Interfaces.OrderUpdateEventArgs;
 using SymbolInfo = LORRIRIA.Interfaces.SymbolInfo;
+using QuoteEventArgs = TradingAPI.MT4Server.QuoteEventArgs;
 
 namespace LORRIRIA.Broker
 {

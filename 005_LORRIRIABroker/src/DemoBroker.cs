@@ -447,6 +447,18 @@ namespace LORRIRIA.Broker
 		}
 
 		/// <summary>
+		/// Id of the default account, which its orders carry as BrokerID.
+		/// </summary>
+		public string ID
+		{
+			get
+			{
+				var acc = Accounts.FirstOrDefault(x => x.IsDefault);
+				return acc != null ? acc.AccountID : (-1).ToString(CultureInfo.InvariantCulture);
+			}
+		}
+
+		/// <summary>
 		/// Whether connection by broker is established or not.
 		/// </summary>
 		public bool IsConnected
@@ -836,6 +848,15 @@ namespace LORRIRIA.Broker
 
 			ProcessOrders();
 			return new ActionResult(order, string.Empty, true, order.BrokerID);
+		}
+
+		/// <summary>
+		/// Closes the open position with the ticket.
+		/// </summary>
+		public bool ClosePosition(int ticket)
+		{
+			var order = GetOrders(x => x.Ticket == ticket && x.Type == EOrderType.Market).FirstOrDefault();
+			return order != null && CloseOrder(order).State;
 		}
 
 		/// <summary>

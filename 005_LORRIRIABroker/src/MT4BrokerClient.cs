@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using LORRIRIA.Interfaces;
 using TradingAPI.MT4Server;
+using Order = TradingAPI.MT4Server.Order;
+using OrderUpdateEventArgs = TradingAPI.MT4Server.OrderUpdateEventArgs;
+using QuoteEventArgs = TradingAPI.MT4Server.QuoteEventArgs;
+using SymbolInfo = LORRIRIA.Interfaces.SymbolInfo;
 
 namespace LORRIRIA.Broker {
   /// <summary>
@@ -107,6 +111,13 @@ namespace LORRIRIA.Broker {
 
     QuoteEventArgs IBrokerClient.GetQuote(string symbol) {
       return GetQuote(symbol);
+    }
+
+    /// <summary>
+    /// Quotes, orders and history are read from the quote client on every call, so this client
+    /// keeps nothing to drop.
+    /// </summary>
+    public void ClearCache() {
     }
 
     public SymbolInfo GetSymbolInfo(string symbol) {

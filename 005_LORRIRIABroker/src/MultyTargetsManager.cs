@@ -136,9 +136,21 @@ namespace LORRIRIA.Broker
 				}
 			}
 
-			// Trailing updates run on the thread pool, off the quote thread. The dictionary is
-			// built fresh for each quote, so the worker has its own key set.
-			ThreadPool.QueueUserWorkItem(a => UpdateTrailing(trailings));
+			// Trailing updates and the target checks run on the thread pool, off the quote thread;
+			// quotes that arrive meanwhile are dropped. The dictionary is built fresh for each quote,
+			// so the worker has its own key set.
+			ThreadPool.QueueUserWorkItem(a =>
+			{
+				try
+				{
+					UpdateTrailing(trailings);
+					UpdateTrailing(orders);
+				}
+				finally
+				{
+					_busy = false;
+				}
+			});
 		}
 
 		/// <summary>

@@ -1,6 +1,5 @@
 using System;
 using fxcore2;
-using LORRIRIA.Interfaces.Helpers;
 using NLog;
 
 namespace LORRIRIA.FXCM

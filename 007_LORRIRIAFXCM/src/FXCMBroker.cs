@@ -11,6 +11,10 @@ using fxcore2;
 using LORRIRIA.Interfaces;
 using NLog;
 using TradingAPI.MT4Server;
+using Order = TradingAPI.MT4Server.Order;
+using OrderUpdateEventArgs = TradingAPI.MT4Server.OrderUpdateEventArgs;
+using QuoteEventArgs = TradingAPI.MT4Server.QuoteEventArgs;
+using SymbolInfo = LORRIRIA.Interfaces.SymbolInfo;
 
 namespace LORRIRIA.FXCM
 {
@@ -801,6 +805,22 @@ namespace LORRIRIA.FXCM
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Drops the last quotes and the closed trades kept from this session; both fill again
+        /// from the server.
+        /// </summary>
+        public void ClearCache()
+        {
+            lock (_lastQuotes)
+            {
+                _lastQuotes.Clear();
+            }
+            lock (_closedTradesHistory)
+            {
+                _closedTradesHistory.Clear();
+            }
         }
 
         public void DownloadDayQuoteHistory(string symbol, short count)
@@ -2129,10 +2149,10 @@ namespace LORRIRIA.FXCM
                         var reader = readerFactory.createMarketDataSnapshotReader(response);
 
                         var args = new QuoteHistoryEventArgs { Timeframe = Timeframe.D1, Symbol = hr.Symbol };
-                        Bar[] bars = new Bar[reader.Count];
+                        TradingAPI.MT4Server.Bar[] bars = new TradingAPI.MT4Server.Bar[reader.Count];
                         for (int i = 0; i < reader.Count; i++)
                         {
-                            Bar bar = new Bar
+                            TradingAPI.MT4Server.Bar bar = new TradingAPI.MT4Server.Bar
                             {
                                 Time = reader.getDate(i),
                                 Open = reader.getAskOpen(i),

@@ -163,6 +163,9 @@ namespace LORRIRIA.FXCM
                 return false;
             }
 
+            // Recorded before sending, as the response may arrive before sendRequest returns. A
+            // failed send takes the id out again, so it cannot be matched later.
+            historyRequest.SubRequestList.Add(request.RequestID);
             // Send request
             try
             {
@@ -170,14 +173,12 @@ namespace LORRIRIA.FXCM
             }
             catch (Exception ex)
             {
+                historyRequest.SubRequestList.Remove(request.RequestID);
                 _logger.Error("Error while sending request: " + ex);
                 return false;
             }
             
             _logger.Trace("Sending request id: {0}, timefrom: ZERODATE, timeto: {1}, Is include weekends {2}", request.RequestID, historyRequest.LastBarTime, historyRequest.IsIncludedWeekends);
-            // Recorded only after sendRequest succeeds, so a failed send leaves no id that could
-            // be matched later.
-            historyRequest.SubRequestList.Add(request.RequestID);
             return true;
         }
 

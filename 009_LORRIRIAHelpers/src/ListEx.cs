@@ -20,5 +20,13 @@ namespace LORRIRIA.Helpers
             list.Insert(idx, newElement);
             return true;
         }
+
+        /// <summary>
+        /// True when the list exists and holds at least one element.
+        /// </summary>
+        public static bool HasData<T>(this IList<T> list)
+        {
+            return list != null && list.Count > 0;
+        }
     }
 }

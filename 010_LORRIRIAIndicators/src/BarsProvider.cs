@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
 using LORRIRIA.Interfaces.Logger;
-using LORRIRIA.Types;
 using NLog;
 
 namespace LORRIRIA.Indicators
@@ -74,9 +73,8 @@ namespace LORRIRIA.Indicators
 			{
 				try
 				{
-					// A null flag or false is passed to Calculate as true; only a confirmed added
-					// bar passes false.
-					var val = indicator.Calculate( barsList, wasBarAdded == null || ! wasBarAdded.Value );
+					// The flag goes on as it came: the indicator throttles quotes that added no bar.
+					indicator.OnBars( barsList, wasBarAdded );
 				}
 				catch( Exception ex )
 				{

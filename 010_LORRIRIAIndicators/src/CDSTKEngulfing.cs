@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LORRIRIA.Types;
 using ModulusFE;
 using ModulusFE.Indicators;
 using LORRIRIA.Interfaces;

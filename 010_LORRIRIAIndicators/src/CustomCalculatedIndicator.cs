@@ -213,6 +213,24 @@ namespace LORRIRIA.Indicators
 
         internal double? NULL_VALUE = null;
 
+        /// <summary>
+        /// Result column for library calls that take one; bands and MACD add their own suffixes.
+        /// </summary>
+        protected const string ResultKey = "Result";
+
+        /// <summary>
+        /// Result column named after the indicator type, e.g. "DirectionalMovementSystem".
+        /// </summary>
+        protected string IndicatorName { get { return IndicatorType.ToString(); } }
+
+        /// <summary>
+        /// Blanks the warm-up: values before index periods become null.
+        /// </summary>
+        protected static double? RemoveExtraPrePeriods(int index, double? value, int periods)
+        {
+            return index < periods ? null : value;
+        }
+
         protected CustomCalculatedIndicator(IndicatorManager indicatorManager, IndicatorType indicatorType)
         {
             IndicatorManager = indicatorManager;

@@ -10,6 +10,10 @@ namespace LORRIRIA.Indicators
 {
 	internal class ErgodicCandlestickOscillator : CustomCalculatedIndicator
 	{
+		// Result columns of the library: the oscillator line and its signal.
+		private const string ErgodicCandlestickBuffer = "ECO";
+		private const string Convert_Ergodic_Candlestick_Buffer = "ECOSignal";
+
 		private bool shouldRefresh = true;
 
 		public ErgodicCandlestickOscillator(IndicatorManager indicatorManager) : base(indicatorManager, IndicatorType.LORRIRIA_Ergodic_Candlestick_Oscillator)
@@ -32,10 +36,10 @@ namespace LORRIRIA.Indicators
 			var low = bars.Select(bar => bar.Low).Cast<double?>().ToArray();
 			var close = bars.Select(bar => bar.Close).Cast<double?>().ToArray();
 			//time to initialize this navigator business...
-			var oF = ToField(OpenFieldName, open);
-			var hF = ToField(HighFieldName, high);
-			var lF = ToField(LowFieldName, low);
-			var cF = ToField(CloseFieldName, close);
+			var oF = ToField(FieldName.Open, open);
+			var hF = ToField(FieldName.High, high);
+			var lF = ToField(FieldName.Low, low);
+			var cF = ToField(FieldName.Close, close);
 			var navigatorButtsware = CreateNavigator(oF, hF, lF, cF);
 			// Parameter 0 is never read here; indexes 1 to 7 hold the two price sources and the
 			// five period counts.

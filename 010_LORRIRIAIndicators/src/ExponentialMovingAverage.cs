@@ -9,6 +9,8 @@ namespace LORRIRIA.Indicators
 {
 	internal class ExponentialMovingAverage : CustomCalculatedIndicator
 	{
+		private const string MovingAverageBuffer = "EMA";
+
 		public ExponentialMovingAverage(IndicatorManager indicatorManager) : base(indicatorManager, IndicatorType.LORRIRIA_Exponential_Moving_Average)
 		{
 		}
@@ -23,7 +25,7 @@ namespace LORRIRIA.Indicators
 
 		private double?[] calculateEMA(int periods, double?[] source)
 		{
-			var navigatorF = ToField(SourceFieldName, source);
+			var navigatorF = ToField(FieldName.Source, source);
 			var navigatorButtsware = CreateNavigator(navigatorF);
 			return FromField(MovingAverage.ExponentialMovingAverage(navigatorButtsware, navigatorF, periods, MovingAverageBuffer).GetField(MovingAverageBuffer), (index, value) => value);
 		}
@@ -34,7 +36,7 @@ namespace LORRIRIA.Indicators
 			// reported as an error.
 			if (parameters.Count != 2)
 			{
-				throw new ArgumentException(PARAMETERS_COUNT_MUST_BE_2);
+				throw new ArgumentException(Strings.InvalidParametersCount);
 			}
 			var errors = new List<string>();
 			var periods = (int)parameters[1];
@@ -42,7 +44,7 @@ namespace LORRIRIA.Indicators
 			// to 50.
 			if (periods < 1 || periods > valuesCount / 2)
 			{
-				errors.Add(THE_PERIODS_VALUE_MUST_NOT_BE_LESS_THAN_ONE_OR_MORE_THAN_HALF_OF_TOTAL_DATA_COUNT);
+				errors.Add(Strings.InvalidParameterPeriod);
 			}
 			return errors;
 		}

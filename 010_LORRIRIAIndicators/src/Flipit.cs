@@ -8,6 +8,10 @@ namespace LORRIRIA.Indicators
 {
 	public class Flipit : CustomCalculatedIndicator
 	{
+		// Result columns of the two averaged lines, after the indicator's name.
+		private const string FlipLines = " FlipLine";
+		private const string FlipLines2 = " FlipLine2";
+
 		public Flipit(IndicatorManager indicatorManager) : base(indicatorManager, IndicatorType.LORRIRIA_FLIPIT)
 		{
 		}
@@ -39,9 +43,9 @@ namespace LORRIRIA.Indicators
 			int i;
 			int index;
 			double?[] flipitData;
-			var highPriceF = ToField(HighFieldName, GetSourceData(sourceName + HighSourceSuffix, barsGrouper));
-			var lowPriceF = ToField(LowFieldName, GetSourceData(sourceName + LowSourceSuffix, barsGrouper));
-			var diffPriceF = ToField(CloseFieldName, GetSourceData(sourceName + CloseSourceSuffix, barsGrouper));
+			var highPriceF = ToField(FieldName.High, GetSourceData(sourceName + "." + FieldName.High, barsGrouper));
+			var lowPriceF = ToField(FieldName.Low, GetSourceData(sourceName + "." + FieldName.Low, barsGrouper));
+			var diffPriceF = ToField(FieldName.Close, GetSourceData(sourceName + "." + FieldName.Close, barsGrouper));
 			// The pip parameter is counted in pips and is scaled here into a price difference.
 			pip *= IndicatorManager.StockChartX.Pips;
 			var smmaCalc = new MovingAverage();

@@ -257,9 +257,9 @@ namespace LORRIRIA.Indicators
 
         private sealed class GenericINdicator
         {
-            private CustomIndicator ci;
+            private ModulusFE.Indicators.CustomIndicator ci;
 
-            public GenericINdicator(CustomIndicator ci)
+            public GenericINdicator(ModulusFE.Indicators.CustomIndicator ci)
             {
                 this.ci = ci;
             }

@@ -31,7 +31,7 @@ namespace LORRIRIA.Indicators
             var low = bars.Select(x => x.Low).Cast<double?>().ToArray();
             var high = bars.Select(x => x.High).Cast<double?>().ToArray();
             var open = bars.Select(x => x.Open).Cast<double?>().ToArray();
-            var time = bars.Select(x => x.NumericTime).Cast<double?>().ToArray();
+            var time = bars.Select(x => x.Date.ToOADate()).Cast<double?>().ToArray();
             int period = this.ParamInt(1);
 
             return this.ProcessHistoryAndCalculate(close, low, high, open, time, period);

@@ -20,8 +20,8 @@ namespace LORRIRIA.Indicators
         {
             // The high and low arrays line up index by index with history, so there is one result
             // per bar.
-            var high = history.Select(u => (double)u.H).Cast<double?>().ToArray();
-            var low = history.Select(u => (double)u.L).Cast<double?>().ToArray();
+            var high = history.Select(u => u.High).Cast<double?>().ToArray();
+            var low = history.Select(u => u.Low).Cast<double?>().ToArray();
             return CalculateIndicator(high, low);
         }
 

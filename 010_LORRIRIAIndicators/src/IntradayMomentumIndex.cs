@@ -24,7 +24,7 @@ namespace LORRIRIA.Indicators
             double?[] high = chartVector.Select(bar => bar.High).Cast<double?>().ToArray();
             // Bar time is converted the same way as the prices, so every input array has exactly
             // one entry per bar, in chart order.
-            double?[] time = chartVector.Select(bar => bar.DateTime).Cast<double?>().ToArray();
+            double?[] time = chartVector.Select(bar => bar.Date.ToOADate()).Cast<double?>().ToArray();
             return CalculateIndicator(open, close, low, high, time);
         }
 

@@ -26,7 +26,7 @@ namespace LORRIRIA.Indicators
             double?[] close = data.Select(price => price.Close).Cast<double?>().ToArray();
             double?[] low = data.Select(price => price.Low).Cast<double?>().ToArray();
             double?[] high = data.Select(price => price.High).Cast<double?>().ToArray();
-            double?[] time = data.Select(price => price.DateTime).Cast<double?>().ToArray();
+            double?[] time = data.Select(price => price.Date.ToOADate()).Cast<double?>().ToArray();
             // Parameter 0 is not read here; the period, multiplier and average type come from
             // slots 1 to 3.
             int period = ParamInt(1);

@@ -23,7 +23,7 @@ namespace LORRIRIA.Indicators
             double?[] close = chartVector.Select(bar => bar.Close).Cast<double?>().ToArray();
             double?[] low = chartVector.Select(bar => bar.Low).Cast<double?>().ToArray();
             double?[] high = chartVector.Select(bar => bar.High).Cast<double?>().ToArray();
-            double?[] time = chartVector.Select(bar => bar.DateTime).Cast<double?>().ToArray();
+            double?[] time = chartVector.Select(bar => bar.Date.ToOADate()).Cast<double?>().ToArray();
             int slowMA = ParamInt(1);
             int fastMA = ParamInt(2);
             int signalMA = ParamInt(3);

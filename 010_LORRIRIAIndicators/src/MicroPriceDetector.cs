@@ -24,7 +24,7 @@ namespace LORRIRIA.Indicators
             double?[] volume = history.Select(e => e.Volume).Cast<double?>().ToArray();
             // DateTime is stored as an OLE Automation date, so it fits the double-valued field
             // like the price columns.
-            double?[] dateTime = history.Select(e => e.DateTime.ToOADate()).Cast<double?>().ToArray();
+            double?[] dateTime = history.Select(e => e.Date.ToOADate()).Cast<double?>().ToArray();
 
             // Parameter 0 is the pip multiplier, 1 the signal line and 2 the minimum segment
             // count.

@@ -49,7 +49,7 @@ namespace LORRIRIA.Indicators
 
         private double?[] MovingAverageEnvelopeCalculator(double?[] sourceData, int period, IndicatorType maType, double percent)
         {
-            var priceField = ToField(StringResource.Close, sourceData);
+            var priceField = ToField(FieldName.Close, sourceData);
 
             // The price series is wrapped as the Close field because the library reads the band
             // input from that field name.
@@ -60,8 +60,8 @@ namespace LORRIRIA.Indicators
             Func<int, double?, double?> skipWarmUp = (index, value) => index < period ? null : value;
 
             // The top band must use the same warm-up mask so both bands start on the same bar.
-            Twins[0].Values = FromField(resultRs.GetField(StringResource.Top), skipWarmUp);
-            return FromField(resultRs.GetField(StringResource.Bottom), skipWarmUp);
+            Twins[0].Values = FromField(resultRs.GetField(FieldName.Top), skipWarmUp);
+            return FromField(resultRs.GetField(FieldName.Bottom), skipWarmUp);
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace LORRIRIA.Indicators
         {
             if (parameters.Count != 4)
             {
-                throw new ArgumentException(StringResource.WrongParameters);
+                throw new ArgumentException(Strings.InvalidParametersCount);
             }
 
             var errors = new List<String>();
@@ -85,18 +85,18 @@ namespace LORRIRIA.Indicators
             // most 50, and under 2 bars no period passes.
             if (periodParameter < 1 || periodParameter > (barCount / 2))
             {
-                errors.Add(StringResource.PeriodValidationFailure);
+                errors.Add(Strings.InvalidParameterPeriod);
             }
 
             if (IsNotMA(maTypeParameter))
             {
-                errors.Add(StringResource.EnvelopesMATypeValidationFailure);
+                errors.Add(Strings.InvalidMAType);
             }
 
             // Percent is inclusive on both ends, so 0 and 100 are both accepted.
             if ((percentParameter < 0) || (percentParameter > 100))
             {
-                errors.Add(StringResource.PercentValidationFailure);
+                errors.Add(Strings.InvalidPercent);
             }
 
             return errors;

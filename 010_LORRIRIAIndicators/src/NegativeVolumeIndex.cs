@@ -44,14 +44,14 @@ namespace LORRIRIA.Indicators
 
         private double?[] NegativeVolumeIndexCalculator(double?[] closeData, double?[] volumeData)
         {
-            var closeField = ToField(StringResource.Close, closeData);
-            var volumeField = ToField(StringResource.Volume, volumeData);
+            var closeField = ToField(FieldName.Close, closeData);
+            var volumeField = ToField(FieldName.Volume, volumeData);
 
             // The close and volume fields share one navigator, so both arrays are expected to
             // cover the same bars.
-            var resultRs = Index.NegativeVolumeIndex(CreateNavigator(closeField, volumeField), closeField, volumeField, StringResource.NegativeVolumeIndex);
+            var resultRs = Index.NegativeVolumeIndex(CreateNavigator(closeField, volumeField), closeField, volumeField, FieldName.NegativeVolumeIndex);
 
-            return FromField(resultRs.GetField(StringResource.NegativeVolumeIndex));
+            return FromField(resultRs.GetField(FieldName.NegativeVolumeIndex));
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace LORRIRIA.Indicators
         {
             if (parameters.Count != 2)
             {
-                throw new ArgumentException(StringResource.WrongParameters);
+                throw new ArgumentException(Strings.InvalidParametersCount);
             }
 
             var errors = new List<String>();
@@ -73,7 +73,7 @@ namespace LORRIRIA.Indicators
             // The comparison is ordinal and case-sensitive, so names differing only in case pass.
             if (closeDataParameter.Equals(volumeDataParameter))
             {
-                errors.Add(StringResource.ParametersMustBeDiff);
+                errors.Add(Strings.ParametersMustBeDiff);
             }
 
             return errors;

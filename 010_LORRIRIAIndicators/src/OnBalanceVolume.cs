@@ -44,13 +44,13 @@ namespace LORRIRIA.Indicators
 
         private double?[] OnBalanceVolumeCalculator(double?[] closeData, double?[] volumeData)
         {
-            var closeField = ToField(StringResource.Close, closeData);
-            var volumeField = ToField(StringResource.Volume, volumeData);
+            var closeField = ToField(FieldName.Close, closeData);
+            var volumeField = ToField(FieldName.Volume, volumeData);
 
             // Both fields are walked by one navigator, so the two arrays must be the same length.
-            var resultRs = Index.OnBalanceVolume(CreateNavigator(closeField, volumeField), closeField, volumeField, StringResource.OnBalanceVolume);
+            var resultRs = Index.OnBalanceVolume(CreateNavigator(closeField, volumeField), closeField, volumeField, FieldName.OnBalanceVolume);
 
-            return FromField(resultRs.GetField(StringResource.OnBalanceVolume));
+            return FromField(resultRs.GetField(FieldName.OnBalanceVolume));
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace LORRIRIA.Indicators
         {
             if (parameters.Count != 2)
             {
-                throw new ArgumentException(StringResource.WrongParameters);
+                throw new ArgumentException(Strings.InvalidParametersCount);
             }
 
             var errors = new List<String>();
@@ -72,7 +72,7 @@ namespace LORRIRIA.Indicators
             // The comparison is case-sensitive, so names that differ only in case are accepted.
             if (closeDataParameter.Equals(volumeDataParameter))
             {
-                errors.Add(StringResource.ParametersMustBeDiff);
+                errors.Add(Strings.ParametersMustBeDiff);
             }
 
             return errors;

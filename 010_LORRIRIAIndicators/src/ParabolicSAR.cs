@@ -46,8 +46,8 @@ namespace LORRIRIA.Indicators
 
         private double?[] ParabolicSARCalculator(double?[] highData, double?[] lowData, double initialAccelFactorValue, double sarMaximumValue)
         {
-            var highField = ToField(StringResource.High, highData);
-            var lowField = ToField(StringResource.Low, lowData);
+            var highField = ToField(FieldName.High, highData);
+            var lowField = ToField(FieldName.Low, lowData);
 
             var resultRs = Oscillator.ParabolicSAR(CreateNavigator(highField, lowField), highField, lowField,
                                                   initialAccelFactorValue, sarMaximumValue, Name);
@@ -64,7 +64,7 @@ namespace LORRIRIA.Indicators
         {
             if (parameters.Count != 3)
             {
-                throw new ArgumentException(StringResource.WrongParameters);
+                throw new ArgumentException(Strings.InvalidParametersCount);
             }
 
             var initialAFParameter = (double)parameters[1];

@@ -43,11 +43,11 @@ namespace LORRIRIA.Indicators
 
         private double?[] PerformanceIndexCalculator(double?[] sourceData)
         {
-            var priceField = ToField(StringResource.Close, sourceData);
+            var priceField = ToField(FieldName.Close, sourceData);
 
-            var resultRs = Index.Performance(CreateNavigator(priceField), priceField, StringResource.Performance);
+            var resultRs = Index.Performance(CreateNavigator(priceField), priceField, FieldName.Performance);
 
-            return FromField(resultRs.GetField(StringResource.Performance));
+            return FromField(resultRs.GetField(FieldName.Performance));
         }
 
         /// <summary>

@@ -22,6 +22,7 @@ using ModulusFE.Indicators;
 using LORRIRIA.Interfaces;
 using LORRIRIA.Indicators.Encapsulations;
 using LORRIRIA.Helpers;
+using TimeFrame = LORRIRIA.Indicators.Encapsulations.TimeFrame;
 
 #endregion
 
@@ -59,7 +60,7 @@ namespace LORRIRIA.Indicators
             NewTimeFrame(DayOfWeek.Sunday, DayOfWeek.Sunday)
         };
 
-        private readonly TimeZoneInfo _easternZone = TimeZoneInfo.FindSystemTimeZoneById(StringResource.EasternTimeZoneName);
+        private readonly TimeZoneInfo _easternZone = TimeZoneInfo.FindSystemTimeZoneById(Strings.EasternTimeZoneName);
 
         /// <summary>
         /// Creates a pivot indicator
@@ -136,29 +137,29 @@ namespace LORRIRIA.Indicators
 
             #region Return Results
 
-            WrappedIndicator.CustomDrawText = StringResource.PivotID;
+            WrappedIndicator.CustomDrawText = Strings.PivotID;
             // Each twin's series and label are assigned in pairs, so twins 0 to 5 must exist in
             // R1, R2, R3, S1, S2, S3 order.
             Twins[0].Values = resist1;
 
-            Twins[0].WrappedIndicator.CustomDrawText = StringResource.Resistance1ID;
+            Twins[0].WrappedIndicator.CustomDrawText = Strings.Resistance1ID;
             Twins[1].Values = resist2;
 
-            Twins[1].WrappedIndicator.CustomDrawText = StringResource.Resistance2ID;
+            Twins[1].WrappedIndicator.CustomDrawText = Strings.Resistance2ID;
             Twins[2].Values = resist3;
 
-            Twins[2].WrappedIndicator.CustomDrawText = StringResource.Resistance3ID;
+            Twins[2].WrappedIndicator.CustomDrawText = Strings.Resistance3ID;
             Twins[3].Values = support1;
 
-            Twins[3].WrappedIndicator.CustomDrawText = StringResource.Support1ID;
+            Twins[3].WrappedIndicator.CustomDrawText = Strings.Support1ID;
             Twins[4].Values = support2;
 
-            Twins[4].WrappedIndicator.CustomDrawText = StringResource.Support2ID;
+            Twins[4].WrappedIndicator.CustomDrawText = Strings.Support2ID;
             Twins[5].Values = support3;
 
-            Twins[5].WrappedIndicator.CustomDrawText = StringResource.Support3ID;
+            Twins[5].WrappedIndicator.CustomDrawText = Strings.Support3ID;
 
-            WrappedIndicator.CustomDrawFontName = StringResource.ArialName;
+            WrappedIndicator.CustomDrawFontName = Strings.ArialName;
             WrappedIndicator.CustomDrawFontSize = fontSize;
             WrappedIndicator.ShowCurrentPivits = showCurrentPivots;
 
@@ -166,7 +167,7 @@ namespace LORRIRIA.Indicators
             // labels match.
             for (int i = 0; i < Twins.Count; i++)
             {
-                Twins[i].WrappedIndicator.CustomDrawFontName = StringResource.ArialName;
+                Twins[i].WrappedIndicator.CustomDrawFontName = Strings.ArialName;
                 Twins[i].WrappedIndicator.CustomDrawFontSize = fontSize;
                 Twins[i].WrappedIndicator.ShowCurrentPivits = showCurrentPivots;
             }
@@ -300,7 +301,7 @@ namespace LORRIRIA.Indicators
             var adjustedDate = GetAdjustedDate(date);
             // SingleOrDefault throws if frames overlap, so the day frames must not share any
             // instant.
-            var timeFrame = timeFrames.SingleOrDefault(tf => tf.DateIsContainedInTimeFrame(adjustedDate));
+            var timeFrame = timeFrames.SingleOrDefault(tf => tf.Contains(adjustedDate.TimeOfDay, adjustedDate.DayOfWeek));
 
             if (timeFrame == null)
             {

@@ -28,15 +28,15 @@ namespace LORRIRIA.Indicators
 
         private double?[] ProcessHistoryAndCalculateInternal(double?[] closePricesArray, double?[] volumesArray)
         {
-            var closePricesField = ToField(TematicDataFields.Close, closePricesArray);
-            var volumesField = ToField(TematicDataFields.Volume, volumesArray);
+            var closePricesField = ToField(FieldName.Close, closePricesArray);
+            var volumesField = ToField(FieldName.Volume, volumesArray);
 
             var navigator = CreateNavigator(new[] { closePricesField, volumesField });
 
             // The navigator must be built over both fields so the index walks price and volume bar
             // by bar together.
-            var rs = Index.PositiveVolumeIndex(navigator, closePricesField, volumesField, TematicReportColumn.OutReal);
-            var pvi = rs.GetField(TematicReportColumn.OutReal);
+            var rs = Index.PositiveVolumeIndex(navigator, closePricesField, volumesField, FieldName.OutReal);
+            var pvi = rs.GetField(FieldName.OutReal);
 
             return FromField(pvi);
         }
@@ -47,7 +47,7 @@ namespace LORRIRIA.Indicators
             // list.
             if (paramList.Count != 2)
             {
-                throw new System.ArgumentException(TematicConsts.InvalidParameter);
+                throw new System.ArgumentException(Strings.InvalidParametersCount);
             }
 
             var errors = new List<string>();
@@ -58,7 +58,7 @@ namespace LORRIRIA.Indicators
             // volume series.
             if (field1.Equals(field2))
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndPriceVolumeNotEqual);
+                errors.Add(Strings.ParametersMustBeDiff);
             }
 
             return errors;

@@ -32,18 +32,18 @@ namespace LORRIRIA.Indicators
 
         private double?[] ProcessHistoryAndCalculateInternal(int period, double?[] open, double?[] high, double?[] low, double?[] close, double?[] volumes)
         {
-            var openField = ToField(TematicDataFields.Open, open);
-            var highField = ToField(TematicDataFields.High, high);
-            var lowField = ToField(TematicDataFields.Low, low);
-            var closeField = ToField(TematicDataFields.Close, close);
-            var volumeField = ToField(TematicDataFields.Volume, volumes);
+            var openField = ToField(FieldName.Open, open);
+            var highField = ToField(FieldName.High, high);
+            var lowField = ToField(FieldName.Low, low);
+            var closeField = ToField(FieldName.Close, close);
+            var volumeField = ToField(FieldName.Volume, volumes);
 
             var navigator = CreateNavigator(new[] { openField, highField, lowField, closeField, volumeField });
 
             // The oscillator gets the whole recordset, not single fields, so all five fields must
             // be present in the navigator.
-            var rs = Oscillator.PrettyGoodOscillator(navigator, navigator.Recordset_, period, TematicReportColumn.OutReal);
-            var pgo = rs.GetField(TematicReportColumn.OutReal);
+            var rs = Oscillator.PrettyGoodOscillator(navigator, navigator.Recordset_, period, FieldName.OutReal);
+            var pgo = rs.GetField(FieldName.OutReal);
 
             // Every output value is shifted down by one; e.g. a raw 1.25 is plotted as 0.25.
             return FromField(pgo, (t, d) => {
@@ -55,7 +55,7 @@ namespace LORRIRIA.Indicators
         {
             if (paramList.Count != 2)
             {
-                throw new System.ArgumentException(TematicConsts.InvalidParameter);
+                throw new System.ArgumentException(Strings.InvalidParametersCount);
             }
 
             var errors = new List<string>();
@@ -65,7 +65,7 @@ namespace LORRIRIA.Indicators
             // division, so 21 is rejected.
             if (period < 1 || period > length/2)
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndInvalidPeriodRange);
+                errors.Add(Strings.InvalidParameterPeriod);
             }
 
             return errors;

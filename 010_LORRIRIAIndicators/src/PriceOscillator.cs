@@ -25,12 +25,12 @@ namespace LORRIRIA.Indicators
 
         private double?[] ProcessHistoryAndCalculateInternal(int fastPeriod, int slowPeriod, IndicatorType indicator, double?[] closeArray)
         {
-            var closeField = ToField(TematicDataFields.Close, closeArray);
+            var closeField = ToField(FieldName.Close, closeArray);
 
             var navigator = CreateNavigator(new[] { closeField });
 
-            var recordSet = Oscillator.PriceOscillator(navigator, closeField, fastPeriod, slowPeriod, indicator, TematicReportColumn.OutReal);
-            var ppo = recordSet.GetField(TematicReportColumn.OutReal);
+            var recordSet = Oscillator.PriceOscillator(navigator, closeField, fastPeriod, slowPeriod, indicator, FieldName.OutReal);
+            var ppo = recordSet.GetField(FieldName.OutReal);
 
             // Values strictly between -0.15 and 0.15 are plotted as 0, so 0.149 shows as 0 and
             // 0.15 is kept.
@@ -49,7 +49,7 @@ namespace LORRIRIA.Indicators
         {
             if (paramList.Count != 4)
             {
-                throw new System.ArgumentException(TematicConsts.InvalidParameter);
+                throw new System.ArgumentException(Strings.InvalidParametersCount);
             }
 
             var errors = new List<string>();
@@ -63,12 +63,12 @@ namespace LORRIRIA.Indicators
             // the bar count.
             if (slowPeriod < 3 || slowPeriod > length/2)
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndInvalidSlowPeriodRange);
+                errors.Add(Strings.InvalidLongPeriod);
             }
 
             if (fastPeriod < 2 || fastPeriod > length/2 || fastPeriod >= slowPeriod)
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndInvalidFastPeriodRange);
+                errors.Add(Strings.InvalidShortPeriod);
             }
 
             // Adds a warning rather than throwing, so a non-moving-average choice still reaches
@@ -76,7 +76,7 @@ namespace LORRIRIA.Indicators
             if (IsNotMA(indicatorType))
             {
                 // MAType dropdown
-                errors.Add(TORLAFENIndicatorConsts.VolIndInvalidMAType);
+                errors.Add(Strings.InvalidMAType);
             }
 
             return errors;

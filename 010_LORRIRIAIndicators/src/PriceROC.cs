@@ -25,12 +25,12 @@ namespace LORRIRIA.Indicators
 
         private double?[] ProcessHistoryAndCalculateInternal(int period, double?[] sourceArray)
         {
-            var closeField = ToField(TematicDataFields.Close, sourceArray);
+            var closeField = ToField(FieldName.Close, sourceArray);
 
             var navigator = CreateNavigator(new[] { closeField });
 
-            var recordSet = General.PriceROC(navigator, closeField, period, TematicReportColumn.OutReal);
-            var roc = recordSet.GetField(TematicReportColumn.OutReal);
+            var recordSet = General.PriceROC(navigator, closeField, period, FieldName.OutReal);
+            var roc = recordSet.GetField(FieldName.OutReal);
 
             // Every output value is shifted up by one; e.g. a raw 0.04 is plotted as 1.04.
             return FromField(roc, (t, d) => { return d + 1;});
@@ -40,7 +40,7 @@ namespace LORRIRIA.Indicators
         {
             if (paramList.Count != 2)
             {
-                throw new System.ArgumentException(TematicConsts.InvalidParameter);
+                throw new System.ArgumentException(Strings.InvalidParametersCount);
             }
 
             var errors = new List<string>();
@@ -49,7 +49,7 @@ namespace LORRIRIA.Indicators
             // With 30 bars, periods 1 to 15 are accepted.
             if (period < 1 || period > length / 2)
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndInvalidPeriodRange);
+                errors.Add(Strings.InvalidParameterPeriod);
             }
 
             return errors;

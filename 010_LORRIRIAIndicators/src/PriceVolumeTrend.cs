@@ -27,15 +27,15 @@ namespace LORRIRIA.Indicators
 
         private double?[] ProcessHistoryAndCalculateInternal(double?[] closePricesArray, double?[] volumesArray)
         {
-            var closePricesField = ToField(TematicDataFields.Close, closePricesArray);
-            var volumesField = ToField(TematicDataFields.Volume, volumesArray);
+            var closePricesField = ToField(FieldName.Close, closePricesArray);
+            var volumesField = ToField(FieldName.Volume, volumesArray);
 
             var navigator = CreateNavigator(new[] { closePricesField, volumesField });
 
             // Both fields must share one navigator so the trend pairs each price with the volume
             // of the same bar.
-            var rs = Index.PriceVolumeTrend(navigator, closePricesField, volumesField, TematicReportColumn.OutReal);
-            var pvi = rs.GetField(TematicReportColumn.OutReal);
+            var rs = Index.PriceVolumeTrend(navigator, closePricesField, volumesField, FieldName.OutReal);
+            var pvi = rs.GetField(FieldName.OutReal);
 
             return FromField(pvi);
         }
@@ -44,7 +44,7 @@ namespace LORRIRIA.Indicators
         {
             if (paramList.Count != 2)
             {
-                throw new System.ArgumentException(TematicConsts.InvalidParameter);
+                throw new System.ArgumentException(Strings.InvalidParametersCount);
             }
 
             var errors = new List<string>();
@@ -54,7 +54,7 @@ namespace LORRIRIA.Indicators
             // Only equality of the two names is checked; distinct names always pass.
             if (field1.Equals(field2))
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndPriceVolumeNotEqual);
+                errors.Add(Strings.ParametersMustBeDiff);
             }
 
             return errors;

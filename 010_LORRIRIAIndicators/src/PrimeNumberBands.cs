@@ -31,16 +31,16 @@ namespace LORRIRIA.Indicators
 
         private double?[] ProcessHistoryAndCalculateInternal(double?[] highArray, double?[] lowArray)
         {
-            var highField = ToField(TematicDataFields.High, highArray);
-            var lowField = ToField(TematicDataFields.Low, lowArray);
+            var highField = ToField(FieldName.High, highArray);
+            var lowField = ToField(FieldName.Low, lowArray);
 
             var navigator = CreateNavigator(new[] { highField, lowField });
 
             var rs = Bands.PrimeNumberBands(navigator, highField, lowField);
             // Twins must already hold at least one entry here, or this indexing throws.
-            Twins[0].Values = FromField(rs.GetField(TematicReportColumn.OutReal2));
+            Twins[0].Values = FromField(rs.GetField(FieldName.OutReal2));
 
-            return FromField(rs.GetField(TematicReportColumn.OutReal));
+            return FromField(rs.GetField(FieldName.OutReal));
         }
 
         /// <summary>

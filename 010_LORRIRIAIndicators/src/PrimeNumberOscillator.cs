@@ -24,12 +24,12 @@ namespace LORRIRIA.Indicators
 
         private double?[] ProcessHistoryAndCalculateInternal(double?[] closeArray)
         {
-            var closeField = ToField(TematicDataFields.Close, closeArray);
+            var closeField = ToField(FieldName.Close, closeArray);
 
             var navigator = CreateNavigator(new[] { closeField });
 
-            var rs = Oscillator.PrimeNumberOscillator(navigator, closeField, TematicReportColumn.OutReal);
-            return FromField(rs.GetField(TematicReportColumn.OutReal));
+            var rs = Oscillator.PrimeNumberOscillator(navigator, closeField, FieldName.OutReal);
+            return FromField(rs.GetField(FieldName.OutReal));
         }
 
         /// <summary>

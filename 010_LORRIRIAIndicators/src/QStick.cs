@@ -32,16 +32,16 @@ namespace LORRIRIA.Indicators
 
         private double?[] ProcessHistoryAndCalculateInternal(double?[] open, double?[] high, double?[] low, double?[] close, double?[] volumes, int period, IndicatorType mAType)
         {
-            var openField = ToField(TematicDataFields.Open, open);
-            var highField = ToField(TematicDataFields.High, high);
-            var lowField = ToField(TematicDataFields.Low, low);
-            var closeField = ToField(TematicDataFields.Close, close);
-            var volumeField = ToField(TematicDataFields.Volume, volumes);
+            var openField = ToField(FieldName.Open, open);
+            var highField = ToField(FieldName.High, high);
+            var lowField = ToField(FieldName.Low, low);
+            var closeField = ToField(FieldName.Close, close);
+            var volumeField = ToField(FieldName.Volume, volumes);
 
             var navigator = CreateNavigator(new[] { openField, highField, lowField, closeField, volumeField });
 
-            var rs = Index.QStick(navigator, navigator.Recordset_, period, mAType, TematicReportColumn.OutReal);
-            var qstick = rs.GetField(TematicReportColumn.OutReal);
+            var rs = Index.QStick(navigator, navigator.Recordset_, period, mAType, FieldName.OutReal);
+            var qstick = rs.GetField(FieldName.OutReal);
 
             // Only small non-negative values, from 0 up to but not including 0.05, become 0;
             // negatives such as -0.01 are kept.
@@ -58,7 +58,7 @@ namespace LORRIRIA.Indicators
         {
             if (paramList.Count != 3)
             {
-                throw new System.ArgumentException(TematicConsts.InvalidParameter);
+                throw new System.ArgumentException(Strings.InvalidParametersCount);
             }
 
             var errors = new List<string>();
@@ -68,13 +68,13 @@ namespace LORRIRIA.Indicators
             // Period must be 1 to half the bar count; e.g. 100 bars allow 1 to 50.
             if (period < 1 || period > length/2)
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndInvalidPeriodRange);
+                errors.Add(Strings.InvalidParameterPeriod);
             }
 
             // A non-moving-average type yields a warning, not an exception.
             if (IsNotMA(mAType))
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndInvalidMAType);
+                errors.Add(Strings.InvalidMAType);
             }
 
             return errors;

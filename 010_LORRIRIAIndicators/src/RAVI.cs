@@ -49,12 +49,12 @@ namespace LORRIRIA.Indicators
                 slowPeriod = 0;
             }
 
-            var closePricesField = ToField(TematicDataFields.Close, closePricesArray);
+            var closePricesField = ToField(FieldName.Close, closePricesArray);
 
             var navigator = CreateNavigator(new[] { closePricesField });
 
-            var rs = Index.RAVI(navigator, closePricesField, fastPeriod, slowPeriod, TematicReportColumn.OutReal);
-            var rv = rs.GetField(TematicReportColumn.OutReal);
+            var rs = Index.RAVI(navigator, closePricesField, fastPeriod, slowPeriod, FieldName.OutReal);
+            var rv = rs.GetField(FieldName.OutReal);
 
             // Output is scaled to percent; e.g. 0.012 is plotted as 1.2.
             return FromField(rv, (t, d) => { return d * 100; });
@@ -64,7 +64,7 @@ namespace LORRIRIA.Indicators
         {
             if (paramList.Count != 3)
             {
-                throw new ArgumentException(TematicConsts.InvalidParameter);
+                throw new ArgumentException(Strings.InvalidParametersCount);
             }
 
             var errors = new List<string>();
@@ -73,13 +73,13 @@ namespace LORRIRIA.Indicators
 
             if (period1 < 1 || period1 > length/2)
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndInvalidPeriodRange);
+                errors.Add(Strings.InvalidParameterPeriod);
             }
             // The second period must be no smaller than the first; both failures add the same
             // message, so one list may hold it twice.
             if (period2 < 1 || period2 > length / 2 || period2 < period1)
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndInvalidPeriodRange);
+                errors.Add(Strings.InvalidParameterPeriod);
             }
 
             return errors;

@@ -27,12 +27,12 @@ namespace LORRIRIA.Indicators
 
         private double?[] ProcessHistoryAndCalculateInternal(int period, IndicatorType indicatorType, double?[] closePricesArray)
         {
-            var closePricesField = ToField(TematicDataFields.Close, closePricesArray);
+            var closePricesField = ToField(FieldName.Close, closePricesArray);
 
             var navigator = CreateNavigator(new[] { closePricesField });
 
-            var rs = Oscillator.RainbowOscillator(navigator, closePricesField, period, indicatorType, TematicReportColumn.OutReal);
-            var ro = rs.GetField(TematicReportColumn.OutReal);
+            var rs = Oscillator.RainbowOscillator(navigator, closePricesField, period, indicatorType, FieldName.OutReal);
+            var ro = rs.GetField(FieldName.OutReal);
 
             // Output is scaled to percent; e.g. 0.035 is plotted as 3.5.
             return FromField(ro, (t, d) => { return d * 100; });
@@ -42,7 +42,7 @@ namespace LORRIRIA.Indicators
         {
             if (paramList.Count != 3)
             {
-                throw new ArgumentException(TematicConsts.InvalidParameter);
+                throw new ArgumentException(Strings.InvalidParametersCount);
             }
 
             var errors = new List<string>();
@@ -52,13 +52,13 @@ namespace LORRIRIA.Indicators
             // Period must be at least 2 and at most half the bar count; with 20 bars, 2 to 10.
             if (period < 2 || period > length/2)
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndInvalidPeriodRange);
+                errors.Add(Strings.InvalidParameterPeriod);
             }
 
             // A non-moving-average type adds a warning instead of throwing.
             if (IsNotMA(indicatorType))
             {
-                errors.Add(TORLAFENIndicatorConsts.VolIndInvalidMAType);
+                errors.Add(Strings.InvalidMAType);
             }
 
             return errors;

@@ -34,11 +34,11 @@ namespace LORRIRIA.Indicators
 
         private double?[] Calculate(int period, double?[] open, double?[] high, double?[] low, double?[] close, double?[] volume)
         {
-            var openField = ToField(Constants.OPEN, open);
-            var highField = ToField(Constants.HIGH, high);
-            var lowField = ToField(Constants.LOW, low);
-            var closeField = ToField(Constants.CLOSE, close);
-            var volumeField = ToField(Constants.VOLUME, volume);
+            var openField = ToField(FieldName.Open, open);
+            var highField = ToField(FieldName.High, high);
+            var lowField = ToField(FieldName.Low, low);
+            var closeField = ToField(FieldName.Close, close);
+            var volumeField = ToField(FieldName.Volume, volume);
 
             var navigator = CreateNavigator(openField, highField, lowField, closeField, volumeField);
 

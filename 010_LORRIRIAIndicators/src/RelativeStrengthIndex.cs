@@ -31,8 +31,8 @@ namespace LORRIRIA.Indicators
             double?[] rsi;
             {
                 var navigator = CreateNavigator(values);
-                var recordSet = Index.RelativeStrengthIndex(navigator, values, period, Constants.C_RELATIVE_STRENGTH_INDEX);
-                rsi = FromField(recordSet.GetField(Constants.C_RELATIVE_STRENGTH_INDEX));
+                var recordSet = Index.RelativeStrengthIndex(navigator, values, period, FieldName.RelativeStrengthIndex);
+                rsi = FromField(recordSet.GetField(FieldName.RelativeStrengthIndex));
             }
 
             {

@@ -41,18 +41,18 @@ namespace LORRIRIA.Indicators
             slowPeriod = slowPeriod > 500 ? 500 : slowPeriod;
             slowPeriod = slowPeriod < 0 ? 0 : slowPeriod;
 
-            Field openField = ToField(Constants.OPEN, open);
-            Field highField = ToField(Constants.HIGH, high);
-            Field lowField = ToField(Constants.LOW, low);
-            Field closeField = ToField(Constants.CLOSE, close);
-            Field volumeField = ToField(Constants.VOLUME, volume);
+            Field openField = ToField(FieldName.Open, open);
+            Field highField = ToField(FieldName.High, high);
+            Field lowField = ToField(FieldName.Low, low);
+            Field closeField = ToField(FieldName.Close, close);
+            Field volumeField = ToField(FieldName.Volume, volume);
 
             // Only the close field feeds the oscillator, but the navigator is built over all five
             // fields.
             var navigator = CreateNavigator(openField, highField, lowField, closeField, volumeField);
 
             // The warm-up mask uses the clamped cycle, so a cycle of 20 hides indexes 0 to 19.
-            return FromField(Oscillator.SchaffTrendCycle(navigator, closeField, cycle, fastPeriod, slowPeriod, Constants.C_SCHAFF_TREND_CYCLE).GetField(Constants.C_SCHAFF_TREND_CYCLE), (index, value) => index < cycle ? null : value);
+            return FromField(Oscillator.SchaffTrendCycle(navigator, closeField, cycle, fastPeriod, slowPeriod, FieldName.SchaffTrendCycle).GetField(FieldName.SchaffTrendCycle), (index, value) => index < cycle ? null : value);
         }
 
         public static List<string> ValidateParameters(List<object> parameters, int maxBars)

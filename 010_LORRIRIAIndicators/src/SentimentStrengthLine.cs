@@ -29,25 +29,25 @@ namespace LORRIRIA.Indicators
             double?[] low = barDataList.Select(x => x.Low).Cast<double?>().ToArray();
             double?[] close = barDataList.Select(x => x.Close).Cast<double?>().ToArray();
             double?[] volume = barDataList.Select(x => x.Volume).Cast<double?>().ToArray();
-            double?[] basis = barDataList.Select(x => x.Basis).Cast<double?>().ToArray();
+            double?[] basis = barDataList.Select(x => x.Close).Cast<double?>().ToArray();
             return Calculate(open, high, low, close, volume, basis, ParamInt(0), ParamInt(1), ParamInt(2));
         }
 
         private double?[] Calculate(double?[] open, double?[] high, double?[] low, double?[] close, double?[] volume, double?[] basis, int emaPeriod, int shortPeriod, int lengthPeriod)
         {
-            var openField = ToField(Constants.OPEN, open);
-            var highField = ToField(Constants.HIGH, high);
-            var lowField = ToField(Constants.LOW, low);
-            var closeField = ToField(Constants.CLOSE, close);
-            var volumeField = ToField(Constants.VOLUME, volume);
-            var basisField = ToField(Constants.BASIS, basis);
+            var openField = ToField(FieldName.Open, open);
+            var highField = ToField(FieldName.High, high);
+            var lowField = ToField(FieldName.Low, low);
+            var closeField = ToField(FieldName.Close, close);
+            var volumeField = ToField(FieldName.Volume, volume);
+            var basisField = ToField(FieldName.Basis, basis);
             Navigator navigator = CreateNavigator(openField, highField, lowField, closeField, volumeField, basisField);
 
             // Periods go to the library unchanged, with no clamping and no warm-up mask, so early
             // values are whatever the library returns.
-            Recordset recordSet = Index.SentimentStrengthLine(navigator, navigator.Recordset_, emaPeriod, shortPeriod, lengthPeriod, Constants.C_SENTIMENT_STRENGTH_LINE);
+            Recordset recordSet = Index.SentimentStrengthLine(navigator, navigator.Recordset_, emaPeriod, shortPeriod, lengthPeriod, FieldName.SentimentStrengthLine);
 
-            return FromField(recordSet.GetField(Constants.C_SENTIMENT_STRENGTH_LINE));
+            return FromField(recordSet.GetField(FieldName.SentimentStrengthLine));
         }
 
         /// <summary>

@@ -49,7 +49,8 @@ namespace LORRIRIA.Indicators
             { IndicatorType.WilliamsPctR, new List<string>{ string.Empty, "Williams %R line"} },
 			{ IndicatorType.BalanceOfPower, new List<string>{ "%K", "%D", "Slow %K Line", "Slow %D", "ma line"} },
             { IndicatorType.TimeSeriesForeCast, new List<string>{ string.Empty, "TS Forecast" } },
-            { IndicatorType.LRS, new List<string>{ string.Empty } }
+            { IndicatorType.LRS, new List<string>{ string.Empty } },
+            { IndicatorType.Alligator, new List<string>{ "Teeth", "Lips" } }
         };
 
         /// <summary>

@@ -4,7 +4,6 @@ using LORRIRIA.Interfaces;
 using ModulusFE.Tasdk;
 using System;
 using System.Collections.Generic;
-using AverageMethods = LORRIRIA.Indicators.CustomCalculatedIndicator.MovingAverage;
 
 namespace LORRIRIA.Indicators
 {
@@ -41,7 +40,7 @@ namespace LORRIRIA.Indicators
         {
             var field = ToField("input", data);
             var nav = CreateNavigator(new[] { field });
-            var output = AverageMethods.SimpleMovingAverage(nav, field, periods, "output");
+            var output = MovingAverage.SimpleMovingAverage(nav, field, periods, "output");
             return FromField(output.GetField("output"));
         }
 

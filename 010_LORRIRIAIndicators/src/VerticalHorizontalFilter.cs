@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ModulusFE;
 using ModulusFE.Indicators;
-using ModulusFE.Realtime;
 using ModulusFE.Tasdk;
 using LORRIRIA.Interfaces;
 using Field = ModulusFE.Tasdk.Field;

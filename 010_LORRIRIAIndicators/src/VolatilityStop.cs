@@ -22,9 +22,9 @@ namespace LORRIRIA.Indicators
             var close = ToField("vstop_close", GetSourceData(ParamString(0), bars));
             var period = ParamInt(1);
             var cp = ParamDouble(2);
-            var hi = ToField("vstop_hi", bars.Select(b => b.Hi).Cast<double?>().ToArray());
-            var lo = ToField("vstop_lo", bars.Select(b => b.Lo).Cast<double?>().ToArray());
-            var op = ToField("vstop_op", bars.Select(b => b.Op).Cast<double?>().ToArray());
+            var hi = ToField("vstop_hi", bars.Select(b => b.High).Cast<double?>().ToArray());
+            var lo = ToField("vstop_lo", bars.Select(b => b.Low).Cast<double?>().ToArray());
+            var op = ToField("vstop_op", bars.Select(b => b.Open).Cast<double?>().ToArray());
             var cl = ToField("vstop_cl", bars.Select(b => b.Close).Cast<double?>().ToArray());
             var nav = CreateNavigator(hi, lo, op, cl);
 
@@ -43,7 +43,7 @@ namespace LORRIRIA.Indicators
             // The period plus one must stay below the bar count; with 50 bars, a period of 49 is
             // rejected and 48 passes.
             if ((int)parameters[1] + 1 >= valuesCount)
-                result.Add(Strings.InvalidPeriod);
+                result.Add(Strings.InvalidParameterPeriod);
 
             return result;
         }

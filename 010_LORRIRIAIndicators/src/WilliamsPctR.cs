@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ModulusFE;
 using ModulusFE.Indicators;
-using ModulusFE.Realtime;
 using ModulusFE.Tasdk;
 using LORRIRIA.Interfaces;
 using Field = ModulusFE.Tasdk.Field;
@@ -21,8 +20,8 @@ namespace LORRIRIA.Indicators
         protected override double?[] ProcessHistoryAndCalculate(List<BarData> bars)
         {
             //закладываем входные параметры
-            double?[] hi = bars.Select(b => b.Hi).Cast<double?>().ToArray();
-            double?[] lo = bars.Select(b => b.Lo).Cast<double?>().ToArray();
+            double?[] hi = bars.Select(b => b.High).Cast<double?>().ToArray();
+            double?[] lo = bars.Select(b => b.Low).Cast<double?>().ToArray();
             double?[] cl = bars.Select(b => b.Close).Cast<double?>().ToArray();
             // Parameter 1 is the period; parameter 0 still counts toward the required total of two
             // but is never read here.

@@ -6,6 +6,9 @@ using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
 using LORRIRIA.KiBotXignite;
 using TradingAPI.MT4Server;
+using Order = TradingAPI.MT4Server.Order;
+using OrderUpdateEventArgs = TradingAPI.MT4Server.OrderUpdateEventArgs;
+using SymbolInfo = LORRIRIA.Interfaces.SymbolInfo;
 
 namespace StockDemo
 {
@@ -356,6 +359,17 @@ namespace StockDemo
         }
 
         /// <summary>
+        /// Drops the cached quotes.
+        /// </summary>
+        public void ClearCache()
+        {
+            lock (_quotecache)
+            {
+                _quotecache.Clear();
+            }
+        }
+
+        /// <summary>
         /// Gets symbol info.
         /// </summary>
         /// <param name="symbol">Symbol</param>
@@ -656,8 +670,11 @@ namespace StockDemo
                 throw new Exception("Cant find market order with #" + ticket);
             }
 
-            // The whole order is closed at the last ClosePrice and Profit from
+            // The closed lots are closed at the last ClosePrice with their share of the Profit from
             // ProcessPriceChanged. The price, slippage and symbol arguments are not used.
+            var left = ((decimal)order.Lots) - ((decimal)volume);
+            order.Profit = order.Profit * volume / order.Lots;
+            order.Lots = volume;
             order.CloseTime = DateTime.UtcNow;
 
             lock (_orders)
@@ -676,7 +693,7 @@ namespace StockDemo
 
             // Lots are compared as decimals so that doubles like 0.3 and 0.1 + 0.2 are treated as
             // equal.
-            if (((decimal)volume) == ((decimal)order.Lots))
+            if (left == 0)
             {
                 return order;
             }
@@ -684,8 +701,6 @@ namespace StockDemo
             // For a partial close, the remainder reopens as a new ticket at the original
             // OpenPrice. Its cost is deducted again, and its comment links back to the closed
             // ticket.
-            var left = ((decimal)order.Lots) - ((decimal)volume);
-
             Order orderLeft = CreateOrder(RandomGeneratorHelper.GetOrderTicket(), order.Symbol, order.OpenPrice, DateTime.UtcNow, (double)left, order.StopLoss, order.TakeProfit, order.Type, "from #" + order.Ticket, order.MagicNumber, order.Expiration);
 
             lock (_orders)

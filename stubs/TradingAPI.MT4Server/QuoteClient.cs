@@ -1,7 +1,12 @@
 // Stand-in for the MT4 client library's quote connection (TradingAPI.MT4Server.QuoteClient), which
 // talks to a broker's MT4 server that can't be had here. It holds only the members the program
-// calls; it reaches no server, so it never connects and raises no data.
+// calls, and talks to the server's replacement in this process (TradeServer): it logs in to an
+// account registered there and passes on the server's account data, quotes, order updates and
+// history.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 
 namespace TradingAPI.MT4Server
 {
@@ -22,26 +27,37 @@ namespace TradingAPI.MT4Server
         private string _password;
         private string _host;
         private int _port;
+        private readonly HashSet<string> _subscribed = new HashSet<string>();
+
+        /// <summary>The account logged in to, kept after a disconnect; null before the first login.</summary>
+        internal TradeServer.Account ServerAccount { get; private set; }
+
+        internal IEnumerable<string> Subscribed
+        {
+            get { return _subscribed; }
+        }
 
         public string PathForSavingSrv { get; set; }
         public string PathForSavingSym { get; set; }
 
         public bool Connected { get; protected set; }
 
-        public string[] Symbols { get { return new string[0]; } }
+        public string[] Symbols { get { return Connected ? TradeServer.Symbols : new string[0]; } }
 
+        /// <summary>The replacement server reports no company.</summary>
         public AccountDetails Account { get { return new AccountDetails(); } }
 
-        public DateTime ServerTime { get { return DateTime.MinValue; } }
+        public DateTime ServerTime { get { return Connected ? TradeServer.Now : DateTime.MinValue; } }
 
-        public double AccountBalance { get { return 0; } }
+        public double AccountBalance { get { return Figure(a => a.Balance); } }
+        /// <summary>The replacement server gives no credit.</summary>
         public double AccountCredit { get { return 0; } }
-        public double AccountEquity { get { return 0; } }
-        public double AccountFreeMargin { get { return 0; } }
-        public double AccountLeverage { get { return 0; } }
-        public double AccountMargin { get { return 0; } }
-        public double AccountProfit { get { return 0; } }
-        public string AccountName { get { return string.Empty; } }
+        public double AccountEquity { get { return Figure(a => a.Equity); } }
+        public double AccountFreeMargin { get { return Figure(a => a.FreeMargin); } }
+        public double AccountLeverage { get { return Figure(a => a.Leverage); } }
+        public double AccountMargin { get { return Figure(a => a.Margin); } }
+        public double AccountProfit { get { return Figure(a => a.Profit); } }
+        public string AccountName { get { return ServerAccount == null ? string.Empty : ServerAccount.Name; } }
 
         public void Init(uint user, string password, string host, int port)
         {
@@ -51,64 +67,114 @@ namespace TradingAPI.MT4Server
             _port = port;
         }
 
+        /// <summary>Throws when the server knows no such account; the port is not checked.</summary>
         public void Connect()
         {
-            throw new Exception("No MT4 server can be reached at " + _host + ":" + _port);
+            ServerAccount = TradeServer.Login(this, _host, User, _password);
+            Connected = true;
+            if (OnConnect != null)
+                OnConnect(this, new ConnectEventArgs());
         }
 
         public void Disconnect()
         {
+            var wasConnected = Connected;
             Connected = false;
+            TradeServer.Logout(this);
+            if (wasConnected && OnDisconnect != null)
+                OnDisconnect(this, new DisconnectEventArgs());
         }
 
         public void Subscribe(string symbol)
         {
-            throw NotConnected();
+            Request(() => _subscribed.Add(symbol));
         }
 
         public void Unsubscribe(string symbol)
         {
-            throw NotConnected();
+            Request(() => _subscribed.Remove(symbol));
         }
 
         public SymbolInfo GetSymbolInfo(string symbol)
         {
-            throw NotConnected();
+            return Request(() => TradeServer.Info(symbol));
         }
 
+        /// <summary>Every symbol trades from 0.01 to 100 lots in steps of 0.01 (the server's group settings).</summary>
         public SymbolGroupParams GetSymbolGroupParams(string symbol)
         {
-            throw NotConnected();
+            return Request(() =>
+            {
+                TradeServer.Info(symbol);
+                return new SymbolGroupParams { lot_min = 1, lot_max = 10000, lot_step = 1 };
+            });
         }
 
         public ServerInfo GetServerInfo()
         {
-            throw NotConnected();
+            return Request(() => new ServerInfo { name = _host });
         }
 
         public QuoteEventArgs GetQuote(string symbol)
         {
-            return null;
+            return Connected ? Request(() => TradeServer.Quote(symbol)) : null;
         }
 
         public Order[] GetOpenedOrders()
         {
-            throw NotConnected();
+            return Request(() => ServerAccount.Orders.Select(o => o.Copy()).ToArray());
         }
 
         public Order GetOpenedOrder(int ticket)
         {
-            throw NotConnected();
+            return Request(() => ServerAccount.Orders.Where(o => o.Ticket == ticket).Select(o => o.Copy()).FirstOrDefault());
         }
 
+        /// <summary>Orders closed or deleted within the time span.</summary>
         public Order[] DownloadOrderHistory(DateTime from, DateTime to)
         {
-            throw NotConnected();
+            return Request(() => ServerAccount.History.Where(o => o.CloseTime >= from && o.CloseTime <= to).Select(o => o.Copy()).ToArray());
         }
 
+        /// <summary>The bars come later through OnQuoteHistory; for an unknown symbol nothing comes.</summary>
         public void DownloadQuoteHistory(string symbol, Timeframe timeframe, DateTime from, short count)
         {
-            throw NotConnected();
+            var bars = Request(() => TradeServer.Bars(symbol, timeframe, from, count));
+            if (bars != null)
+                ThreadPool.QueueUserWorkItem(state =>
+                {
+                    var handler = OnQuoteHistory;
+                    if (handler != null)
+                        handler(this, new QuoteHistoryEventArgs { Symbol = symbol, Timeframe = timeframe, Bars = bars });
+                });
+        }
+
+        internal void Raise(QuoteEventArgs quote)
+        {
+            var handler = OnQuote;
+            if (handler != null)
+                handler(this, quote);
+        }
+
+        internal void Raise(UpdateAction action, Order order)
+        {
+            var handler = OnOrderUpdate;
+            if (handler != null)
+                handler(this, new OrderUpdateEventArgs { Action = action, Order = order });
+        }
+
+        private T Request<T>(Func<T> answer)
+        {
+            if (!Connected)
+                throw NotConnected();
+            lock (TradeServer.Lock)
+                return answer();
+        }
+
+        private double Figure(Func<TradeServer.Account, double> figure)
+        {
+            lock (TradeServer.Lock)
+                return ServerAccount == null ? 0 : figure(ServerAccount);
         }
 
         internal static Exception NotConnected()

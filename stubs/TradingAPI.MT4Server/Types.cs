@@ -77,6 +77,11 @@ namespace TradingAPI.MT4Server
         public string Comment { get; set; }
         public int MagicNumber { get; set; }
         public DateTime Expiration { get; set; }
+
+        internal Order Copy()
+        {
+            return (Order)MemberwiseClone();
+        }
     }
 
     public struct Bar
@@ -129,7 +134,8 @@ namespace TradingAPI.MT4Server
         public Bar[] Bars { get; set; }
     }
 
-    public class OrderUpdateEventArgs : EventArgs
+    /// <summary>A value: FXCMBroker compares a missing entry, the default, with a fresh instance.</summary>
+    public struct OrderUpdateEventArgs
     {
         public UpdateAction Action { get; set; }
         public Order Order { get; set; }

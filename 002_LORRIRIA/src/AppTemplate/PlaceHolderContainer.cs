@@ -10,7 +10,7 @@ using LORRIRIA.Indicators;
 using LORRIRIA.Helpers;
 using LORRIRIA.ColorPicker;
 using SharpVectors.Converters;
-using LORRIRIA.Indicators.Annotations;
+using JetBrains.Annotations;
 using System.ComponentModel;
 using Core;
 using Microsoft.Win32;

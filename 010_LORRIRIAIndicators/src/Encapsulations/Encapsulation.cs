@@ -333,8 +333,8 @@ namespace LORRIRIA.Indicators.Encapsulations
                             {
                                  ShadeColors.Add(new PanelShadeItem
                                  {
-                                     StartDate = item.StartDate,
-                                     EndDate = item.EndDate,
+                                     StartDate = item.StartBarDate,
+                                     EndDate = item.EndBarDate,
                                      Color = color,
                                      StartBarDate = item.StartBarDate,
                                      EndBarDate = item.EndBarDate,
@@ -361,8 +361,8 @@ namespace LORRIRIA.Indicators.Encapsulations
         /// </summary>
         private class EncapsulationBuilderSeriesPropertiesWrapper : EncapsulationBuilder.RectangleProperties
         {
-            private CustomIndicator _indicator;
-            public EncapsulationBuilderSeriesPropertiesWrapper(CustomIndicator indicator)
+            private ModulusFE.Indicators.CustomIndicator _indicator;
+            public EncapsulationBuilderSeriesPropertiesWrapper(ModulusFE.Indicators.CustomIndicator indicator)
             {
                 _indicator = indicator;
             }

@@ -148,13 +148,10 @@ namespace LORRIRIA.Indicators.Encapsulations
                 // Bar times are converted into the time frames' zone so the weekday and
                 // time-of-day tests use the zone the windows are set in.
                 var barDate = object.Equals(barsTimeZone, timeFramesZone) ? _.Date : TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(_.Date, DateTimeKind.Unspecified), barsTimeZone, timeFramesZone);
-                // A month frame matches every bar. SingleOrDefault throws if a bar matches more
-                // than one frame, so frames must not overlap and at most one month frame may
-                // exist.
-                var timeFrame = timeFrames.SingleOrDefault(d => d.StartInclusive.Day == barDate.DayOfWeek &&
-                            (int)(barDate.Date.DayOfWeek - d.StartInclusive.Day + 7) % 7 == (int)(barDate.Date.DayOfWeek - d.EndExclusive.Day + 7) % 7 &&
-                            d.StartInclusive.Time <= barDate.TimeOfDay && barDate.TimeOfDay < d.EndExclusive.Time
-                            || d.IsMonthEncapsulation);
+                // A month frame matches every bar, other frames also across midnight and the
+                // week's end. SingleOrDefault throws if a bar matches more than one frame, so
+                // frames must not overlap and at most one month frame may exist.
+                var timeFrame = timeFrames.SingleOrDefault(d => d.Contains(barDate.TimeOfDay, barDate.DayOfWeek));
                 if (timeFrame != null)
                 {
                     var startDate = barDate.Date;

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using LORRIRIA.Chart;
-using LORRIRIA.Indicators.Annotations;
+using JetBrains.Annotations;
 
 namespace LORRIRIA.Classes.AppColors
 {

@@ -1,0 +1,327 @@
+// Stand-in for the drawing tools of the ModulusFE StockChartX charting library (namespace ModulusFE.LineStudies):
+// each line study keeps its key, type, panel, stroke settings, tags and plotted points (X = record index, Y = value);
+// AnchorDetails maps those points to bar dates and back. Painting is inert.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Media;
+
+namespace ModulusFE.LineStudies
+{
+	public class LineStudy
+	{
+		public enum ValuePresenterAlignmentType { Left, Right }
+
+		public enum StudyTypeEnum
+		{
+			Unknown, None, NONE, NoDrawing, Normal, ABCD, ABCDE, ABCDLabel, ABCDTool, AndrewsPitchfork, AndrewsPitchforkLine, Andrews_Pitchforks, AnnotationsElement,
+			AppAutoABCDDownTool, AppAutoABCDUpTool, AppAutoPivotLineStudy, AppAutoResistanceLineStudy, AppAutoSupportLineStudy, AppAutoTrendDownTool, AppAutoTrendUpTool,
+			ArcArrows_L, Arrow, ArrowHeadTool, ArrowLineTool, ArtTool, AutoABCD, AutoABCDToolDown, AutoABCDToolUp, AutoABCDUpTool, AutoAbcdUpFree, AutoFiboBase,
+			AutoPivotLine, AutoResistanceLine, AutoSupportLine, AutoTrendlineUpTool, BackwardFib, BaseLine, ChannelToolWithinRetracement, Circle, Custom_Image,
+			DownRyanFib, ElliottWave, ElliottWaveTool, Ellipse, EllipseFib, EnvelopeLines, ErrorChannel, ExtendedABCD, ExtendedLineTool, FibFanClosed, FibFanOpen,
+			FibFanOpenDown, FibFanOpenUp, FiboArc, FiboChannel, FiboChannelTool2Points, FiboExpansion, FiboFan, FiboProjection, FiboRet, FiboRetracementTool, FiboTZ,
+			FiboTimeZone, FibonacciArcTool, FibonacciArcs, FibonacciChannel, FibonacciExpansion, FibonacciFan, FibonacciRetrace, FibonacciRetraceLORRIRIA,
+			FibonacciRetracements, FibonacciTimeZones, Fibonacci_Arc, Fibonacci_Retracement, FreeHand, FreeHandDraw, Freehand, GannBox, GannFan, GannGrid, Gann_Fan,
+			Gann_Line, HBar, HLine, HalfHLine, HeadAndShoulder, HeadAndShoulders, HistoricalEventsTool, Horizontal, HorizontalLine, HorizontalLines, Horizontal_Line,
+			ImageObject, ImpulseTool, KingsCrown, KingsCrown2, KingsCrownA, LORRIRIAFiboRetracement, LORRIRIAFibonaccis, LORRIRIAPicture, LS12345Label, Linear,
+			LongShortPosition, Marker, MultiLine, ParallelLine, ParallelLines, Parallel_Lines, Pencil, Picture, Polygon, Polyline, PowerfundyFanTool, PriceChannel,
+			PriceProjection, PriceRetracement, QuadrantLines, RaffRegression, RayLineTool, Rectangle, RectangleFanPlus, RegressionLine, ReverseElliottWaveTool,
+			SemiCircleFibo, SineWave, SmartFib, SpeedLines, SpiralFib, Square, StarLineTool, StaticText, StaticTextSequence, StaticTextX, StaticTextZ, Studies_Line,
+			SymbolObject, TLine, Tape, Text, TextObject, TironeLevels, TrendAngle, TrendAngleLine, TrendDown, TrendLine, TrendLineTool, TrendUp, Trendline, Triangle,
+			TrianglePattern, Tweezer12345, UpRyanFib, VBar, VLine, VerticalLine, VerticalRyanFib, Vertical_Line, XABCD, XabcdTools
+		}
+
+		/// <summary>Creates the given class, else the class named like the type (a rectangle is a BarRectangle), else a plain LineStudy.</summary>
+		internal static LineStudy Create(StudyTypeEnum type, string key, Brush stroke, ChartPanel panel, Type cls = null)
+		{
+			cls = cls ?? (type == StudyTypeEnum.Rectangle ? typeof(BarRectangle) : typeof(LineStudy).Assembly.GetType(typeof(LineStudy).Namespace + "." + type));
+			var study = cls != null && typeof(LineStudy).IsAssignableFrom(cls) ? (LineStudy)Activator.CreateInstance(cls) : new LineStudy();
+			study.StudyType = type;
+			study.Key = key;
+			study.Stroke = stroke;
+			study.Panel = panel;
+			return study;
+		}
+
+		public StudyTypeEnum StudyType { get; private set; }
+		public string Key { get; private set; }
+		public ChartPanel Panel { get; private set; }
+		public ChartPanel _chartPanel => Panel;
+		public List<Point> PlotedPoints { get; set; } = new List<Point> { new Point(), new Point() };
+		public double X1Value => PlotedPoints[0].X;
+		public double Y1Value => PlotedPoints[0].Y;
+		public double X2Value => PlotedPoints.Last().X;
+		public double Y2Value => PlotedPoints.Last().Y;
+		public void SetXYValues(double x1, double y1, double x2, double y2) { PlotedPoints[0] = new Point(x1, y1); PlotedPoints[PlotedPoints.Count - 1] = new Point(x2, y2); }
+
+		public Brush Stroke { get; set; }
+		public double StrokeThickness { get; set; } = 1;
+		public LinePattern StrokeType { get; set; }
+		public double Opacity { get; set; } = 1;
+		public bool Selected { get; set; }
+		public bool Selectable { get; set; } = true;
+		public bool IsSaveable { get; set; } = true;
+		public bool isLineStudyHidden { get; set; }
+		public bool IsAnchored { get; set; }
+		public bool IsLock { get; set; }
+		public bool OnExpertWsp { get; set; }
+		public bool IsAlertAttached { get; set; }
+		public string AlertID { get; set; }
+		public void UpdateAlertsList(List<string> alerts) { }
+		public AnchorDetails AnchorDetails { get; set; }
+		public Dictionary<string, string> SaveableTags { get; } = new Dictionary<string, string>();
+		public Dictionary<string, object> Tags { get; } = new Dictionary<string, object>();
+		public object[] ExtraArgs { get; private set; }
+		public void SetArgs(params object[] args) => ExtraArgs = args;
+		public bool _drawn => Panel != null;
+		public virtual bool IsActive() => !isLineStudyHidden;
+		public virtual List<double> GetLastNumbers() => new List<double>();
+		public void Paint() { }
+		public void Update() { }
+		public void Reset() { }
+	}
+
+	public interface IExtendedLineStudy { bool Extended { get; set; } }
+	public interface ITextAble { int FontSize { get; set; } }
+	public interface IShapeAble { Brush Fill { get; set; } }
+	public interface IShowPrice { bool ShowPrice { get; set; } }
+	public interface IAutoTool { }
+	public interface IAdditionalLineStudy { List<Point> AdditionalPoints { get; set; } }
+	public interface IFiboDrawing { FibonacciNumbers Numbers { get; set; } bool Extended { get; set; } int FontSize { get; set; } }
+
+	public interface IHorizontalGroup
+	{
+		string Key { get; }
+		List<HorizontalLine> _HorizontalLines { get; }
+		bool HideSelectedItem { get; set; }
+		LineStudy GetFirstItem();
+		LineStudy GetSelectedItem();
+	}
+
+	public class TextLineStudy : LineStudy, ITextAble { public int FontSize { get; set; } = 12; }
+	public class ExtendedLine : TextLineStudy, IExtendedLineStudy { public bool Extended { get; set; } }
+	public class ShapeStudy : LineStudy, IShapeAble { public Brush Fill { get; set; } }
+
+	public class HorizontalLine : TextLineStudy, IShowPrice
+	{
+		public bool IsPriceLine { get; set; }
+		public bool IsPositionChanged { get; set; }
+		public bool IsStock { get; set; }
+		public bool ShowPrice { get; set; } = true;
+		public string CustomText { get; set; }
+		public ValuePresenterAlignmentType ValuePresenterAlignment { get; set; }
+	}
+
+	public class VerticalLine : TextLineStudy { }
+	public class TrendLine : ExtendedLine { }
+	public class TrendAngle : ExtendedLine { }
+	public class ParallelLine : ExtendedLine { }
+	public class Rectangle : ShapeStudy { }
+	public class Ellipse : ShapeStudy { }
+	public class FreeHandDraw : LineStudy { }
+
+	public class BarRectangle : Rectangle
+	{
+		public void SetOHLCVT(double open, double high, double low, double close, DateTime start, DateTime end, bool isUp) { }
+	}
+
+	public class ArtTool : LineStudy
+	{
+		public ArtToolType Type => ExtraArgs?.OfType<ArtToolType>().FirstOrDefault() ?? ArtToolType.None;
+		public ArtToolType ArtType => ExtraArgs?.OfType<ArtToolType>().Skip(1).FirstOrDefault() ?? ArtToolType.None;
+	}
+
+	public class ArtToolColor : ArtTool { public string Tooltip { get; set; } }
+
+	public class StaticText : TextLineStudy
+	{
+		public string Text { get; set; }
+		public string FontName { get; set; }
+		public FontFamily FontFamily { get; set; }
+		public FontStyle FontStyle { get; set; }
+		public FontWeight FontWeight { get; set; }
+		public TextDecorationCollection TextDecoration { get; set; }
+		public void HideEditTextBox() { }
+	}
+
+	public class CustomImage : LineStudy
+	{
+		byte[] source;
+		public byte[] GetSource() => source;
+		public void SetSource(byte[] data) => source = data;
+	}
+
+	public class KingsCrown : ShapeStudy, ITextAble
+	{
+		public int FontSize { get; set; } = 12;
+		public Brush Stroke2 { get; set; }
+		public Brush Stroke3 { get; set; }
+	}
+
+	public class ABCDTools : TextLineStudy
+	{
+		public Brush StrokeUp { get; set; }
+		public Brush StrokeDown { get; set; }
+	}
+
+	public class AutoLineTool : ExtendedLine, IAutoTool, IShowPrice
+	{
+		public bool ShowPrice { get; set; }
+		public int LineNumbers { get; set; }
+		public int MinimumDeviation { get; set; }
+		public double PipValue { get; set; }
+	}
+
+	public class AutoSupportLine : AutoLineTool { }
+	public class AutoResistanceLine : AutoLineTool { }
+	public class AutoPivotLine : AutoLineTool { public bool ShowBetweenS1R1 { get; set; } }
+	public class AutoTrendUp : ExtendedLine, IAutoTool { }
+
+	public class AutoABCDUpTool : TextLineStudy, IFiboDrawing, IAutoTool
+	{
+		public FibonacciNumbers Numbers { get; set; } = new FibonacciNumbers();
+		public bool Extended { get; set; }
+		public bool IsUp { get; set; }
+		public double FillOpacity { get; set; }
+		public Color FillUpStroke { get; set; }
+		public Color FillDownStroke { get; set; }
+		public Color AutoDownFillUpStroke { get; set; }
+		public Color AutoDownFillDownStroke { get; set; }
+		public void SetMarketOrdersLines(List<KeyValuePair<decimal, double>> lines) { }
+	}
+
+	public class AndrewsPitchfork : LineStudy { public PitchforkLevels Levels { get; set; } = new PitchforkLevels(); }
+
+	public class FiboNumber
+	{
+		public FiboNumber(bool show, double number, Color color) { Show = show; Number = number; Color = color; }
+		public bool Show { get; }
+		public double Number { get; }
+		public Color Color { get; }
+	}
+
+	public class FibonacciNumbers : List<FiboNumber> { }
+
+	public class PitchforkLevel
+	{
+		public PitchforkLevel(bool show, double level, Color color) { Show = show; Level = level; Color = color; }
+		public bool Show { get; }
+		public double Level { get; }
+		public Color Color { get; }
+	}
+
+	public class PitchforkLevels : List<PitchforkLevel> { }
+
+	public class FibonacciTool : TextLineStudy, IFiboDrawing
+	{
+		public FibonacciNumbers Numbers { get; set; } = new FibonacciNumbers();
+		public bool Extended { get; set; }
+	}
+
+	public class FibonacciRetracements : FibonacciTool { }
+	public class FibonacciRetracementsLORRIRIA : FibonacciTool { }
+	public class FibonacciArcs : FibonacciTool { }
+	public class FibonacciExpansion : FibonacciTool { }
+	public class FibonacciTimeZones : FibonacciTool { }
+	public class FibonacciFan : FibonacciTool { }
+	public class FibonacciChannel : FibonacciTool { }
+	public class ElliottWave : LineStudy { }
+	public class XABCD : LineStudy { }
+	public class TrianglePattern : LineStudy { }
+	public class HeadAndShoulders : LineStudy { }
+
+	public class ECCountry
+	{
+		public string ShortName { get; set; }
+		public string FullName { get; set; }
+		public string Currency { get; set; }
+		public void SetFlagByCurrency() { }
+	}
+
+	public class EconomicalEventMarkerArgs
+	{
+		public string Id { get; set; }
+		public string IdUnique { get; set; }
+		public string Name { get; set; }
+		public DateTime Time { get; set; }
+		public DateTime UtcTime { get; set; }
+		public string Description { get; set; }
+		public string Link { get; set; }
+		public string LinkDescription { get; set; }
+		public ECCountry Country { get; set; }
+		public object Category { get; set; }
+		public object Volatility { get; set; }
+		public double? Actual { get; set; }
+		public double? Previous { get; set; }
+		public double? Consensus { get; set; }
+		public double? Revision { get; set; }
+		public string ActualDisplay { get; set; }
+		public string PreviousDisplay { get; set; }
+		public string ConsensusDisplay { get; set; }
+		public string RevisionDisplay { get; set; }
+		public bool IsTradeConfigured { get; set; }
+		public bool IsTradingModularized { get; set; }
+	}
+
+	public enum DateToIndexResults { OK = 0, Success = 0, NoDates, BeforeFirstDate }
+
+	/// <summary>The dates of a study's plotted points, so the study can be placed again on other bars.</summary>
+	public class AnchorDetails
+	{
+		public DateTime[] X { get; set; } = new DateTime[0];
+		public bool IsVisible { get; set; } = true;
+		public Color? StrokeColor { get; set; }
+
+		public string FormattedDetails
+		{
+			get { return string.Join(";", X.Select(d => d.Ticks)); }
+			set { X = value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(t => new DateTime(long.Parse(t))).ToArray(); }
+		}
+
+		public bool ObtainDetailsFrom(StockChartX chart, LineStudy study, TimeSpan timeFrame)
+		{
+			var dates = GetChartDates(chart);
+			var x = study.PlotedPoints.Select(p => IndexToDate(dates, timeFrame, p.X)).ToArray();
+			if (x.Any(d => d == null)) return false;
+			X = x.Select(d => d.Value).ToArray();
+			return true;
+		}
+
+		public static DateTime[] GetChartDates(StockChartX chart) => Enumerable.Range(0, chart.RecordCount).Select(i => chart.GetTimestampByIndex(i).Value).ToArray();
+
+		/// <summary>Date at a (fractional) record index; past the last bar it steps on by the time frame.</summary>
+		public static DateTime? IndexToDate(DateTime[] dates, TimeSpan timeFrame, double index)
+		{
+			if (dates.Length == 0 || index < 0) return null;
+			var whole = Math.Min((int)index, dates.Length - 1);
+			return dates[whole] + TimeSpan.FromTicks((long)((index - whole) * timeFrame.Ticks));
+		}
+
+		/// <summary>Record index of a date, fractional between bars and past the last bar; dates before the first bar have none.</summary>
+		public static DateToIndexResults DateToIndex(DateTime date, DateTime[] dates, TimeSpan timeFrame, out double? index)
+		{
+			index = null;
+			if (dates.Length == 0) return DateToIndexResults.NoDates;
+			if (date < dates[0]) return DateToIndexResults.BeforeFirstDate;
+			var found = Array.BinarySearch(dates, date);
+			var before = found >= 0 ? found : ~found - 1;
+			var step = found >= 0 || timeFrame.Ticks == 0 ? 0 : (date - dates[before]).Ticks / (double)timeFrame.Ticks;
+			index = before + (before < dates.Length - 1 ? Math.Min(step, 1) : step);
+			return DateToIndexResults.OK;
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Property)]
+	public class DialogPropertyAttribute : Attribute { }
+
+	public static class StudyTypeExtensions
+	{
+		public static string GetEnumDescription(this LineStudy.StudyTypeEnum value) => value.ToString();
+	}
+}
+
+namespace ModulusFE.LineStudies.ImageObject
+{
+	public enum ImageAlign { Left, Center, Right }
+}

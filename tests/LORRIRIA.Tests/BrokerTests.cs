@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading;
+using LORRIRIA.Broker;
+using LORRIRIA.Interfaces;
+using Moq;
+using NUnit.Framework;
+
+namespace LORRIRIA.Tests
+{
+    /// <summary>
+    /// Broker (005) with a forex demo account on a feed whose quotes the test chooses, and the order
+    /// managers joined to it as Core.DataManagersInitialized joins them, through a broker container
+    /// that passes the broker's events on.
+    /// </summary>
+    [TestFixture]
+    public class BrokerTests
+    {
+        const string Eur = "EUR/USD";
+
+        Mock<IDataFeed> _feed;
+        QuoteData _last;
+        Broker.Broker _broker;
+        Mock<IBrokerContainer> _container;
+        AccountParams _account;
+
+        [SetUp]
+        public void LogIn()
+        {
+            _feed = new Mock<IDataFeed>();
+            _feed.Setup(f => f.AllowedSymbols).Returns(new ReadOnlyCollection<Symbol>(new List<Symbol> { new Symbol { Name = Eur } }));
+            _feed.Setup(f => f.GetPipSize(It.IsAny<string>())).Returns(0.0001);
+            _feed.Setup(f => f.GetLastPrice(It.IsAny<string>())).Returns(() => _last);
+
+            _broker = new Broker.Broker();
+            _broker.SetFeeds(_feed.Object, null);
+            _container = new Mock<IBrokerContainer>();
+            _container.Setup(c => c.CurrentBroker).Returns(_broker);
+            _broker.OrderUpdate += (s, e) => _container.Raise(c => c.OrderUpdate += null, e);
+            _broker.SymbolUpdateNeeded += (s, e) => _container.Raise(c => c.SymbolUpdateNeeded += null, e);
+
+            _account = new AccountParams { Name = "Demo", BrokerName = Broker.Broker.FOREX_DEMO_BROKER, User = "1001", Balance = 100000, ServerName = "Demo server", IsDemo = true };
+            Assert.IsTrue(_broker.Login(_account));
+            _broker.SetDefaultConnection(_account);
+            Quote(1.1000);
+        }
+
+        [TearDown]
+        public void LogOut()
+        {
+            _broker.Logout();
+        }
+
+        /// <summary>The feed quotes a 5-pip spread, wider than the demo client's own 2.5 to 3.5.</summary>
+        void Quote(double bid)
+        {
+            _last = new QuoteData { Symbol = Eur, BidPrice = bid, AskPrice = bid + 0.0005, PipSize = 0.0001, Date = DateTime.UtcNow, FeedName = "Test" };
+            _feed.Raise(f => f.OnQuote += null, new QuoteEventArgs(_last));
+        }
+
+        ActionResult Place(EOrderSide side, EOrderType type = EOrderType.Market, double rate = 0, double sl = 0)
+        {
+            return _broker.PlaceOrder(new Order { BrokerID = "-1", Symbol = Eur, Side = side, Type = type, Size = 0.1, Rate = rate, SL = sl });
+        }
+
+        /// <summary>Waits up to 10 s for the condition, calling retry (a new quote) between looks.</summary>
+        static void Until(Func<bool> done, Action retry = null)
+        {
+            var end = DateTime.UtcNow.AddSeconds(10);
+            while (!done())
+            {
+                Assert.Less(DateTime.UtcNow, end, "timed out");
+                if (retry != null)
+                    retry();
+                Thread.Sleep(50);
+            }
+        }
+
+        Order Held(int ticket)
+        {
+            return _broker.GetOrders(o => o.Ticket == ticket).SingleOrDefault();
+        }
+
+        [Test]
+        public void LoggedInDemoAccount_TakesTheOrder_AndItsClientRefusesAHedge()
+        {
+            Assert.AreEqual("1001", _account.AccountID);
+            Assert.IsTrue(_broker.IsConnected && _account.IsConnected);
+
+            var result = Place(EOrderSide.Buy);
+
+            Assert.IsTrue(result.State, result.Msg);
+            Assert.AreEqual(_account.AccountID, result.AccountID);
+            var held = Held(result.Obj.Ticket);
+            Assert.AreEqual(EOrderType.Market, held.Type);
+            Assert.AreEqual(_account.AccountID, held.BrokerID);
+            Assert.That(held.OpenPrice, Is.InRange(1.10025, 1.10035), "the demo client's ask");
+
+            var refused = Place(EOrderSide.Sell);
+
+            Assert.IsFalse(refused.State);
+            Assert.AreEqual("Hedge is prohibited.", refused.Msg);
+            Assert.AreEqual(1, _broker.Orders.Count);
+        }
+
+        [Test]
+        public void OCO_WhenOneOrderFills_TheOtherIsDeleted()
+        {
+            var oco = new OCOManager(_container.Object);
+            var buyStop = Place(EOrderSide.Buy, EOrderType.Stop, 1.1050).Obj.Ticket;
+            var sellStop = Place(EOrderSide.Sell, EOrderType.Stop, 1.0950).Obj.Ticket;
+            Assert.IsNotEmpty(oco.CreateOCO("Simple OCO", oco.GetAvailableOrders()));
+
+            Quote(1.1060);
+
+            Until(() => Held(sellStop) == null);
+            Assert.AreEqual(EOrderType.Market, Held(buyStop).Type);
+            Assert.IsEmpty(oco.Groups);
+        }
+
+        [Test]
+        public void Trailing_MovesTheStopBehindTheRisingPrice()
+        {
+            var trailing = new TrailingManager(_container.Object);
+            var result = Place(EOrderSide.Buy, sl: 1.0980);
+            trailing.AddOrder(result.Obj, new TrailingDescription { OrderSide = EOrderSide.Buy, PipSize = 0.00001m, SLTrailingType = ETrailingType.Stop, SLMgn = 1 });
+            Until(() => !double.IsNaN(trailing.GetDescription(result.Obj.Ticket).SLTrailingDif), () => Quote(1.1000));
+
+            Until(() => Held(result.Obj.Ticket).SL > 1.0980, () => Quote(1.1010));
+
+            Assert.AreEqual(1.0990, Held(result.Obj.Ticket).SL, 1e-9, "20 pips behind the bid, as when it started");
+        }
+
+        [Test]
+        public void MultiTargets_ClosePartsAtTheirTargets()
+        {
+            var targets = new MultyTargetsManager(_container.Object);
+            var parts = new[] { 1.1020m, 1.1040m }.Select(tp =>
+            {
+                var part = Place(EOrderSide.Buy);
+                targets.AddOrder(part.Obj, part.AccountID, new TargetDescription { Side = EOrderSide.Buy, Points = 0.00001, UseTP = true, TP = tp });
+                return part.Obj.Ticket;
+            }).ToList();
+
+            Until(() => Held(parts[0]) == null, () => Quote(1.1025));
+            Assert.IsNotNull(Held(parts[1]));
+
+            Until(() => Held(parts[1]) == null, () => Quote(1.1045));
+            Assert.IsEmpty(_broker.Orders);
+        }
+
+        [Test]
+        public void SecureSLTP_ClosesOnAFeedQuoteThatReachesTheStop()
+        {
+            var sell = Place(EOrderSide.Sell, sl: 1.1012).Obj.Ticket;
+            var journal = new List<string>();
+            var manager = new SecuteSLTPManager(_feed.Object, _container.Object);
+            manager.JournalEvent += (s, e) => { lock (journal) journal.Add(e.Msg); };
+            manager.Start();
+
+            Quote(1.1008);
+
+            Until(() => Held(sell) == null);
+            Until(() => { lock (journal) return journal.Count > 0; });
+            StringAssert.StartsWith("Close Sell order of 0.1 volume", journal[0]);
+            manager.Stop();
+        }
+    }
+}
