@@ -1,8 +1,23 @@
 // Test-only stand-in for WPF's PresentationFramework (see the project file): the types that the
-// tested classes name in their signatures, with no behaviour.
+// tested classes name in their signatures or derive from, with no behaviour.
+namespace System.Windows
+{
+    public class Window
+    {
+    }
+}
+
 namespace System.Windows.Controls
 {
-    public class UserControl
+    public class Control
+    {
+    }
+
+    public class UserControl : Control
+    {
+    }
+
+    public class Canvas
     {
     }
 }
