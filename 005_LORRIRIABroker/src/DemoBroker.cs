@@ -789,11 +789,6 @@ namespace LORRIRIA.Broker
 					return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(40), false, order.BrokerID);
 				}
 
-				if (Orders.Any(x => x.Ticket == order.Ticket))
-				{
-					return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(1005), false, current.BrokerID);
-				}
-
 				if (current.Type == EOrderType.Market)
 				{
 					// Only market orders add their profit to the balance on close. A pending order
