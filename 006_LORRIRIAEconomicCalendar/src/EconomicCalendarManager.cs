@@ -23,7 +23,6 @@ namespace LORRIRIA
 
         private readonly List<ECEconomicEvent> _events = new List<ECEconomicEvent>();
         private readonly Timer _timer;
-        private TimeZoneInfo _timeZone;
 
         private EconomicCalendarManager()
         {
@@ -84,7 +83,6 @@ namespace LORRIRIA
         /// </summary>
         public void SetTimeZone(TimeZoneInfo timeZone)
         {
-            _timeZone = timeZone;
             EconomicCalendar.SetTimeZone(timeZone);
             lock (_events)
             {

@@ -9,7 +9,7 @@ namespace LORRIRIA.Helpers
         /// fromValue to toValue. Nothing is set when either value is null.
         /// Example: from 0, to 3, values 1 and 4 give 1, 2, 3, 4.
         /// </summary>
-        public static void Fillbetween(IList<double?> values, int from, int to, double? fromValue, double? toValue)
+        static void Fillbetween(IList<double?> values, int from, int to, double? fromValue, double? toValue)
         {
             if (fromValue == null || toValue == null)
                 return;

@@ -163,7 +163,7 @@ public interface IChart
 
     void RemoveEconomicEvents();
 
-    void AddEconomicalEvents(List<EconomicalEventMarkerArgs> events, EventHandler<EventArgs<EconomicalEventMarkerArgs>> clicked, string key, int panelIndex);
+    void AddEconomicalEvents(List<EconomicalEventMarkerArgs> events, EventHandler<EventArgs<string>> clicked, string key, int panelIndex);
 
     byte[] SaveLineStudies(TimeSpan timeFrame, Func<LineStudy, bool> filter = null);
 

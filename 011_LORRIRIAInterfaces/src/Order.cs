@@ -277,6 +277,15 @@ namespace LORRIRIA.Interfaces
             set { if (string.IsNullOrEmpty(_nameClosedBy)) _nameClosedBy = value; }
         }
 
+        [DataMember]
+        public bool IsPlaced { get; set; }
+        [DataMember]
+        public bool IsCanceled { get; set; }
+        [DataMember]
+        public bool IsClosed { get; set; }
+        [DataMember]
+        public bool IsRejected { get; set; }
+
         #endregion
         #region INotifyPropertyChanged
 

@@ -37,7 +37,7 @@ namespace ActTraderServer
         public static string DataFile = Path.Combine("MarketData", "bars.csv");
 
         /// <summary>Time between two replayed quotes of a symbol.</summary>
-        public static TimeSpan QuoteInterval = TimeSpan.FromMilliseconds(200);
+        private static readonly TimeSpan QuoteInterval = TimeSpan.FromMilliseconds(200);
 
         /// <summary>Ask minus bid, in steps of the data's last decimal.</summary>
         private const int SpreadPoints = 20;

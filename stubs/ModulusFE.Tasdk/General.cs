@@ -20,8 +20,8 @@ namespace ModulusFE.Tasdk
 
 		public Recordset WeightedClose(Navigator navigator, Recordset recordset, string name) => Bar(recordset, name, "HLC", v => (v[0] + v[1] + 2 * v[2]) / 4);
 
-		/// <summary>Percent change over periods records.</summary>
-		public Recordset PriceROC(Navigator navigator, Field source, int periods, string name) => Out(name, Roc(source.Data, periods));
+		/// <summary>Change over periods records as a fraction (the caller adds 1 to plot it as a ratio).</summary>
+		public Recordset PriceROC(Navigator navigator, Field source, int periods, string name) => Out(name, Map(Roc(source.Data, periods), v => v / 100));
 
 		public Recordset VolumeROC(Navigator navigator, Field volume, int periods, string name) => Out(name, Roc(volume.Data, periods));
 

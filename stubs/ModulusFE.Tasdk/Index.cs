@@ -122,9 +122,9 @@ namespace ModulusFE.Tasdk
 			return Out(name, Ma(maType, Map(p[1], p[0], (c, o) => c - o), periods));
 		}
 
-		/// <summary>100 * |SMA(fast) - SMA(slow)| / SMA(slow).</summary>
+		/// <summary>|SMA(fast) - SMA(slow)| / SMA(slow), as a fraction (the caller scales it to percent).</summary>
 		public Recordset RAVI(Navigator navigator, Field source, int fastPeriods, int slowPeriods, string name) =>
-			Out(name, Map(Sma(source.Data, fastPeriods), Sma(source.Data, slowPeriods), (f, s) => Abs(Div(f - s, s) * 100)));
+			Out(name, Map(Sma(source.Data, fastPeriods), Sma(source.Data, slowPeriods), (f, s) => Abs(Div(f - s, s))));
 
 		/// <summary>Random walk index over periods: name + "A" from highs, name + "B" from lows.</summary>
 		public Recordset RandomWalkIndex(Navigator navigator, Recordset recordset, int periods, string name)
@@ -203,7 +203,7 @@ namespace ModulusFE.Tasdk
 		static Recordset VolumeIndex(Field close, Field volume, int direction, string name)
 		{
 			double?[] c = close.Data, v = volume.Data;
-			return Out(name, Accumulate(c.Length, 1000, (i, t) => Math.Sign((v[i] - v[i - 1]) ?? 0) == direction ? t * (1 + Div(c[i] - c[i - 1], c[i - 1]) ?? 0) : t));
+			return Out(name, Accumulate(c.Length, 1000, (i, t) => Math.Sign((v[i] - v[i - 1]) ?? 0) == direction ? t * (1 + (Div(c[i] - c[i - 1], c[i - 1]) ?? 0)) : t));
 		}
 	}
 }

@@ -183,16 +183,16 @@ namespace ModulusFE.Tasdk
 
 		/// <summary>Nearest prime (above or below) minus the value.</summary>
 		public Recordset PrimeNumberOscillator(Navigator navigator, Field source, string name) =>
-			Out(name, Map(source.Data, x => new[] { Prime(x, 1), Prime(x, -1) }.Where(q => q != null).OrderBy(q => Abs(q - x)).First() - x));
+			Out(name, Map(source.Data, x => new[] { Prime(x, 1), Prime(x, -1) }.Where(q => q != null).OrderBy(q => Abs(q - x)).FirstOrDefault() - x));
 
-		/// <summary>100 * (x - mean of ten nested averages) / (10-record high - low of x).</summary>
+		/// <summary>(x - mean of ten nested averages) / (10-record high - low of x), as a fraction (the caller scales it to percent).</summary>
 		public Recordset RainbowOscillator(Navigator navigator, Field source, int periods, IndicatorType maType, string name)
 		{
 			var x = source.Data;
 			var levels = new double?[10][];
 			for (int k = 0; k < 10; k++) levels[k] = Ma(maType, k == 0 ? x : levels[k - 1], periods);
 			double?[] hh = Hhv(x, 10), ll = Llv(x, 10);
-			return Out(name, Map(x.Length, i => levels.Any(m => m[i] == null) ? null : Div(100 * (x[i] - levels.Sum(m => m[i]) / 10), hh[i] - ll[i])));
+			return Out(name, Map(x.Length, i => levels.Any(m => m[i] == null) ? null : Div(x[i] - levels.Sum(m => m[i]) / 10, hh[i] - ll[i])));
 		}
 
 		/// <summary>Schaff trend cycle: MACD(fast, slow) through two half-smoothed stochastics over cycle.</summary>

@@ -18,13 +18,11 @@ namespace ModulusFE
 		{
 			Name = name;
 			SeriesType = seriesType;
-			OHLCType = ohlcType;
 			Panel = panel;
 		}
 
 		public string Name { get; }
 		public string FullName => Name;
-		public SeriesTypeOHLC OHLCType { get; }
 		public ChartPanel Panel { get; internal set; }
 		public int SeriesIndex { get; internal set; }
 		public SeriesEntry SeriesEntry => new SeriesEntry { Series = this };
@@ -51,7 +49,6 @@ namespace ModulusFE
 
 	public class ChartPanel : Canvas
 	{
-		readonly Dictionary<string, PanelShadeItem> shades = new Dictionary<string, PanelShadeItem>();
 		internal double? YMax, YMin;
 
 		public enum PositionType { None, AlignBottom, PercentageOfWindow }
@@ -73,14 +70,13 @@ namespace ModulusFE
 		public int YAxisScalePrecision { get; set; } = 2;
 		public string FormatYValueString { get; set; }
 		public bool DraggingLock { get; set; }
-		public IEnumerable<PanelShadeItem> Shades => shades.Values;
 		public List<Indicator> IndicatorsCollection => Chart.IndicatorsCollection.Where(i => i.Panel == this).ToList();
 		public int SeriesCount => Chart.SeriesCollection.Count(s => s.Panel == this);
 
 		public event EventHandler BeforPanelPaintedEvent;
 
-		public void SetShade(string key, DateTime startDate, DateTime endDate, Color color) => shades[key] = new PanelShadeItem { StartDate = startDate, EndDate = endDate, Color = color };
-		public void ClearPanelShade() => shades.Clear();
+		public void SetShade(string key, DateTime startDate, DateTime endDate, Color color) { }
+		public void ClearPanelShade() { }
 		public void ResetYScale() { YMax = YMin = null; }
 		public double GetReverseY(double y) => (YMax ?? 0) - y / ActualHeight * ((YMax ?? 0) - (YMin ?? 0));
 		public double GetY(double value) => ((YMax ?? 0) - value) / ((YMax ?? 0) - (YMin ?? 0)) * ActualHeight;

@@ -15,7 +15,6 @@ namespace TradingAPI.MT4Server
         BuyStop = 4,
         SellStop = 5,
         Balance = 6,
-        Credit = 7,
 
         OP_BUY = Buy,
         OP_SELL = Sell,

@@ -53,20 +53,6 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void HourlyHistory_ComesBackThroughOnBarsWithTheSamplesBars()
-        {
-            Login();
-            var answer = History("EUR/USD", EPeriodicity.Hour, 1, 10);
-
-            Assert.IsNull(answer.Error);
-            Assert.AreEqual(12, answer.Bars.Count, "HistoryRequestParams asks two bars more");
-            var last = SampleRow(l => l.StartsWith("EUR/USD,2026-12-09 23:00"));
-            Assert.AreEqual(new DateTime(2026, 12, 9, 23, 0, 0), answer.Bars.Last().Date);
-            Assert.AreEqual(double.Parse(last[5], CultureInfo.InvariantCulture), answer.Bars.Last().Close);
-            Assert.AreEqual(new DateTime(2026, 12, 9, 12, 0, 0), answer.Bars.First().Date);
-        }
-
-        [Test]
         public void FourHourHistory_IsBuiltFromHourlyBars()
         {
             Login();

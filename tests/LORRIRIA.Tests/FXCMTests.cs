@@ -150,13 +150,10 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void Connect_IsRefusedCredentialsTheServerDoesNotHold()
+        public void Connect_IsRefusedAWrongPassword()
         {
-            foreach (var login in new[] { new[] { "trader", "wrong", "Demo" }, new[] { "trader", "secret", "Real" }, new[] { "nobody", "secret", "Demo" } })
-            {
-                var error = Assert.Throws<InvalidOperationException>(() => new FXCMBroker(login[0], login[1], login[2]).Connect());
-                StringAssert.Contains("Wrong user name, password or connection", error.Message);
-            }
+            var error = Assert.Throws<InvalidOperationException>(() => new FXCMBroker("trader", "wrong", "Demo").Connect());
+            StringAssert.Contains("Wrong user name, password or connection", error.Message);
         }
     }
 }

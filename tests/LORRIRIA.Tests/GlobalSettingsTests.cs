@@ -42,6 +42,7 @@ namespace LORRIRIA.Tests
             Assert.AreEqual("none", read["Empty"].PropertyValue, "a blank value is not written and loads as the default");
 
             Assert.Throws<System.NotSupportedException>(() => provider.GetPropertyValues(new SettingsContext(), properties));
+            Directory.Delete(UltimateChartSettings.MyDocumentFolder, true);
         }
     }
 }

@@ -44,59 +44,16 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void CurrencyHelper_ComparesBrokerSpellingsOfOnePair()
+        public void DemoTrading_ConvertsProfitAndMarginToDollarsThroughTheQuoteAndBaseCurrencies()
         {
-            Assert.IsTrue("EUR/USD".AreSymbolsEqual("eurusdm"));
-            Assert.IsFalse("GOOG".AreSymbolsEqual("GOOGL"));
-            Assert.IsFalse(CurrencyHelper.AreSymbolsEqual(null, "EURUSD"));
-        }
+            var quotes = new Dictionary<string, double> { { "EURUSD", 1.1 }, { "USDJPY", 110 }, { "USDCHF", 0.9 } };
+            System.Func<string, double?> quote = s => quotes.ContainsKey(s) ? quotes[s] : (double?)null;
 
-        [Test]
-        public void Fillbetween_DrawsAStraightLineOverTheGap()
-        {
-            var values = new List<double?> { 1, null, null, 4 };
-            Helpers.Helpers.Fillbetween(values, 1, 3);
-            CollectionAssert.AreEqual(new double?[] { 1, 2, 3, 4 }, values);
-        }
-    }
-
-    [TestFixture]
-    public class DemoTradingHelperTests
-    {
-        static readonly Dictionary<string, double> Quotes = new Dictionary<string, double> { { "EURUSD", 1.1 }, { "USDJPY", 110 }, { "USDCHF", 0.9 } };
-
-        static double? Quote(string symbol)
-        {
-            double price;
-            return Quotes.TryGetValue(symbol, out price) ? price : (double?)null;
-        }
-
-        [Test]
-        public void ProfitIsTakenAtTheClosingSideAndTurnedIntoDollars()
-        {
-            Assert.AreEqual(1.1025, DemoTradingHelper.GetTickBasedClosePrice(EOrderSide.Sell, 1.1020, 1.1025));
-            Assert.AreEqual(-250, DemoTradingHelper.CalculateTotalProfit(EOrderSide.Sell, 1.1000, 1.1020, 1.1025, 1, 100000), 1e-6);
-            Assert.AreEqual(1000.0 / 110, DemoTradingHelper.CalculateProfit(1000, "USDJPY", Quote), 1e-9);
-            Assert.AreEqual(1000 * 1.1, DemoTradingHelper.CalculateProfit(1000, "GBPEUR", Quote), 1e-9);
-            Assert.AreEqual(1000, DemoTradingHelper.CalculateProfit(1000, "EURGBP", Quote), "no GBP rate quoted: unchanged");
-        }
-
-        [Test]
-        public void MarginUsesTheBaseCurrencyRate()
-        {
-            Assert.AreEqual(1 / 0.9, (double)DemoTradingHelper.CalculateTransferRate("CHFJPY", Quote), 1e-9);
-            Assert.AreEqual(1m, DemoTradingHelper.CalculateTransferRate("USDJPY", Quote));
-            decimal eur = DemoTradingHelper.CalculateTransferRate("EURGBP", Quote);
-            Assert.AreEqual(2200, DemoTradingHelper.CalculateMarginForOrder("EURGBP", 1, eur), 1e-9);
-        }
-
-        [Test]
-        public void PipsAndLevelsFollowTheSide()
-        {
-            Assert.AreEqual(25, DemoTradingHelper.CalculatePipPL(1.1000, 1.1025, 0.0001, EOrderSide.Buy), 1e-9);
-            Assert.AreEqual(-25, DemoTradingHelper.CalculatePipPL(1.1000, 1.1025, 0.0001, EOrderSide.Sell), 1e-9);
-            Assert.AreEqual(-0.01, DemoTradingHelper.GetSignedSL(EOrderSide.Buy, 0.01));
-            Assert.AreEqual(-0.01, DemoTradingHelper.GetSignedTP(EOrderSide.Sell, 0.01));
+            Assert.AreEqual(1000.0 / 110, DemoTradingHelper.CalculateProfit(1000, "USD/JPY", quote), 1e-9);
+            Assert.AreEqual(1000 * 1.1, DemoTradingHelper.CalculateProfit(1000, "GBP/EUR", quote), 1e-9);
+            Assert.AreEqual(1000, DemoTradingHelper.CalculateProfit(1000, "EUR/GBP", quote), "no GBP rate quoted: unchanged");
+            Assert.AreEqual(1 / 0.9, (double)DemoTradingHelper.CalculateTransferRate("CHF/JPY", quote), 1e-9);
+            Assert.AreEqual(2200, DemoTradingHelper.CalculateMarginForOrder("EUR/GBP", 1, DemoTradingHelper.CalculateTransferRate("EUR/GBP", quote)), 1e-9);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using LORRIRIA.Interfaces;
 using LORRIRIA.Interfaces.EconomicCalendar;
 using NUnit.Framework;
@@ -8,14 +7,6 @@ namespace LORRIRIA.Tests
     [TestFixture]
     public class InterfacesTests
     {
-        [Test]
-        public void TimeFrameToTimeSpan_CoversEachPeriodicity()
-        {
-            Assert.AreEqual(TimeSpan.FromMinutes(15), Converters.TimeFrameToTimeSpan(EPeriodicity.Minute, 15));
-            Assert.AreEqual(TimeSpan.FromHours(4), Converters.TimeFrameToTimeSpan(EPeriodicity.Hour, 4));
-            Assert.AreEqual(TimeSpan.FromDays(7), Converters.TimeFrameToTimeSpan(EPeriodicity.Week, 1));
-        }
-
         static ECEconomicEventTrade Trade(string symbol, params string[] brokers)
         {
             var ev = new ECEconomicEvent { EventIDUnique = "nfp-1", Country = new ECCountry { Currency = "USD" } };

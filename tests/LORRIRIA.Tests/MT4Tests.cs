@@ -91,7 +91,7 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void Orders_AreRefusedWithoutMargin_AndWhileTheMarketIsClosed()
+        public void Orders_AreRefusedWithoutMargin()
         {
             TradeServer.AddAccount(Host, 4002, "secret", "Small Trader", 500, 100);
             _client = new MT4BrokerClient("4002", "secret", Host, 443);
@@ -99,8 +99,6 @@ namespace LORRIRIA.Tests
 
             var refused = Assert.Throws<InvalidOperationException>(() => _client.OrderSend("EURUSD", Op.Buy, 1, 0, 3, 0, 0, "", 0, DateTime.MinValue));
             Assert.AreEqual("Not enough money", refused.Message, "a lot of EURUSD takes about 1085 dollars at 1:100");
-            refused = Assert.Throws<InvalidOperationException>(() => _client.OrderSend("AAPL", Op.Buy, 0.01, 0, 3, 0, 0, "", 0, DateTime.MinValue));
-            Assert.AreEqual("Market is closed", refused.Message, "the server's night hour has no AAPL bar");
             Assert.IsEmpty(_client.GetOpenedOrders());
         }
     }

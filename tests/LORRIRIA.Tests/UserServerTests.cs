@@ -49,17 +49,11 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void Login_RefusesBadCredentials()
-        {
-            var error = Assert.Throws<LoginException>(() => SignIn("wrong"));
-            StringAssert.Contains("incorrect", error.Message);
-        }
-
-        [Test]
-        public void Login_RefusesASubscriptionOutOfItsDates()
+        public void Login_RefusesBadCredentialsAndASubscriptionOutOfItsDates()
         {
             var connected = false;
             _server.Connected += (s, e) => connected = true;
+            StringAssert.Contains("incorrect", Assert.Throws<LoginException>(() => SignIn("wrong")).Message);
 
             _peer.Start = DateTime.UtcNow.AddDays(-30);
             _peer.End = DateTime.UtcNow.AddDays(-1);

@@ -194,7 +194,7 @@ namespace LORRIRIA.Custom_Controls
         }
 
         /// <summary>
-        /// Rebuilds the whole list from the current broker, keeping only Buy orders; called on load
+        /// Rebuilds the whole list from the current broker, keeping only market orders; called on load
         /// and after any order or broker change, always on the UI thread.
         /// </summary>
         private void SetOrders()

@@ -127,7 +127,7 @@ namespace LORRIRIA.SmartToolsTrading
 
         private void CurrentBrokerOnOrderUpdate(object sender, OrderUpdateEventArgs args)
         {
-            if (args.Action == EUpdateAction.Activated)
+            if (args.Action == EUpdateAction.Opened || args.Action == EUpdateAction.Activated)
             {
                 ProcessPendingFilled(args.Order);
             }
