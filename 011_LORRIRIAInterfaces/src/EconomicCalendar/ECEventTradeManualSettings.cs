@@ -2,9 +2,10 @@ using System;
 
 namespace LORRIRIA.Interfaces.EconomicCalendar
 {
-  /// <summary>Contains the manual trading settings of Economic Calendar trade settings object. </summary>
+  /// <summary>Contains the manual trading settings of Economic Calendar trade settings object:
+  /// the settings of EventTradeManualSettings, taken from an ECEconomicEvent. </summary>
   [Serializable]
-  public class ECEventTradeManualSettings
+  public class ECEventTradeManualSettings : EventTradeManualSettings
   {
     /// <summary>Constructor used for serialization. </summary>
     public ECEventTradeManualSettings()
@@ -22,48 +23,6 @@ namespace LORRIRIA.Interfaces.EconomicCalendar
       ConsensusDisplay = economicEvent.ConsensusDisplay;
       DisplayUnit = economicEvent.Unit;
       DisplayPot = economicEvent.Pot;
-    }
-
-    /// <summary>Gets or sets the previous value of the event. </summary>
-    public double? Previous { get; set; }
-
-    /// <summary>Gets or sets a display version (in string) of Previous property value. </summary>
-    public string PreviousDisplay { get; set; }
-
-    /// <summary>Gets or sets the consensus value of the event. </summary>
-    public double? Consensus { get; set; }
-
-    /// <summary>Gets or sets a display version (in string) of Consensus property value. </summary>
-    public string ConsensusDisplay { get; set; }
-
-    /// <summary>Gets or sets the unit of the event values. (example: 102.3 pips. "pips" is a unit) </summary>
-    public string DisplayUnit { get; set; }
-
-    /// <summary>Gets or sets the pot of the event values. (example: 102.3 thousand. "thousand" is a pot) </summary>
-    public string DisplayPot { get; set; }
-
-    /// <summary>Gets or sets the percent of the base value GeneralLow was set from. </summary>
-    public double? PercentLow { get; set; }
-
-    /// <summary>Gets or sets the percent of the base value GeneralHigh was set from. </summary>
-    public double? PercentHigh { get; set; }
-
-    /// <summary>Gets or sets the value an actual value below which places an order. </summary>
-    public double GeneralLow { get; set; }
-
-    /// <summary>Gets the display (as string) of the GeneralLow value. </summary>
-    public string GeneralLowDisplay
-    {
-      get { return Display(GeneralLow); }
-    }
-
-    /// <summary>Gets or sets the value an actual value above which places an order. </summary>
-    public double GeneralHigh { get; set; }
-
-    /// <summary>Gets the display (as string) of the GeneralHigh value. </summary>
-    public string GeneralHighDisplay
-    {
-      get { return Display(GeneralHigh); }
     }
 
     /// <summary>Sets GeneralLow from the text; false when it does not parse. </summary>
@@ -84,14 +43,6 @@ namespace LORRIRIA.Interfaces.EconomicCalendar
         return false;
       GeneralHigh = value;
       return true;
-    }
-
-    private string Display(double value)
-    {
-      // "102.3%" without a pot, "$102.3 thousand" with one.
-      if (string.IsNullOrEmpty(DisplayPot))
-        return string.Format("{0}{1}", value, DisplayUnit);
-      return string.Format("{0}{1} {2}", DisplayUnit, value, DisplayPot);
     }
   }
 }
