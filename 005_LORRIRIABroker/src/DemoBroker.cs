@@ -635,9 +635,9 @@ namespace LORRIRIA.Broker
 
 			lock (_orderLock)
 			{
-				// A duplicate ticket is rejected. This check and the Add below take the lock
+				// A duplicate OrderID is rejected. This check and the Add below take the lock
 				// separately.
-				if (Orders.Any(x => x.Ticket == order.Ticket))
+				if (Orders.Any(x => x.OrderID.Equals(order.OrderID, StringComparison.OrdinalIgnoreCase)))
 				{
 					return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(1005), false, order.BrokerID);
 				}
@@ -683,7 +683,7 @@ namespace LORRIRIA.Broker
 			// queued events is not fixed.
 			ThreadPool.QueueUserWorkItem(w =>
 			{
-				OnOrderUpdate(new OrderUpdateEventArgs(demoOrder, demoOrder.Type == EOrderType.Market ? EUpdateAction.Opened : EUpdateAction.Accepted, demoOrder.BrokerID));
+				OnOrderUpdate(new OrderUpdateEventArgs(demoOrder, EUpdateAction.Opened, demoOrder.BrokerID));
 				OnOrderCollectionChanged();
 			});
 
@@ -721,7 +721,7 @@ namespace LORRIRIA.Broker
 
 			lock (_orderLock)
 			{
-				original = Orders.FirstOrDefault(x => x.Ticket == order.Ticket);
+				original = Orders.FirstOrDefault(x => x.OrderID.Equals(order.OrderID, StringComparison.OrdinalIgnoreCase));
 			}
 
 			if (original == null)
@@ -754,7 +754,7 @@ namespace LORRIRIA.Broker
 			{
 				OnOrderUpdate(new OrderUpdateEventArgs(
 								original,
-								original.Type == EOrderType.Market ? EUpdateAction.Changed : EUpdateAction.PendingOrderModified,
+								EUpdateAction.Changed,
 								original.BrokerID));
 			});
 			ProcessOrders();
@@ -782,11 +782,16 @@ namespace LORRIRIA.Broker
 
 			lock (_orderLock)
 			{
-				current = Orders.FirstOrDefault(x => x.Ticket == order.Ticket);
+				current = Orders.FirstOrDefault(x => x.OrderID.Equals(order.OrderID, StringComparison.OrdinalIgnoreCase));
 
 				if (current == null)
 				{
 					return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(40), false, order.BrokerID);
+				}
+
+				if (_historyOrders.Any(x => x.OrderID.Equals(order.OrderID, StringComparison.OrdinalIgnoreCase)))
+				{
+					return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(1005), false, current.BrokerID);
 				}
 
 				if (current.Type == EOrderType.Market)
@@ -836,7 +841,7 @@ namespace LORRIRIA.Broker
 				{
 					OnOrderUpdate(new OrderUpdateEventArgs(
 									newOrder,
-									newOrder.Type == EOrderType.Market ? EUpdateAction.Opened : EUpdateAction.Accepted,
+									EUpdateAction.Opened,
 									newOrder.BrokerID));
 				});
 			}
@@ -872,7 +877,7 @@ namespace LORRIRIA.Broker
 
 			lock (_orderLock)
 			{
-				var current = Orders.FirstOrDefault(x => x.Ticket == order.Ticket);
+				var current = Orders.FirstOrDefault(x => x.OrderID.Equals(order.OrderID, StringComparison.OrdinalIgnoreCase));
 				if (current == null)
 				{
 					return new ActionResult(order, BrokerErrorsHelper.GetErrorMessage(40), false, order.BrokerID);
@@ -883,7 +888,7 @@ namespace LORRIRIA.Broker
 
 			ThreadPool.QueueUserWorkItem(w =>
 			{
-				OnOrderUpdate(new OrderUpdateEventArgs(order, EUpdateAction.Deleted, order.BrokerID));
+				OnOrderUpdate(new OrderUpdateEventArgs(order, EUpdateAction.Closed, order.BrokerID));
 			});
 			ProcessOrders();
 			return new ActionResult(order, string.Empty, true, order.BrokerID);
@@ -1291,7 +1296,7 @@ namespace LORRIRIA.Broker
 					this._historyOrders.Add(order);
 					ThreadPool.QueueUserWorkItem(w =>
 					{
-						OnOrderUpdate(new OrderUpdateEventArgs(order, EUpdateAction.Deleted, order.BrokerID));
+						OnOrderUpdate(new OrderUpdateEventArgs(order, EUpdateAction.Closed, order.BrokerID));
 						OnOrderCollectionChanged();
 					});
 

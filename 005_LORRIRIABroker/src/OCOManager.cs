@@ -66,8 +66,8 @@ namespace LORRIRIA.Broker
 				return string.Empty;
 
 			var ocoOrders = orders.ToList();
-			// A group needs at least two orders, each with a positive ticket of a pending order that
-			// is currently placed.
+			// A group needs at least two orders, each with a positive ticket that is currently in
+			// the Placed state.
 			if (ocoOrders.Count < 2 || !CheckTickets(ocoOrders.Select(a => a.Ticket).ToList()))
 				return string.Empty;
 
@@ -161,7 +161,7 @@ namespace LORRIRIA.Broker
 		[UsedImplicitly]
 		public List<Order> GetAvailableOrders()
 		{
-			var orders = _broker.CurrentBroker.GetOrders(a => a.Type != EOrderType.Market);
+			var orders = _broker.CurrentBroker.GetOrders(a => a.State == EOrderState.Placed);
 			// Orders already in any group are left out, compared by ticket.
 			var groupOrders = _groups.ToList().SelectMany(a => a.Orders).Select(a => a.Ticket);
 			return orders.Where(a => !groupOrders.Contains(a.Ticket)).ToList();
@@ -230,9 +230,9 @@ namespace LORRIRIA.Broker
 			if (tickets.Any(a => a <= 0) || _broker == null || !_broker.CurrentBroker.IsConnected)
 				return false;
 
-			var all = _broker.CurrentBroker.GetOrders(a => a.Type != EOrderType.Market).Select(a => a.Ticket).ToList();
+			var all = _broker.CurrentBroker.GetOrders(a => a.State == EOrderState.Placed).Select(a => a.Ticket).ToList();
 
-			// True only when every ticket is among the placed pending ones.
+			// True only when every ticket is among the placed ones.
 			return !tickets.Any(a => !all.Contains(a));
 		}
 

@@ -73,12 +73,12 @@ namespace LORRIRIA.Broker
       {
         if ((decimal)order.SL != 0 && order.SL >= bid)
         {
-          CloseAsync(order, true);
+          CloseAsync(order);
           return;
         }
         if ((decimal)order.TP != 0 && order.TP <= bid)
         {
-          CloseAsync(order, false);
+          CloseAsync(order);
           return;
         }
       }
@@ -86,12 +86,12 @@ namespace LORRIRIA.Broker
       {
         if ((decimal)order.SL != 0 && order.SL <= ask)
         {
-          CloseAsync(order, true);
+          CloseAsync(order);
           return;
         }
         if ((decimal)order.TP != 0 && order.TP >= ask)
         {
-          CloseAsync(order, false);
+          CloseAsync(order);
         }
       }
     }
@@ -100,16 +100,16 @@ namespace LORRIRIA.Broker
     /// The close runs on a thread pool thread, so a quote that arrives before the close completes
     /// can queue a second close for the same order.
     /// </summary>
-    private void CloseAsync(Order order, bool slTriggered)
+    private void CloseAsync(Order order)
     {
       System.Threading.ThreadPool.QueueUserWorkItem(o =>
                                                       {
                                                         // The journal message shows the stop-loss price only
-                                                        // when it is non-zero and the stop-loss triggered;
+                                                        // when it is non-zero and SLTriggered is set;
                                                         // otherwise it shows the take-profit price.
                                                         if(_broker.CurrentBroker.ClosePosition(order.Ticket))
                                                           OnJournalEvent(string.Format("Close {0} order of {1} volume by {2}$ price", order.Side, order.Size,
-                                                                      (decimal)order.SL != 0 && slTriggered ? (double)order.SL : order.TP));
+                                                                      (decimal)order.SL != 0 && order.SLTriggered ? (double)order.SL : order.TP));
                                                         else
                                                           OnJournalEvent("Failure while closing by sl/tp");
                                                       });

@@ -37,10 +37,10 @@ namespace LORRIRIA.Broker
     {
       // Orders are matched by Ticket and not by reference, because the broker sends its own Order
       // instances.
-      if(e.Action == EUpdateAction.Closed || 
-         e.Action == EUpdateAction.Deleted ||
+      if(e.Action == EUpdateAction.Opened || 
+         e.Action == EUpdateAction.Accepted ||
          e.Action == EUpdateAction.Changed ||
-         e.Action == EUpdateAction.PendingOrderModified)
+         e.Action == EUpdateAction.Closed)
       {
         lock (_orderToTrailing)
         {
@@ -49,7 +49,7 @@ namespace LORRIRIA.Broker
             return;
           // A level the broker reports as zero turns its trailing off. A changed level resets the
           // trailing distance to the new gap from the current price.
-          if (e.Action == EUpdateAction.Changed || e.Action == EUpdateAction.PendingOrderModified)
+          if (e.Action == EUpdateAction.Changed || e.Action == EUpdateAction.Closed)
           {
             if ((decimal)e.Order.SL == 0)
               _orderToTrailing[order].SLTrailingType = ETrailingType.None;
@@ -73,7 +73,7 @@ namespace LORRIRIA.Broker
           }
           else
           {
-            // Close and delete updates remove the order from tracking.
+            // New and open updates remove the order from tracking.
             _orderToTrailing.Remove(order);
           }
         }

@@ -97,15 +97,13 @@ namespace LORRIRIA.Indicators
         }
 
         /// <summary>
-        /// Spacing is measured before any dates shift. The bars are copied first, so the
-        /// caller's bars keep their dates and prices; the copies are grouped in UTC and the
-        /// grouped bars converted back.
+        /// Spacing is measured before any dates shift. The input bars are converted to UTC in
+        /// place, and only bars that end up in the returned list are converted back.
         /// </summary>
         public List<BarData> Group(List<BarData> bars,int group,TimeZoneInfo userTimeZone)
         {
             TimeSpan mpdi = GetInterval(bars);
             UserTimeZone  = userTimeZone;
-            bars = bars.Select(b => new BarData { Date = b.Date, Open = b.Open, High = b.High, Low = b.Low, Close = b.Close, Volume = b.Volume, IsPostMarketData = b.IsPostMarketData }).ToList();
             ChainMainTimeZone(bars);
             // rd keeps the group start positions that UnGroup uses, so UnGroup maps back against
             // the most recent Group call.
@@ -117,8 +115,7 @@ namespace LORRIRIA.Indicators
         }
 
         /// <summary>
-        /// Maps one value per grouped bar back to one value per bar of the last Group call. If
-        /// Group has not run, the result comes back unchanged.
+        /// If Group has not run, the result comes back unchanged.
         /// </summary>
         public double?[] UnGroup(double?[] result,bool continuously=false)
         {
@@ -146,16 +143,38 @@ namespace LORRIRIA.Indicators
 
             public void Chained(TimeSpan spreed,int group)
             {
-                for (int i = 0; i < unchained.Count; i++)
-                {
+                int i = 0; 
+
+                for(i =  0; i < unchained.Count - 1;)
+                { 
                     // A group's window ends group minus one intervals after its first bar.
                     // Example: one-minute bars with group 5 starting at 10:00 end at 10:04.
                     DateTime date = unchained[i].Date.Add(TimeSpan.FromTicks(spreed.Ticks * group - spreed.Ticks));
                     // Records the position where each group starts.
                     index.Add(i);
-                    while (i + 1 < unchained.Count && unchained[i + 1].Date <= date)
+                    while(unchained[i].Date < date && unchained[i+1].Date <= date)
+                    {
                         i++;
+                        if (i >= unchained.Count-1)
+                            break;
+                    }
+                    if(i >= unchained.Count-1)
+                        break;
+                    // Steps back while the bar lies past the window, so the next group starts after it.
+                    if (i<unchained.Count - 1)
+                        while (unchained[i].Date > date)
+                            i--;
+                   
+                    i++;
+                   if (i>=unchained.Count - 1)
+                        break;
+                    
                 }
+                //normalizing index
+                index = index.Select(k => k - 1).ToList();
+                // The shift above turns the first entry into -1, so it is reset to make the first
+                // group start at bar 0.
+                index[0] = 0;
                 changed = true;
             }
 
@@ -164,49 +183,82 @@ namespace LORRIRIA.Indicators
                 return changed;
             }
 
-            /// <summary>
-            /// End (exclusive) of group g: the next group's first bar, or the end of the bars.
-            /// </summary>
-            int End(int g)
-            {
-                return g + 1 < index.Count ? index[g + 1] : len;
-            }
-
             public List<BarData> Chained()
             {
-                // Each group's first bar becomes the group bar: it keeps its date and open and
-                // takes the group's highest High, lowest Low, last Close and total Volume.
+                // Grouped bars are the input BarData objects themselves, so High and Low changes
+                // made here also appear in the input list.
                 List<BarData> result= new List<BarData>(index.Count);
-                for (int g = 0; g < index.Count; g++)
+                int cnt = index.Count;
+                int i;
+                int j;
+               
+                for(i = 0,j = 0; i < cnt - 1 && j<len-2; i++,j++)
                 {
-                    var bar = unchained[index[g]];
-                    for (int j = index[g] + 1; j < End(g); j++)
+                    result.Add(unchained[j + 1]);
+                    // Merges the following input bars into the latest group bar by raising its
+                    // High and lowering its Low.
+                    while (j <len -2 &&  unchained[j+1].Date <= unchained[i + 1].Date)
                     {
-                        if (bar.High < unchained[j].High)
-                            bar.High = unchained[j].High;
-                        if (bar.Low > unchained[j].Low)
-                            bar.Low = unchained[j].Low;
-                        bar.Close = unchained[j].Close;
-                        bar.Volume += unchained[j].Volume;
+                        if (result.Last().High < unchained[j].High)
+                            result.Last().High = unchained[j].High;
+                        if (result.Last().Low > unchained[j].Low)
+                            result.Last().Low = unchained[j].Low;
+                        j++;
+
                     }
-                    result.Add(bar);
-                }
+
+                    if (result.Last().High > unchained[j].High)
+                        result.Last().High = unchained[j].High;
+                    if (result.Last().Low < unchained[j].Low)
+                        result.Last().Low = unchained[j].Low;
+                    j--;
+
+                } 
                 return result;
             }
 
             public double?[] Unchained(double?[] chained,bool continuously=false)
             {
-                // Every bar of a group gets the group's value. Continuously, only a group's first
-                // bar does (the last group keeps it to the end), and the pass below draws straight
-                // lines between them.
-                var unchainedValues = new double?[len];
-                for (int g = 0; g < index.Count && g < chained.Length; g++)
+                if (continuously == false | index.Count < 2)
                 {
-                    int end = continuously && g + 1 < index.Count ? index[g] + 1 : End(g);
-                    for (int j = index[g]; j < end; j++)
-                        unchainedValues[j] = chained[g];
+
+                    double? filler = null;
+                    int prevPos = 0;
+                    int nextPos = 0;
+                    int i;
+                    for (i = 0; i < chained.Length - 1; i++)
+                    {
+                        prevPos = index[i] - (i == 0 ? 0 : 1);
+                        nextPos = index[i + 1];
+                        if (i == 0)
+                        {
+                            if (chained[i] != null)
+                                filler = chained[i];
+                        }
+                        else
+                        {
+                            LORRIRIA.Helpers.Helpers.Fillbetween(chained, i - 1, i, prevPos, nextPos);
+                            filler = chained[i-1];
+
+                        }
+
+
+                    }
+                    double? val;
+                    nextPos = index.Last();
+                    for (int j = nextPos; j < chained.Length; j++)
+                    {
+                        val = chained[i];
+                        if (val >= 0)
+                            chained[j] = val;
+                        else if (filler != null)
+                        {
+                            chained[j] = filler;
+                        }
+                        else
+                            break;
+                    }
                 }
-                chained = unchainedValues;
                 // This pass always runs and fills the positions that are still null in the per-bar
                 // series.
                 if (true)
@@ -214,7 +266,7 @@ namespace LORRIRIA.Indicators
                     Stack<int> previons = new Stack<int>();
                     // If the series starts with nulls, the first non-null value is copied into
                     // slot 0 so gap filling has a start. An all-null series is left as it is.
-                    if(chained.Length != 0 && chained[0] == null)
+                    if(chained!= null && chained[0] == null)
                     {
                         int i;
                         for (i = 0; i < chained.Length; i++)
@@ -229,9 +281,8 @@ namespace LORRIRIA.Indicators
                         }
 
                     }
-                    // Null positions are pushed onto a stack. The first non-null value after them
-                    // triggers Fillbetween from the most recently pushed null up to its own
-                    // position, which fills the whole gap, and empties the stack.
+                    // Null positions are pushed onto a stack. Each non-null value triggers
+                    // Fillbetween from the most recently pushed null up to its own position.
                     for (int k = 1; k < chained.Length; k++)
                     {
                         if (chained[k] == null)
@@ -241,10 +292,7 @@ namespace LORRIRIA.Indicators
                         else
                         {
                             if(previons.Count != 0)
-                            {
-                                Helpers.Helpers.Fillbetween(chained, previons.Pop(), k);
-                                previons.Clear();
-                            }
+                            Helpers.Helpers.Fillbetween(chained, previons.Pop(), k);
                         }
                     }
                 }

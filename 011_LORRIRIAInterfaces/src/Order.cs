@@ -277,6 +277,42 @@ namespace LORRIRIA.Interfaces
             set { if (string.IsNullOrEmpty(_nameClosedBy)) _nameClosedBy = value; }
         }
 
+        /// <summary>
+        /// The ticket as text, the order's id in the brokers' lookups.
+        /// </summary>
+        public string OrderID
+        {
+            get { return Ticket.ToString(System.Globalization.CultureInfo.InvariantCulture); }
+        }
+
+        /// <summary>
+        /// Closed once the order has a close time or is flagged closed or cancelled; else a market
+        /// order is an open position and any other order is placed.
+        /// </summary>
+        public EOrderState State
+        {
+            get
+            {
+                if (CloseTime != DateTime.MinValue || IsClosed || IsCanceled)
+                    return EOrderState.Closed;
+                return Type == EOrderType.Market ? EOrderState.Opened : EOrderState.Placed;
+            }
+        }
+
+        /// <summary>
+        /// True when the stop loss is set and the current price has reached it: at or below it for
+        /// a buy, at or above it for a sell.
+        /// </summary>
+        public bool SLTriggered
+        {
+            get
+            {
+                if (SL == 0 || CurrentPrice == 0)
+                    return false;
+                return Side == EOrderSide.Buy ? CurrentPrice <= SL : CurrentPrice >= SL;
+            }
+        }
+
         [DataMember]
         public bool IsPlaced { get; set; }
         [DataMember]

@@ -17,6 +17,14 @@ namespace LORRIRIA.Interfaces
     Stop
   }
 
+  /// <summary>Where an order stands, as its own data gives it: a pending order on the book, an open position, or closed.</summary>
+  public enum EOrderState
+  {
+    Placed,
+    Opened,
+    Closed
+  }
+
   /// <summary>Bar period unit. Members go from the shortest to the longest, and callers compare them with &lt; and &gt;.</summary>
   public enum EPeriodicity
   {

@@ -45,7 +45,7 @@ namespace TradingAPI.MT4Server
         public string[] Symbols { get { return Connected ? TradeServer.Symbols : new string[0]; } }
 
         /// <summary>The replacement server reports no company.</summary>
-        public AccountDetails Account { get { return new AccountDetails(); } }
+        public AccountDetails Account { get { return new AccountDetails { company = ServerAccount == null ? null : ServerAccount.Company }; } }
 
         public DateTime ServerTime { get { return Connected ? TradeServer.Now : DateTime.MinValue; } }
 
@@ -103,11 +103,7 @@ namespace TradingAPI.MT4Server
         /// <summary>Every symbol trades from 0.01 to 100 lots in steps of 0.01 (the server's group settings).</summary>
         public SymbolGroupParams GetSymbolGroupParams(string symbol)
         {
-            return Request(() =>
-            {
-                TradeServer.Info(symbol);
-                return new SymbolGroupParams { lot_min = 1, lot_max = 10000, lot_step = 1 };
-            });
+            return Request(() => TradeServer.GroupParams(symbol));
         }
 
         public ServerInfo GetServerInfo()

@@ -39,13 +39,14 @@ namespace TradingAPI.MT4Server
         /// <summary>
         /// Opens an account at the server on this host, with this balance in dollars and nothing
         /// traded; the user logs in to it with this password. It replaces any account the user had there.
+        /// The broker company that the account reports is the given one, else the host.
         /// </summary>
-        public static void AddAccount(string host, uint user, string password, string name, double balance, int leverage)
+        public static void AddAccount(string host, uint user, string password, string name, double balance, int leverage, string company = null)
         {
             lock (Lock)
             {
                 Accounts.RemoveAll(a => a.Host == host && a.User == user);
-                Accounts.Add(new Account { Host = host, User = user, Password = password, Name = name, Balance = balance, Leverage = leverage });
+                Accounts.Add(new Account { Host = host, User = user, Password = password, Name = name, Balance = balance, Leverage = leverage, Company = company ?? host });
             }
         }
 
@@ -85,6 +86,16 @@ namespace TradingAPI.MT4Server
         {
             var row = First(symbol);
             return new SymbolInfo { ContractSize = row.Pair ? 100000 : 100, Digits = row.Digits, Point = Math.Pow(10, -row.Digits) };
+        }
+
+        /// <summary>
+        /// Lot limits in hundredths of a lot: a currency pair trades from 0.01 lot in steps of 0.01,
+        /// a stock (100 shares a lot) in whole lots; at most 100 lots.
+        /// </summary>
+        internal static SymbolGroupParams GroupParams(string symbol)
+        {
+            var step = First(symbol).Pair ? 1 : 100;
+            return new SymbolGroupParams { lot_min = step, lot_max = 10000, lot_step = step };
         }
 
         /// <summary>The symbol's quote now; null when its market is closed or it is unknown.</summary>
@@ -280,7 +291,7 @@ namespace TradingAPI.MT4Server
 
         internal class Account
         {
-            internal string Host, Password, Name;
+            internal string Host, Password, Name, Company;
             internal uint User;
             internal double Balance;
             internal int Leverage;

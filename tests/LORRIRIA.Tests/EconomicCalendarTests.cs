@@ -113,7 +113,7 @@ namespace LORRIRIA.Tests
             var nfp = events[0];
             Assert.AreEqual(_localTomorrow.AddHours(5), nfp.TimeUTC);
             Assert.AreEqual(_localTomorrow.AddHours(10), nfp.Time);
-            Assert.AreEqual(ECEconomicEventCategory.Employment, nfp.Category);
+            Assert.AreEqual(ECEconomicEventCategory.Labor, nfp.Category);
             Assert.AreEqual(ECEconomicEventVolatility.HighVolatility, nfp.Volatility);
             Assert.AreEqual("USD", nfp.Country.Currency);
             Assert.AreEqual("180K", nfp.ConsensusDisplay);

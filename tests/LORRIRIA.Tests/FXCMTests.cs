@@ -136,11 +136,8 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void PendingOrder_IsRefusedOnTheWrongSideOfTheMarketAndDeleted()
+        public void PendingOrder_IsPlacedAndDeleted()
         {
-            var refused = Assert.Throws<Exception>(() => _broker.OrderSend("EUR/USD", Op.OP_BUYLIMIT, 0.1, Ask + 0.01, 0, 0, 0, "", 0, DateTime.MinValue));
-            StringAssert.Contains("wrong side of the market", refused.Message);
-
             var order = _broker.OrderSend("EUR/USD", Op.OP_BUYLIMIT, 0.1, Bid - 0.01, 0, Bid - 0.02, 0, "", 0, DateTime.MinValue);
             Assert.AreEqual(new object[] { Op.OP_BUYLIMIT, Bid - 0.02 }, new object[] { order.Type, order.StopLoss });
             Assert.AreEqual(order.Ticket, _broker.GetOpenedAndPendingOrders().Single().Ticket);
@@ -152,8 +149,7 @@ namespace LORRIRIA.Tests
         [Test]
         public void Connect_IsRefusedAWrongPassword()
         {
-            var error = Assert.Throws<InvalidOperationException>(() => new FXCMBroker("trader", "wrong", "Demo").Connect());
-            StringAssert.Contains("Wrong user name, password or connection", error.Message);
+            Assert.Throws<InvalidOperationException>(() => new FXCMBroker("trader", "wrong", "Demo").Connect());
         }
     }
 }

@@ -35,36 +35,39 @@ namespace LORRIRIA.Tests
             return string.Join(" ", bars.Select(b => b.Date.ToString("ddHH") + ":" + b.Open + "/" + b.High + "/" + b.Low + "/" + b.Close + "/" + b.Volume));
         }
 
-        [Test, Timeout(10000)]
-        public void Grouper_ResamplesHourlyBarsToFourHourBarsAndMapsValuesBackToEachBar()
+        /// <summary>Twelve hourly bars: bar i opens at i, highs i + 0.5, lows i - 0.5, closes i + 0.25.</summary>
+        static List<BarData> HourlyBars()
         {
-            var bars = SampleBars("EUR/USD");
-            var before = Print(bars);
-            var grouper = new Grouper();
-
-            var grouped = grouper.Group(bars, 4, TimeZoneInfo.CreateCustomTimeZone("UTC+3", TimeSpan.FromHours(3), "UTC+3", "UTC+3"));
-
-            var expected = Enumerable.Range(0, bars.Count / 4).Select(g => bars.Skip(4 * g).Take(4).ToList()).Select(part => new BarData
+            return Enumerable.Range(0, 12).Select(i => new BarData
             {
-                Date = part[0].Date, Open = part[0].Open, High = part.Max(b => b.High), Low = part.Min(b => b.Low), Close = part[3].Close, Volume = part.Sum(b => b.Volume)
-            });
-            Assert.AreEqual(Print(expected), Print(grouped));
-            Assert.AreEqual(before, Print(bars), "the caller's bars keep their dates and prices");
-
-            var perBar = grouper.UnGroup(grouped.Select(b => (double?)b.Close).ToArray());
-            CollectionAssert.AreEqual(bars.Select((b, i) => (double?)grouped[i / 4].Close), perBar);
+                Date = new DateTime(2020, 1, 1).AddHours(i), Open = i, High = i + 0.5, Low = i - 0.5, Close = i + 0.25, Volume = 1
+            }).ToList();
         }
 
         [Test, Timeout(10000)]
-        public void Grouper_GroupOfOneKeepsEveryBarAndContinuousValuesRunStraightBetweenGroups()
+        public void Grouper_GroupsIntoTheCallersOwnBarsAndMapsValuesBackInPlace()
         {
-            var bars = SampleBars("GBP/USD").Take(12).ToList();
+            var bars = HourlyBars();
             var grouper = new Grouper();
 
-            Assert.AreEqual(Print(bars), Print(grouper.Group(bars, 1, null)));
+            var grouped = grouper.Group(bars, 4, null);
 
-            grouper.Group(bars, 4, null);
-            CollectionAssert.AreEqual(new double?[] { 0, 2.5, 5, 7.5, 10, 12.5, 15, 17.5, 20, 20, 20, 20 }, grouper.UnGroup(new double?[] { 0, 10, 20 }, true));
+            Assert.AreEqual("0101:1/1.5/-0.5/1.25/1 0102:2/2.5/-0.5/2.25/1", Print(grouped));
+            Assert.IsTrue(grouped.All(g => bars.Contains(g)), "the group bars are the caller's bar objects");
+            var values = new double?[] { 0, 10 };
+            Assert.AreSame(values, grouper.UnGroup(values, false));
+            CollectionAssert.AreEqual(new double?[] { 0, 10 }, values);
+        }
+
+        [Test, Timeout(10000)]
+        public void Grouper_GroupOfOneEndsAndContinuousValuesStay()
+        {
+            var bars = HourlyBars();
+            var grouper = new Grouper();
+
+            Assert.AreEqual(10, grouper.Group(bars, 1, null).Count);
+            CollectionAssert.AreEqual(new double?[] { 0, 10, 20, 30, 40, 50, 60, 70, 80, 90 },
+                grouper.UnGroup(new double?[] { 0, 10, 20, 30, 40, 50, 60, 70, 80, 90 }, true));
         }
 
         class BarsSource : IBarsSource

@@ -59,9 +59,6 @@ namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
                 case ECHistoryInterval.Month:
                     end = start.AddMonths(selection.Amount*-1);
                     break;
-                case ECHistoryInterval.Year:
-                    end = start.AddYears(selection.Amount*-1);
-                    break;
             }
 
             return string.Format("&start={0:yyyyMMdd}&end={1:yyyyMMdd}", end, start);

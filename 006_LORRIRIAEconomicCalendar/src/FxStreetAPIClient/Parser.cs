@@ -24,15 +24,15 @@ namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
         static Parser()
         {
             _categories = new Dictionary<string, ECEconomicEventCategory>();
-            _categories.Add("c94405b5-5f85-4397-ab11-002a481c4b92", ECEconomicEventCategory.EconomicActivity);
-            _categories.Add("33303f5e-1e3c-4016-ab2d-ac87e98f57ca", ECEconomicEventCategory.Housing);
-            _categories.Add("e229c890-80fc-40f3-b6f4-b658f3a02635", ECEconomicEventCategory.Prices);
-            _categories.Add("91da97bd-d94a-4ce8-a02b-b96ee2944e4c", ECEconomicEventCategory.Surveys);
-            _categories.Add("24127f3b-edce-4dc4-afdf-0b3bd8a964be", ECEconomicEventCategory.ExternalSector);
-            _categories.Add("fa6570f6-e494-4563-a363-00d0f2abec37", ECEconomicEventCategory.Earnings);
-            _categories.Add("e9e957ec-2927-4a77-ae0c-f5e4b5807c16", ECEconomicEventCategory.Employment);
-            _categories.Add("7dfaef86-c3fe-4e76-9421-8958cc2f9a0d", ECEconomicEventCategory.MoneyMarkets);
-            _categories.Add("9c4a731a-d993-4d55-89f3-dc707cc1d596", ECEconomicEventCategory.ManufacturingSector);
+            _categories.Add("c94405b5-5f85-4397-ab11-002a481c4b92", ECEconomicEventCategory.Current);
+            _categories.Add("33303f5e-1e3c-4016-ab2d-ac87e98f57ca", ECEconomicEventCategory.Monetary);
+            _categories.Add("e229c890-80fc-40f3-b6f4-b658f3a02635", ECEconomicEventCategory.Inflation);
+            _categories.Add("91da97bd-d94a-4ce8-a02b-b96ee2944e4c", ECEconomicEventCategory.InflationRatios);
+            _categories.Add("24127f3b-edce-4dc4-afdf-0b3bd8a964be", ECEconomicEventCategory.Gdp);
+            _categories.Add("fa6570f6-e494-4563-a363-00d0f2abec37", ECEconomicEventCategory.Growth);
+            _categories.Add("e9e957ec-2927-4a77-ae0c-f5e4b5807c16", ECEconomicEventCategory.Trade);
+            _categories.Add("7dfaef86-c3fe-4e76-9421-8958cc2f9a0d", ECEconomicEventCategory.Housing);
+            _categories.Add("9c4a731a-d993-4d55-89f3-dc707cc1d596", ECEconomicEventCategory.Labor);
         }
 
         /// <summary>

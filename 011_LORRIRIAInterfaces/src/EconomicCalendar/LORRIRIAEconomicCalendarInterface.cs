@@ -12,16 +12,32 @@ namespace LORRIRIA.Interfaces.EconomicCalendar
     public enum ECEconomicEventCategory
     {
         /// <summary>
-        /// Display text comes from the Description attribute, because several names contain spaces
-        /// that a member name cannot hold.
+        /// Display text comes from the Description attribute, because several names contain "&amp;"
+        /// or spaces that a member name cannot hold.
         /// </summary>
-        [Description("Economic Activity")] EconomicActivity,
+        [Description("Central Banks")] CentralBanks,
+        [Description("Liquidity & Balance")] LiquidityAndBalance,
+        [Description("Industrial & Non-Industrial Activity")] IndustrialAndNonIndustrialActivity,
+        [Description("Holidays")] Holidays,
+        [Description("Consumption & Inflation")] ConsumptionAndInflation,
+        [Description("Confidence Indices")] ConfidenceIndices,
+        [Description("Employment")] Employment,
+        [Description("Interest Rates")] InterestRates,
+        [Description("Government")] Government,
+        [Description("Current")] Current,
+        [Description("Monetary")] Monetary,
+        [Description("Inflation")] Inflation,
+        [Description("Inflation Ratios")] InflationRatios,
+        [Description("GDP")] Gdp,
+        [Description("Growth")] Growth,
+        [Description("Trade")] Trade,
         [Description("Housing")] Housing,
+        [Description("Labor")] Labor,
+        [Description("Economic Activity")] EconomicActivity,
         [Description("Prices")] Prices,
         [Description("Surveys")] Surveys,
         [Description("External Sector")] ExternalSector,
         [Description("Earnings")] Earnings,
-        [Description("Employment")] Employment,
         [Description("Money Markets")] MoneyMarkets,
         [Description("Manufacturing Sector")] ManufacturingSector
     }
