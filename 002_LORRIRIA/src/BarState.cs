@@ -1,7 +1,5 @@
 using System.Runtime.CompilerServices;
 using LORRIRIA.Chart.Alerts;
-using LORRIRIA.Chart.Collections;
-using LORRIRIA.Chart.Indicator;
 using LORRIRIA.Interfaces;
 
 namespace LORRIRIA {

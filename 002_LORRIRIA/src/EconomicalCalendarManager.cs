@@ -17,7 +17,6 @@ using LORRIRIA.SettingsManagers;
 using NLog;
 using Order = LORRIRIA.Interfaces.Order;
 using LORRIRIA.Helpers;
-using LORRIRIA.Interfaces.Brokers;
 
 #endregion
 

@@ -2,9 +2,7 @@ using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Broker;
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
-using LORRIRIA.MwiWindows;
 using System;
-using LORRIRIA.Controls;
 using NLog;
 
 

@@ -10,7 +10,6 @@ using DoubleEx = System.DoubleEx;
 using ModulusFE;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Chart;
-using LORRIRIA.Core;
 using LORRIRIA.GridTrading;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;

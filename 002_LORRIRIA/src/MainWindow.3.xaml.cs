@@ -22,7 +22,7 @@ namespace LORRIRIA
     using Custom_Controls.Animations;
     using Custom_Controls.Backtest;
     using JetBrains.Annotations;
-    using Microsoft.Windows.Controls.Ribbon;
+    using System.Windows.Controls.Ribbon;
     using LORRIRIA.ATS.Core;
     using LORRIRIA.ATS.View.ViewModel;
     using LORRIRIA.AutoUpdate;

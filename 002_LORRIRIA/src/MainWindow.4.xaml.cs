@@ -11,7 +11,7 @@ using System.Windows.Input;
 using System.Windows.Resources;
 using JetBrains.Annotations;
 using Microsoft.Win32;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Chart;
 using LORRIRIA.Chart.Alerts;

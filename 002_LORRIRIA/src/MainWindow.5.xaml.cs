@@ -12,7 +12,7 @@ namespace LORRIRIA
 	using System.Windows.Input;
 	using System.Windows.Media;
 
-	using Microsoft.Windows.Controls.Ribbon;
+	using System.Windows.Controls.Ribbon;
 
 	using LORRIRIA.Auto_Trading_System;
 	using LORRIRIA.Broker;

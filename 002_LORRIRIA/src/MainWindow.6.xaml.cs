@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using LORRIRIA.Broker;
 using LORRIRIA.Chart;
 using LORRIRIA.Chart.Alerts;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using LORRIRIA.Chart;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;

@@ -418,7 +418,7 @@ NavigateTo([NotNull] string url)
     private void MwiChild_OnClick(object sender, RoutedEventArgs e)
     {
         // Each ribbon window button carries its MwiChild as DataContext.
-        var sendingButton = sender as Microsoft.Windows.Controls.Ribbon.RibbonButton;
+        var sendingButton = sender as System.Windows.Controls.Ribbon.RibbonButton;
         if(sendingButton == null)
             return;
 

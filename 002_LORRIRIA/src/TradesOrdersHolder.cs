@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using LORRIRIA.Broker;
-using LORRIRIA.Resources;
-using LORRIRIA.TradeScript;
 using LORRIRIA.Interfaces.EconomicCalendar;
 
 namespace LORRIRIA

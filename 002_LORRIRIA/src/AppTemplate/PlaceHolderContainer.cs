@@ -8,17 +8,12 @@ using System.Collections.ObjectModel;
 using LORRIRIA.Interfaces;
 using LORRIRIA.Indicators;
 using LORRIRIA.Helpers;
-using LORRIRIA.ColorPicker;
 using SharpVectors.Converters;
 using JetBrains.Annotations;
 using System.ComponentModel;
-using Core;
 using Microsoft.Win32;
 using NLog;
-using SharpVectors.Reusable;
 using System.Xml.Serialization;
-using LORRIRIA.AppTemplate.Controls;
-using LORRIRIA.AppTemplate.TemplateModel;
 
 namespace LORRIRIA.AppTemplate
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LORRIRIA.Interfaces;
-using LORRIRIA.BrokerModel;
 
 namespace LORRIRIA.Auto_Trading_System {
 	/// <summary>

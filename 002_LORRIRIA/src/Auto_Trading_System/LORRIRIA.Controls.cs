@@ -16,30 +16,19 @@ using System.ComponentModel;
 
 using Microsoft.Win32;
 
-using LORRIRIA.GlobalSettings.UI;
-using LORRIRIA.UserServer.Client;
-using LORRIRIA.Controls.Dialogs;
 
-using LORRIRIA.TradeScript;
 using LORRIRIA.Windows;
 using LORRIRIA.Interfaces;
-using LORRIRIA.Interfaces.Controls;
 
 using LORRIRIA.Indicators;
-using LORRIRIA.MwiWindows;
 
 using LORRIRIA.Helpers;
 
-using LORRIRIA.Resources;
 
-using LORRIRIA.WebkitControls;
-using LORRIRIA.WebkitBrowser;
 
-using LinqToVisualTree;
 using NLog;
 using LORRIRIA.Broker;
 
-using LORRIRIA.Windows.Events;
 
 namespace LORRIRIA.Auto_Trading_System
 {

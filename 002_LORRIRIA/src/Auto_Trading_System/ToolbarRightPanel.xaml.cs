@@ -8,7 +8,6 @@ using ModulusFE;
 using LORRIRIA.GlobalSettings;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
-using LORRIRIA.Interfaces.Implementations;
 using NLog;
 using System.Windows.Controls.Primitives;
 using IndicatorType = ModulusFE.IndicatorType;

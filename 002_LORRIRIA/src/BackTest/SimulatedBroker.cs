@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Core;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;

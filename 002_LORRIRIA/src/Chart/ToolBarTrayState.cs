@@ -1,4 +1,3 @@
-using LORRIRIA.Utils.Xml;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -17,17 +17,10 @@ using LORRIRIA.DataManager;
 using System.Windows;
 using System.Windows.Data;
 using LORRIRIA.Auto_Trading_System;
-using LORRIRIA.AutoTradingSystem.WpfViews.AutoTradingSystems;
-using LORRIRIA.Broker.Helper;
-using LORRIRIA.Broker.Orders;
 using LORRIRIA.Chart.Alerts;
-using LORRIRIA.Chart.Alerts.Models;
 using LORRIRIA.Chart.Encapsulation;
-using LORRIRIA.Chart.Windows.ViewModels;
 using LORRIRIA.Custom_Controls;
-using LORRIRIA.EmailNotifications;
 using LORRIRIA.Indicators;
-using LORRIRIA.Interfaces.Exceptions;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
 
@@ -36,14 +29,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interactivity;
 using Microsoft.Win32;
-using LORRIRIA.BarsHistoryCache;
 using Application = System.Windows.Application;
 using DataFormat = System.Windows.DataFormat;
 using MessageBox = System.Windows.MessageBox;
 using Orientation = ModulusFE.Orientation;
 using ModulusFE.LineStudies.Models;
 using LORRIRIA.Broker;
-using LORRIRIA.CompareSymbolsManager;
 
 namespace LORRIRIA.Chart
 {

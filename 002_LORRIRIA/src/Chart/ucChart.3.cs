@@ -6,7 +6,6 @@ using System.Threading;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -20,24 +19,18 @@ using ModulusFE.StockChartX;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Chart.Alerts;
 using LORRIRIA.Chart.TimeframeOverlay;
-using LORRIRIA.Chart.TimeframeOverlay.ToolTip;
 using LORRIRIA.Classes;
-using LORRIRIA.CompareSymbolsManager;
-using LORRIRIA.ConstructionToolKit;
 using LORRIRIA.DataManager;
 using LORRIRIA.EconomicCalendar;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
-using LORRIRIA.Resources;
 using LORRIRIA.UserServer;
 using NLog;
 using Xceed.Wpf.Toolkit;
 
 
-using LORRIRIA.UserServer.Dom;
-using LORRIRIA.UserServer.DomController.DirectCommands;
 
 using Color = System.Windows.Media.Color;
 using DataPoint = System.Windows.Controls.DataVisualization.Charting.DataPoint;

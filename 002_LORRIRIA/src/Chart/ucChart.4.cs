@@ -12,7 +12,6 @@ using ModulusFE.PaintObjects;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Chart.UndoRedo;
 using LORRIRIA.Classes;
-using LORRIRIA.Core;
 using LORRIRIA.CustomControls;
 using LORRIRIA.DataManager;
 using LORRIRIA.Helpers;

@@ -13,16 +13,9 @@ using System.Windows.Media;
 using ModulusFE;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
-using LORRIRIA.Interfaces.Constants;
-using LORRIRIA.Interfaces.Data;
-using LORRIRIA.Interfaces.Interfaces;
-using LORRIRIA.Interfaces.Other;
-using LORRIRIA.Interfaces.Trading;
-using LORRIRIA.Constants;
 using LORRIRIA.DataManager;
 using LORRIRIA.MwiWindows;
 using LORRIRIA.Auto_Trading_System;
-using LORRIRIA.Resources;
 using Color = System.Windows.Media.Color;
 
 namespace LORRIRIA.Chart

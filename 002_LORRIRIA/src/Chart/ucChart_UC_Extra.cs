@@ -4,12 +4,9 @@ using LORRIRIA.Classes;
 using LORRIRIA.Classes.AppColors;
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
-using LORRIRIA.Interfaces.AutoTrading;
-using LORRIRIA.UserControls;
 using ModulusFE.Indicators;
 using ModulusFE.LineStudies;
 using ModulusFE.Utilities;
-using LORRIRIA.Chart.Annotations;
 using LORRIRIA.Chart.UndoRedo;
 using LORRIRIA.Indicators;
 

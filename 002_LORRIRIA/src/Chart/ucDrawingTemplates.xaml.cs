@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Core;
 using LORRIRIA.MVVM;
 
 namespace LORRIRIA.Chart

@@ -10,7 +10,6 @@ using LORRIRIA.Indicators;
 using LORRIRIA.PropertyGrid;
 using System.ComponentModel;
 using LORRIRIA.ColorPicker;
-using Xceed.Wpf.Toolkit.Primitives;
 using Xceed.Wpf.Toolkit;
 
 namespace LORRIRIA.Custom_Controls

@@ -2,7 +2,6 @@ using LORRIRIA.PropertyGrid;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using LORRIRIA.ColorPicker;
 using LORRIRIA.Interfaces;
 using System.Runtime.CompilerServices;
 

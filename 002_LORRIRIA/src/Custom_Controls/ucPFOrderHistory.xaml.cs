@@ -14,7 +14,6 @@ using LORRIRIA.Interfaces;
 using LORRIRIA.Interfaces.EconomicCalendar;
 using LORRIRIA.Helpers;
 using LORRIRIA.MwiWindows;
-using LORRIRIA.Resources;
 using NLog;
 
 namespace LORRIRIA.Custom_Controls

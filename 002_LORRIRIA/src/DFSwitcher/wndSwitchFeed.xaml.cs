@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using LORRIRIA.ActTrader;
-using LORRIRIA.Core;
 using LORRIRIA.DataFeed;
 using LORRIRIA.Interfaces;
 

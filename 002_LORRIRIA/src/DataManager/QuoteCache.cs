@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Timers;
 using LORRIRIA.Interfaces;
-using LORRIRIA.Resources;
 using NLog;
 using Timer = System.Timers.Timer;
 

@@ -5,7 +5,6 @@ using System.Timers;
 
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
-using LORRIRIA.MwiWindows;
 using Timer = System.Timers.Timer;
 
 namespace LORRIRIA.DataManager

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Core;
 using LORRIRIA.Chart.Alerts;
-using LORRIRIA.DataFeed;
 using LORRIRIA.GridTrading;
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
-using LORRIRIA.PropertyGrid;
 using LORRIRIA.UserServer.Classes;
 
 namespace LORRIRIA.GridTrading

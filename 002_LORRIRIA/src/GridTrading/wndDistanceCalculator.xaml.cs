@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using LORRIRIA.Core;
 
 namespace LORRIRIA.GridTrading
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using LORRIRIA.Chart.Alerts;
-using LORRIRIA.Core;
 
 namespace LORRIRIA.GridTrading
 {

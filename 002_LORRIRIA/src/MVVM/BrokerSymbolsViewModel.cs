@@ -5,9 +5,7 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using LORRIRIA.Broker;
-using LORRIRIA.Core;
 using LORRIRIA.Interfaces;
-using LORRIRIA.Resources;
 
 namespace LORRIRIA.MVVM
 {

@@ -1,5 +1,4 @@
 using System.Windows.Data;
-using LORRIRIA.Core;
 using LORRIRIA.Interfaces;
 using LORRIRIA.SettingsManagers;
 using System;

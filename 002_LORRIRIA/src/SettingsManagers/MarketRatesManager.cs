@@ -5,7 +5,6 @@ using System.Windows;
 using System.Xml.Serialization;
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
-using LORRIRIA.MwiWindows;
 using NLog;
 
 namespace LORRIRIA.SettingsManagers

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using LORRIRIA.Common;
 using LORRIRIA.Interfaces;
 using LORRIRIA.SettingsManagers;
 

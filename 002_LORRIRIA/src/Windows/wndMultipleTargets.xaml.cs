@@ -7,11 +7,9 @@ namespace LORRIRIA.Windows {
     using System.Windows;
     using System.Windows.Input;
     using System.Windows.Media;
-    using Core;
     using Interfaces;
     using JetBrains.Annotations;
     using MVVM;
-    using Resources.Properties;
     public partial class wndMultipleTargets : Window, INotifyPropertyChanged {
         #region fields
         /// <summary>

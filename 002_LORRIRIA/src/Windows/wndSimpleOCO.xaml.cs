@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using LORRIRIA.Core;
 using LORRIRIA.Interfaces;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
-using Core;
 
 namespace LORRIRIA.Windows
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using LORRIRIA.Interfaces;
 using LORRIRIA.Indicators;
-using Core;
 
 namespace LORRIRIA.Auto_Trading_System.BreakOut
 {

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using LORRIRIA.Auto_Trading_System;
-using LORRIRIA.Chart.Core;
 using LORRIRIA.Chart.SoundManager;
 using LORRIRIA.Helper;
 using LORRIRIA.Interfaces;

@@ -8,7 +8,6 @@ using LORRIRIA.Converters;
 using LORRIRIA.Helper;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
-using LORRIRIA.ViewModels.Annotations;
 using ModulusFE.Indicators;
 
 namespace LORRIRIA.Chart.Alerts

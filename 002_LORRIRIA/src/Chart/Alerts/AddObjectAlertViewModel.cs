@@ -8,7 +8,6 @@ using LORRIRIA.Chart.Alerts.ObjectAlerts;
 using LORRIRIA.Converters;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
-using LORRIRIA.ViewModels.Annotations;
 
 namespace LORRIRIA.Chart.Alerts
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using LORRIRIA.Chart.Properties;
 using LORRIRIA.Interfaces;
 
 namespace LORRIRIA.Chart.Alerts

@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Chart.Alerts.IndicatorAlerts;
 using LORRIRIA.Chart.Alerts.ObjectAlerts;
-using LORRIRIA.Chart.Script;
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MVVM;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using LORRIRIA.Chart.Alerts.GeneralAlerts;
 
 namespace LORRIRIA.Chart.Alerts
 {

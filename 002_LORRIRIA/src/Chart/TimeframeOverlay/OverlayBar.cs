@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ModulusFE;
 using ModulusFE.LineStudies;
-using LORRIRIA.Settings;
 
 namespace LORRIRIA.Chart.TimeframeOverlay
 {

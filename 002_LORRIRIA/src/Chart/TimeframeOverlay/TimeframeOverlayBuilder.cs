@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using LORRIRIA.APR;
 using LORRIRIA.Interfaces;
 using LORRIRIA.Indicators;
-using LORRIRIA.Settings;
-using LORRIRIA.Framework;
 
 namespace LORRIRIA.Chart.TimeframeOverlay
 {

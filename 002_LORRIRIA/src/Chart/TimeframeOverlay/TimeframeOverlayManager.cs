@@ -1,4 +1,3 @@
-using LORRIRIA.Settings;
 
 namespace LORRIRIA.Chart.TimeframeOverlay
 {

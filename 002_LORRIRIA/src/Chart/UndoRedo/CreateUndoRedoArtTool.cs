@@ -2,8 +2,6 @@ using System;
 using JetBrains.Annotations;
 using ModulusFE;
 using ModulusFE.LineStudies;
-using LORRIRIA.Framework;
-using LORRIRIA.Settings;
 using System.Linq;
 
 namespace LORRIRIA.Chart.UndoRedo

@@ -7,7 +7,6 @@ using JetBrains.Annotations;
 using ModulusFE;
 using ModulusFE.Extensions;
 using ModulusFE.LineStudies;
-using LORRIRIA.Settings;
 
 namespace LORRIRIA.Chart.UndoRedo
 {

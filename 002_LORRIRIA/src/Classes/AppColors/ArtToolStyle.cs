@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.ComponentModel;
 using LORRIRIA.Custom_Controls;
-using LORRIRIA.Extensions;
 
 namespace LORRIRIA.Classes.AppColors
 {
