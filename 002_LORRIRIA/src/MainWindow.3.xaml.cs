@@ -32,7 +32,7 @@ namespace LORRIRIA
     using LORRIRIA.Chart.Chart;
     using LORRIRIA.Chart.FeedSwitching;
     using LORRIRIA.Chart.Settings;
-    using LORRIRIA.Core;
+    using static LORRIRIA.Core;
     using LORRIRIA.DataFeed;
     using LORRIRIA.DataFeed.DataManager;
     using LORRIRIA.DataFeed.Feeds;
@@ -235,7 +235,7 @@ namespace LORRIRIA
         /// WspLoading is set before InitializeComponent, so anything raised while the XAML loads
         /// sees that loading is in progress.
         /// </summary>
-        public MainWindow(global::Core core)
+        public MainWindow(LORRIRIA.Core core)
         {
             WspLoading = true;
             InitializeComponent();

@@ -7,7 +7,7 @@ using System.Windows.Data;
 using LORRIRIA.Interfaces;
 using System.ComponentModel;
 using LORRIRIA.MVVM;
-using LORRIRIA.Core;
+using static LORRIRIA.Core;
 using System.Windows.Markup;
 
 namespace LORRIRIA.Auto_Trading_System

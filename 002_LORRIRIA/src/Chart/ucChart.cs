@@ -12,7 +12,7 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Serialization;
-using Core;
+using static LORRIRIA.Core;
 using Helpers;
 using Interfaces;
 using JetBrains.Annotations;

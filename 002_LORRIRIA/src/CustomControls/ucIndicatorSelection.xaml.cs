@@ -17,7 +17,7 @@ using System.Windows.Media;
 using System.IO.Compression;
 using LORRIRIA.Chart;
 using LORRIRIA.Classes;
-using LORRIRIA.Core;
+using static LORRIRIA.Core;
 using LORRIRIA.Indicators;
 using LORRIRIA.Resources;
 using ModulusFE;

@@ -17,7 +17,7 @@ using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
 using LORRIRIA.PernissionManager;
 using LORRIRIA.Windows;
-using Core = LORRIRIA.Custom_Controls.Core;
+using Core = LORRIRIA.Core;
 using Order = LORRIRIA.Interfaces.Order;
 using LORRIRIA.Trading;
 using Timer = System.Timers.Timer;

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Core;
+using static LORRIRIA.Core;
 using JetBrains.Annotations;
 using LORRIRIA.MVVM;
 using LORRIRIA.SettingsManagers;

@@ -14,7 +14,7 @@ namespace LORRIRIA.Windows
 	/// </summary>
 	public partial class wndSimpleOCO : Window
 	{
-		protected readonly Core.Core Core;
+		protected readonly LORRIRIA.Core Core;
 		private double _lastBid;
 		private double _lastAsk;
 		private readonly bool _placeOnExit;
@@ -22,7 +22,7 @@ namespace LORRIRIA.Windows
 	    public Order Order1 { get; private set; }
 	    public Order Order2 { get; private set; }
 
-        public wndSimpleOCO(Core.Core core)
+        public wndSimpleOCO(LORRIRIA.Core core)
 		{
 			Core = core;
 		    

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Windows.Input;
-using Core;
+using static LORRIRIA.Core;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MVVM;

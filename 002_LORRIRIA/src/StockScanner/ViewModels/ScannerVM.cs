@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Windows.Input;
-using Core;
+using static LORRIRIA.Core;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MVVM;
 using LORRIRIA.StockScanner.Models;
