@@ -1,6 +1,6 @@
 using System;
 
-namespace LORRIRIA.Interfaces
+namespace LORRIRIA
 {
   /// <summary>Event arguments carrying one value.</summary>
   public class EventArgs<T> : EventArgs

@@ -35,7 +35,7 @@ namespace ModulusFE
 		public bool ShowArrowValue { get; set; }
 		public bool IsAlertAttached { get; set; }
 		public string AlertToolTip { get; set; }
-		public bool DisplayIndicator { get { return displayIndicator; } set { displayIndicator = value; DisplayIndicatorChanged?.Invoke(this, EventArgs.Empty); } }
+		public bool DisplayIndicator { get { return displayIndicator; } set { displayIndicator = value; DisplayIndicatorChanged?.Invoke(this, System.EventArgs.Empty); } }
 		bool displayIndicator = true;
 
 		public event EventHandler DisplayIndicatorChanged;
@@ -111,30 +111,30 @@ namespace ModulusFE
 		public string PatternName { get; set; }
 	}
 
-	public class EventArgs<T> : EventArgs
+	public class EventArgs<T> : System.EventArgs
 	{
 		public EventArgs(T data) { Data = data; }
 		public T Data { get; }
 	}
 
-	public class DataChangedEventArgs : EventArgs
+	public class DataChangedEventArgs : System.EventArgs
 	{
 		public bool IsNewBar { get; set; }
 		public double? Value { get; set; }
 	}
 
-	public class DragDropLineStudyEventArgs : EventArgs
+	public class DragDropLineStudyEventArgs : System.EventArgs
 	{
 		public LineStudies.LineStudy LineStudy { get; set; }
 	}
 
-	public class UserDrawingCompleteEventArgs : EventArgs
+	public class UserDrawingCompleteEventArgs : System.EventArgs
 	{
 		public LineStudies.LineStudy.StudyTypeEnum StudyType { get; set; }
 		public string Key { get; set; }
 	}
 
-	public class EditIndicatorEventArgs : EventArgs
+	public class EditIndicatorEventArgs : System.EventArgs
 	{
 		public string SeriesName { get; set; }
 	}

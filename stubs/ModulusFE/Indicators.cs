@@ -67,5 +67,4 @@ namespace ModulusFE.Indicators
 
 	public enum PaintAtTimeOptions { Line, VerticalLines }
 
-	public enum ERenkoStyle { FixedPips }
 }

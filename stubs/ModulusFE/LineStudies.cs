@@ -1,6 +1,7 @@
 // Stand-in for the drawing tools of the ModulusFE StockChartX charting library (namespace ModulusFE.LineStudies):
 // each line study keeps its key, type, panel, stroke settings, tags and plotted points (X = record index, Y = value);
-// AnchorDetails maps those points to bar dates and back. Painting is inert.
+// AnchorDetails maps those points to bar dates and back. The settings a user edits in a drawing's dialog carry
+// [DialogProperty]: the program's undo/redo snapshots them, and the chart saves them with the drawing. Painting is inert.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,10 +56,10 @@ namespace ModulusFE.LineStudies
 		public double Y2Value => PlotedPoints.Last().Y;
 		public void SetXYValues(double x1, double y1, double x2, double y2) { PlotedPoints[0] = new Point(x1, y1); PlotedPoints[PlotedPoints.Count - 1] = new Point(x2, y2); }
 
-		public Brush Stroke { get; set; }
-		public double StrokeThickness { get; set; } = 1;
-		public LinePattern StrokeType { get; set; }
-		public double Opacity { get; set; } = 1;
+		[DialogProperty] public Brush Stroke { get; set; }
+		[DialogProperty] public double StrokeThickness { get; set; } = 1;
+		[DialogProperty] public LinePattern StrokeType { get; set; }
+		[DialogProperty] public double Opacity { get; set; } = 1;
 		public bool Selected { get; set; }
 		public bool Selectable { get; set; } = true;
 		public bool IsSaveable { get; set; } = true;
@@ -73,10 +74,9 @@ namespace ModulusFE.LineStudies
 		public Dictionary<string, string> SaveableTags { get; } = new Dictionary<string, string>();
 		public Dictionary<string, object> Tags { get; } = new Dictionary<string, object>();
 		public object[] ExtraArgs { get; private set; }
-		public void SetArgs(params object[] args) => ExtraArgs = args;
+		public virtual void SetArgs(params object[] args) => ExtraArgs = args;
 		public bool _drawn => Panel != null;
 		public virtual bool IsActive() => !isLineStudyHidden;
-		public virtual List<double> GetLastNumbers() => new List<double>();
 		public void Paint() { }
 		public void Update() { }
 		public void Reset() { }
@@ -99,18 +99,18 @@ namespace ModulusFE.LineStudies
 		LineStudy GetSelectedItem();
 	}
 
-	public class TextLineStudy : LineStudy, ITextAble { public int FontSize { get; set; } = 12; }
-	public class ExtendedLine : TextLineStudy, IExtendedLineStudy { public bool Extended { get; set; } }
-	public class ShapeStudy : LineStudy, IShapeAble { public Brush Fill { get; set; } }
+	public class TextLineStudy : LineStudy, ITextAble { [DialogProperty] public int FontSize { get; set; } = 12; }
+	public class ExtendedLine : TextLineStudy, IExtendedLineStudy { [DialogProperty] public bool Extended { get; set; } }
+	public class ShapeStudy : LineStudy, IShapeAble { [DialogProperty] public Brush Fill { get; set; } }
 
 	public class HorizontalLine : TextLineStudy, IShowPrice
 	{
 		public bool IsPriceLine { get; set; }
 		public bool IsPositionChanged { get; set; }
 		public bool IsStock { get; set; }
-		public bool ShowPrice { get; set; } = true;
-		public string CustomText { get; set; }
-		public ValuePresenterAlignmentType ValuePresenterAlignment { get; set; }
+		[DialogProperty] public bool ShowPrice { get; set; } = true;
+		[DialogProperty] public string CustomText { get; set; }
+		[DialogProperty] public ValuePresenterAlignmentType ValuePresenterAlignment { get; set; }
 	}
 
 	public class VerticalLine : TextLineStudy { }
@@ -136,13 +136,21 @@ namespace ModulusFE.LineStudies
 
 	public class StaticText : TextLineStudy
 	{
-		public string Text { get; set; }
+		[DialogProperty] public string Text { get; set; }
 		public string FontName { get; set; }
-		public FontFamily FontFamily { get; set; }
-		public FontStyle FontStyle { get; set; }
-		public FontWeight FontWeight { get; set; }
-		public TextDecorationCollection TextDecoration { get; set; }
+		[DialogProperty] public FontFamily FontFamily { get; set; }
+		[DialogProperty] public FontStyle FontStyle { get; set; }
+		[DialogProperty] public FontWeight FontWeight { get; set; }
+		[DialogProperty] public TextDecorationCollection TextDecoration { get; set; }
 		public void HideEditTextBox() { }
+
+		/// <summary>A text created with arguments shows the first text among them.</summary>
+		public override void SetArgs(params object[] args)
+		{
+			base.SetArgs(args);
+			var text = args?.OfType<string>().FirstOrDefault();
+			if (text != null) Text = text;
+		}
 	}
 
 	public class CustomImage : LineStudy
@@ -154,54 +162,82 @@ namespace ModulusFE.LineStudies
 
 	public class KingsCrown : ShapeStudy, ITextAble
 	{
-		public int FontSize { get; set; } = 12;
-		public Brush Stroke2 { get; set; }
-		public Brush Stroke3 { get; set; }
+		[DialogProperty] public int FontSize { get; set; } = 12;
+		[DialogProperty] public Brush Stroke2 { get; set; }
+		[DialogProperty] public Brush Stroke3 { get; set; }
 	}
 
 	public class ABCDTools : TextLineStudy
 	{
-		public Brush StrokeUp { get; set; }
-		public Brush StrokeDown { get; set; }
+		[DialogProperty] public Brush StrokeUp { get; set; }
+		[DialogProperty] public Brush StrokeDown { get; set; }
 	}
 
 	public class AutoLineTool : ExtendedLine, IAutoTool, IShowPrice
 	{
-		public bool ShowPrice { get; set; }
-		public int LineNumbers { get; set; }
-		public int MinimumDeviation { get; set; }
+		[DialogProperty] public bool ShowPrice { get; set; }
+		[DialogProperty] public int LineNumbers { get; set; }
+		[DialogProperty] public int MinimumDeviation { get; set; }
 		public double PipValue { get; set; }
 	}
 
 	public class AutoSupportLine : AutoLineTool { }
 	public class AutoResistanceLine : AutoLineTool { }
-	public class AutoPivotLine : AutoLineTool { public bool ShowBetweenS1R1 { get; set; } }
+	public class AutoPivotLine : AutoLineTool { [DialogProperty] public bool ShowBetweenS1R1 { get; set; } }
 	public class AutoTrendUp : ExtendedLine, IAutoTool { }
 
 	public class AutoABCDUpTool : TextLineStudy, IFiboDrawing, IAutoTool
 	{
-		public FibonacciNumbers Numbers { get; set; } = new FibonacciNumbers();
-		public bool Extended { get; set; }
+		[DialogProperty] public FibonacciNumbers Numbers { get; set; } = new FibonacciNumbers();
+		[DialogProperty] public bool Extended { get; set; }
 		public bool IsUp { get; set; }
-		public double FillOpacity { get; set; }
-		public Color FillUpStroke { get; set; }
-		public Color FillDownStroke { get; set; }
-		public Color AutoDownFillUpStroke { get; set; }
-		public Color AutoDownFillDownStroke { get; set; }
+		[DialogProperty] public double FillOpacity { get; set; }
+		[DialogProperty] public Color FillUpStroke { get; set; }
+		[DialogProperty] public Color FillDownStroke { get; set; }
+		[DialogProperty] public Color AutoDownFillUpStroke { get; set; }
+		[DialogProperty] public Color AutoDownFillDownStroke { get; set; }
 		public void SetMarketOrdersLines(List<KeyValuePair<decimal, double>> lines) { }
+
+		/// <summary>
+		/// The prices of the shown levels between the tool's last two points: level 0 at the last point, level 1 at the
+		/// point before it (a retracement of that move). Null when no level is shown.
+		/// </summary>
+		public List<FiboLevelPrice> GetLastNumbers()
+		{
+			var shown = Numbers.Where(n => n.Show).ToList();
+			if (shown.Count == 0 || PlotedPoints.Count < 2) return null;
+			var from = PlotedPoints[PlotedPoints.Count - 2].Y;
+			var to = PlotedPoints[PlotedPoints.Count - 1].Y;
+			return shown.Select(n => new FiboLevelPrice(n.Number, to - (to - from) * n.Number)).ToList();
+		}
 	}
 
-	public class AndrewsPitchfork : LineStudy { public PitchforkLevels Levels { get; set; } = new PitchforkLevels(); }
+	public class FiboLevelPrice
+	{
+		public FiboLevelPrice(double number, double price) { Number = number; Price = price; }
+		public double Number { get; }
+		public double Price { get; }
+	}
 
+	public class AndrewsPitchfork : LineStudy { [DialogProperty] public PitchforkLevels Levels { get; set; } = new PitchforkLevels(); }
+
+	/// <summary>One Fibonacci level of a drawing; two levels with the same settings are equal.</summary>
 	public class FiboNumber
 	{
 		public FiboNumber(bool show, double number, Color color) { Show = show; Number = number; Color = color; }
 		public bool Show { get; }
 		public double Number { get; }
 		public Color Color { get; }
+		public override bool Equals(object obj) => obj is FiboNumber other && Show == other.Show && Number.Equals(other.Number) && Color == other.Color;
+		public override int GetHashCode() => Number.GetHashCode() ^ Color.GetHashCode() ^ Show.GetHashCode();
 	}
 
-	public class FibonacciNumbers : List<FiboNumber> { }
+	/// <summary>The levels of a Fibonacci drawing; two lists with equal levels in the same order are equal.</summary>
+	public class FibonacciNumbers : List<FiboNumber>
+	{
+		public override bool Equals(object obj) => obj is FibonacciNumbers other && this.SequenceEqual(other);
+		public override int GetHashCode() => this.Aggregate(Count, (hash, n) => hash * 31 + n.GetHashCode());
+	}
 
 	public class PitchforkLevel
 	{
@@ -215,8 +251,8 @@ namespace ModulusFE.LineStudies
 
 	public class FibonacciTool : TextLineStudy, IFiboDrawing
 	{
-		public FibonacciNumbers Numbers { get; set; } = new FibonacciNumbers();
-		public bool Extended { get; set; }
+		[DialogProperty] public FibonacciNumbers Numbers { get; set; } = new FibonacciNumbers();
+		[DialogProperty] public bool Extended { get; set; }
 	}
 
 	public class FibonacciRetracements : FibonacciTool { }
@@ -279,7 +315,7 @@ namespace ModulusFE.LineStudies
 			set { X = value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(t => new DateTime(long.Parse(t))).ToArray(); }
 		}
 
-		public bool ObtainDetailsFrom(StockChartX chart, LineStudy study, TimeSpan timeFrame)
+		public bool ObtainDetailsFrom(IChart chart, LineStudy study, TimeSpan timeFrame)
 		{
 			var dates = GetChartDates(chart);
 			var x = study.PlotedPoints.Select(p => IndexToDate(dates, timeFrame, p.X)).ToArray();
@@ -288,7 +324,7 @@ namespace ModulusFE.LineStudies
 			return true;
 		}
 
-		public static DateTime[] GetChartDates(StockChartX chart) => Enumerable.Range(0, chart.RecordCount).Select(i => chart.GetTimestampByIndex(i).Value).ToArray();
+		public static DateTime[] GetChartDates(IChart chart) => Enumerable.Range(0, chart.RecordCount).Select(i => chart.GetTimestampByIndex(i).Value).ToArray();
 
 		/// <summary>Date at a (fractional) record index; past the last bar it steps on by the time frame.</summary>
 		public static DateTime? IndexToDate(DateTime[] dates, TimeSpan timeFrame, double index)

@@ -37,7 +37,7 @@ namespace ModulusFE.DS.Random
 		/// <summary>Answers with BarCount bars of a random walk ending now, one bar per BarSize periods.</summary>
 		public void GetHistory(HistoryRequest request, Action<IEnumerable<BarData>> callback)
 		{
-			var step = TimeSpan.FromMinutes(request.BarSize * (request.Periodicity == Periodicity.DAY ? 1440 : request.Periodicity == Periodicity.HOUR ? 60 : 1));
+			var step = TimeSpan.FromMinutes(request.BarSize * (request.Periodicity == OMS.Interface.Periodicity.DAY ? 1440 : request.Periodicity == OMS.Interface.Periodicity.HOUR ? 60 : 1));
 			var start = DateTime.Now - TimeSpan.FromTicks(step.Ticks * request.BarCount);
 			var close = 100.0;
 			callback(Enumerable.Range(0, request.BarCount).Select(i =>

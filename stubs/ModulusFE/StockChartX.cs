@@ -1,6 +1,8 @@
 // Stand-in for the ModulusFE StockChartX WPF chart control (class ModulusFE.StockChartX, assembly ModulusFE.StockChartX).
-// It works as a data store: timestamps, series values, panels, indicators and line studies with their geometry.
-// Rendering, colours, zoom, scrolling and printing are inert properties and no-ops.
+// It works as a data store: timestamps, series values, panels, indicators and line studies with their geometry,
+// settings and anchors, which it saves to bytes and loads back. A drawing the user starts (AddLineStudy, AddArtTool)
+// waits for mouse clicks, which never come here: it stays in progress until CancelDrawing takes it away.
+// Rendering, colours, zoom, scrolling, printing and the mouse are inert properties and no-ops.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,16 +14,17 @@ using ModulusFE.LineStudies;
 
 namespace ModulusFE
 {
-	public partial class StockChartX : Control
+	public partial class StockChartX : Control, IChart
 	{
 		readonly List<DateTime> dates = new List<DateTime>();
 		readonly List<Series> series = new List<Series>();
 		readonly List<ChartPanel> panels = new List<ChartPanel>();
 		readonly List<LineStudy> lineStudies = new List<LineStudy>();
 		int? lastScrollRecord;
+		LineStudy drawing;
 		int uniqueName, seriesCounter;
 
-		public StockChartX() { Loaded += (s, e) => ChartLoaded?.Invoke(this, EventArgs.Empty); }
+		public StockChartX() { Loaded += (s, e) => ChartLoaded?.Invoke(this, System.EventArgs.Empty); }
 
 		#region Data store
 		public string Symbol { get; set; }
@@ -95,6 +98,7 @@ namespace ModulusFE
 			dates.Clear();
 			series.Clear();
 			lineStudies.Clear();
+			drawing = null;
 			panels.Clear();
 			lastScrollRecord = null;
 			FirstVisibleRecord = 0;
@@ -167,9 +171,9 @@ namespace ModulusFE
 		public int RightExtraBars { get; set; }
 		public bool ChartAutoScale { get; set; } = true;
 		public bool DisableZoomArea { get; set; }
-		public void ZoomIn(int records) { FirstVisibleRecord = Math.Min(FirstVisibleRecord + records, LastScrollRecord - 1); ChartZoom?.Invoke(this, EventArgs.Empty); }
-		public void ZoomOut(int records) { FirstVisibleRecord = Math.Max(FirstVisibleRecord - records, 0); ChartZoom?.Invoke(this, EventArgs.Empty); }
-		public void ResetZoom() { FirstVisibleRecord = 0; lastScrollRecord = null; ChartZoom?.Invoke(this, EventArgs.Empty); }
+		public void ZoomIn(int records) { FirstVisibleRecord = Math.Min(FirstVisibleRecord + records, LastScrollRecord - 1); ChartZoom?.Invoke(this, System.EventArgs.Empty); }
+		public void ZoomOut(int records) { FirstVisibleRecord = Math.Max(FirstVisibleRecord - records, 0); ChartZoom?.Invoke(this, System.EventArgs.Empty); }
+		public void ResetZoom() { FirstVisibleRecord = 0; lastScrollRecord = null; ChartZoom?.Invoke(this, System.EventArgs.Empty); }
 		public double GetXPixel(double record) => record;
 		public double GetReverseX(double pixel) => pixel;
 		#endregion
@@ -193,9 +197,17 @@ namespace ModulusFE
 			return study;
 		}
 
-		public LineStudy AddLineStudy(LineStudy.StudyTypeEnum type, string key, Brush stroke, int panelIndex, params object[] args) => CreateLineStudy(type, key, stroke, panelIndex, args);
-		public LineStudy AddLineStudy(LineStudy.StudyTypeEnum type, string key, Brush stroke, params object[] args) => CreateLineStudy(type, key, stroke, 0, args);
-		public LineStudy AddArtTool(ArtToolType type, string key, Brush stroke, ArtToolType arrowType) => CreateArtTool(type, key, stroke, 0, arrowType);
+		public LineStudy AddLineStudy(LineStudy.StudyTypeEnum type, string key, Brush stroke, int panelIndex, params object[] args) => StartDrawing(CreateLineStudy(type, key, stroke, panelIndex, args));
+		public LineStudy AddLineStudy(LineStudy.StudyTypeEnum type, string key, Brush stroke, params object[] args) => StartDrawing(CreateLineStudy(type, key, stroke, 0, args));
+		public LineStudy AddArtTool(ArtToolType type, string key, Brush stroke, ArtToolType arrowType) => StartDrawing(CreateArtTool(type, key, stroke, 0, arrowType));
+
+		/// <summary>The user now places the study with the mouse (whose clicks start and complete the drawing).</summary>
+		LineStudy StartDrawing(LineStudy study)
+		{
+			if (study != null) drawing = study;
+			return study;
+		}
+
 		public LineStudy CreateArtTool(ArtToolType type, string key, Brush stroke, int panelIndex, ArtToolType arrowType) => CreateLineStudy(LineStudy.StudyTypeEnum.ArtTool, key, stroke, panelIndex, new object[] { type, arrowType });
 		public LineStudy CreateArtToolColor(ArtToolColorType type, string key, Brush stroke) => Add(LineStudy.StudyTypeEnum.ArtTool, key, stroke, 0, new object[] { type }, typeof(ArtToolColor));
 		public LineStudy AddStaticText(string text, string key, Brush stroke, int fontSize, int panelIndex)
@@ -212,25 +224,40 @@ namespace ModulusFE
 			if (study == null || !lineStudies.Contains(study)) return;
 			LineStudyBeforeDelete?.Invoke(this, new LineStudyBeforeDeleteEventArgs { LineStudy = study });
 			lineStudies.Remove(study);
+			if (study == drawing) drawing = null;
 		}
 
-		public void CancelDrawing() { }
+		/// <summary>Takes away the drawing in progress, which has no point placed, and tells that it was cancelled.</summary>
+		public void CancelDrawing()
+		{
+			var study = drawing;
+			if (study == null) return;
+			drawing = null;
+			lineStudies.Remove(study);
+			UserDrawingCanceled?.Invoke(this, new UserDrawingCompleteEventArgs { StudyType = study.StudyType, Key = study.Key });
+		}
 		public void UpdateEventMarkers() { }
 		public void RemoveEconomicEvents() => lineStudies.RemoveAll(s => s.StudyType == LineStudy.StudyTypeEnum.HistoricalEventsTool);
 
 		public void AddEconomicalEvents(List<EconomicalEventMarkerArgs> events, EventHandler<EventArgs<string>> clicked, string key, int panelIndex)
 		{
 			foreach (var item in events)
-				CreateLineStudy(LineStudy.StudyTypeEnum.HistoricalEventsTool, key + item.IdUnique, null, panelIndex, new object[] { item });
+			{
+				var marker = CreateLineStudy(LineStudy.StudyTypeEnum.HistoricalEventsTool, key + item.IdUnique, null, panelIndex, new object[] { item });
+				if (marker != null) marker.IsSaveable = false;
+			}
 		}
 
-		/// <summary>Saves the saveable line studies with their points' X as dates, so they can be placed again on other bars.</summary>
+		/// <summary>
+		/// Saves the saveable line studies: type, key, panel, points (X as dates, so they can be placed again on other bars),
+		/// tags, lock, hidden and anchor state, creation arguments, dialog settings and a picture's image.
+		/// </summary>
 		public byte[] SaveLineStudies(TimeSpan timeFrame, Func<LineStudy, bool> filter = null)
 		{
 			var stream = new MemoryStream();
 			var writer = new BinaryWriter(stream);
 			var dates = AnchorDetails.GetChartDates(this);
-			var saved = lineStudies.Where(s => s.IsSaveable && (filter == null || filter(s))).ToList();
+			var saved = lineStudies.Where(s => s.IsSaveable && s != drawing && (filter == null || filter(s))).ToList();
 			writer.Write(timeFrame.Ticks);
 			writer.Write(saved.Count);
 			foreach (var s in saved)
@@ -238,7 +265,7 @@ namespace ModulusFE
 				writer.Write((int)s.StudyType);
 				writer.Write(s.Key);
 				writer.Write(s.Panel?.Index ?? 0);
-				writer.Write((s.Stroke as SolidColorBrush)?.Color.ToString() ?? string.Empty);
+				writer.Write(s.GetType().FullName);
 				writer.Write(s.PlotedPoints.Count);
 				foreach (var p in s.PlotedPoints)
 				{
@@ -247,10 +274,30 @@ namespace ModulusFE
 				}
 				writer.Write(s.SaveableTags.Count);
 				foreach (var tag in s.SaveableTags) { writer.Write(tag.Key); writer.Write(tag.Value); }
+				writer.Write(s.IsLock);
+				writer.Write(s.isLineStudyHidden);
+				writer.Write(s.IsAnchored);
+				writer.Write(s.AnchorDetails != null);
+				if (s.AnchorDetails != null)
+				{
+					writer.Write(s.AnchorDetails.FormattedDetails);
+					writer.Write(s.AnchorDetails.IsVisible);
+					StudyValues.Write(writer, s.AnchorDetails.StrokeColor);
+				}
+				StudyValues.Write(writer, s.ExtraArgs);
+				var properties = StudyValues.DialogProperties(s);
+				writer.Write(properties.Count);
+				foreach (var property in properties)
+				{
+					writer.Write(property.Name);
+					StudyValues.Write(writer, property.GetValue(s, null));
+				}
+				StudyValues.Write(writer, (s as CustomImage)?.GetSource());
 			}
 			return stream.ToArray();
 		}
 
+		/// <summary>Adds the saved line studies whose keys the chart does not hold yet, their dates moved by the shift.</summary>
 		public void LoadLineStudies(byte[] data, TimeSpan shift = default(TimeSpan))
 		{
 			var reader = new BinaryReader(new MemoryStream(data));
@@ -261,8 +308,7 @@ namespace ModulusFE
 				var type = (LineStudy.StudyTypeEnum)reader.ReadInt32();
 				var key = reader.ReadString();
 				var panel = reader.ReadInt32();
-				var color = reader.ReadString();
-				var study = LineStudy.Create(type, key, color.Length == 0 ? null : new SolidColorBrush((Color)ColorConverter.ConvertFromString(color)), GetPanelByIndex(panel));
+				var study = LineStudy.Create(type, key, null, GetPanelByIndex(panel), typeof(LineStudy).Assembly.GetType(reader.ReadString()));
 				study.PlotedPoints = Enumerable.Range(0, reader.ReadInt32()).Select(i =>
 				{
 					double? x;
@@ -270,9 +316,26 @@ namespace ModulusFE
 					return new System.Windows.Point(x ?? 0, reader.ReadDouble());
 				}).ToList();
 				for (var tags = reader.ReadInt32(); tags > 0; tags--) study.SaveableTags[reader.ReadString()] = reader.ReadString();
+				study.IsLock = reader.ReadBoolean();
+				study.isLineStudyHidden = reader.ReadBoolean();
+				study.IsAnchored = reader.ReadBoolean();
+				if (reader.ReadBoolean())
+					study.AnchorDetails = new AnchorDetails { FormattedDetails = reader.ReadString(), IsVisible = reader.ReadBoolean(), StrokeColor = (Color?)StudyValues.Read(reader) };
+				var args = StudyValues.Read(reader) as object[];
+				if (args != null) study.SetArgs(args);
+				var properties = StudyValues.DialogProperties(study).GroupBy(p => p.Name).ToDictionary(g => g.Key, g => g.First());
+				for (var values = reader.ReadInt32(); values > 0; values--)
+				{
+					var name = reader.ReadString();
+					var value = StudyValues.Read(reader);
+					if (properties.TryGetValue(name, out var property) && (value == null ? !property.PropertyType.IsValueType : property.PropertyType.IsInstanceOfType(value)))
+						property.SetValue(study, value, null);
+				}
+				var image = StudyValues.Read(reader) as byte[];
+				if (image != null) (study as CustomImage)?.SetSource(image);
 				if (GetLineStudy(key) == null) lineStudies.Add(study);
 			}
-			LineStudiesLoad?.Invoke(this, EventArgs.Empty);
+			LineStudiesLoad?.Invoke(this, System.EventArgs.Empty);
 		}
 
 		public byte[] Save(SerializationTypeEnum type, TimeSpan timeFrame, List<LineStudy.StudyTypeEnum> ignored) => SaveLineStudies(timeFrame, s => ignored == null || !ignored.Contains(s.StudyType));
@@ -347,14 +410,15 @@ namespace ModulusFE
 		public event Action<string> EditLineStudy;
 		public event Action SmartFibChanged;
 
-		public class CustomIndicatorNeedsDataEventArgs : EventArgs
+		public class CustomIndicatorNeedsDataEventArgs : System.EventArgs
 		{
-			public CustomIndicatorNeedsDataEventArgs(Indicator indicator) { Indicator = indicator; }
+			public CustomIndicatorNeedsDataEventArgs(Indicator indicator) { Indicator = indicator; Values = indicator.Data.ToArray(); }
 			public Indicator Indicator { get; }
+			/// <summary>The indicator's values, one per record; the handler replaces them.</summary>
 			public double?[] Values { get; set; }
 		}
 
-		public class LineStudyBeforeDeleteEventArgs : EventArgs
+		public class LineStudyBeforeDeleteEventArgs : System.EventArgs
 		{
 			public LineStudy LineStudy { get; set; }
 		}

@@ -21,7 +21,7 @@ using NLog;
 using ModulusFE;
 using ModulusFE.Indicators;
 using ModulusFE.LineStudies;
-using ModulusFE.StockChartX;
+using static ModulusFE.StockChartX;
 
 namespace LORRIRIA.Chart {
     [Serializable]

@@ -6,7 +6,7 @@ using System.Windows.Media;
 using LORRIRIA.Interfaces;
 using ModulusFE;
 using ModulusFE.LineStudies;
-using ModulusFE.StockChartX;
+using static ModulusFE.StockChartX;
 using Keys = System.Windows.Forms.Keys;
 
 namespace LORRIRIA.Chart

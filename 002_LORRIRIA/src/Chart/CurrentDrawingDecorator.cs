@@ -1,6 +1,6 @@
 using ModulusFE;
 using ModulusFE.LineStudies;
-using ModulusFE.StockChartX;
+using static ModulusFE.StockChartX;
 using System;
 
 namespace LORRIRIA.Chart

@@ -6,7 +6,7 @@ using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using ModulusFE;
 using ModulusFE.Indicators;
-using ModulusFE.StockChartX_IndicatorsParameters;
+using static ModulusFE.StockChartX_IndicatorsParameters;
 
 namespace LORRIRIA.Chart
 {

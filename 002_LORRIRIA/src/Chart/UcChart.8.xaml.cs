@@ -6,7 +6,7 @@ using System.Linq;
 using System.Timers;
 using ModulusFE;
 using ModulusFE.Interfaces;
-using ModulusFE.StockChartX;
+using static ModulusFE.StockChartX;
 using ModulusFE.Formulas;
 using ModulusFE.LineStudies;
 using ModulusFE.Indicators;
@@ -32,7 +32,6 @@ using Microsoft.Win32;
 using Application = System.Windows.Application;
 using DataFormat = System.Windows.DataFormat;
 using MessageBox = System.Windows.MessageBox;
-using Orientation = ModulusFE.Orientation;
 using ModulusFE.LineStudies.Models;
 using LORRIRIA.Broker;
 

@@ -35,7 +35,7 @@ using ModulusFE;
 using ModulusFE.Indicators;
 using ModulusFE.APR;
 using ModulusFE.LineStudies;
-using ModulusFE.StockChartX;
+using static ModulusFE.StockChartX;
 using Point = System.Windows.Point;
 
 namespace LORRIRIA.Chart

@@ -202,7 +202,7 @@ namespace LORRIRIA.Chart
         /// args.Data carries the event key. An event gets at most one order per symbol: a new one
         /// is created only when none exists yet, otherwise the existing one is edited.
         /// </summary>
-        private void OnEventOrderRequested(object sender, EventArgs<string> args)
+        private void OnEventOrderRequested(object sender, ModulusFE.EventArgs<string> args)
         {
             // The existence check and the create or edit are separate calls, so the manager's
             // state must not change between them for the choice to hold.

@@ -35,8 +35,6 @@ using LORRIRIA.EconomicCalendar;
 using LORRIRIA.Chart.TimeframeOverlay;
 using LORRIRIA.Helpers;
 
-using ChartModifiers = ModulusFE.StockChartX.ChartModifiers;
-using DateUnit = ModulusFE.DateUnit;
 using Environment = System.Environment;
 using Image = System.Windows.Controls.Image;
 using MouseButton = System.Windows.Input.MouseButton;

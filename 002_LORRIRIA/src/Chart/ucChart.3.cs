@@ -15,7 +15,7 @@ using ModulusFE.Indicators;
 using ModulusFE.LineStudies;
 using ModulusFE.PaintObjects;
 using ModulusFE.Periodicity;
-using ModulusFE.StockChartX;
+using static ModulusFE.StockChartX;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Chart.Alerts;
 using LORRIRIA.Chart.TimeframeOverlay;
@@ -34,7 +34,7 @@ using Xceed.Wpf.Toolkit;
 
 using Color = System.Windows.Media.Color;
 using DataPoint = System.Windows.Controls.DataVisualization.Charting.DataPoint;
-using Line = ModulusFE.LineStudies.Line;
+using CustomIndicator = LORRIRIA.Indicators.CustomIndicator;
 using Point = System.Windows.Point;
 using TextBox = System.Windows.Controls.TextBox;
 using Binding = System.Windows.Data.Binding;
@@ -127,7 +127,7 @@ namespace LORRIRIA.Chart
 			series.StrokeThickness = indicator.StrokeThickness;
 			series.StrokePattern = indicator.StrokePattern;
 
-			((CustomIndicator)series).Restored = true;
+			((ModulusFE.Indicators.CustomIndicator)series).Restored = true;
 
 			StockChartX.PanelsCollection.ForEach(p => p.RefreshTitileCollection());
 
@@ -177,7 +177,7 @@ namespace LORRIRIA.Chart
 			stockChartX.SetYScale(volumePanel.Index, 0);
 			volumePanel.DraggingLock = true;
 
-            var ind = stockChartX.AddIndicator(IndicatorType.Volume, VOLUME, volumePanel, false) as CustomIndicator;
+            var ind = stockChartX.AddIndicator(IndicatorType.Volume, VOLUME, volumePanel, false) as ModulusFE.Indicators.CustomIndicator;
             if (ind == null)
             {
                 return null;

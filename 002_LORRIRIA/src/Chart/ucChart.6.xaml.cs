@@ -786,7 +786,7 @@ namespace LORRIRIA.Chart
             UpdateAutoSRPToolsButtonState();
 
             //Update AutoS&R tools
-            var autoSupportLines = StockChartX.LineStudiesCollection.Where(ls => ls is AutoSupportLine).ToList();
+            var autoSupportLines = StockChartX.LineStudiesCollection.Where(ls => ls is ModulusFE.LineStudies.AutoSupportLine).ToList();
 
             // AutoSupportLine tools take the pip size of the current selection; before any
             // selection they keep their old value.
@@ -795,7 +795,7 @@ namespace LORRIRIA.Chart
                 var pipValue = Core.GlobalCore.DataManager.GetPipSize(_selection.Symbol);
                 foreach (var ls in autoSupportLines)
                 {
-                    ((AutoSupportLine) ls).PipValue = pipValue;
+                    ((ModulusFE.LineStudies.AutoSupportLine) ls).PipValue = pipValue;
                 }
             }
 

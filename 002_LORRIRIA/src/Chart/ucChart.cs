@@ -43,7 +43,6 @@ using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
 using Xceed.Wpf.Toolkit;
 using Panel = System.Windows.Controls.Panel;
-using ScrollBar = ModulusFE.ScrollBar;
 using MessageBox = System.Windows.MessageBox;
 using Common;
 using LORRIRIA.API.Orders;

@@ -20,7 +20,7 @@ using LORRIRIA.Chart.Attributes.ChartSettingsAttribute;
 using ModulusFE;
 using ModulusFE.Indicators;
 using ModulusFE.LineStudies;
-using ModulusFE.StockChartX;
+using static ModulusFE.StockChartX;
 using ModulusFE.Utilities;
 using JetBrains.Annotations;
 using LORRIRIA.Indicators;
@@ -131,7 +131,7 @@ namespace LORRIRIA.Chart
             _indManager.RemoveIndicator(ind);
         }
 
-        private void StockChartXOnAddIndicatorAlert(object sender, EventArgs<Indicator> eventArgs)
+        private void StockChartXOnAddIndicatorAlert(object sender, ModulusFE.EventArgs<Indicator> eventArgs)
         {
             if (!CanExecuteCommand())
                 return;
@@ -155,7 +155,7 @@ namespace LORRIRIA.Chart
         }
 
 
-        private void StockChartXOnEditIndicatorAlert(object sender, EventArgs<Indicator> e)
+        private void StockChartXOnEditIndicatorAlert(object sender, ModulusFE.EventArgs<Indicator> e)
         {
             if (!CanExecuteCommand())
                 return;
@@ -207,7 +207,7 @@ namespace LORRIRIA.Chart
             SetDrawingsProperties();
         }
 
-        private void StockChartXOnAlertIconDoubleClick(object sender, EventArgs<string> eventArgs)
+        private void StockChartXOnAlertIconDoubleClick(object sender, ModulusFE.EventArgs<string> eventArgs)
         {
             if (!CanExecuteCommand())
                 return;

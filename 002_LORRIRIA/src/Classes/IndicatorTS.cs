@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Text;
 using JetBrains.Annotations;
 using ModulusFE;
-using ModulusFE.StockChartX_IndicatorsParameters;
+using static ModulusFE.StockChartX_IndicatorsParameters;
 using LORRIRIA.Custom_Controls;
 using LORRIRIA.Indicators;
 using LORRIRIA.PropertyGrid;

@@ -9,6 +9,7 @@ using LORRIRIA.Helper;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using ModulusFE.Indicators;
+using CustomIndicator = LORRIRIA.Indicators.CustomIndicator;
 
 namespace LORRIRIA.Chart.Alerts
 {

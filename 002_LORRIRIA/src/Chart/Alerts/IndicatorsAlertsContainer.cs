@@ -20,6 +20,7 @@ using NLog;
 using CastEx = LORRIRIA.Helpers.CastEx;
 using CollectionEx = LORRIRIA.Helpers.CollectionEx;
 using IEnumerableEx = LORRIRIA.Helper.IEnumerableEx;
+using CustomIndicator = LORRIRIA.Indicators.CustomIndicator;
  
 namespace LORRIRIA.Chart.Alerts
 {

@@ -12,7 +12,6 @@ using ModulusFE.Drawings.Tools;
 using ModulusFE.Indicators;
 using Microsoft.Win32;
 using Color = System.Windows.Media.Color;
-using Point = ModulusFE.Point;
 using Series = ModulusFE.Series;
 
 namespace LORRIRIA.Chart.Alerts

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using LORRIRIA.Interfaces;
 using System.Collections.Specialized;
-using IChart = global::IChart;
 
 namespace LORRIRIA.Chart.Encapsulation
 {

@@ -1,3 +1,5 @@
+// Stand-in for IChart of the ModulusFE StockChartX charting library (global namespace, assembly ModulusFE.StockChartX):
+// the chart interface that the StockChartX control implements and that ChartDecorator wraps.
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
@@ -9,7 +11,7 @@ using ModulusFE.LineStudies;
 
 /// <summary>
 /// The chart surface that indicators and the program work on: the members of the StockChartX
-/// control they use. The program's ChartDecorator implements it over the control.
+/// control they use. StockChartX implements it; ChartDecorator forwards it to another chart.
 /// </summary>
 public interface IChart
 {
@@ -44,6 +46,8 @@ public interface IChart
     double? GetValue(string name, int record);
 
     void AppendValue(string symbol, SeriesTypeOHLC type, DateTime date, double? value);
+
+    void AppendValue(string name, DateTime date, double? value);
 
     void AppendOHLCVValues(string symbol, DateTime date, double open, double high, double low, double close, double volume, bool update);
 
@@ -129,7 +133,7 @@ public interface IChart
 
     List<LineStudy> LineStudiesCollection { get; }
 
-    List<LineStudy> SelectedObjectsCollection { get; }
+    List<object> SelectedObjectsCollection { get; }
 
     LineStudy GetLineStudy(string key);
 
