@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using JetBrains.Annotations;
 using LORRIRIA.Chart.Alerts;
+using LORRIRIA.Interfaces;
 using LORRIRIA.MVVM;
 using NLog;
 

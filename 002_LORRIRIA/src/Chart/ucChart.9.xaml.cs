@@ -577,6 +577,22 @@ namespace LORRIRIA.Chart
             UpdateAutoSRPToolsButtonState();
         }
 
+        /// <summary>
+        /// Adds an alert on the selected drawing; for a group of horizontal lines, on its selected
+        /// line. An alert saved with "Save and Run" is started.
+        /// </summary>
+        private void MenuAddObjectAlertOnClick(object sender, RoutedEventArgs routedEventArgs)
+        {
+            LineStudy study = StockChartX.SelectedObjectsCollection.OfType<LineStudy>().LastOrDefault();
+            if (study is IHorizontalGroup)
+                study = ((IHorizontalGroup)study).GetSelectedItem();
+            if (study == null) return;
+
+            ObjectBaseAlert alert = _objectAlertContainer.CreateAndAddAlert(study, Symbol);
+            if (alert != null)
+                alert.Start();
+        }
+
         private void MenuEditOnClick(object sender, RoutedEventArgs routedEventArgs)
         {
             LineStudy currentTool = StockChartX.SelectedObjectsCollection

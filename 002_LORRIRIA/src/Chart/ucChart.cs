@@ -533,6 +533,11 @@ namespace LORRIRIA.Chart
 
         private void CreateIndicatorAlert_Execute(object obj)
         {
+            // The series the menu was opened on is preselected in the dialog.
+            var alert = _indicatorAlertContainer.CreateAndAddAlert(GetCurrentSelectedIndicator());
+
+            if (alert != null)
+                alert.Start();
         }
         #endregion
 

@@ -14,6 +14,7 @@ using LORRIRIA.Interfaces;
 using LORRIRIA.MVVM;
 using System.IO;
 using System.Runtime.InteropServices;
+using EmailItemViewModel = LORRIRIA.EconomicCalendar.Presentation.ViewModel.EmailSelectableVM;
 
 namespace LORRIRIA.Chart.Alerts
 {

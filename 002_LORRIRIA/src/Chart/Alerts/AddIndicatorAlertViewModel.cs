@@ -9,6 +9,7 @@ using LORRIRIA.Helper;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using ModulusFE.Indicators;
+using CustomIndicator = LORRIRIA.Indicators.CustomIndicator;
 
 namespace LORRIRIA.Chart.Alerts
 {
@@ -53,6 +54,79 @@ namespace LORRIRIA.Chart.Alerts
         private double? _selectedPrice2;
         private bool _areValueAndSeries1Visible;
         private bool _areValueAndSeries2Visible;
+
+        /// <summary>
+        /// The watched series can be one of the symbols or any series of the chart's indicators;
+        /// each operand is a fixed value or one of the indicators, narrowed to a twin through its
+        /// sub-series. Without an indicator manager only the symbols are offered. A given price
+        /// fills both fixed values; an edited alert's series and operands replace the defaults.
+        /// </summary>
+        public AddIndicatorAlertViewModel(IndicatorManager indicatorManager, List<string> symbol, ISymbolSource symbolSource, HashSet<string> reservedAlertNames,
+            SeriesAlert modifiedAlert = null, double? price = null)
+            : base(modifiedAlert, price, reservedAlertNames)
+        {
+            _indicatorManager = indicatorManager;
+            _symbol = symbol;
+            _symbolSource = symbolSource;
+
+            var series = _symbol.Select(name => new ValueTypeViewModel {Name = name, IsSymbol = true}).ToList();
+            var valuesTypes = new List<ValueTypeViewModel> {ValueViewModel};
+            if (_indicatorManager != null)
+            {
+                foreach (CustomCalculatedIndicator indicator in _indicatorManager.Indicators.Where(IsIndicatorAllowed))
+                {
+                    series.Add(new ValueTypeViewModel {Name = indicator.Name, Object = indicator});
+                    series.AddRange(indicator.Twins.Select(twin => new ValueTypeViewModel {Name = twin.Name, Object = twin}));
+                    valuesTypes.Add(new ValueTypeViewModel {Name = indicator.Name, Object = indicator});
+                }
+            }
+            Series = series;
+            ValuesTypes = valuesTypes;
+
+            SelectedSeries = Series.FirstOrDefault();
+            SelectedValuesType1 = ValueViewModel;
+            SelectedValuesType2 = ValueViewModel;
+            SelectedPrice1 = price;
+            SelectedPrice2 = price;
+
+            if (modifiedAlert == null)
+                return;
+
+            SelectedSeries = modifiedAlert.IsSymbolAlert
+                                 ? Series.FirstOrDefault(p => p.IsSymbol && p.Name == modifiedAlert.Symbol)
+                                 : Series.FirstOrDefault(p => p.Object == modifiedAlert.Indicator);
+
+            double? selectedPrice;
+            List<CustomIndicator> subSeries;
+            ValueTypeViewModel valuesType = ValueViewModel;
+            CustomIndicator selectedSubSeries = null;
+            if (modifiedAlert.IsFixedValue2 || modifiedAlert.Indicator2 != null)
+            {
+                GetValueOrSubSeries(modifiedAlert.IsFixedValue2, out selectedPrice, modifiedAlert.FixedValue2, modifiedAlert.Indicator2, ref valuesType, ValuesTypes, out subSeries, ref selectedSubSeries);
+                // The operand is chosen first, because choosing it resets its sub-series.
+                SelectedValuesType1 = valuesType;
+                SelectedPrice1 = selectedPrice;
+                if (subSeries != null)
+                {
+                    SubSeries1 = subSeries;
+                    SelectedSubSeries1 = selectedSubSeries;
+                }
+            }
+
+            valuesType = ValueViewModel;
+            selectedSubSeries = null;
+            if (modifiedAlert.IsFixedValue3 || modifiedAlert.Indicator3 != null)
+            {
+                GetValueOrSubSeries(modifiedAlert.IsFixedValue3, out selectedPrice, modifiedAlert.FixedValue3, modifiedAlert.Indicator3, ref valuesType, ValuesTypes, out subSeries, ref selectedSubSeries);
+                SelectedValuesType2 = valuesType;
+                SelectedPrice2 = selectedPrice;
+                if (subSeries != null)
+                {
+                    SubSeries2 = subSeries;
+                    SelectedSubSeries2 = selectedSubSeries;
+                }
+            }
+        }
 
         public List<ValueTypeViewModel> ValuesTypes
         {

@@ -884,6 +884,15 @@ namespace LORRIRIA.Chart.Alerts
         public ReadOnlyObservableCollection<Alert> Alerts { get; private set; }
 
         /// <summary>
+        /// Stops and removes every global alert, one at a time, as Remove does.
+        /// </summary>
+        public void ClearAlerts()
+        {
+            foreach (var alert in _alerts.ToList())
+                Remove(alert);
+        }
+
+        /// <summary>
         ///     Raises when centralized alert is fired
         /// </summary>
         public event EventHandler<AlertEventArgs> AlertFired;

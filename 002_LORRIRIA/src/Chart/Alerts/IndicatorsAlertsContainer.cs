@@ -18,8 +18,7 @@ using Clipboard = System.Windows.Clipboard;
 using ModulusFE;
 using NLog;
 using CastEx = LORRIRIA.Helpers.CastEx;
-using CollectionEx = LORRIRIA.Helpers.CollectionEx;
-using IEnumerableEx = LORRIRIA.Helper.IEnumerableEx;
+using CustomIndicator = LORRIRIA.Indicators.CustomIndicator;
  
 namespace LORRIRIA.Chart.Alerts
 {
@@ -72,7 +71,7 @@ namespace LORRIRIA.Chart.Alerts
             _indicatorManager = indicatorManager;
             // This handler must stay subscribed until Cleanup, or alerts would keep references to
             // indicators removed from the chart.
-            _indicatorManager.Indicators.CollectionChanged += OnIndicatorCollectionChanged;
+            ((INotifyCollectionChanged)_indicatorManager.Indicators).CollectionChanged += OnIndicatorCollectionChanged;
 
             _chart = chart;
             _validator = validator;
@@ -500,7 +499,7 @@ namespace LORRIRIA.Chart.Alerts
             
             if (_indicatorManager != null)
             {
-                _indicatorManager.Indicators.CollectionChanged -= OnIndicatorCollectionChanged;
+                ((INotifyCollectionChanged)_indicatorManager.Indicators).CollectionChanged -= OnIndicatorCollectionChanged;
             }
             _alerts.CollectionChanged -= AlertsOnCollectionChanged;
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using LORRIRIA.Chart.SoundManager;
+using EmailItemViewModel = LORRIRIA.EconomicCalendar.Presentation.ViewModel.EmailSelectableVM;
 
 namespace LORRIRIA.Chart.Alerts
 {

@@ -13,7 +13,7 @@ namespace LORRIRIA.Chart.Alerts
   using ObjectAlerts;
 
   using ModulusFE.LineStudies;
-  using ModulusFE.StockChartX;
+  using static ModulusFE.StockChartX;
 
   /// <summary>
   /// Holds the alerts tied to chart drawings, fires AlertFired when one triggers, and keeps each

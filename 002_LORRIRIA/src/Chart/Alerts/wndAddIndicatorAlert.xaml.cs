@@ -40,5 +40,21 @@ namespace LORRIRIA.Chart.Alerts
       // Mark the click handled so the grid's own selection logic does not undo the toggle.
       e.Handled = true;
     }
+
+    /// <summary>
+    /// The window closes with the view model's DialogResult once the view model sets one.
+    /// </summary>
+    private void WndAddAlert_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+    {
+      var viewModel = e.NewValue as AddAlertBaseViewModel;
+      if (viewModel == null)
+        return;
+
+      viewModel.PropertyChanged += (o, args) =>
+      {
+        if (args.PropertyName == "DialogResult" && viewModel.DialogResult.HasValue && IsVisible)
+          DialogResult = viewModel.DialogResult;
+      };
+    }
   }
 }

@@ -7,12 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using ModulusFE;
-using ModulusFE.Alerts;
-using ModulusFE.Drawings.Tools;
 using ModulusFE.Indicators;
 using Microsoft.Win32;
 using Color = System.Windows.Media.Color;
-using Point = ModulusFE.Point;
 using Series = ModulusFE.Series;
 
 namespace LORRIRIA.Chart.Alerts
@@ -58,6 +55,22 @@ namespace LORRIRIA.Chart.Alerts
                 // afterwards.
                 e.Handled = true;
             }
+        }
+
+        /// <summary>
+        /// The window closes with the view model's DialogResult once the view model sets one.
+        /// </summary>
+        private void WndAddAlert_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var viewModel = e.NewValue as AddAlertBaseViewModel;
+            if (viewModel == null)
+                return;
+
+            viewModel.PropertyChanged += (o, args) =>
+            {
+                if (args.PropertyName == "DialogResult" && viewModel.DialogResult.HasValue && IsVisible)
+                    DialogResult = viewModel.DialogResult;
+            };
         }
     }
 }
