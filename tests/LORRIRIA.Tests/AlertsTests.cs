@@ -1,124 +1,184 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using LORRIRIA.Chart.Alerts;
 using ModulusFE;
+using Moq;
 using NUnit.Framework;
 
 namespace LORRIRIA.Tests
 {
     /// <summary>
     /// The alerts as the global alert manager runs them: symbol alerts fed by a symbol source, and
-    /// object alerts judged against a line. Mono can't load Core, so the alerts are made as
-    /// DataContractSerializer makes them when it loads a saved file: without a constructor, then
-    /// Initialize. An alert class that is not in the build yet (it waits on Core and the other
-    /// areas' types) leaves its test ignored.
+    /// object alerts judged against a line. Each scenario runs in its own application domain: once
+    /// the program's assembly is loaded, Mono's WCF configuration can no longer list the loaded
+    /// types (the program's WPF ones don't load), which breaks the feed tests that run after.
+    /// Mono can't load Core either, so the alerts are made as DataContractSerializer makes them
+    /// from a saved file: without a constructor, then Initialize. An alert class that is not in the
+    /// build yet (it waits on Core and the other areas' types) leaves its test ignored.
     /// </summary>
     [TestFixture]
     public class AlertsTests
     {
-        class SymbolSource : ISymbolSource
+        static string Run(CrossAppDomainDelegate scenario)
         {
-            public double? LastValue { get; set; }
-
-            public event EventHandler<DataChangedEventArgs> DataChanged;
-
-            public void Start(string symbol)
+            AppDomain domain = AppDomain.CreateDomain("Alerts", null, AppDomain.CurrentDomain.SetupInformation);
+            try
             {
+                domain.DoCallBack(scenario);
+                var missing = (string)domain.GetData("missing");
+                if (missing != null)
+                    Assert.Ignore(missing + " is not in the build yet");
+                return (string)domain.GetData("result");
             }
-
-            public void Stop()
+            finally
             {
+                AppDomain.Unload(domain);
             }
+        }
 
-            public void Quote(double price)
-            {
-                LastValue = price;
-                DataChanged(this, new DataChangedEventArgs { Value = price });
-            }
+        [Test]
+        public void PriceAlert_FiresOnTheQuoteThatCrossesTheLevelAndNotBefore()
+        {
+            Assert.AreEqual("after 1.1995, 1.198: none; fired at 1.2005", Run(AlertScenarios.PriceCrossing));
+        }
+
+        [Test]
+        public void ChannelAlerts_FireOnEnteringAndOnLeaving_OnlyAfterBeingOnTheOtherSide()
+        {
+            // A start inside does not count as entering, a start outside not as leaving, and a
+            // price on a bound is inside.
+            Assert.AreEqual("entered at 1.2; left at 2.1", Run(AlertScenarios.ChannelEnteringAndLeaving));
+        }
+
+        [Test]
+        public void EnteringChannelChecker_ArmsOutsideOnlyAndTreatsABoundAsInside()
+        {
+            Assert.AreEqual("after inside and bound: none; fired at 1; after Stop: 1", Run(AlertScenarios.EnteringChecker));
+        }
+
+        [Test]
+        public void ObjectAlert_FiresWhenThePriceCrossesTheDrawnLineUpwards()
+        {
+            Assert.AreEqual("before: none; fired at 1.205 on line 1.2", Run(AlertScenarios.ObjectLineCrossing));
+        }
+
+        [Test]
+        public void Alert_SavedAndLoadedBack_KeepsItsSettingsAndGetsANewId()
+        {
+            Assert.AreEqual("Above 1.3 EURUSD 1.3 running More trader@example.com stopped new id", Run(AlertScenarios.SaveAndLoad));
+        }
+    }
+
+    /// <summary>
+    /// The scenarios, run in the alerts' own domain; each leaves its outcome as the domain's
+    /// "result", or the missing alert class as "missing".
+    /// </summary>
+    static class AlertScenarios
+    {
+        static void Result(string value)
+        {
+            AppDomain.CurrentDomain.SetData("result", value);
         }
 
         static Type AlertType(string name)
         {
             Type type = typeof(ISymbolSource).Assembly.GetType("LORRIRIA.Chart.Alerts." + name);
             if (type == null)
-                Assert.Ignore(name + " is not in the build yet");
+                AppDomain.CurrentDomain.SetData("missing", name);
             return type;
         }
 
-        /// <summary>
-        /// An initialised alert of the named type; its fired prices are added to the list.
-        /// </summary>
-        static dynamic NewAlert(string name, List<double> fired)
+        static string Fired(List<double> fired)
         {
-            dynamic alert = FormatterServices.GetUninitializedObject(AlertType(name));
+            return fired.Count == 0 ? "none" : string.Join(", ", fired.Select(price => price.ToString(CultureInfo.InvariantCulture)));
+        }
+
+        /// <summary>
+        /// An initialised alert of the named type, or null when the type is not built; its fired
+        /// prices are added to the list.
+        /// </summary>
+        static object NewAlert(string name, List<double> fired)
+        {
+            Type type = AlertType(name);
+            if (type == null)
+                return null;
+
+            dynamic alert = FormatterServices.GetUninitializedObject(type);
             alert.Initialize();
             alert.AlertFired += new EventHandler((sender, e) => fired.Add(((dynamic)sender).TriggeredPrice));
             return alert;
         }
 
         /// <summary>
-        /// A started symbol alert on EURUSD with fixed values, the last quote being the given
-        /// price.
+        /// Starts a symbol alert on EURUSD with fixed values, the last quote being the given price.
+        /// Signatures here name no type of the program's assemblies: NUnit reads the attributes of
+        /// every method, which would load them.
         /// </summary>
-        static SymbolSource StartSymbolAlert(dynamic alert, double lastPrice, double value2, double? value3 = null)
+        static void StartSymbolAlert(object alert, double lastPrice, double value2, double? value3)
         {
-            var source = new SymbolSource { LastValue = lastPrice };
-            alert.IsSymbolAlert = true;
-            alert.Symbol = "EURUSD";
-            alert.SymbolSource = source;
-            alert.IsFixedValue2 = true;
-            alert.FixedValue2 = value2;
-            alert.IsFixedValue3 = value3.HasValue;
-            alert.FixedValue3 = value3;
-            Assert.IsTrue(alert.Start());
-            return source;
+            var source = new Mock<ISymbolSource>();
+            // Read once, at the start.
+            source.SetupGet(s => s.LastValue).Returns(lastPrice);
+            dynamic symbolAlert = alert;
+            symbolAlert.IsSymbolAlert = true;
+            symbolAlert.Symbol = "EURUSD";
+            symbolAlert.SymbolSource = (dynamic)source.Object;
+            symbolAlert.IsFixedValue2 = true;
+            symbolAlert.FixedValue2 = value2;
+            symbolAlert.IsFixedValue3 = value3.HasValue;
+            symbolAlert.FixedValue3 = value3;
+            if (!symbolAlert.Start())
+                throw new InvalidOperationException("the alert did not start");
         }
 
-        [Test]
-        public void PriceAlert_FiresOnTheQuoteThatCrossesTheLevelAndNotBefore()
+        /// <summary>
+        /// Hands each price to the alert as its symbol source's DataChanged does.
+        /// </summary>
+        static void Quote(object alert, params double[] prices)
+        {
+            MethodInfo onDataChanged = AlertType("SeriesAlert").GetMethod("SymbolSeriesOnDataChanged", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (double price in prices)
+                onDataChanged.Invoke(alert, new object[] { null, new DataChangedEventArgs { Value = price } });
+        }
+
+        public static void PriceCrossing()
         {
             var fired = new List<double>();
-            dynamic alert = NewAlert("IndicatorAlerts.CrossingUpIndicatorAlert", fired);
-            SymbolSource source = StartSymbolAlert(alert, 1.1990, 1.2000);
+            object alert = NewAlert("IndicatorAlerts.CrossingUpIndicatorAlert", fired);
+            if (alert == null)
+                return;
 
-            source.Quote(1.1995);
-            source.Quote(1.1980);
-            Assert.IsEmpty(fired);
-
-            source.Quote(1.2005);
-            CollectionAssert.AreEqual(new[] { 1.2005 }, fired);
+            StartSymbolAlert(alert, 1.1990, 1.2000, null);
+            Quote(alert, 1.1995, 1.1980);
+            string before = Fired(fired);
+            Quote(alert, 1.2005);
+            Result("after 1.1995, 1.198: " + before + "; fired at " + Fired(fired));
         }
 
-        [Test]
-        public void ChannelAlerts_FireOnEnteringAndOnLeaving_OnlyAfterBeingOnTheOtherSide()
+        public static void ChannelEnteringAndLeaving()
         {
             var entered = new List<double>();
-            dynamic entering = NewAlert("EnteringChannelIndicatorAlert", entered);
-            // The bounds may be given either way round.
-            SymbolSource enteringSource = StartSymbolAlert(entering, 1.5, 2.0, 1.0);
-            enteringSource.Quote(1.8);
-            enteringSource.Quote(2.5);
-            enteringSource.Quote(1.2);
-            CollectionAssert.AreEqual(new[] { 1.2 }, entered, "a start inside does not count as entering");
-
             var left = new List<double>();
-            dynamic exiting = NewAlert("IndicatorAlerts.ExitingChannelIndicatorAlert", left);
-            SymbolSource exitingSource = StartSymbolAlert(exiting, 0.5, 1.0, 2.0);
-            exitingSource.Quote(0.7);
-            exitingSource.Quote(1.0);
-            exitingSource.Quote(1.5);
-            exitingSource.Quote(2.0);
-            exitingSource.Quote(2.1);
-            CollectionAssert.AreEqual(new[] { 2.1 }, left, "a start outside does not count as leaving, and a bound is still inside");
+            object entering = NewAlert("EnteringChannelIndicatorAlert", entered);
+            object exiting = NewAlert("IndicatorAlerts.ExitingChannelIndicatorAlert", left);
+            if (entering == null || exiting == null)
+                return;
+
+            // The bounds may be given either way round.
+            StartSymbolAlert(entering, 1.5, 2.0, 1.0);
+            Quote(entering, 1.8, 2.5, 1.2);
+            StartSymbolAlert(exiting, 0.5, 1.0, 2.0);
+            Quote(exiting, 0.7, 1.0, 1.5, 2.0, 2.1);
+            Result("entered at " + Fired(entered) + "; left at " + Fired(left));
         }
 
-        [Test]
-        public void EnteringChannelChecker_ArmsOutsideOnlyAndTreatsABoundAsInside()
+        public static void EnteringChecker()
         {
             var fired = new List<double>();
             var checker = new EnteringChanelConditionChecker(fired.Add);
@@ -126,40 +186,40 @@ namespace LORRIRIA.Tests
             checker.Start(null, 1.0, 2.0);
             checker.OnNewPrice(1.5, 1.0, 2.0);
             checker.OnNewPrice(1.0, 1.0, 2.0);
-            Assert.IsEmpty(fired, "prices inside or on a bound do not arm");
-
+            string before = Fired(fired);
             checker.OnNewPrice(0.9, 1.0, 2.0);
             checker.OnNewPrice(0.95, null, 2.0);
             checker.OnNewPrice(1.0, 1.0, 2.0);
-            CollectionAssert.AreEqual(new[] { 1.0 }, fired);
-
+            string firedAt = Fired(fired);
             checker.Stop();
             checker.OnNewPrice(1.5, 1.0, 2.0);
-            Assert.AreEqual(1, fired.Count, "Stop disarms");
+            Result("after inside and bound: " + before + "; fired at " + firedAt + "; after Stop: " + fired.Count);
         }
 
-        [Test]
-        public void ObjectAlert_FiresWhenThePriceCrossesTheDrawnLineUpwards()
+        public static void ObjectLineCrossing()
         {
             var fired = new List<double>();
             dynamic alert = NewAlert("ObjectAlerts.CrossesUpObjectAlert", fired);
-            MethodInfo onNewValue = ((Type)alert.GetType()).GetMethod("OnNewValue", BindingFlags.Instance | BindingFlags.NonPublic);
-            Action<double, double?, double> tick = (line, previous, price) => onNewValue.Invoke(alert, new object[] { line, previous, price, null });
+            if (alert == null)
+                return;
 
-            tick(1.2, null, 1.21);
-            tick(1.2, 1.21, 1.19);
-            tick(1.2, 1.19, 1.195);
-            Assert.IsEmpty(fired);
-
-            tick(1.2, 1.195, 1.205);
-            CollectionAssert.AreEqual(new[] { 1.205 }, fired);
-            Assert.AreEqual(1.2, (double)alert.TriggerPrice, "the level is the line's value at that bar");
+            // The line's value at the tick's bar, the previous price and the price.
+            MethodInfo onNewValue = ((object)alert).GetType().GetMethod("OnNewValue", BindingFlags.Instance | BindingFlags.NonPublic);
+            onNewValue.Invoke(alert, new object[] { 1.2, null, 1.21, null });
+            onNewValue.Invoke(alert, new object[] { 1.2, 1.21, 1.19, null });
+            onNewValue.Invoke(alert, new object[] { 1.2, 1.19, 1.195, null });
+            string before = Fired(fired);
+            onNewValue.Invoke(alert, new object[] { 1.2, 1.195, 1.205, null });
+            Result("before: " + before + "; fired at " + Fired(fired) + " on line " + ((double)alert.TriggerPrice).ToString(CultureInfo.InvariantCulture));
         }
 
-        [Test]
-        public void Alert_SavedAndLoadedBack_KeepsItsSettingsAndGetsANewId()
+        public static void SaveAndLoad()
         {
             Type type = AlertType("PriceMoreIndicatorAlert");
+            Type seriesAlert = AlertType("SeriesAlert");
+            if (type == null || seriesAlert == null)
+                return;
+
             dynamic alert = FormatterServices.GetUninitializedObject(type);
             alert.Initialize();
             alert.Name = "Above 1.3";
@@ -167,31 +227,26 @@ namespace LORRIRIA.Tests
             alert.IsSymbolAlert = true;
             alert.IsFixedValue2 = true;
             alert.FixedValue2 = 1.3;
-            alert.Emails = new EmailCollection { "trader@example.com" };
+            alert.Emails = (dynamic)new EmailCollection { "trader@example.com" };
             alert.WasRunning = true;
             string id = alert.ID;
 
             // AlertManager.SaveAlert and LoadAlerts write and read the list this way.
-            Type seriesAlert = AlertType("SeriesAlert");
-            IList saved = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(seriesAlert));
+            var saved = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(seriesAlert));
             saved.Add(alert);
-            string path = Path.Combine(TestContext.CurrentContext.WorkDirectory, "AlertsV2.alt");
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".alt");
             var knownTypes = new[] { type, typeof(EmailCollection) };
-            typeof(LORRIRIA.Helper.SerializerHelper).GetMethods().Single(m => m.Name == "ContractSerialize" && m.GetParameters()[0].ParameterType == typeof(string))
+            MethodInfo[] methods = typeof(LORRIRIA.Helper.SerializerHelper).GetMethods();
+            methods.Single(m => m.Name == "ContractSerialize" && m.GetParameters()[0].ParameterType == typeof(string))
                 .MakeGenericMethod(typeof(IList<>).MakeGenericType(seriesAlert)).Invoke(null, new object[] { path, saved, knownTypes });
-            var loaded = (Array)typeof(LORRIRIA.Helper.SerializerHelper).GetMethods().Single(m => m.Name == "ContractDeserialize" && m.GetParameters()[0].ParameterType == typeof(string))
+            var loaded = (Array)methods.Single(m => m.Name == "ContractDeserialize" && m.GetParameters()[0].ParameterType == typeof(string))
                 .MakeGenericMethod(seriesAlert.MakeArrayType()).Invoke(null, new object[] { path, knownTypes });
+            File.Delete(path);
 
-            Assert.AreEqual(1, loaded.Length);
             dynamic back = loaded.GetValue(0);
-            Assert.AreEqual("Above 1.3", (string)back.Name);
-            Assert.AreEqual("EURUSD", (string)back.Symbol);
-            Assert.AreEqual(1.3, (double?)back.FixedValue2);
-            Assert.IsTrue((bool)back.WasRunning);
-            CollectionAssert.AreEqual(new[] { "trader@example.com" }, (IEnumerable)back.Emails);
-            Assert.AreEqual("More", ((object)back.Condition).ToString(), "the condition comes back from the type");
-            Assert.IsTrue((bool)back.IsStopped);
-            Assert.AreNotEqual(id, (string)back.ID);
+            Result(string.Join(" ", back.Name, back.Symbol, ((double)back.FixedValue2).ToString(CultureInfo.InvariantCulture), back.WasRunning ? "running" : "not running",
+                ((object)back.Condition).ToString(), string.Join(",", ((IEnumerable)back.Emails).Cast<string>()),
+                back.IsStopped ? "stopped" : "started", back.ID == id ? "same id" : "new id") + (loaded.Length == 1 ? "" : " and more"));
         }
     }
 }
