@@ -13,6 +13,7 @@ using LORRIRIA.Chart;
 using LORRIRIA.GridTrading;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
+using static LORRIRIA.Core;
 
 namespace LORRIRIA
 {

@@ -14,28 +14,21 @@ using System.Windows.Interop;
 using Microsoft.Expression.Interactivity.Core;
 using Microsoft.Win32;
 using System.Windows.Controls.Ribbon;
-using LORRIRIA.Attributes;
 using LORRIRIA.Behaviors;
 using LORRIRIA.Broker;
 using LORRIRIA.Chart;
 using LORRIRIA.Cloud;
 using LORRIRIA.Custom_Controls;
 using LORRIRIA.Custom_Controls.ucOCOOrders;
-using LORRIRIA.Dashboard.List;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using LORRIRIA.Interfaces.CloudEntities;
-using LORRIRIA.Macd;
 using LORRIRIA.MwiWindows;
-using LORRIRIA.Resources;
-using LORRIRIA.ScannerData;
 using LORRIRIA.StockScanner.Models;
 using LORRIRIA.StockScanner.Views;
-using LORRIRIA.Stochastic;
 using LORRIRIA.TradeScript;
 using LORRIRIA.TradeScript.Enums;
-using LORRIRIA.Tutorials;
 using LORRIRIA.Windows;
 using LORRIRIA.WorkspacePool;
 using System.Timers;
@@ -43,7 +36,6 @@ using System.Windows.Documents;
 using System.Xml.Serialization;
 using System.Data;
 using NLog;
-using LORRIRIA.Dashboard.Threading;
 using LORRIRIA.Journal;
 using System.Media;
 using System.Windows.Media.Animation;
@@ -729,15 +721,15 @@ namespace LORRIRIA
 			}
 			else if (ribbonMenuItem.Tag.Equals("Tile"))
 			{
-				ArrangeWindows(LORRIRIA.MwiWindows.ETileType.AutoTile);
+				ArrangeWindows(LORRIRIA.MwiWindows.ETileType.Tile);
 			}
 			else if (ribbonMenuItem.Tag.Equals("VTile"))
 			{
-				ArrangeWindows(LORRIRIA.MwiWindows.ETileType.VTile);
+				ArrangeWindows(LORRIRIA.MwiWindows.ETileType.Vertical);
 			}
 			else if (ribbonMenuItem.Tag.Equals("HTile"))
 			{
-				ArrangeWindows(LORRIRIA.MwiWindows.ETileType.HTile);
+				ArrangeWindows(LORRIRIA.MwiWindows.ETileType.Horizontal);
 			}
 		}
 		

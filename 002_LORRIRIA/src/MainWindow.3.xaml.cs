@@ -19,44 +19,23 @@ namespace LORRIRIA
     using System.Windows.Media;
     using System.Windows.Threading;
     using Custom_Controls;
-    using Custom_Controls.Animations;
     using Custom_Controls.Backtest;
     using JetBrains.Annotations;
     using System.Windows.Controls.Ribbon;
-    using LORRIRIA.ATS.Core;
-    using LORRIRIA.ATS.View.ViewModel;
-    using LORRIRIA.AutoUpdate;
-    using LORRIRIA.AutoUpdate.Windows;
     using LORRIRIA.Broker;
     using LORRIRIA.Chart;
-    using LORRIRIA.Chart.Chart;
-    using LORRIRIA.Chart.FeedSwitching;
-    using LORRIRIA.Chart.Settings;
     using static LORRIRIA.Core;
-    using LORRIRIA.DataFeed;
-    using LORRIRIA.DataFeed.DataManager;
-    using LORRIRIA.DataFeed.Feeds;
-    using LORRIRIA.DataFeed.FeedSwitching.ViewModel;
-    using LORRIRIA.DataFeed.FeedSwitching.Windows;
-    using LORRIRIA.DataFeed.Helpers;
-    using LORRIRIA.DataFeed.Status;
-    using LORRIRIA.DataFeed.Status.Presentation;
     using LORRIRIA.EconomicCalendar.Presentation.View.UserControls;
     using LORRIRIA.EconomicCalendar.Presentation.View.Windows;
     using LORRIRIA.GlobalSettings;
-    using LORRIRIA.HeadlinesFeed.Windows;
-    using LORRIRIA.IndicatorNS;
     using LORRIRIA.Interfaces;
     using LORRIRIA.MwiWindows;
     using LORRIRIA.PernissionManager;
     using LORRIRIA.Properties;
-    using LORRIRIA.Service;
-    using LORRIRIA.Service.View.Windows;
     using LORRIRIA.StockScanner;
     using LORRIRIA.UserServer;
     using LORRIRIA.WorkspacePool;
     using NLog;
-    using LORRIRIA.BlackBoxes.Windows;
 
     #endregion
 

@@ -15,12 +15,10 @@ using System.Windows.Controls.Ribbon;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Chart;
 using LORRIRIA.Chart.Alerts;
-using LORRIRIA.Logger;
 using LORRIRIA.MwiWindows;
 using LORRIRIA.SettingsManagers;
 using LORRIRIA.UserServer;
 using LORRIRIA.Windows;
-using LORRIRIA.Workspace;
 
 namespace LORRIRIA
 {
@@ -131,9 +129,9 @@ namespace LORRIRIA
             }
 
             var wsps = fileDlg.FileNames.ToList();
-            // Loading runs on a background thread so the dialog's owner stays responsive; errors
-            // are not skipped for files the user picked.
-            var loadingThread = new Thread(() => LoadWorkspaces(wsps, skipErrors: false))
+            // Loading runs on a background thread so the dialog's owner stays responsive; the last
+            // active workspace is not looked for among files the user picked.
+            var loadingThread = new Thread(() => LoadWorkspaces(wsps, considerLastActiveWorkspace: false))
             {
                 IsBackground = true,
                 Priority = ThreadPriority.AboveNormal

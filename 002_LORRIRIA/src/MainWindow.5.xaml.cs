@@ -36,14 +36,10 @@ namespace LORRIRIA
 	using System.IO;
 	using System.Diagnostics;
 	using System.Threading;
-	using ModulusFE.StockChartX_DataProviders;
 	using LORRIRIA.Interfaces.CloudEntities;
 	using LORRIRIA.Cloud;
-	using LORRIRIA.Scripting;
-	using LORRIRIA.Chart.Indicators;
 	using LORRIRIA.SettingsManagers;
 	using LORRIRIA.Broker;
-	using LORRIRIA.Chart.Signals;
 	using LORRIRIA.Chart.Alerts;
 	using JetBrains.Annotations;
 	using LORRIRIA.Indicators;

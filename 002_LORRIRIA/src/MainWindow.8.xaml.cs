@@ -37,15 +37,15 @@ namespace LORRIRIA
 
                 if (chart1 != null && chart2 != null)
                 {
-                    if (compareType == CompareType.TimeFrameAsc || compareType == CompareType.TimeFrameDesc)
+                    if (compareType == CompareType.TimeFrameASC || compareType == CompareType.TimeFrameDesc)
                     {
                         // The difference in whole seconds is the result, so only its sign matters;
                         // for example, 3600 minus 300 gives 3300. Equal timeframes give 0.
                         result = (int)(Converters.TimeFrameToTimeSpan(chart1.Periodicity, chart1.Interval).TotalSeconds
                                        - Converters.TimeFrameToTimeSpan(chart2.Periodicity, chart2.Interval).TotalSeconds);
-                        // With TimeFrameAsc the sign is flipped, so the longer timeframe compares
+                        // With TimeFrameASC the sign is flipped, so the longer timeframe compares
                         // as smaller and is placed first.
-                        if (compareType == CompareType.TimeFrameAsc)
+                        if (compareType == CompareType.TimeFrameASC)
                             result *= -1;
                     }
                     else if (compareType == CompareType.DateTimeCreationASC || compareType == CompareType.DateTimeCreationDESC)

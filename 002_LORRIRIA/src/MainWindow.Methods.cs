@@ -404,7 +404,7 @@ NavigateTo([NotNull] string url)
     public event PropertyChangedEventHandler PropertyChanged;
 
     [NotifyPropertyChangedInvocator]
-    protected virtual void OnPropertyChanged(string propertyName)
+    protected virtual void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
     {
         // The handler is copied first so an unsubscribe between the null check and the call cannot
         // cause a NullReferenceException.

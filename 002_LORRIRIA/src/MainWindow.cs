@@ -19,6 +19,7 @@ using System.Windows.Controls.Ribbon;
 using LORRIRIA.AppTemplate;
 using LORRIRIA.Broker;
 using LORRIRIA.Chart;
+using LORRIRIA.Cloud;
 using LORRIRIA.Custom_Controls.ucOrders;
 using LORRIRIA.EconomicCalendar;
 using LORRIRIA.Helpers;
@@ -28,6 +29,7 @@ using LORRIRIA.Interfaces.CloudEntities;
 using LORRIRIA.MwiWindows;
 using LORRIRIA.Properties;
 using LORRIRIA.UserServer;
+using static LORRIRIA.Core;
 using LORRIRIA.WorkspacePool;
 using NLog;
 using Application = System.Windows.Application;
@@ -101,6 +103,11 @@ namespace LORRIRIA
             {
                 _heavyUiControls.Add(new HeavyUIControl());
             }
+        }
+
+        private void SimulatedDataFeed_OnClick(object sender, RoutedEventArgs e)
+        {
+            new DataManager.wndSimulatedDataFeed { Owner = this }.Show();
         }
 
         #endregion

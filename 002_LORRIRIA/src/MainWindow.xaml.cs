@@ -160,13 +160,13 @@ namespace LORRIRIA {
                 case UserActions.MarketWantch:
                     AddMarketWatchWindows();
                     break;
-                // Named arguments leave the order type at AddTradeWindow's default, so only the
-                // side is fixed here; the pending-order cases below pass both type and side.
+                // Buy and Sell open market orders; the pending-order cases below pass their own
+                // type.
                 case UserActions.Buy:
-                    AddTradeWindow(position: EOrderSide.Buy);
+                    AddTradeWindow(EOrderType.Market, EOrderSide.Buy);
                     break;
                 case UserActions.Sell:
-                    AddTradeWindow(position: EOrderSide.Sell);
+                    AddTradeWindow(EOrderType.Market, EOrderSide.Sell);
                     break;
                 case UserActions.EntryBuyLimit:
                     AddTradeWindow(EOrderType.Limit, EOrderSide.Buy);

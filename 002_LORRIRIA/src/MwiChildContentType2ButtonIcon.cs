@@ -7,6 +7,7 @@ using LORRIRIA.Custom_Controls;
 using LORRIRIA.Custom_Controls.ucOrders;
 using LORRIRIA.Journal;
 using LORRIRIA.MwiWindows;
+using LORRIRIA.WebkitBrowser;
 using LORRIRIA.Windows;
 
 namespace LORRIRIA

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using LORRIRIA.ActTrader;
 using LORRIRIA.DataFeed;
 using LORRIRIA.Interfaces;
+using static LORRIRIA.Core;
 
 namespace LORRIRIA.DFSwitcher
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
+using static LORRIRIA.Core;
 
 namespace LORRIRIA.Windows
 {

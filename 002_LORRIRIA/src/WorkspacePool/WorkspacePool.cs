@@ -11,7 +11,6 @@ using LORRIRIA.Chart;
 using LORRIRIA.Chart.Alerts;
 using LORRIRIA.DataManager;
 using LORRIRIA.Interfaces;
-using LORRIRIA.Interfaces.Settings;
 using LORRIRIA.MwiWindows;
 
 namespace LORRIRIA.WorkspacePool

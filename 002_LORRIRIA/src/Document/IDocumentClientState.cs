@@ -1,0 +1,7 @@
+namespace LORRIRIA.Document {
+    /// <summary>
+    /// State that a document client saves and is given back.
+    /// </summary>
+    internal interface IDocumentClientState {
+    }
+}
