@@ -5,6 +5,13 @@ namespace System.Windows
     public class Window
     {
     }
+
+    public enum WindowState
+    {
+        Normal,
+        Minimized,
+        Maximized
+    }
 }
 
 namespace System.Windows.Controls

@@ -186,7 +186,8 @@ namespace LORRIRIA.MwiWindows
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnPreviewMouseLeftButtonDown(e);
-            if (!IsSelected)
+            // A minimized child is only selected when it is restored (double click on its title).
+            if (!IsSelected && !IsMinimized)
                 IsSelected = true;
         }
 
@@ -255,13 +256,14 @@ namespace LORRIRIA.MwiWindows
         }
 
         /// <summary>
-        /// State of the child for a workspace. Sizes are those of the normal state.
+        /// State of the child for a workspace. Sizes are those of the normal state, docked in the
+        /// workspace, also while it is maximized, minimized or detached.
         /// </summary>
         public MwiChildState SaveState()
         {
             var consumer = ContentConsumer;
             var contentType = Content != null ? Content.GetType() : null;
-            var bounds = IsMaximized && !RestoreBounds.IsEmpty ? RestoreBounds : new Rect(0, 0, Width, Height);
+            var bounds = (IsMaximized || IsMinimized || IsWindowed) && !RestoreBounds.IsEmpty ? RestoreBounds : new Rect(0, 0, Width, Height);
 
             return new MwiChildState
                        {

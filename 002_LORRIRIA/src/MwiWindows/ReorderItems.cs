@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Input;
 
@@ -30,28 +31,47 @@ namespace LORRIRIA.MwiWindows
 
         private static readonly string DataFormat = typeof(ReorderItems).FullName;
 
+        /// <summary>
+        /// Where the left button went down; a drag starts only once the mouse has moved the system
+        /// drag distance from there, so a plain click stays a click.
+        /// </summary>
+        private static Point? _pressedAt;
+
         private static void OnCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var element = d as FrameworkElement;
             if (element == null)
                 return;
 
+            element.PreviewMouseLeftButtonDown -= ElementOnPreviewMouseLeftButtonDown;
             element.PreviewMouseMove -= ElementOnPreviewMouseMove;
             element.Drop -= ElementOnDrop;
             if (e.NewValue == null)
                 return;
 
             element.AllowDrop = true;
+            element.PreviewMouseLeftButtonDown += ElementOnPreviewMouseLeftButtonDown;
             element.PreviewMouseMove += ElementOnPreviewMouseMove;
             element.Drop += ElementOnDrop;
+        }
+
+        private static void ElementOnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            _pressedAt = e.GetPosition(null);
         }
 
         private static void ElementOnPreviewMouseMove(object sender, MouseEventArgs e)
         {
             var element = (FrameworkElement)sender;
-            if (e.LeftButton != MouseButtonState.Pressed || element.DataContext == null)
+            if (e.LeftButton != MouseButtonState.Pressed || element.DataContext == null || _pressedAt == null)
                 return;
 
+            var moved = e.GetPosition(null) - _pressedAt.Value;
+            if (Math.Abs(moved.X) < SystemParameters.MinimumHorizontalDragDistance &&
+                Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance)
+                return;
+
+            _pressedAt = null;
             DragDrop.DoDragDrop(element, new DataObject(DataFormat, element.DataContext), DragDropEffects.Move);
         }
 
