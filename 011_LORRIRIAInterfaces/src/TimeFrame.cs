@@ -1,7 +1,7 @@
 namespace LORRIRIA.Interfaces
 {
   /// <summary>A bar period, e.g. 15 Minute.</summary>
-  public class TimeFrame
+  public class TimeFrame : ITimeFrame
   {
     public TimeFrame()
     {

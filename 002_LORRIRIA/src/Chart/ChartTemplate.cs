@@ -66,7 +66,7 @@ namespace LORRIRIA.Chart {
             PostMarketColor = Colors.Cyan;
             XGridStyle = ChartAxisStyle.Dash;
             YGridStyle = ChartAxisStyle.Dash;
-            TickSize = EConfigurablePipSize.Symbol;
+            TickSize = EConfigurablePipSize.Default;
             ZoomScroll = true;
             AnchorObjects = true;
             Drawings = new DrawingSaveItem();

@@ -2,11 +2,8 @@ using LORRIRIA.Interfaces;
 
 namespace LORRIRIA.Chart
 {
-    class CustomTimeFrame : ITimeFrame
+    class CustomTimeFrame : TimeFrame
     {
-        public int Interval { get; set; }
-        public EPeriodicity Periodicity { get; set; }
-
         /// <summary>
         /// This label is shown for any user-defined interval and periodicity.
         /// </summary>

@@ -20,7 +20,7 @@ namespace LORRIRIA.Chart
         /// </summary>
         public static double GetBoxSize(List<BarData> bars, MPDSettings settings, double pipSize, bool specSymbol)
         {
-            if (settings.SelectedRenkoStyle == ERenkoStyle.FixedPips)
+            if (settings.SelectedRenkoStyle == RenkoStyle.Fixed)
             {
                 // The special-symbol branch ignores BoxSize and pipSize, and needs a non-empty
                 // bars list.

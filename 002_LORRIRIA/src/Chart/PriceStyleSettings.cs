@@ -36,7 +36,7 @@ namespace LORRIRIA.Chart
 
                     // The box size matters only for Traditional style, and the ATR length only for
                     // ATR style, so a change to an unused value is ignored.
-                    if (newPriceStyleSettings.MPDSettings.SelectedRenkoStyle == RenkoStyle.Traditional &&
+                    if (newPriceStyleSettings.MPDSettings.SelectedRenkoStyle == RenkoStyle.Fixed &&
                         newPriceStyleSettings.MPDSettings.BoxSize != this.MPDSettings.BoxSize)
                         return true;
 

@@ -273,8 +273,6 @@ namespace LORRIRIA.Chart
             _templateSetter.SetTemplateAndStart(ChartTemplateItems.Settings, template);
         }
 
-        private LineStudy.StudyTypeEnum _lastStudyType;
-
         private void FireOnBarChanged()
         {
             if (OnSourceElementChanged != null)

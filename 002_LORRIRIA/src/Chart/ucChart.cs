@@ -566,9 +566,6 @@ namespace LORRIRIA.Chart
         }
         #endregion
 
-        public static readonly DependencyProperty PreserveIdProperty =
-            DependencyProperty.RegisterAttached("PreserveId", typeof(string), typeof(ucChart));
-
         public static void SetPreserveId(UIElement element, string value)
         {
             element.SetValue(PreserveIdProperty, value);

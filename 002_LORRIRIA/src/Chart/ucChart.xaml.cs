@@ -213,7 +213,6 @@ namespace LORRIRIA.Chart
         private bool _showPendingOrders;
         private bool _showAlerts;
         private bool _showEventMarkers;
-        private bool _toolsAutoSelect;
         private EConfigurablePipSize _tickSize;
         private LORRIRIA.Interfaces.EconomicCalendar.ECEventVolatilityFilter _eventVolatilityFilter;
         private MoveUndoRedoLineStudy _currentMoveUndoRedoLineStudy;
@@ -242,25 +241,10 @@ namespace LORRIRIA.Chart
         private ChartTemplate _applyAllOptimizedTemplate;
         private ChartTemplate _applyAllLoadedNotShownTemplate;
         private MwiChild _parentWindow;
-        private List<LORRIRIA.Interfaces.Symbol> _predefinedSymbols;
-        private LORRIRIA.Interfaces.Symbol _selectedSymbol;
-        private bool _isCrosshairActive;
-        private bool _isInfoBoxActive;
-        private bool _hasNewMessages;
-        private AutoCompleteFilterPredicate<object> _symbolFilterPredicate;
-        private bool _notifyNewMessage;
-        private TimeFrame _selectedTimeFrame;
-        private EChartType _selectedChartType;
-        private LinePattern _selectedLinePattern;
         private bool _showOrdersTable;
         private bool _showSpreadInfo;
         private ChartCustomMenuVM _commandsVM;
         private ATSSystem _atsSystem;
-        /// <summary>
-        /// A null value means no price is recorded for a right click. Readers should check HasValue
-        /// before using it.
-        /// </summary>
-        private double? _rightClickPrice;
         private double _lastQuotePrice;
         private string _selectedMenuName;
         private bool _needScrollAfterAdding;
@@ -269,7 +253,6 @@ namespace LORRIRIA.Chart
         private double elementX;
         private double elementY;
         private bool spread_IsPressed;
-        private bool _isRegularWsp;
         private bool _isObjectSelected;
         private bool _isAllcandlestickSelected;
 

@@ -1,11 +1,8 @@
-using System.Windows.Controls;
-using LORRIRIA.Interfaces;
-
-namespace LORRIRIA.Chart {
+namespace LORRIRIA.Interfaces {
 	/// <summary>
 	/// A timeframe is the pair of Interval and Periodicity, both settable.
 	/// </summary>
-	internal interface ITimeFrame {
+	public interface ITimeFrame {
 		int Interval { get; set; }
 		EPeriodicity Periodicity { get; set; }
 	}

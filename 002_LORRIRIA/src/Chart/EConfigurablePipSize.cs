@@ -1,0 +1,15 @@
+namespace LORRIRIA.Chart {
+	/// <summary>
+	/// Price step of the chart's Y scale. Default takes the symbol's own pip size; the others are
+	/// fixed steps from 10 down to 0.0001.
+	/// </summary>
+	public enum EConfigurablePipSize {
+		Default,
+		TensOfUnits,
+		Unit,
+		TenTenth,
+		Hundredth,
+		Thousandth,
+		TenMillionth
+	}
+}
