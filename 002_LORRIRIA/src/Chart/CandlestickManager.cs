@@ -9,6 +9,7 @@ namespace LORRIRIA.Chart
     using LORRIRIA.Interfaces;
 
     using ModulusFE;
+    using AppColors = LORRIRIA.Classes.AppColors;
 
     /// <summary>
     /// Keeps one calculator per enabled pattern and merges their results into a date-to-colour map

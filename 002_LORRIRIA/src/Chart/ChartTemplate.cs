@@ -10,7 +10,6 @@ using JetBrains.Annotations;
 using LORRIRIA.Chart.TimeframeOverlay;
 using LORRIRIA.Classes;
 using LORRIRIA.Classes.AppColors;
-using LORRIRIA.Classes.Helpers;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;

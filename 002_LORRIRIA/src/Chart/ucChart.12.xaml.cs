@@ -14,40 +14,18 @@ using Microsoft.Win32;
 
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Broker;
-using LORRIRIA.Chart.Localization;
-using LORRIRIA.Chart.SupportResistance;
-using LORRIRIA.Chart.SupportResistance.BsCore;
-using LORRIRIA.Chart.SupportResistance.HistoricalPattern;
-using LORRIRIA.Chart.SupportResistance.Importers;
-using LORRIRIA.Chart.SupportResistance.OverlayBars.PriceInversion;
-using LORRIRIA.Chart.SupportResistance.PatternRecognition;
 using LORRIRIA.Chart.UndoRedo;
-using LORRIRIA.Common.DataModel;
-using LORRIRIA.Common.XmlSerialization;
-using LORRIRIA.Controlling;
-using LORRIRIA.Data;
 using LORRIRIA.DataManager;
 using LORRIRIA.Interfaces;
 using LORRIRIA.Interfaces.EconomicCalendar;
-using LORRIRIA.Logging;
 using LORRIRIA.PernissionManager;
-using LORRIRIA.Resources;
-using LORRIRIA.Resources.Localization;
-using LORRIRIA.Resources.Models.Templates;
-using LORRIRIA.Settings;
-using LORRIRIA.Support;
 using LORRIRIA.UserServer;
-using LORRIRIA.UserServer.Localization;
-using LORRIRIA.UserServer.UserChart;
-using LORRIRIA.Workspaces;
-using LORRIRIAUserServer.CloudTemplates;
 
 using NLog;
 using NLog.Common;
 
 using EventArgs = System.EventArgs;
 using Point = System.Windows.Point;
-using LORRIRIA.Chart.SupportResistance.OverlayBars.Pivot;
 
 namespace LORRIRIA.Chart
 {

@@ -33,7 +33,6 @@ using Xceed.Wpf.Toolkit;
 
 
 using Color = System.Windows.Media.Color;
-using DataPoint = System.Windows.Controls.DataVisualization.Charting.DataPoint;
 using Line = ModulusFE.LineStudies.Line;
 using Point = System.Windows.Point;
 using TextBox = System.Windows.Controls.TextBox;

@@ -23,6 +23,7 @@ using MessageBox = System.Windows.MessageBox;
 using ParameterType = ModulusFE.ParameterType;
 using Series = ModulusFE.Series;
 using Text = System.Text;
+using static LORRIRIA.Core;
 
 namespace LORRIRIA.Chart
 {

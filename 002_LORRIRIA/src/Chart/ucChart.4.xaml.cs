@@ -10,32 +10,21 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using LORRIRIA.Auto_Trading_System;
-using LORRIRIA.CanvasRibbon;
 using LORRIRIA.Chart.Alerts;
 using LORRIRIA.Chart.Alerts.ObjectAlerts;
-using LORRIRIA.Chart.Drawing;
 using LORRIRIA.Chart.Encapsulation;
-using LORRIRIA.Chart.KagiDrawings;
 using LORRIRIA.Classes.AppColors;
-using LORRIRIA.Classes.Bars;
-using LORRIRIA.Classes.Bars.KagiBars;
 using LORRIRIA.DataManager;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Indicators.Encapsulations;
 using LORRIRIA.Interfaces;
-using LORRIRIA.Interfaces.Templates;
 using LORRIRIA.MwiWindows;
 using NLog;
 using ModulusFE;
 using ModulusFE.Bars;
 using ModulusFE.LineStudies;
 using ChartSelection = LORRIRIA.Interfaces.ChartSelection;
-using LORRIRIA.Chart.OrdersAndPositions;
-using LORRIRIA.Auto_Trading_System.Backtesting.OptimizeBot;
-using LORRIRIA.Auto_Trading_System.Backtesting.OptimizationTables;
-using LORRIRIA.Classes.TradeScriptRules;
-using LORRIRIA.Classes.ChartBars;
 
 
 namespace LORRIRIA.Chart

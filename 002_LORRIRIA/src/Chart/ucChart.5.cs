@@ -14,22 +14,16 @@ using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Broker;
 using LORRIRIA.Chart.CustomMenu;
 using LORRIRIA.Chart.UndoRedo;
-using LORRIRIA.Chart.WeeklyOpensDailyPivots;
 using LORRIRIA.Custom_Controls;
-using LORRIRIA.Custom_Controls.FontFamilyManager;
 using LORRIRIA.DataManager;
 using LORRIRIA.GlobalSettings;
-using LORRIRIA.GlobalSettings.CollectionUpdateRules;
-using LORRIRIA.GlobalSettings.UserInfo;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
-using LORRIRIA.Resources;
 using LORRIRIA.TradeScript;
 using LORRIRIA.TradeScript.ActorUpdateRules;
 using LORRIRIA.TradeScript.Interfaces;
-using LORRIRIA.User.SubscriptionManager;
 using NLog;
 
 namespace LORRIRIA.Chart

@@ -13,11 +13,8 @@ using LORRIRIA.GlobalSettings;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using NLog;
-using FunctionItem = LORRIRIA.Indicators.FunctionItem;
-using Indicator = LORRIRIA.Indicators.Indicator;
 using XmlSerializer = System.Xml.Serialization.XmlSerializer;
 using IChartDataProvider = LORRIRIA.Auto_Trading_System.IChartDataProvider;
-using ObjectAlertItem = LORRIRIA.Chart.Alerts.ObjectAlertItem;
 
 
 namespace LORRIRIA.Chart

@@ -11,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
 using ModulusFE;
+using ModulusFE.LineStudies;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using LORRIRIA.DataManager;

@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using ModulusFE.LineStudies;
 using LORRIRIA.Indicators;
+using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
 using NLog;
 
@@ -343,8 +344,8 @@ namespace LORRIRIA.Chart
                 BarsAmount = StockChartX.RecordCount,
                 chartTimeZoneInfo = chartTimeZoneInfo,
                 Version = Assembly.GetExecutingAssembly().GetName().Version,
-                ChartIndicatorsAlertsXML = Chart.Core.GlobalCore.SaveChartIndicatorsAlerts(_indicatorAlertContainer.Alerts),
-                ChartObjectAlertsXML = Chart.Core.GlobalCore.SaveChartObjectAlerts(_objectAlertContainer.Alerts),
+                ChartIndicatorsAlertsXML = Core.GlobalCore.SaveChartIndicatorsAlerts(_indicatorAlertContainer.Alerts),
+                ChartObjectAlertsXML = Core.GlobalCore.SaveChartObjectAlerts(_objectAlertContainer.Alerts),
                 ShowOrdersInfo = ShowOrdersTable,
                 ShowSpreadInfo = ShowSpreadInfo,
                 ChartType = SelectedChartType,
@@ -516,7 +517,7 @@ namespace LORRIRIA.Chart
             // Indicator alerts are queued with a false flag and added later. Object alerts are
             // bound to this chart's control right away so they can find their line studies.
             _alertsForAdding.Clear();
-            var indicatorsAlerts = Chart.Core.GlobalCore.LoadChartIndicatorsAlerts(chartWorkspace.ChartIndicatorsAlertsXML);
+            var indicatorsAlerts = Core.GlobalCore.LoadChartIndicatorsAlerts(chartWorkspace.ChartIndicatorsAlertsXML);
             if (indicatorsAlerts != null)
             {
                 foreach (var alert in indicatorsAlerts)
@@ -524,7 +525,7 @@ namespace LORRIRIA.Chart
                     _alertsForAdding.Add(alert, false);
                 }
             }
-            var objectAlerts = Chart.Core.GlobalCore.LoadChartObjectAlerts(chartWorkspace.ChartObjectAlertsXML);
+            var objectAlerts = Core.GlobalCore.LoadChartObjectAlerts(chartWorkspace.ChartObjectAlertsXML);
             if (objectAlerts != null)
             {
                 foreach (var alert in objectAlerts)
@@ -616,8 +617,8 @@ namespace LORRIRIA.Chart
                     ShowOrdersInfo = ShowOrdersTable,
                     ShowSpreadInfo = ShowSpreadInfo,
                     ChartType = SelectedChartType,
-                    ChartIndicatorsAlertsXML = Chart.Core.GlobalCore.SaveChartIndicatorsAlerts(_indicatorAlertContainer.Alerts),
-                    ChartObjectAlertsXML = Chart.Core.GlobalCore.SaveChartObjectAlerts(_objectAlertContainer.Alerts),
+                    ChartIndicatorsAlertsXML = Core.GlobalCore.SaveChartIndicatorsAlerts(_indicatorAlertContainer.Alerts),
+                    ChartObjectAlertsXML = Core.GlobalCore.SaveChartObjectAlerts(_objectAlertContainer.Alerts),
                     MenuTemplate = CommandsVM.SelectedMenuName
                 };
         }

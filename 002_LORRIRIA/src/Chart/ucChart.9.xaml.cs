@@ -19,32 +19,23 @@ using ModulusFE.LineStudies.EventArg;
 using ModulusFE.PaintObjects;
 using ModulusFE.PaintObjects.ClippingObjects;
 using ModulusFE.PaintObjects.PaintProperties;
-using LORRIRIA.ATSStudies;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Broker;
 using LORRIRIA.Chart;
 using LORRIRIA.Chart.Alerts;
 using LORRIRIA.Chart.Alerts.ObjectAlerts;
-using LORRIRIA.Chart.Alerts.PriceAlert;
 using LORRIRIA.CustomControls;
-using LORRIRIA.CustomControls.WindowsControls;
-using LORRIRIA.DataFeed;
 using LORRIRIA.DataManager;
 using LORRIRIA.EconomicCalendar;
 using LORRIRIA.GlobalSettings;
-using LORRIRIA.GlobalSettings.GlobalExtesions;
-using LORRIRIA.GlobalSettings.RestoreSettings;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
 using LORRIRIA.PernissionManager;
 using LORRIRIA.PropertyGrid;
-using LORRIRIA.TradeOptions;
 using LORRIRIA.TradeScript;
 using Xceed.Wpf.Toolkit;
-using PropertyItem = LORRIRIA.CustomControls.PropertyItem;
-using PropertyItemCollection = LORRIRIA.CustomControls.WindowsControls.PropertyItemCollection;
 #endregion
 
 namespace LORRIRIA.Chart

@@ -3,13 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
-using LORRIRIA.Auto_Trading_System.Messages;
 using LORRIRIA.AttachedProperties;
-using LORRIRIA.Chart.ChartEvents;
 using LORRIRIA.Chart.CustomMenu;
-using LORRIRIA.Chart.Properties;
 using LORRIRIA.Cloud;
-using LORRIRIA.DataManager.Indicators;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces.CloudEntities;
 using LORRIRIA.MVVM;
@@ -19,12 +15,9 @@ using LORRIRIA.PropertyGrid;
 using NDepend.Path;
 using LORRIRIA.Interfaces;
 using System.Linq;
-using LORRIRIA.Chart.AlertManager;
-using LORRIRIA.Chart.PrintChart;
 using LORRIRIA.Chart.TimeframeOverlay;
 using LORRIRIA.Helpers;
 using LORRIRIA.DataManager;
-using LORRIRIA.Broker.WPF.BrokerView;
 
 namespace LORRIRIA.Chart
 {

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using LORRIRIA.MVVM;
+using static LORRIRIA.Core;
 
 namespace LORRIRIA.Chart
 {

@@ -6,6 +6,7 @@ namespace LORRIRIA.Chart
     using LORRIRIA.CustomControls;
     using LORRIRIA.Helper;
     using LORRIRIA.Indicators;
+    using LORRIRIA.Interfaces;
     using System;
     using System.Collections.Generic;
     using System.IO;

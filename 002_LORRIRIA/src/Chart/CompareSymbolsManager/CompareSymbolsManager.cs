@@ -48,6 +48,14 @@ namespace LORRIRIA.CompareSymbolsManager
         }
 
         /// <summary>
+        /// True while at least one symbol is compared on the chart.
+        /// </summary>
+        public bool HasSymbols
+        {
+            get { return _compared.Count > 0; }
+        }
+
+        /// <summary>
         /// Lets the user choose the compared symbols among the chart's symbols (all but its own).
         /// Symbols taken off are removed from the chart; new ones are loaded.
         /// </summary>
