@@ -52,7 +52,7 @@ namespace LORRIRIA.Indicators
         /// <summary>
         /// The lorriria sources suffixes.
         /// </summary>
-        private static readonly string[] _lorririaSourcesSuffixes = { "", ".Open", ".High", ".Low", ".Close" };
+        private static readonly string[] _lorririaSourcesSuffixes = { ".Open", ".High", ".Low", ".Close", "" };
 
 
         private Dictionary<DateTime, Color> _indicatorIntersectBarColors = new Dictionary<DateTime, Color>();
