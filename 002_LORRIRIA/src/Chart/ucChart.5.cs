@@ -22,8 +22,6 @@ using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
 using LORRIRIA.TradeScript;
-using LORRIRIA.TradeScript.ActorUpdateRules;
-using LORRIRIA.TradeScript.Interfaces;
 using NLog;
 
 namespace LORRIRIA.Chart

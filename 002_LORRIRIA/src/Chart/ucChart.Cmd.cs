@@ -9,8 +9,6 @@ using LORRIRIA.Cloud;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces.CloudEntities;
 using LORRIRIA.MVVM;
-using LORRIRIA.MwiWindows.Menu;
-using LORRIRIA.MwiWindows.Menu.Item;
 using LORRIRIA.PropertyGrid;
 using NDepend.Path;
 using LORRIRIA.Interfaces;

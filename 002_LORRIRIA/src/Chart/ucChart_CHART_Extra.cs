@@ -13,7 +13,6 @@ using static ModulusFE.StockChartX;
 using ModulusFE.Utilities;
 using JetBrains.Annotations;
 using LORRIRIA.Indicators;
-using LORRIRIA.TradeScript.ReturnTypes;
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
