@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Threading;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
-using LORRIRIA.MwiWindows.ChartComponents.LineStudies;
 using ModulusFE;
 using ModulusFE.LineStudies;
 using static ModulusFE.StockChartX;
