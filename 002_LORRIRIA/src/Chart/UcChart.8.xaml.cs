@@ -473,7 +473,7 @@ namespace LORRIRIA.Chart
                 ATSSymbols = new List<ATSSymbolsWrapper>(),
                 Id = Id,
                 TickSize = _tickSize,
-                DrawingTimeFrame = Converters.TimeFrameToTimeSpan(Periodicity, Interval),
+                DrawingTimeFrame = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval),
                 AnchoredObjects = _anchoredByDefault,
                 DailyEncapsulation = IsDailyEnabled,
                 WeeklyEncapsulation = IsWeeklyEnabled,

@@ -122,10 +122,10 @@ namespace LORRIRIA.Chart
         /// </summary>
         private void LinkAllObjectHigherTFExecute(object obj)
         {
-            TimeSpan timeframe = Converters.TimeFrameToTimeSpan(Periodicity, Interval);
+            TimeSpan timeframe = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval);
             // The span is captured once above, so the predicate compares every other chart against
             // this chart's timeframe at the moment of the call.
-            Func<ucChart, bool> predicate = chart => Converters.TimeFrameToTimeSpan(chart.Periodicity, chart.Interval) > timeframe;
+            Func<ucChart, bool> predicate = chart => Interfaces.Converters.TimeFrameToTimeSpan(chart.Periodicity, chart.Interval) > timeframe;
             LinkObjectsExecute(predicate);
         }
 
@@ -135,8 +135,8 @@ namespace LORRIRIA.Chart
         /// </summary>
         private void LinkAllObjectLowerTFExecute(object obj)
         {
-            TimeSpan timeframe = Converters.TimeFrameToTimeSpan(Periodicity, Interval);
-            Func<ucChart, bool> predicate = chart => Converters.TimeFrameToTimeSpan(chart.Periodicity, chart.Interval) < timeframe;
+            TimeSpan timeframe = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval);
+            Func<ucChart, bool> predicate = chart => Interfaces.Converters.TimeFrameToTimeSpan(chart.Periodicity, chart.Interval) < timeframe;
             LinkObjectsExecute(predicate);
         }
 
@@ -147,7 +147,7 @@ namespace LORRIRIA.Chart
         /// </summary>
         private void LinkObjectsExecute(Func<ucChart, bool> predicate)
         {
-            TimeSpan timeFrame = Converters.TimeFrameToTimeSpan(Periodicity, Interval);
+            TimeSpan timeFrame = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval);
 
             // Only drawings with IsAnchored false get anchor details written into their saveable
             // tags. Drawings already anchored are serialized as they are.

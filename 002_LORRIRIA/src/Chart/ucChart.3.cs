@@ -410,7 +410,7 @@ namespace LORRIRIA.Chart
 
     	private int GetIndex(DateTime date)
         {
-			var tf = Converters.TimeFrameToTimeSpan(Periodicity, Interval);
+			var tf = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval);
             var dates = AnchorDetails.GetChartDates(StockChartX);
             double? value;
             if (AnchorDetails.DateToIndex(date, dates, tf, out value) != DateToIndexResults.OK)

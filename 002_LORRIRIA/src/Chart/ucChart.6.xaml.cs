@@ -57,7 +57,7 @@ namespace LORRIRIA.Chart
                 //Will be selected as first symbol and reloaded as regular symbol
                 if (string.IsNullOrWhiteSpace(selection.Symbol)) return;
 
-                TimeSpan timeframe = Converters.TimeFrameToTimeSpan(Periodicity, Interval);
+                TimeSpan timeframe = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval);
                 _isLoadingData = true;
                 // A new selection invalidates any partial bar from the previous symbol, so the
                 // tick counter restarts at zero along with the bar time.
