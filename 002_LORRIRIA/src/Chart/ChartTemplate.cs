@@ -10,7 +10,6 @@ using JetBrains.Annotations;
 using LORRIRIA.Chart.TimeframeOverlay;
 using LORRIRIA.Classes;
 using LORRIRIA.Classes.AppColors;
-using LORRIRIA.Classes.Helpers;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
@@ -66,7 +65,7 @@ namespace LORRIRIA.Chart {
             PostMarketColor = Colors.Cyan;
             XGridStyle = ChartAxisStyle.Dash;
             YGridStyle = ChartAxisStyle.Dash;
-            TickSize = EConfigurablePipSize.Symbol;
+            TickSize = EConfigurablePipSize.Default;
             ZoomScroll = true;
             AnchorObjects = true;
             Drawings = new DrawingSaveItem();

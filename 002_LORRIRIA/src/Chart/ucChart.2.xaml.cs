@@ -33,13 +33,10 @@ using NLog;
 using Application = System.Windows.Application;
 using DateTime = System.DateTime;
 using Point = System.Windows.Point;
-using ATSContainer = LORRIRIA.Chart.Alerts.ATSContainer;
 using Color = System.Windows.Media.Color;
 using Cursors = System.Windows.Input.Cursors;
 using MessageBox = System.Windows.MessageBox;
 using Process = System.Diagnostics.Process;
-using ProgressBar = LORRIRIA.UIHelpers.ProgressBar;
-using BarCollection = LORRIRIA.Indicators.BarCollection;
 using Bitmap = System.Drawing.Bitmap;
 using RotateFlipType = System.Drawing.RotateFlipType;
 using Indicator = ModulusFE.Indicators.Indicator;
@@ -125,10 +122,10 @@ namespace LORRIRIA.Chart
         /// </summary>
         private void LinkAllObjectHigherTFExecute(object obj)
         {
-            TimeSpan timeframe = Converters.TimeFrameToTimeSpan(Periodicity, Interval);
+            TimeSpan timeframe = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval);
             // The span is captured once above, so the predicate compares every other chart against
             // this chart's timeframe at the moment of the call.
-            Func<ucChart, bool> predicate = chart => Converters.TimeFrameToTimeSpan(chart.Periodicity, chart.Interval) > timeframe;
+            Func<ucChart, bool> predicate = chart => Interfaces.Converters.TimeFrameToTimeSpan(chart.Periodicity, chart.Interval) > timeframe;
             LinkObjectsExecute(predicate);
         }
 
@@ -138,8 +135,8 @@ namespace LORRIRIA.Chart
         /// </summary>
         private void LinkAllObjectLowerTFExecute(object obj)
         {
-            TimeSpan timeframe = Converters.TimeFrameToTimeSpan(Periodicity, Interval);
-            Func<ucChart, bool> predicate = chart => Converters.TimeFrameToTimeSpan(chart.Periodicity, chart.Interval) < timeframe;
+            TimeSpan timeframe = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval);
+            Func<ucChart, bool> predicate = chart => Interfaces.Converters.TimeFrameToTimeSpan(chart.Periodicity, chart.Interval) < timeframe;
             LinkObjectsExecute(predicate);
         }
 
@@ -150,7 +147,7 @@ namespace LORRIRIA.Chart
         /// </summary>
         private void LinkObjectsExecute(Func<ucChart, bool> predicate)
         {
-            TimeSpan timeFrame = Converters.TimeFrameToTimeSpan(Periodicity, Interval);
+            TimeSpan timeFrame = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval);
 
             // Only drawings with IsAnchored false get anchor details written into their saveable
             // tags. Drawings already anchored are serialized as they are.

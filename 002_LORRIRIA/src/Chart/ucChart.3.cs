@@ -33,7 +33,6 @@ using Xceed.Wpf.Toolkit;
 
 
 using Color = System.Windows.Media.Color;
-using DataPoint = System.Windows.Controls.DataVisualization.Charting.DataPoint;
 using CustomIndicator = LORRIRIA.Indicators.CustomIndicator;
 using Point = System.Windows.Point;
 using TextBox = System.Windows.Controls.TextBox;
@@ -411,7 +410,7 @@ namespace LORRIRIA.Chart
 
     	private int GetIndex(DateTime date)
         {
-			var tf = Converters.TimeFrameToTimeSpan(Periodicity, Interval);
+			var tf = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval);
             var dates = AnchorDetails.GetChartDates(StockChartX);
             double? value;
             if (AnchorDetails.DateToIndex(date, dates, tf, out value) != DateToIndexResults.OK)
