@@ -84,7 +84,10 @@ namespace LORRIRIA
 		private void ExecuteSimpleStopOCO(object o)
 		{
 			if (!Core.Broker.CurrentBroker.IsConnected) return;
-
+			var window = new wndSimpleOCO(Core) { Owner = this };
+			window.cbxSide.SelectedIndex = 2;
+			window.cbxSide1.SelectedIndex = 3;
+			window.ShowDialog();
 		}
 
 		private void ExecuteComplexOCO(object o)

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using JetBrains.Annotations;
 using LORRIRIA.MVVM;
-using ModulusFE.Data;
 
 namespace LORRIRIA.Classes
 {

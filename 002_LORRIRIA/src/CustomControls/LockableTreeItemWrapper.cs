@@ -15,5 +15,13 @@ namespace LORRIRIA.CustomControls
             : base(name, t, prms, true)
         {
         }
+
+        /// <summary>
+        /// A set listed by name only; its indicators are loaded when it is picked.
+        /// </summary>
+        public LockableTreeItemWrapper(string name, TreeObjectType t)
+            : this(name, t, null)
+        {
+        }
     }
 }

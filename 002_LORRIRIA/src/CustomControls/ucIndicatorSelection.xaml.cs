@@ -19,14 +19,10 @@ using LORRIRIA.Chart;
 using LORRIRIA.Classes;
 using static LORRIRIA.Core;
 using LORRIRIA.Indicators;
-using LORRIRIA.Resources;
 using ModulusFE;
 using ModulusFE.Indicators;
 using IndicatorParameters = ModulusFE.StockChartX_IndicatorsParameters.IndicatorParameters;
-using ModulusFE.Scanner;
 using LORRIRIA.SettingsManagers;
-using LORRIRIA.Custom_Controls.ucIndicatorSelection;
-using LORRIRIA.TradeScript;
 using LORRIRIA.Interfaces.CloudEntities;
 
 namespace LORRIRIA.CustomControls

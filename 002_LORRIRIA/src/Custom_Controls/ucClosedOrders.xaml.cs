@@ -280,7 +280,7 @@ namespace LORRIRIA.Custom_Controls
                 {
                     // The first Rectangle is replaced by the SetPageSize call before Open, so the
                     // page is landscape A4 and the margins are 10, 10, 20, 20.
-                    var document = new Document(new Rectangle(288.0f, 144.0f), 10f, 10f, 20f, 20f);
+                    var document = new iTextSharp.text.Document(new Rectangle(288.0f, 144.0f), 10f, 10f, 20f, 20f);
                     document.SetPageSize(PageSize.A4.Rotate());
                     var writer = PdfWriter.GetInstance(document, fs);
                     document.Open();
@@ -349,15 +349,15 @@ namespace LORRIRIA.Custom_Controls
             // stay in step with it.
             var pdfTable = new PdfPTable(14) { WidthPercentage = 100 };
             pdfTable.SetTotalWidth(new float[] { 8f, 8f, 10f, 8f, 10f, 10f, 10f, 10f, 10f, 10f, 10f, 10f, 10f, 10f });
-            var font = FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK);
-            var fontHead = FontFactory.GetFont("Arial", 12, Font.NORMAL, BaseColor.BLACK);
+            var font = FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black);
+            var fontHead = FontFactory.GetFont("Arial", 12, Font.NORMAL, BaseColor.Black);
 
             var pcell1 = new PdfPCell
             {
                 PaddingBottom = 5f,
                 PaddingTop = 5f,
                 Phrase = new Phrase("Broker", fontHead),
-                BackgroundColor = BaseColor.GRAY,
+                BackgroundColor = BaseColor.Gray,
                 HorizontalAlignment = Element.ALIGN_CENTER,
                 VerticalAlignment = Element.ALIGN_CENTER
             };
@@ -365,67 +365,67 @@ namespace LORRIRIA.Custom_Controls
             // which is why changing the phrase afterwards sets up the next column.
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Ticket", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Instrument", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Amount", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("B/S", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Open price", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Open time", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Close price", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Close time", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Pip P/L", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Net P/L", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Opened By", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Closed By", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
             pcell1.Phrase = new Phrase("Comment", fontHead);
-            pcell1.BackgroundColor = BaseColor.GRAY;
+            pcell1.BackgroundColor = BaseColor.Gray;
             pcell1.HorizontalAlignment = Element.ALIGN_CENTER;
             pcell1.VerticalAlignment = Element.ALIGN_CENTER;
             pdfTable.AddCell(pcell1);
@@ -436,7 +436,7 @@ namespace LORRIRIA.Custom_Controls
             {
                 i++;
                 // Even rows are light gray and odd rows are white, counting from 1.
-                var bColor = ((i % 2 == 0) ? BaseColor.LIGHT_GRAY : BaseColor.WHITE);
+                var bColor = ((i % 2 == 0) ? BaseColor.LightGray : BaseColor.White);
                 pcell.Phrase = new Phrase(item.BrokerID.ToString(), font);
                 pcell.BackgroundColor = bColor;
                 pcell.HorizontalAlignment = Element.ALIGN_RIGHT;

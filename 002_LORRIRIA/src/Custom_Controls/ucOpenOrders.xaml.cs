@@ -104,7 +104,7 @@ namespace LORRIRIA.Custom_Controls
 		}
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger(); 
-		public ucOrders ParentOrdersControl { get; set; }
+		public ucOrders.ucOrders ParentOrdersControl { get; set; }
 
 		private readonly Core _core;
 		private readonly ObservableCollection<Order> _sourceInfo;
@@ -123,7 +123,7 @@ namespace LORRIRIA.Custom_Controls
         public ucOpenOrders()
 		{
 			InitializeComponent();
-			_core = LORRIRIA.Custom_Controls.Core.GlobalCore;
+			_core = Core.GlobalCore;
 
 			_sourceInfo = new ObservableCollection<Order>();
 			_openOrdersTotal = new OpenOrdersTotal();

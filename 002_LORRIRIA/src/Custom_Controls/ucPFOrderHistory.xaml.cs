@@ -170,7 +170,7 @@ namespace LORRIRIA.Custom_Controls
              
                 using (var fs = new FileStream(dlg.FileName, FileMode.Create))
                 {
-                    Document document = new Document(new Rectangle(288f, 144f), 10, 10, 20, 20);
+                    iTextSharp.text.Document document = new iTextSharp.text.Document(new Rectangle(288f, 144f), 10, 10, 20, 20);
                     // The page size must be set before Open so that it applies to the first page.
                     // The rectangle passed to the constructor is replaced here by a landscape A4
                     // page.
@@ -231,8 +231,8 @@ namespace LORRIRIA.Custom_Controls
                 csv.Append(String.Format("{0},", item.OrderInfo.Amount.ToString("N1").Replace(',', '.')));
                 // A zero price is written as "-" rather than 0.00000. Zero here means no fill
                 // price.
-                csv.Append(String.Format("{0},", (item.OpenPrice == 0.0M) ? "-" : item.OpenPrice.ToString("N5").Replace(',', '.')));
-                csv.Append(String.Format("{0},", (item.ClosePrice == 0.0M) ? "-" : item.ClosePrice.ToString("N5").Replace(',', '.')));
+                csv.Append(String.Format("{0},", (item.OpenPrice == 0.0) ? "-" : item.OpenPrice.ToString("N5").Replace(',', '.')));
+                csv.Append(String.Format("{0},", (item.ClosePrice == 0.0) ? "-" : item.ClosePrice.ToString("N5").Replace(',', '.')));
                 csv.Append(String.Format("{0},", item.OpenTime.ToString("g")));
                 csv.Append(String.Format("{0},", item.CloseTime.ToString("g")));
                 // For Invalid-side rows, SL and TP come from the order settings as a pip shift,
@@ -263,8 +263,8 @@ namespace LORRIRIA.Custom_Controls
             // to 100, they are scaled to the page width.
             table.SetTotalWidth(new float[] { 6, 6, 6, 6, 3, 7, 4, 6, 6, 6, 6, 6, 6, 6, 5, 5, 5, 6 });
 
-            Font fontContent = FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK);
-            Font fontHeader = FontFactory.GetFont("Arial", 12, Font.NORMAL, BaseColor.BLACK);
+            Font fontContent = FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black);
+            Font fontHeader = FontFactory.GetFont("Arial", 12, Font.NORMAL, BaseColor.Black);
 
             // One header cell object is reused for all headers. AddCell copies the cell, so
             // changing the Phrase afterwards does not alter cells already added.
@@ -274,92 +274,92 @@ namespace LORRIRIA.Custom_Controls
             cell.PaddingTop = 5.0f;
 
             cell.Phrase = new Phrase("Event Time", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Event Name", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Broker ID", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Ticket", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("B/S", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Instrument", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Amount", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Open price", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Close price", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Open time", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Close time", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("SL", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("TP", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("NetPL", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("PipPL", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Spread Protector", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Zone Entry Protector", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
             cell.Phrase = new Phrase("Comments", fontHeader);
-            cell.BackgroundColor = BaseColor.GRAY;
+            cell.BackgroundColor = BaseColor.Gray;
             cell.HorizontalAlignment = Element.ALIGN_CENTER;
             cell.VerticalAlignment = Element.ALIGN_CENTER;
             table.AddCell(cell);
@@ -373,7 +373,7 @@ namespace LORRIRIA.Custom_Controls
                 irow++;
                 // irow starts at 1 for the first data row, so the rows go white, light gray,
                 // white, and so on.
-                BaseColor backGroundColor = (irow % 2 == 0) ? BaseColor.LIGHT_GRAY : BaseColor.WHITE;
+                BaseColor backGroundColor = (irow % 2 == 0) ? BaseColor.LightGray : BaseColor.White;
                 string strSide = "-";
 
                 if (item.Side == EOrderSide.Buy)
@@ -402,10 +402,10 @@ namespace LORRIRIA.Custom_Controls
                 cell1.Phrase = new Phrase(String.Format("{0}", item.OrderInfo.Amount.ToString("N1").Replace(',', '.')));
                 SetCell(cell1, backGroundColor, table);
                 
-                cell1.Phrase = new Phrase(String.Format("{0}", (item.OpenPrice == 0.0M) ? "-" : item.OpenPrice.ToString("N5").Replace(',', '.')));
+                cell1.Phrase = new Phrase(String.Format("{0}", (item.OpenPrice == 0.0) ? "-" : item.OpenPrice.ToString("N5").Replace(',', '.')));
                 SetCell(cell1, backGroundColor, table);
                 
-                cell1.Phrase = new Phrase(String.Format("{0}", (item.ClosePrice == 0.0M) ? "-" : item.ClosePrice.ToString("N5").Replace(',', '.')));
+                cell1.Phrase = new Phrase(String.Format("{0}", (item.ClosePrice == 0.0) ? "-" : item.ClosePrice.ToString("N5").Replace(',', '.')));
                 SetCell(cell1, backGroundColor, table);
                 
                 cell1.Phrase = new Phrase(String.Format("{0}", item.OpenTime.ToString("g")));

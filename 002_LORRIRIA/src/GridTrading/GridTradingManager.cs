@@ -237,7 +237,7 @@ namespace LORRIRIA.GridTrading
             {
                 // A new set waits when it has an activation alert. Otherwise its orders are placed
                 // at once on a background task.
-                if (TradingSet.State == MatrixState.None)
+                if (TradingSet.State == MatrixState.Begin)
                 {
                     MatrixItem matrix = new MatrixItem(TradingSet);
                     _matrixSets[matrix.TradingSet.Symbol] = matrix;
@@ -697,7 +697,7 @@ namespace LORRIRIA.GridTrading
                                 // orders are not counted. It must strictly exceed CloseOnNet, so
                                 // with a target of 50 a net of exactly 50 does not close the set.
                                 var net = matrixMarketOrders.Sum(a => a.PipProfit);
-                                if (net > matrix.CloseOnNet)
+                                if (net > (double)matrix.CloseOnNet)
                                 {
                                     var matrixOrders = allOrders.Where(a => a.Type == EOrderType.Limit || a.Type == EOrderType.Stop)
                                                                 .OrderBy(a => a.OpenTime).ToList();

@@ -15,14 +15,14 @@ using LORRIRIA.UserServer.Classes;
 
 namespace LORRIRIA.GridTrading
 {
-    using Core = global::Core.GlobalCore;
-
     /// <summary>
     /// Dialog model for setting up or editing a grid order set on one symbol. It tracks live quotes
     /// for that symbol while open and puts the result in TradingSet when OK passes its checks.
     /// </summary>
     public class GridTradingSetViewModel : DialogViewModel
     {
+        private static LORRIRIA.Core Core { get { return LORRIRIA.Core.GlobalCore; } }
+
         /// <summary>
         /// Called after a successful OK so the hosting window can close.
         /// </summary>

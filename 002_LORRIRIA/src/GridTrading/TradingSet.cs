@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using static LORRIRIA.Core;
 using LORRIRIA.Chart.Alerts;
 using LORRIRIA.GridTrading;
 using LORRIRIA.Helpers;
@@ -183,7 +184,7 @@ namespace LORRIRIA.GridTrading
         {
             var retList = new List<StealthOrder>();
             // Normal sets and sets still in Wait have no stealth levels.
-            if (MatrixOrdersType == MatrixOrdersType.Normal || State == MatrixState.Wait) return retList;
+            if (MatrixOrdersType == MatrixOrdersType.Pending || State == MatrixState.Wait) return retList;
             // Once Stable, the stored levels are returned as a copy and not recomputed, so filled
             // levels stay removed.
             if (MatrixOrdersType == MatrixOrdersType.Stealth && State == MatrixState.Stable) return _stealthOrders.ToList(); 

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using static LORRIRIA.Core;
 
 namespace LORRIRIA.GridTrading
 {

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using LORRIRIA.Chart.Alerts;
+using static LORRIRIA.Core;
 
 namespace LORRIRIA.GridTrading
 {

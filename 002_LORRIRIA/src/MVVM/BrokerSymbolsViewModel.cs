@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using LORRIRIA.Broker;
+using static LORRIRIA.Core;
 using LORRIRIA.Interfaces;
 
 namespace LORRIRIA.MVVM

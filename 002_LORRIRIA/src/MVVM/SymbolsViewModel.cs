@@ -1,4 +1,5 @@
 using System.Windows.Data;
+using static LORRIRIA.Core;
 using LORRIRIA.Interfaces;
 using LORRIRIA.SettingsManagers;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LORRIRIA.Classes;
 using LORRIRIA.Classes.AppColors;
-using LORRIRIA.Controls.SmartToolsTrading;
 using LORRIRIA.Interfaces;
 
 namespace LORRIRIA.SmartToolsTrading

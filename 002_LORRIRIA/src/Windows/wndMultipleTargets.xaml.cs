@@ -7,6 +7,7 @@ namespace LORRIRIA.Windows {
     using System.Windows;
     using System.Windows.Input;
     using System.Windows.Media;
+    using static LORRIRIA.Core;
     using Interfaces;
     using JetBrains.Annotations;
     using MVVM;

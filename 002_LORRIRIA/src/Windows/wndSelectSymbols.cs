@@ -1,4 +1,6 @@
+using System.ComponentModel;
 using System.Windows;
+using LORRIRIA.MVVM;
 
 namespace LORRIRIA.Windows
 {
@@ -8,11 +10,27 @@ namespace LORRIRIA.Windows
     public partial class wndSelectSymbols : Window
     {
         /// <summary>
-        /// Symbol picker window; construction only loads its XAML layout.
+        /// Symbol picker window over SelectSymbolsViewModel; the lists hand their selections to the
+        /// view model.
         /// </summary>
         public wndSelectSymbols()
         {
             InitializeComponent();
+            var viewModel = (SelectSymbolsViewModel)DataContext;
+            viewModel.SymbolsViewModel.SelectedForexSymbols = lstForex.SelectedItems;
+            viewModel.SymbolsViewModel.SelectedStockSymbols = lstStock.SelectedItems;
+            viewModel.SymbolsViewModel.SelectedCryptoSymbols = lstCrypto.SelectedItems;
+            viewModel.SymbolsViewModel.SelectedFavoriteSymbols = lstFavorite.SelectedItems;
+            viewModel.PropertyChanged += ViewModelOnPropertyChanged;
+        }
+
+        /// <summary>
+        /// The window closes when the view model sets its DialogResult.
+        /// </summary>
+        private void ViewModelOnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "DialogResult")
+                DialogResult = ((DialogViewModel)sender).DialogResult;
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using static LORRIRIA.Core;
 using LORRIRIA.Interfaces;
 
 
