@@ -9,6 +9,9 @@ namespace LORRIRIA.Interfaces
       Msg = msg;
       State = state;
       AccountID = accountId;
+      // A failed action on an order that has no ticket yet is a refused placement.
+      if (!state && obj != null && obj.Ticket <= 0)
+        obj.IsRejected = true;
     }
 
     /// <summary>Gets the order as the broker returned it, or the order that was sent when the action failed.</summary>

@@ -313,14 +313,41 @@ namespace LORRIRIA.Interfaces
             }
         }
 
-        [DataMember]
-        public bool IsPlaced { get; set; }
-        [DataMember]
-        public bool IsCanceled { get; set; }
-        [DataMember]
-        public bool IsClosed { get; set; }
+        /// <summary>
+        /// A pending (limit or stop) order waiting at the broker: not filled (a filled order
+        /// becomes a market order), not closed or deleted (no close time) and not refused.
+        /// </summary>
+        public bool IsPlaced
+        {
+            get { return !IsRejected && CloseTime == DateTime.MinValue && IsPending; }
+        }
+
+        /// <summary>
+        /// A pending order that the broker deleted, cancelled or expired before it filled.
+        /// </summary>
+        public bool IsCanceled
+        {
+            get { return CloseTime != DateTime.MinValue && IsPending; }
+        }
+
+        /// <summary>
+        /// A market position that has been closed.
+        /// </summary>
+        public bool IsClosed
+        {
+            get { return CloseTime != DateTime.MinValue && Type == EOrderType.Market; }
+        }
+
+        /// <summary>
+        /// Set when the broker refused to place the order (see ActionResult).
+        /// </summary>
         [DataMember]
         public bool IsRejected { get; set; }
+
+        private bool IsPending
+        {
+            get { return Type == EOrderType.Limit || Type == EOrderType.Stop; }
+        }
 
         #endregion
         #region INotifyPropertyChanged
