@@ -68,11 +68,17 @@ namespace LORRIRIA.Interfaces
   /// <summary>A change of an order at the broker.</summary>
   public class OrderUpdateEventArgs : EventArgs
   {
+    /// <summary>
+    /// Every broker reports its order updates through this, so the order is marked with the
+    /// update here, in one place, and its flags (IsPlaced, IsCanceled, IsClosed) follow it.
+    /// </summary>
     public OrderUpdateEventArgs(Order order, EUpdateAction action, string accountId)
     {
       Order = order;
       Action = action;
       AccountID = accountId;
+      if (order != null)
+        order.LastUpdate = action;
     }
 
     public Order Order { get; private set; }

@@ -314,28 +314,35 @@ namespace LORRIRIA.Interfaces
         }
 
         /// <summary>
+        /// The last update a broker reported for this order; OrderUpdateEventArgs records it.
+        /// </summary>
+        [DataMember]
+        public EUpdateAction LastUpdate { get; set; }
+
+        /// <summary>
         /// A pending (limit or stop) order waiting at the broker: not filled (a filled order
-        /// becomes a market order), not closed or deleted (no close time) and not refused.
+        /// becomes a market order), not deleted, and not refused.
         /// </summary>
         public bool IsPlaced
         {
-            get { return !IsRejected && CloseTime == DateTime.MinValue && IsPending; }
+            get { return IsPending && !IsCanceled && !IsRejected; }
         }
 
         /// <summary>
-        /// A pending order that the broker deleted, cancelled or expired before it filled.
+        /// A pending order that the broker deleted, cancelled or expired before it filled: the
+        /// broker reported it deleted, or it has a close time.
         /// </summary>
         public bool IsCanceled
         {
-            get { return CloseTime != DateTime.MinValue && IsPending; }
+            get { return IsPending && (LastUpdate == EUpdateAction.Deleted || CloseTime != DateTime.MinValue); }
         }
 
         /// <summary>
-        /// A market position that has been closed.
+        /// A market position that the broker reported closed, or that has a close time.
         /// </summary>
         public bool IsClosed
         {
-            get { return CloseTime != DateTime.MinValue && Type == EOrderType.Market; }
+            get { return Type == EOrderType.Market && (LastUpdate == EUpdateAction.Closed || CloseTime != DateTime.MinValue); }
         }
 
         /// <summary>

@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using LORRIRIA.Broker;
+using LORRIRIA.Classes.AppColors;
+using LORRIRIA.GridTrading;
+using LORRIRIA.Interfaces;
+using LORRIRIA.SmartToolsTrading;
+using LORRIRIA.Windows;
+using Moq;
+using NUnit.Framework;
+using TradeServer = TradingAPI.MT4Server.TradeServer;
+
+namespace LORRIRIA.Tests
+{
+    /// <summary>
+    /// The trading windows' logic that Mono can load, over the demo forex broker (005's Broker with a
+    /// demo account, on a feed whose quotes the test chooses) and the MT4 server stand-in.
+    /// </summary>
+    [TestFixture]
+    public class TradingTests
+    {
+        const string Eur = "EUR/USD";
+
+        Mock<IDataFeed> _feed;
+        QuoteData _last;
+        Broker.Broker _broker;
+        Mock<IBrokerContainer> _container;
+
+        [SetUp]
+        public void LogIn()
+        {
+            _feed = new Mock<IDataFeed>();
+            _feed.Setup(f => f.AllowedSymbols).Returns(new ReadOnlyCollection<Symbol>(new List<Symbol> { new Symbol { Name = Eur } }));
+            _feed.Setup(f => f.GetPipSize(It.IsAny<string>())).Returns(0.0001);
+            _feed.Setup(f => f.GetLastPrice(It.IsAny<string>())).Returns(() => _last);
+            _broker = new Broker.Broker();
+            _broker.SetFeeds(_feed.Object, null);
+            _container = new Mock<IBrokerContainer>();
+            _container.Setup(c => c.CurrentBroker).Returns(_broker);
+            _broker.OrderUpdate += (s, e) => _container.Raise(c => c.OrderUpdate += null, e);
+            var account = new AccountParams { Name = "Demo", BrokerName = Broker.Broker.FOREX_DEMO_BROKER, User = "1002", Balance = 100000, ServerName = "Demo server", IsDemo = true };
+            Assert.IsTrue(_broker.Login(account));
+            _broker.SetDefaultConnection(account);
+            Quote(1.1000);
+        }
+
+        [TearDown]
+        public void LogOut()
+        {
+            _broker.Logout();
+        }
+
+        void Quote(double bid)
+        {
+            _last = new QuoteData { Symbol = Eur, BidPrice = bid, AskPrice = bid + 0.0005, PipSize = 0.0001, Date = DateTime.UtcNow, FeedName = "Test" };
+            _feed.Raise(f => f.OnQuote += null, new QuoteEventArgs(_last));
+        }
+
+        Order Place(EOrderSide side, EOrderType type, double rate)
+        {
+            var result = _broker.PlaceOrder(new Order { BrokerID = "-1", Symbol = Eur, Side = side, Type = type, Size = 0.1, Rate = rate });
+            Assert.IsTrue(result.State, result.Msg);
+            return _broker.GetOrders(o => o.Ticket == result.Obj.Ticket).Single();
+        }
+
+        static void Until(Func<bool> done)
+        {
+            var end = DateTime.UtcNow.AddSeconds(10);
+            while (!done())
+            {
+                Assert.Less(DateTime.UtcNow, end, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// The simple stop OCO as the main window opens it: a buy stop above and a sell stop below,
+        /// grouped by the OCO manager. The order flags follow the broker's updates.
+        /// </summary>
+        [Test]
+        public void SimpleStopOCO_WhenOneLegFills_TheOtherIsCanceled()
+        {
+            var oco = new OCOManager(_container.Object);
+            var buyStop = Place(EOrderSide.Buy, EOrderType.Stop, 1.1050);
+            var sellStop = Place(EOrderSide.Sell, EOrderType.Stop, 1.0950);
+            Assert.IsTrue(buyStop.IsPlaced && sellStop.IsPlaced);
+            Assert.IsNotEmpty(oco.CreateOCO("Simple OCO", oco.GetAvailableOrders().Where(p => p.Ticket == buyStop.Ticket || p.Ticket == sellStop.Ticket).ToList()));
+
+            Quote(1.1060);
+
+            Until(() => sellStop.IsCanceled);
+            Assert.IsFalse(sellStop.IsPlaced);
+            Assert.AreEqual(EOrderType.Market, buyStop.Type);
+            Assert.IsFalse(buyStop.IsPlaced || buyStop.IsClosed || buyStop.IsCanceled);
+            Assert.AreEqual(EOrderState.Opened, buyStop.State);
+            Assert.IsEmpty(oco.Groups);
+        }
+
+        /// <summary>
+        /// A smart fib from 1.1000 (level 0) to 1.1100 (level 1): the 0.618 level's order goes 5% of
+        /// the A-B span before the level with the 5% rule, its stop beyond level 1 and its target at
+        /// the 1.618 level; the broker holds the order at that rate.
+        /// </summary>
+        [Test]
+        public void SmartFibOrder_IsPlacedAtItsLevel_WithTheFivePercentRule()
+        {
+            var levels = new[] { 0, 0.236, 0.382, 0.5, 0.618, 0.786, 1, 1.18, 1.27, 1.618 }
+                .Select(l => new SmartFibLevel { Level = l, Price = Math.Round(1.1000 + 0.0100 * l, 5) }).ToList();
+            var level = levels.Single(l => l.Level == 0.618);
+            var style = new TradableSmartFibStyle { DistanceBeyondAStop = 10, DistanceBeyondAStopType = PercentageBeyondAStop.Pips, DistanceFromDLimit = 0 };
+
+            Assert.AreEqual(EOrderSide.Sell, SmartFibTradingHelper.GetOrderSide(levels));
+            var ab = SmartFibTradingHelper.CalculateABDistance(levels);
+            var rate = SmartFibTradingHelper.GetRateCondition(5, 1.1000, level.Price, ab);
+            Assert.AreEqual(1.10568, rate, 1e-9);
+            Assert.AreEqual(1.1110, SmartFibTradingHelper.CalculateSL(levels, style, 0.0001), 1e-9);
+            Assert.AreEqual(1.11618, SmartFibTradingHelper.CalculateTP(levels, level, style, 0.0001), 1e-9);
+            Assert.AreEqual(levels.Single(l => l.Level == 0.382).Price, SmartFibTradingHelper.CalculateSL(levels, style, 0.0001, levels[0]), "an entry at level 0 stops at 0.382");
+
+            var order = SmartFibTradingHelper.GetOrderFromFibtrade(new SmartFibTrade(Eur, EOrderSide.Sell) { Size = 0.1, Comments = "Power fibs #1" });
+            order.Type = EOrderType.Limit;
+            order.Rate = rate;
+            var result = _broker.PlaceOrder(order);
+
+            Assert.IsTrue(result.State, result.Msg);
+            var held = _broker.GetOrders(o => o.Ticket == result.Obj.Ticket).Single();
+            Assert.AreEqual(rate, held.OpenPrice, 1e-9);
+            Assert.IsTrue(held.IsPlaced);
+            Assert.AreEqual(EPlaceBy.Modulus, order.PlacedBy);
+        }
+
+        /// <summary>
+        /// A stealth level of a grid set fires once the price reaches it from either side; the first
+        /// price only sets where the check starts, and a start exactly on the level sees no crossing.
+        /// </summary>
+        [Test]
+        public void StealthOrder_FiresWhenThePriceReachesIt()
+        {
+            var above = new StealthOrder { Above = true, Level = 1, Price = 1.1020 };
+            Assert.IsFalse(above.PriceCrossed(1.1030), "the first price only starts the check");
+            Assert.IsFalse(above.PriceCrossed(1.1025));
+            Assert.IsTrue(above.PriceCrossed(1.1020));
+
+            var below = new StealthOrder { Above = false, Level = 1, Price = 1.0980 };
+            below.PriceCrossed(1.0980);
+            Assert.IsFalse(below.PriceCrossed(1.0970), "a start on the level is on neither side");
+            Assert.IsTrue(below.PriceCrossed(1.0990));
+        }
+
+        /// <summary>
+        /// The MT4 server file shipped with the stand-in gives the host and port an account logs in
+        /// with; a server file without a port is refused.
+        /// </summary>
+        [Test]
+        public void MT4Account_LogsInToTheServerOfItsServerFile()
+        {
+            var file = Path.Combine(TestContext.CurrentContext.TestDirectory, "Meta Trader Servers", "MT4 Stand-in", "MT4 Stand-in Server.srv");
+            var host = BrokerHelper.GetServerHost(file);
+            var port = BrokerHelper.GetServerPort(file);
+            TradeServer.AddAccount(host, 4102, "secret", "MT4 Trader", 10000, 100);
+            var account = new AccountParams { Name = "MT4", BrokerName = "MT4 Stand-in", ServerName = "MT4 Stand-in Server", User = "4102", Password = "secret", Host = host, Port = port };
+
+            Assert.IsTrue(_broker.Login(account));
+            Assert.AreEqual(443, port);
+            Assert.IsTrue(account.IsConnected);
+            _broker.Logout(account);
+
+            var noPort = Path.GetTempFileName();
+            File.WriteAllText(noPort, "\n127.0.0.1\n");
+            Assert.Throws<FormatException>(() => BrokerHelper.GetServerPort(noPort));
+            File.Delete(noPort);
+        }
+    }
+}
