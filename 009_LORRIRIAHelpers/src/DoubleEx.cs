@@ -1,18 +1,19 @@
 namespace System
 {
     /// <summary>
-    /// Comparisons of doubles that tolerate the rounding left by price arithmetic.
+    /// Comparison of doubles that tolerates rounding noise; in namespace System so that any file
+    /// using System sees it.
     /// </summary>
     public static class DoubleEx
     {
-        private const double Tolerance = 1e-10;
+        public const double Tolerance = 1e-9;
 
         /// <summary>
-        /// True when the two values differ by no more than 1e-10, far below any price step.
+        /// True when the two values differ by no more than Tolerance.
         /// </summary>
-        public static bool NearEquals(this double value, double other)
+        public static bool NearEquals(this double value1, double value2)
         {
-            return Math.Abs(value - other) <= Tolerance;
+            return Math.Abs(value1 - value2) <= Tolerance;
         }
     }
 }

@@ -43,7 +43,6 @@ using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
 using Xceed.Wpf.Toolkit;
 using Panel = System.Windows.Controls.Panel;
-using ScrollBar = ModulusFE.ScrollBar;
 using MessageBox = System.Windows.MessageBox;
 using Common;
 using LORRIRIA.API.Orders;
@@ -533,6 +532,11 @@ namespace LORRIRIA.Chart
 
         private void CreateIndicatorAlert_Execute(object obj)
         {
+            // The series the menu was opened on is preselected in the dialog.
+            var alert = _indicatorAlertContainer.CreateAndAddAlert(GetCurrentSelectedIndicator());
+
+            if (alert != null)
+                alert.Start();
         }
         #endregion
 
