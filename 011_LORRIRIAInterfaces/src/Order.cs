@@ -313,14 +313,48 @@ namespace LORRIRIA.Interfaces
             }
         }
 
+        /// <summary>
+        /// The last update a broker reported for this order; OrderUpdateEventArgs records it.
+        /// </summary>
         [DataMember]
-        public bool IsPlaced { get; set; }
-        [DataMember]
-        public bool IsCanceled { get; set; }
-        [DataMember]
-        public bool IsClosed { get; set; }
+        public EUpdateAction LastUpdate { get; set; }
+
+        /// <summary>
+        /// A pending (limit or stop) order waiting at the broker: not filled (a filled order
+        /// becomes a market order), not deleted, and not refused.
+        /// </summary>
+        public bool IsPlaced
+        {
+            get { return IsPending && !IsCanceled && !IsRejected; }
+        }
+
+        /// <summary>
+        /// A pending order that the broker deleted, cancelled or expired before it filled: the
+        /// broker reported it deleted, or it has a close time.
+        /// </summary>
+        public bool IsCanceled
+        {
+            get { return IsPending && (LastUpdate == EUpdateAction.Deleted || CloseTime != DateTime.MinValue); }
+        }
+
+        /// <summary>
+        /// A market position that the broker reported closed, or that has a close time.
+        /// </summary>
+        public bool IsClosed
+        {
+            get { return Type == EOrderType.Market && (LastUpdate == EUpdateAction.Closed || CloseTime != DateTime.MinValue); }
+        }
+
+        /// <summary>
+        /// Set when the broker refused to place the order (see ActionResult).
+        /// </summary>
         [DataMember]
         public bool IsRejected { get; set; }
+
+        private bool IsPending
+        {
+            get { return Type == EOrderType.Limit || Type == EOrderType.Stop; }
+        }
 
         #endregion
         #region INotifyPropertyChanged
