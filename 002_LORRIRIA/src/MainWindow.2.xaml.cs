@@ -698,13 +698,13 @@ namespace LORRIRIA
 
 		private void StockScanner_Execute(object o)
 		{
-			if (CheckDuplicateWindows(typeof(StockScannersV))) return;
+			if (CheckDuplicateWindows(typeof(ucStockScanners))) return;
 
 			MwiChild window = CreateMwiChild();
 			if (window == null) return;
 			window.Title = "Stock Filter";
 			window.ShortTitle = window.Title;
-			var stockScanner = new StockScannersV { ParentWindow = window };
+			var stockScanner = new ucStockScanners { ParentWindow = window };
 			window.Content = stockScanner;
 			CurrentMwiParent.AttachedNotMinChildren.Add(window);
 		}

@@ -561,9 +561,9 @@ namespace LORRIRIA
 				res = ctrl;
 				ctrl.LoadState(state);
 			}
-			else if(type == typeof(LORRIRIA.StockScanner.Views.StockScannersV))
+			else if(type == typeof(LORRIRIA.StockScanner.Views.ucStockScanners))
 			{
-				res = new LORRIRIA.StockScanner.Views.StockScannersV();
+				res = new LORRIRIA.StockScanner.Views.ucStockScanners();
 			}
 			else if (type == typeof(ucMwiManageAllAlerts))
 			{

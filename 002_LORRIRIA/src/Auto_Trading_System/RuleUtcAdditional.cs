@@ -8,6 +8,8 @@ namespace LORRIRIA.Auto_Trading_System {
 		Pips,
 
 		Dollars,
+
+		NotSet,
 	}
 
 	/// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
+using static LORRIRIA.Core;
 using NLog;
 
 namespace LORRIRIA.BackTest

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using LORRIRIA.Interfaces;
 using LORRIRIA.Indicators;
+using static LORRIRIA.Core;
 
 namespace LORRIRIA.Auto_Trading_System.BreakOut
 {

@@ -5,7 +5,6 @@ using System.Runtime.Remoting.Messaging;
 using System.Windows;
 using System.Windows.Input;
 using LORRIRIA.Chart;
-using LORRIRIA.Controls;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MVVM;
 using LORRIRIA.StockScanner.Models;
