@@ -12,12 +12,24 @@ namespace LORRIRIA.Auto_Trading_System
         }
 
         /// <summary>
-        /// The dialog closes only when the entry exactly matches the given password, case included;
-        /// a mismatch keeps it open.
+        /// Asks for a password without checking it; the caller compares Password.
+        /// </summary>
+        public wndEnterPassword() : this(null)
+        {
+        }
+
+        public string Password
+        {
+            get { return pbPassword.Password; }
+        }
+
+        /// <summary>
+        /// With a password given, the dialog closes only when the entry exactly matches it, case
+        /// included; a mismatch keeps it open.
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            if (pbPassword.Password.Equals(_password) == false)
+            if (_password != null && pbPassword.Password.Equals(_password) == false)
             {
                 MessageBox.Show("Invalid password", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;

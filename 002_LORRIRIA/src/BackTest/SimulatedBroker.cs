@@ -394,7 +394,7 @@ namespace LORRIRIA.BackTest
                 {
                     // Generic route: looks up the latest ask or bid for each symbol the converter
                     // asks for, and returns null when no tick for it exists.
-                    profitCurrency = DemoTradingHelper.CalculateProfit(order.Profit, order.Symbol, symbol =>
+                    profitCurrency = DemoTradingHelper.CalculateProfit(1, order.Symbol, symbol =>
                     {
                         string swappedSymbol = GlobalCore.SymbolToDataFeedFormat(symbol);
                         return _symbol2LastTick.ContainsKey(GlobalCore.SymbolToDataFeedFormat(swappedSymbol)) ? (order.Side == EOrderSide.Buy ? _symbol2LastTick[swappedSymbol].Ask : _symbol2LastTick[swappedSymbol].Bid) : default(double?);
