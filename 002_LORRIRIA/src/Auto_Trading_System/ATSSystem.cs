@@ -36,6 +36,8 @@ namespace LORRIRIA.Auto_Trading_System
         private Order _addToPositionOf;
         [NonSerialized]
         private double _addToPositionPrice;
+        [NonSerialized]
+        private Dictionary<AutoTradingAlert, DateTime> _alertedOn = new Dictionary<AutoTradingAlert, DateTime>();
 
         public event EventHandler<TradingAlertEventArgs> OnAlert;
         public event EventHandler<TradingActionEventArgs> TradingAction;
@@ -132,6 +134,7 @@ namespace LORRIRIA.Auto_Trading_System
             _provider = provider;
             _trader = trader;
             _live = live;
+            _alertedOn.Clear();
             foreach (var alert in AlertsList)
             {
                 alert.TSName = Name;
@@ -189,7 +192,7 @@ namespace LORRIRIA.Auto_Trading_System
         /// <summary>
         /// Checks the ranges, the add to position and the day breakout on the bars, then runs every
         /// script on the closed ones and raises OnAlert for each "ALERT" (taking the action at once
-        /// in a backtest).
+        /// in a backtest). An alert is raised at most once on a bar, however many quotes it sees.
         /// </summary>
         private void Evaluate(List<BarData> closed, List<BarData> bars)
         {
@@ -216,6 +219,9 @@ namespace LORRIRIA.Auto_Trading_System
 
                 foreach (var alert in AlertsList.ToList())
                 {
+                    DateTime alertedOn;
+                    if (_alertedOn.TryGetValue(alert, out alertedOn) && alertedOn == closed.Last().Date)
+                        continue;
                     var result = alert.Check(closed);
                     if (result != TradeScript.Script.Alert)
                     {
@@ -223,6 +229,7 @@ namespace LORRIRIA.Auto_Trading_System
                             _logger.Warn("ATS {0}, alert {1}: {2}", Name, alert.AlertName, result);
                         continue;
                     }
+                    _alertedOn[alert] = closed.Last().Date;
                     var description = alert.TradingAction == null ? string.Empty : alert.TradingAction.ToString();
                     if (OnAlert != null)
                         OnAlert(this, new TradingAlertEventArgs(alert, this, UserSettings.ExecutionType, description, "ATS alert triggered"));
@@ -500,6 +507,7 @@ namespace LORRIRIA.Auto_Trading_System
             clone._trader = null;
             clone._sync = new object();
             clone._addToPositionOf = null;
+            clone._alertedOn = new Dictionary<AutoTradingAlert, DateTime>();
             clone.AlertsList = AlertsList.Select(a => a.Clone()).ToList();
             clone.TimeFrequency = TimeFrequency.ToList();
             clone.DaysFrequency = DaysFrequency.ToList();
