@@ -26,12 +26,10 @@ using LORRIRIA.GlobalSettings;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
-using LORRIRIA.LeftPanel.News;
-using LORRIRIA.Other;
 using LORRIRIA.PernissionManager;
 using LORRIRIA.ShortCuts;
 using LORRIRIA.SettingsManagers;
-using LORRIRIA.SettingsManagers.NewsSettingsManager;
+using static LORRIRIA.SettingsManagers.NewsSettingsManager;
 using LORRIRIA.SmartToolsTrading;
 using LORRIRIA.SmartTrader;
 using LORRIRIA.UserServer;
@@ -145,7 +143,7 @@ namespace LORRIRIA
 
     public SmartTraderExportManager STExportManager { get; set; }
 
-    public event EventHandler<EventArgs<TimeZoneInfo>> TimeZoneChanged;
+    public event EventHandler<Interfaces.EventArgs<TimeZoneInfo>> TimeZoneChanged;
     public List<Symbol> Favorite { get; private set; }
 
     public TimeZoneInfo TimeZone
@@ -168,7 +166,7 @@ namespace LORRIRIA
 
             if (TimeZoneChanged != null)
             {
-              TimeZoneChanged(this, new EventArgs<TimeZoneInfo>(_timeZone));
+              TimeZoneChanged(this, new Interfaces.EventArgs<TimeZoneInfo>(_timeZone));
               this.changedTimeZone = true;
               _deltaTimeChart = TimeZone.BaseUtcOffset - _barChartTimeZone.BaseUtcOffset;
             }
@@ -1330,8 +1328,8 @@ namespace LORRIRIA
             typeof(TradableSmartFibStyle)
         };
 
-    public System.EventHandler<EventArgs<ucChart>> ATSAdded;
-    public System.EventHandler<EventArgs<ucChart>> ATSRemoved;
+    public System.EventHandler<Interfaces.EventArgs<ucChart>> ATSAdded;
+    public System.EventHandler<Interfaces.EventArgs<ucChart>> ATSRemoved;
 
     public void NotifyAlertRose(Alert alert)
     {
@@ -1652,7 +1650,7 @@ namespace LORRIRIA
       }
     }
 
-    internal static readonly string TemplateExtension=".stt";
+    internal const string TemplateExtension=".stt";
     internal static readonly string FavoriteExtension=".fav";
     internal static readonly string ChartExtenstion=".icx";
     internal static readonly string TmpWorkspaceExtension=".tws";
@@ -2174,7 +2172,7 @@ namespace LORRIRIA
       chart.AtsSystem.OnAlert += this.TsOnOnAlert;
 
       if (ATSAdded != null)
-        ATSAdded(this, new EventArgs<ucChart>(chart));
+        ATSAdded(this, new Interfaces.EventArgs<ucChart>(chart));
     }
 
     public void UnsubscribeFromAlerts(ucChart chart)
@@ -2182,7 +2180,7 @@ namespace LORRIRIA
       chart.AtsSystem.OnAlert -= this.TsOnOnAlert;
 
       if (ATSRemoved != null)
-        ATSRemoved(this, new EventArgs<ucChart>(chart));
+        ATSRemoved(this, new Interfaces.EventArgs<ucChart>(chart));
     }
 
     public event EventHandler<TradingAlertEventArgs> TSOnAlert;

@@ -6,6 +6,14 @@ namespace LORRIRIA
         public string Error { get; set; }
 
         /// <summary>
+        /// A new successful result on every read, so a caller changing it leaves the others alone.
+        /// </summary>
+        public static Result True
+        {
+            get { return new Result { Status = true }; }
+        }
+
+        /// <summary>
         /// Success or failure result with an optional error text.
         /// </summary>
         public static Result False(string error)

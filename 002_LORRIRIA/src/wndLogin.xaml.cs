@@ -24,6 +24,31 @@ namespace LORRIRIA
         {
             InitializeComponent();
 
+            AttachConnectors(connector, additionalConnector);
+        }
+
+        /// <summary>
+        /// Constructor of a view whose connector comes as its DataContext (LoginView): that
+        /// connector is both the main and the additional one.
+        /// </summary>
+        protected wndLogin()
+        {
+            InitializeComponent();
+
+            DataContextChanged += OnDataContextChanged;
+        }
+
+        private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var connector = e.NewValue as IConnector;
+            if (connector == null || Connector != null)
+                return;
+
+            AttachConnectors(connector, connector);
+        }
+
+        private void AttachConnectors(IConnector connector, IConnector additionalConnector)
+        {
             Connector = connector;
             AdditionalConnector = additionalConnector;
 

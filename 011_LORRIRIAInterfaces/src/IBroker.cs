@@ -42,6 +42,9 @@ namespace LORRIRIA.Interfaces
 
     void Logout(AccountParams account);
 
+    /// <summary>Logs every account out.</summary>
+    void Logout();
+
     void SetDefaultConnection(AccountParams account);
 
     ActionResult PlaceOrder(Order order);

@@ -23,7 +23,7 @@ namespace LORRIRIA.SettingsManagers
         /// <summary>
         /// Ключ для шифрованной записи настроек на диск
         /// </summary>
-        private const String DX_KEY = @"ACCOUNTS_SETTINGS_KEY_PLACEHOLDER";
+        private const String DX_KEY = @"<ACC_KY>";
         /// <summary>
         /// Полное имя файла с настройками
         /// </summary>

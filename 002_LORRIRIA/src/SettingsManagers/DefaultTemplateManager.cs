@@ -15,7 +15,6 @@ using LORRIRIA.Chart;
 using LORRIRIA.Classes.AppColors;
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
-using LORRIRIA.WspForms;
 using NDepend.Path;
 using NLog;
 
