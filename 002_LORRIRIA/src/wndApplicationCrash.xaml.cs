@@ -9,7 +9,7 @@ namespace LORRIRIA
     public partial class wndApplicationCrash : Window
     {
         /// <summary>
-        /// The NLog target of the program's log file (NLog.config).
+        /// The NLog target of the program's log file (App.config).
         /// </summary>
         private const string LogTargetName = "file";
 

@@ -38,7 +38,7 @@ namespace LORRIRIA.Tests
             _peer.Start();
             new Thread(Serve) { IsBackground = true }.Start();
             HTTPRequestHelper.TokenUrl = address + "/GetToken";
-            Helper.CalendarUrl = address;
+            EconomicCalendar.FxStreetAPIClient.Helper.CalendarUrl = address;
 
             string data = Path.Combine(TestContext.CurrentContext.TestDirectory, "Data", "calendar");
             _history = File.ReadAllText(Path.Combine(data, "history.json"));

@@ -10,8 +10,7 @@ namespace LORRIRIA.Controls
     {
         public static void BlankMethod()
         {
-            Type[] types = { typeof(Xceed.Wpf.Toolkit.DoubleUpDown) };
-            GC.KeepAlive(types);
+            GC.KeepAlive(typeof(Xceed.Wpf.Toolkit.DoubleUpDown));
         }
     }
 }
