@@ -143,7 +143,7 @@ namespace LORRIRIA
 
     public SmartTraderExportManager STExportManager { get; set; }
 
-    public event EventHandler<Interfaces.EventArgs<TimeZoneInfo>> TimeZoneChanged;
+    public event EventHandler<EventArgs<TimeZoneInfo>> TimeZoneChanged;
     public List<Symbol> Favorite { get; private set; }
 
     public TimeZoneInfo TimeZone
@@ -166,7 +166,7 @@ namespace LORRIRIA
 
             if (TimeZoneChanged != null)
             {
-              TimeZoneChanged(this, new Interfaces.EventArgs<TimeZoneInfo>(_timeZone));
+              TimeZoneChanged(this, new EventArgs<TimeZoneInfo>(_timeZone));
               this.changedTimeZone = true;
               _deltaTimeChart = TimeZone.BaseUtcOffset - _barChartTimeZone.BaseUtcOffset;
             }
@@ -1328,8 +1328,8 @@ namespace LORRIRIA
             typeof(TradableSmartFibStyle)
         };
 
-    public System.EventHandler<Interfaces.EventArgs<ucChart>> ATSAdded;
-    public System.EventHandler<Interfaces.EventArgs<ucChart>> ATSRemoved;
+    public System.EventHandler<EventArgs<ucChart>> ATSAdded;
+    public System.EventHandler<EventArgs<ucChart>> ATSRemoved;
 
     public void NotifyAlertRose(Alert alert)
     {
@@ -2172,7 +2172,7 @@ namespace LORRIRIA
       chart.AtsSystem.OnAlert += this.TsOnOnAlert;
 
       if (ATSAdded != null)
-        ATSAdded(this, new Interfaces.EventArgs<ucChart>(chart));
+        ATSAdded(this, new EventArgs<ucChart>(chart));
     }
 
     public void UnsubscribeFromAlerts(ucChart chart)
@@ -2180,7 +2180,7 @@ namespace LORRIRIA
       chart.AtsSystem.OnAlert -= this.TsOnOnAlert;
 
       if (ATSRemoved != null)
-        ATSRemoved(this, new Interfaces.EventArgs<ucChart>(chart));
+        ATSRemoved(this, new EventArgs<ucChart>(chart));
     }
 
     public event EventHandler<TradingAlertEventArgs> TSOnAlert;

@@ -10,7 +10,6 @@ using JetBrains.Annotations;
 using LORRIRIA.Chart.TimeframeOverlay;
 using LORRIRIA.Classes;
 using LORRIRIA.Classes.AppColors;
-using LORRIRIA.Classes.Helpers;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
@@ -21,7 +20,7 @@ using NLog;
 using ModulusFE;
 using ModulusFE.Indicators;
 using ModulusFE.LineStudies;
-using ModulusFE.StockChartX;
+using static ModulusFE.StockChartX;
 
 namespace LORRIRIA.Chart {
     [Serializable]
@@ -66,7 +65,7 @@ namespace LORRIRIA.Chart {
             PostMarketColor = Colors.Cyan;
             XGridStyle = ChartAxisStyle.Dash;
             YGridStyle = ChartAxisStyle.Dash;
-            TickSize = EConfigurablePipSize.Symbol;
+            TickSize = EConfigurablePipSize.Default;
             ZoomScroll = true;
             AnchorObjects = true;
             Drawings = new DrawingSaveItem();

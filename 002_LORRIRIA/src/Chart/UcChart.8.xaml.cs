@@ -6,7 +6,7 @@ using System.Linq;
 using System.Timers;
 using ModulusFE;
 using ModulusFE.Interfaces;
-using ModulusFE.StockChartX;
+using static ModulusFE.StockChartX;
 using ModulusFE.Formulas;
 using ModulusFE.LineStudies;
 using ModulusFE.Indicators;
@@ -32,7 +32,6 @@ using Microsoft.Win32;
 using Application = System.Windows.Application;
 using DataFormat = System.Windows.DataFormat;
 using MessageBox = System.Windows.MessageBox;
-using Orientation = ModulusFE.Orientation;
 using ModulusFE.LineStudies.Models;
 using LORRIRIA.Broker;
 
@@ -474,7 +473,7 @@ namespace LORRIRIA.Chart
                 ATSSymbols = new List<ATSSymbolsWrapper>(),
                 Id = Id,
                 TickSize = _tickSize,
-                DrawingTimeFrame = Converters.TimeFrameToTimeSpan(Periodicity, Interval),
+                DrawingTimeFrame = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval),
                 AnchoredObjects = _anchoredByDefault,
                 DailyEncapsulation = IsDailyEnabled,
                 WeeklyEncapsulation = IsWeeklyEnabled,

@@ -24,18 +24,13 @@ using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
-using LORRIRIA.OrdersTable;
 using LORRIRIA.PropertyGrid;
-using LORRIRIA.Resources.Helpers;
-using LORRIRIA.Resources.UControls;
 using LORRIRIA.TradeScript;
-using LORRIRIA.TradeWindow;
-using LORRIRIA.WorkArea;
 using ModulusFE;
 using ModulusFE.Indicators;
 using ModulusFE.APR;
 using ModulusFE.LineStudies;
-using ModulusFE.StockChartX;
+using static ModulusFE.StockChartX;
 using Point = System.Windows.Point;
 
 namespace LORRIRIA.Chart

@@ -14,22 +14,14 @@ using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Broker;
 using LORRIRIA.Chart.CustomMenu;
 using LORRIRIA.Chart.UndoRedo;
-using LORRIRIA.Chart.WeeklyOpensDailyPivots;
 using LORRIRIA.Custom_Controls;
-using LORRIRIA.Custom_Controls.FontFamilyManager;
 using LORRIRIA.DataManager;
 using LORRIRIA.GlobalSettings;
-using LORRIRIA.GlobalSettings.CollectionUpdateRules;
-using LORRIRIA.GlobalSettings.UserInfo;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
-using LORRIRIA.Resources;
 using LORRIRIA.TradeScript;
-using LORRIRIA.TradeScript.ActorUpdateRules;
-using LORRIRIA.TradeScript.Interfaces;
-using LORRIRIA.User.SubscriptionManager;
 using NLog;
 
 namespace LORRIRIA.Chart
@@ -272,8 +264,6 @@ namespace LORRIRIA.Chart
             _lastStudyType = (LineStudy.StudyTypeEnum)10000;
             _templateSetter.SetTemplateAndStart(ChartTemplateItems.Settings, template);
         }
-
-        private LineStudy.StudyTypeEnum _lastStudyType;
 
         private void FireOnBarChanged()
         {

@@ -11,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
 using ModulusFE;
+using ModulusFE.LineStudies;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using LORRIRIA.DataManager;
@@ -56,7 +57,7 @@ namespace LORRIRIA.Chart
                 //Will be selected as first symbol and reloaded as regular symbol
                 if (string.IsNullOrWhiteSpace(selection.Symbol)) return;
 
-                TimeSpan timeframe = Converters.TimeFrameToTimeSpan(Periodicity, Interval);
+                TimeSpan timeframe = Interfaces.Converters.TimeFrameToTimeSpan(Periodicity, Interval);
                 _isLoadingData = true;
                 // A new selection invalidates any partial bar from the previous symbol, so the
                 // tick counter restarts at zero along with the bar time.
@@ -786,7 +787,7 @@ namespace LORRIRIA.Chart
             UpdateAutoSRPToolsButtonState();
 
             //Update AutoS&R tools
-            var autoSupportLines = StockChartX.LineStudiesCollection.Where(ls => ls is AutoSupportLine).ToList();
+            var autoSupportLines = StockChartX.LineStudiesCollection.Where(ls => ls is ModulusFE.LineStudies.AutoSupportLine).ToList();
 
             // AutoSupportLine tools take the pip size of the current selection; before any
             // selection they keep their old value.
@@ -795,7 +796,7 @@ namespace LORRIRIA.Chart
                 var pipValue = Core.GlobalCore.DataManager.GetPipSize(_selection.Symbol);
                 foreach (var ls in autoSupportLines)
                 {
-                    ((AutoSupportLine) ls).PipValue = pipValue;
+                    ((ModulusFE.LineStudies.AutoSupportLine) ls).PipValue = pipValue;
                 }
             }
 

@@ -19,32 +19,23 @@ using ModulusFE.LineStudies.EventArg;
 using ModulusFE.PaintObjects;
 using ModulusFE.PaintObjects.ClippingObjects;
 using ModulusFE.PaintObjects.PaintProperties;
-using LORRIRIA.ATSStudies;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Broker;
 using LORRIRIA.Chart;
 using LORRIRIA.Chart.Alerts;
 using LORRIRIA.Chart.Alerts.ObjectAlerts;
-using LORRIRIA.Chart.Alerts.PriceAlert;
 using LORRIRIA.CustomControls;
-using LORRIRIA.CustomControls.WindowsControls;
-using LORRIRIA.DataFeed;
 using LORRIRIA.DataManager;
 using LORRIRIA.EconomicCalendar;
 using LORRIRIA.GlobalSettings;
-using LORRIRIA.GlobalSettings.GlobalExtesions;
-using LORRIRIA.GlobalSettings.RestoreSettings;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
 using LORRIRIA.PernissionManager;
 using LORRIRIA.PropertyGrid;
-using LORRIRIA.TradeOptions;
 using LORRIRIA.TradeScript;
 using Xceed.Wpf.Toolkit;
-using PropertyItem = LORRIRIA.CustomControls.PropertyItem;
-using PropertyItemCollection = LORRIRIA.CustomControls.WindowsControls.PropertyItemCollection;
 #endregion
 
 namespace LORRIRIA.Chart
@@ -575,6 +566,22 @@ namespace LORRIRIA.Chart
             }
 
             UpdateAutoSRPToolsButtonState();
+        }
+
+        /// <summary>
+        /// Adds an alert on the selected drawing; for a group of horizontal lines, on its selected
+        /// line. An alert saved with "Save and Run" is started.
+        /// </summary>
+        private void MenuAddObjectAlertOnClick(object sender, RoutedEventArgs routedEventArgs)
+        {
+            LineStudy study = StockChartX.SelectedObjectsCollection.OfType<LineStudy>().LastOrDefault();
+            if (study is IHorizontalGroup)
+                study = ((IHorizontalGroup)study).GetSelectedItem();
+            if (study == null) return;
+
+            ObjectBaseAlert alert = _objectAlertContainer.CreateAndAddAlert(study, Symbol);
+            if (alert != null)
+                alert.Start();
         }
 
         private void MenuEditOnClick(object sender, RoutedEventArgs routedEventArgs)

@@ -13,40 +13,25 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using static LORRIRIA.Core;
-using Helpers;
-using Interfaces;
 using JetBrains.Annotations;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Broker;
 using LORRIRIA.Chart.Alerts;
-using LORRIRIA.Chart.Alerts.AlarmClock;
 using LORRIRIA.Chart.CustomMenu;
-using LORRIRIA.Chart.ImportOrders;
 using LORRIRIA.Chart.TimeframeOverlay;
 using LORRIRIA.DataManager;
-using LORRIRIA.EmailSender;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces.EconomicCalendar;
 using LORRIRIA.MwiWindows;
-using LORRIRIA.Symbols;
-using LORRIRIA.TradeSimulator;
-using LORRIRIA.TradeSimulator.VM;
-using LORRIRIA.TradeSimulator.VM.Arrows;
 using LORRIRIA.Windows;
-using LORRIRIA.Windows.Charting;
 using ModulusFE;
 using ModulusFE.APR;
 using ModulusFE.LineStudies;
-using Orders;
-using Helpers;
 using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
 using Xceed.Wpf.Toolkit;
 using Panel = System.Windows.Controls.Panel;
-using ScrollBar = ModulusFE.ScrollBar;
 using MessageBox = System.Windows.MessageBox;
-using Common;
-using LORRIRIA.API.Orders;
 
 namespace LORRIRIA.Chart
 {
@@ -533,6 +518,11 @@ namespace LORRIRIA.Chart
 
         private void CreateIndicatorAlert_Execute(object obj)
         {
+            // The series the menu was opened on is preselected in the dialog.
+            var alert = _indicatorAlertContainer.CreateAndAddAlert(GetCurrentSelectedIndicator());
+
+            if (alert != null)
+                alert.Start();
         }
         #endregion
 
@@ -565,9 +555,6 @@ namespace LORRIRIA.Chart
             return true;
         }
         #endregion
-
-        public static readonly DependencyProperty PreserveIdProperty =
-            DependencyProperty.RegisterAttached("PreserveId", typeof(string), typeof(ucChart));
 
         public static void SetPreserveId(UIElement element, string value)
         {

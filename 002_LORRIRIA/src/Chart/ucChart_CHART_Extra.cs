@@ -3,28 +3,16 @@ using LORRIRIA.Chart.Alerts.ObjectAlerts;
 using LORRIRIA.Chart.UndoRedo;
 using LORRIRIA.Classes;
 using LORRIRIA.Classes.AppColors;
-using LORRIRIA.Classes.Global;
 using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
-using LORRIRIA.Interfaces.Broker;
-using LORRIRIA.Interfaces.Chart;
-using LORRIRIA.Interfaces.Global;
-using LORRIRIA.Interfaces.Utils;
-using LORRIRIA.Monitor;
-using LORRIRIA.TradingFeature;
-using LORRIRIA.TradingFeature.MTrader.TabItems.OrdersItem;
-using LORRIRIA.TradingFeature.Utils;
-using LORRIRIA.Interfaces.AutoTrading;
-using LORRIRIA.UserServer.ChartData;
 using LORRIRIA.Chart.Attributes.ChartSettingsAttribute;
 using ModulusFE;
 using ModulusFE.Indicators;
 using ModulusFE.LineStudies;
-using ModulusFE.StockChartX;
+using static ModulusFE.StockChartX;
 using ModulusFE.Utilities;
 using JetBrains.Annotations;
 using LORRIRIA.Indicators;
-using LORRIRIA.TradeScript.ReturnTypes;
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
@@ -131,7 +119,7 @@ namespace LORRIRIA.Chart
             _indManager.RemoveIndicator(ind);
         }
 
-        private void StockChartXOnAddIndicatorAlert(object sender, EventArgs<Indicator> eventArgs)
+        private void StockChartXOnAddIndicatorAlert(object sender, ModulusFE.EventArgs<Indicator> eventArgs)
         {
             if (!CanExecuteCommand())
                 return;
@@ -155,7 +143,7 @@ namespace LORRIRIA.Chart
         }
 
 
-        private void StockChartXOnEditIndicatorAlert(object sender, EventArgs<Indicator> e)
+        private void StockChartXOnEditIndicatorAlert(object sender, ModulusFE.EventArgs<Indicator> e)
         {
             if (!CanExecuteCommand())
                 return;
@@ -207,7 +195,7 @@ namespace LORRIRIA.Chart
             SetDrawingsProperties();
         }
 
-        private void StockChartXOnAlertIconDoubleClick(object sender, EventArgs<string> eventArgs)
+        private void StockChartXOnAlertIconDoubleClick(object sender, ModulusFE.EventArgs<string> eventArgs)
         {
             if (!CanExecuteCommand())
                 return;

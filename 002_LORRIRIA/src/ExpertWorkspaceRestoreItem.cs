@@ -3,7 +3,8 @@ using System;
 namespace LORRIRIA
 {
     /// <summary>
-    /// An expert workspace that was open when the program closed, to be downloaded again by ID.
+    /// An expert workspace that was open when the program closed, reopened from the server on the
+    /// next start.
     /// </summary>
     [Serializable]
     public class ExpertWorkspaceRestoreItem
