@@ -61,6 +61,11 @@ namespace LORRIRIA
             get { return _server.Emails; }
         }
 
+        public ObservableCollection<Downloads> Downloads
+        {
+            get { return _server.Downloads; }
+        }
+
         /// <summary>
         /// Throws LoginException with the server's reason when the login is refused.
         /// </summary>
@@ -77,6 +82,11 @@ namespace LORRIRIA
         public Task<TaskResult> RestorePassword(string host, string login)
         {
             return _server.RestorePassword(host, login);
+        }
+
+        public Task<TaskResult> ChangePassword(string host, string oldPassword, string newPassword)
+        {
+            return _server.ChangePassword(host, oldPassword, newPassword);
         }
 
         public Task<TaskResult> AddEmail(string email)
