@@ -26,12 +26,10 @@ using LORRIRIA.GlobalSettings;
 using LORRIRIA.Helpers;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
-using LORRIRIA.LeftPanel.News;
-using LORRIRIA.Other;
 using LORRIRIA.PernissionManager;
 using LORRIRIA.ShortCuts;
 using LORRIRIA.SettingsManagers;
-using LORRIRIA.SettingsManagers.NewsSettingsManager;
+using static LORRIRIA.SettingsManagers.NewsSettingsManager;
 using LORRIRIA.SmartToolsTrading;
 using LORRIRIA.SmartTrader;
 using LORRIRIA.UserServer;
@@ -1652,7 +1650,7 @@ namespace LORRIRIA
       }
     }
 
-    internal static readonly string TemplateExtension=".stt";
+    internal const string TemplateExtension=".stt";
     internal static readonly string FavoriteExtension=".fav";
     internal static readonly string ChartExtenstion=".icx";
     internal static readonly string TmpWorkspaceExtension=".tws";
