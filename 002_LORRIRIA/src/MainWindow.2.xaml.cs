@@ -28,7 +28,6 @@ using LORRIRIA.MwiWindows;
 using LORRIRIA.StockScanner.Models;
 using LORRIRIA.StockScanner.Views;
 using LORRIRIA.TradeScript;
-using LORRIRIA.TradeScript.Enums;
 using LORRIRIA.Windows;
 using LORRIRIA.WorkspacePool;
 using System.Timers;

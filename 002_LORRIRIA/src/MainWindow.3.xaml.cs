@@ -34,6 +34,7 @@ namespace LORRIRIA
     using LORRIRIA.Properties;
     using LORRIRIA.StockScanner;
     using LORRIRIA.UserServer;
+    using LORRIRIA.Windows;
     using LORRIRIA.WorkspacePool;
     using NLog;
 
@@ -306,7 +307,7 @@ namespace LORRIRIA
             // open.
             GlobalCore.Connector.Disconnected += (sender, args) =>
             {
-                if (args.Reason == DisconnectReason.Duplicate)
+                if (args.Reason == DisconnectReason.ForceDisconnect)
                 {
                     Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                         {

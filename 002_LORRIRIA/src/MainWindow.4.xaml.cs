@@ -19,6 +19,7 @@ using LORRIRIA.MwiWindows;
 using LORRIRIA.SettingsManagers;
 using LORRIRIA.UserServer;
 using LORRIRIA.Windows;
+using LORRIRIA.EconomicCalendar.Presentation.View.Windows;
 
 namespace LORRIRIA
 {

@@ -41,8 +41,8 @@ namespace LORRIRIA
                     {
                         // The difference in whole seconds is the result, so only its sign matters;
                         // for example, 3600 minus 300 gives 3300. Equal timeframes give 0.
-                        result = (int)(Converters.TimeFrameToTimeSpan(chart1.Periodicity, chart1.Interval).TotalSeconds
-                                       - Converters.TimeFrameToTimeSpan(chart2.Periodicity, chart2.Interval).TotalSeconds);
+                        result = (int)(Interfaces.Converters.TimeFrameToTimeSpan(chart1.Periodicity, chart1.Interval).TotalSeconds
+                                       - Interfaces.Converters.TimeFrameToTimeSpan(chart2.Periodicity, chart2.Interval).TotalSeconds);
                         // With TimeFrameASC the sign is flipped, so the longer timeframe compares
                         // as smaller and is placed first.
                         if (compareType == CompareType.TimeFrameASC)

@@ -439,7 +439,7 @@ NavigateTo([NotNull] string url)
         }
 
         var chart = new ucChart(Core);
-        chart.LoadChart(saveItem, loadFromFile: true);
+        chart.LoadChart(saveItem);
         // Tab title is symbol, interval and periodicity separated by " - ".
         Core.MainWindow.AddChart(chart, string.Format("{0} - {1} - {2}", saveItem.Symbol, saveItem.Interval, saveItem.Periodicity));
     }

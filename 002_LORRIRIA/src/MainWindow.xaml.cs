@@ -17,6 +17,7 @@ using Microsoft.Win32;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Broker;
 using LORRIRIA.EconomicCalendar;
+using LORRIRIA.EconomicCalendar.Presentation.View.Windows;
 using LORRIRIA.GlobalSettings;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;

@@ -40,6 +40,15 @@ namespace ModulusFE
 
 		public event EventHandler DisplayIndicatorChanged;
 		public event EventHandler IndicatorPaintedEvent;
+
+		/// <summary>Raised when the series' last value is set; IsNewBar when that set added the bar.</summary>
+		public event EventHandler<DataChangedEventArgs> DataChanged;
+
+		internal void OnDataChanged(bool isLast, bool isNewBar, double? value)
+		{
+			if (isLast)
+				DataChanged?.Invoke(this, new DataChangedEventArgs { IsNewBar = isNewBar, Value = value });
+		}
 	}
 
 	public class SeriesEntry

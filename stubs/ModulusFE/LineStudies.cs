@@ -94,7 +94,7 @@ namespace ModulusFE.LineStudies
 	{
 		string Key { get; }
 		List<HorizontalLine> _HorizontalLines { get; }
-		bool HideSelectedItem { get; set; }
+		void HideSelectedItem();
 		LineStudy GetFirstItem();
 		LineStudy GetSelectedItem();
 	}

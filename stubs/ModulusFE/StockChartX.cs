@@ -57,7 +57,11 @@ namespace ModulusFE
 		public void AppendValue(string name, DateTime date, double? value)
 		{
 			var target = GetSeriesByName(name);
-			if (target != null) target.Data[Record(date)] = value;
+			if (target == null) return;
+			var isNewBar = dates.BinarySearch(date) < 0;
+			var record = Record(date);
+			target.Data[record] = value;
+			target.OnDataChanged(record == dates.Count - 1, isNewBar, value);
 		}
 
 		public void AppendOHLCValues(string symbol, DateTime date, double open, double high, double low, double close)
@@ -81,7 +85,9 @@ namespace ModulusFE
 		public void EditValueByRecord(string name, int record, double? value)
 		{
 			var target = GetSeriesByName(name);
-			if (target != null && record >= 0 && record < dates.Count) target.Data[record] = value;
+			if (target == null || record < 0 || record >= dates.Count) return;
+			target.Data[record] = value;
+			target.OnDataChanged(record == dates.Count - 1, false, value);
 		}
 
 		public void DeleteTimestamps(DateTime[] timestamps, bool skipObjectsRemoving)

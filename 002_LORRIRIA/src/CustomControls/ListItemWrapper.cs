@@ -74,7 +74,7 @@ namespace LORRIRIA.CustomControls
             }
         }
 
-        public ListItemWrapper(string name, Pattern pattern, bool isNew)
+        public ListItemWrapper(string name, Pattern pattern, bool isNew = false)
             : this(name, isNew)
         {
             Type = ListObjectType.Pattern;
@@ -85,14 +85,14 @@ namespace LORRIRIA.CustomControls
         /// Trading indicators are built from their state objects rather than from indicator
         /// parameters.
         /// </summary>
-        public ListItemWrapper(IEnumerable<object> states, IEnumerable<SeriesProperty> series, string name, ModulusFE.IndicatorType type, bool isNew)
+        public ListItemWrapper(IEnumerable<object> states, IEnumerable<SeriesProperty> series, string name, ModulusFE.IndicatorType type, bool isNew = false)
             : this(name, isNew)
         {
             Type = ListObjectType.TradingIndicator;
             Params = new ATSIndicator(states, name, type, series);
         }
 
-        public ListItemWrapper(IEnumerable<IndicatorParameterEx> indicatorParameters, IEnumerable<SeriesProperty> series, string name, ModulusFE.IndicatorType type, bool isNew)
+        public ListItemWrapper(IEnumerable<IndicatorParameterEx> indicatorParameters, IEnumerable<SeriesProperty> series, string name, ModulusFE.IndicatorType type, bool isNew = false)
             : this(name, isNew)
         {
             Type = ListObjectType.Indicator;
@@ -111,7 +111,7 @@ namespace LORRIRIA.CustomControls
         /// <summary>
         /// This is the only constructor that leaves the wrapper as ListObjectType.TradingSymbols.
         /// </summary>
-        public ListItemWrapper(TradingSystemSymbols param, string name, bool isNew) : this(name, isNew)
+        public ListItemWrapper(TradingSystemSymbols param, string name, bool isNew = false) : this(name, isNew)
         {
             Params = param;
             Type = ListObjectType.TradingSymbols;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using LORRIRIA.Classes;
 
 namespace LORRIRIA.CustomControls
@@ -17,11 +18,14 @@ namespace LORRIRIA.CustomControls
             Params = indicator;
         }
 
-        public LockableListItemWrapper(List<IndicatorEx> indicators, string name, bool isNew)
+        /// <summary>
+        /// A locked group keeps its items as a List&lt;object&gt;, the form the removal reads back.
+        /// </summary>
+        public LockableListItemWrapper(IEnumerable<object> indicators, string name, bool isNew)
             : base(name, isNew)
         {
             Type = ListObjectType.LockedItem;
-            Params = indicators;
+            Params = indicators.ToList();
         }
     }
 }

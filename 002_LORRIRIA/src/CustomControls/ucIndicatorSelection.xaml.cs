@@ -24,6 +24,7 @@ using ModulusFE.Indicators;
 using IndicatorParameters = ModulusFE.StockChartX_IndicatorsParameters.IndicatorParameters;
 using LORRIRIA.SettingsManagers;
 using LORRIRIA.Interfaces.CloudEntities;
+using LORRIRIA.Auto_Trading_System;
 
 namespace LORRIRIA.CustomControls
 {

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MwiWindows;
 using LORRIRIA.Windows;
@@ -18,6 +19,14 @@ namespace LORRIRIA.Custom_Controls
     {
         private readonly Core _core;
         private readonly ObservableCollection<Order> _sourceInfo = new ObservableCollection<Order>();
+        private string _symbolOrig;
+
+        /// <summary>
+        /// The chart's order tabs create the view from XAML, on the global core.
+        /// </summary>
+        public ucPendingOrders() : this(Core.GlobalCore)
+        {
+        }
 
         public ucPendingOrders(Core core)
         {
@@ -36,10 +45,21 @@ namespace LORRIRIA.Custom_Controls
         private void ResetOrders()
         {
             _sourceInfo.Clear();
-            foreach (var order in _core.Broker.CurrentBroker.GetOrders(p => p.Type == EOrderType.Limit || p.Type == EOrderType.Stop))
+            foreach (var order in _core.Broker.CurrentBroker.GetOrders(p => (p.Type == EOrderType.Limit || p.Type == EOrderType.Stop)
+                                                                           && (string.IsNullOrEmpty(_symbolOrig) || p.Symbol.AreSymbolsEqual(_symbolOrig))))
             {
                 _sourceInfo.Add(order);
             }
+        }
+
+        /// <summary>
+        /// As the open orders view, a chart shows only its own symbol's orders ("EUR/USD" is kept as
+        /// "EURUSD").
+        /// </summary>
+        public void SymbolFilter(string str)
+        {
+            _symbolOrig = str.Replace("/", string.Empty);
+            ResetOrders();
         }
 
         /// <summary>
