@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Threading;
-using System.Windows.Controls;
 using ActTraderServer;
 using LORRIRIA.Interfaces;
 
@@ -14,7 +12,7 @@ namespace LORRIRIA.ActTrader
     /// on a pool thread, after GetHistory has returned the request id; quotes of the subscribed
     /// symbols come through OnQuote.
     /// </summary>
-    public class ActTraderDataFeed : IDataFeed
+    public class ActTraderDataFeed : PriceServerDataFeed
     {
         #region Fields
 
@@ -23,18 +21,13 @@ namespace LORRIRIA.ActTrader
         /// </summary>
         private static readonly DateTime GroupsOrigin = new DateTime(1, 1, 7);
 
-        private readonly bool _useNewForexEndPoints;
-        private readonly HashSet<string> _subscribed = new HashSet<string>();
-        private readonly Dictionary<string, QuoteData> _lastPrices = new Dictionary<string, QuoteData>();
-        private PriceServer _server;
-
         #endregion
 
         #region Constructor
 
         public ActTraderDataFeed(bool useNewForexEndPoints)
+            : base(useNewForexEndPoints)
         {
-            _useNewForexEndPoints = useNewForexEndPoints;
             AllowedSymbols = ActTraderHelper.AllowedSymbols.Select(s => new Symbol { Name = s, DataFeedName = Name }).ToList().AsReadOnly();
             // The crypto symbols are the sub-symbols. They are the same objects as in AllowedSymbols,
             // so callers can take them out of that list.
@@ -43,188 +36,71 @@ namespace LORRIRIA.ActTrader
 
         #endregion
 
-        #region Events
-
-        public event EventHandler<QuoteEventArgs> OnQuote;
-        public event EventHandler<BarsEventArgs> OnBars;
-        public event EventHandler<DataFeedJournalEventArgs> DataFeedJournal;
-        public event EventHandler<ConnectionStatusEventArgs> ConnectionStatus;
-
-        #endregion
-
         #region Properties
 
-        public string Name
+        public override string Name
         {
             get { return "ActTrader"; }
         }
 
-        public ReadOnlyCollection<Symbol> AllowedSymbols { get; private set; }
-
-        public ReadOnlyCollection<Symbol> AllowedSubSymbols { get; private set; }
-
-        public ReadOnlyCollection<TimeFrame> SupportedTimeFrames
+        public override ReadOnlyCollection<TimeFrame> SupportedTimeFrames
         {
             get { return ActTraderHelper.SupportedTimeFrames.AsReadOnly(); }
         }
 
-        public bool IsConnected
+        protected override string ServerTitle
         {
-            get { return _server != null; }
+            get { return "ActTrader"; }
         }
-
-        /// <summary>
-        /// The session id the servers gave at login.
-        /// </summary>
-        public string User { get; private set; }
 
         #endregion
 
         #region Login
 
         /// <summary>
-        /// Opens a session and subscribes again the symbols subscribed so far. Returns the session
-        /// id, or string.Empty when the servers can't be reached.
+        /// User is the session id the servers gave at login.
         /// </summary>
-        public string LoginMain()
+        protected override void OnSessionOpened(string session)
         {
-            var server = new PriceServer(_useNewForexEndPoints);
-            try
-            {
-                User = server.Login();
-            }
-            catch (Exception e)
-            {
-                Journal("Connection to ActTrader failed.", e);
-                return string.Empty;
-            }
-            server.Quote += ServerOnQuote;
-            lock (_subscribed)
-                foreach (var symbol in _subscribed)
-                    server.Subscribe(symbol);
-            _server = server;
-            Journal("Connected to ActTrader.", null);
-            RaiseConnectionStatus(true);
-            return User;
-        }
-
-        /// <summary>
-        /// ActTrader is always the main feed.
-        /// </summary>
-        public bool LoginAdditional(string credentials)
-        {
-            throw new NotSupportedException();
-        }
-
-        public void Logout()
-        {
-            var server = _server;
-            if (server == null)
-                return;
-            _server = null;
-            server.Quote -= ServerOnQuote;
-            server.Logout();
-            Journal("Disconnected from ActTrader.", null);
-            RaiseConnectionStatus(false);
-        }
-
-        /// <summary>
-        /// The feed needs no login fields.
-        /// </summary>
-        public UserControl GetLoginControl()
-        {
-            throw new NotSupportedException();
+            User = session;
         }
 
         #endregion
 
         #region Quotes
 
-        public void Subscribe(string symbol)
-        {
-            lock (_subscribed)
-                _subscribed.Add(symbol);
-            var server = _server;
-            if (server != null)
-                server.Subscribe(symbol);
-        }
-
-        public void Unsubscribe(string symbol)
-        {
-            lock (_subscribed)
-                _subscribed.Remove(symbol);
-            var server = _server;
-            if (server != null)
-                server.Unsubscribe(symbol);
-        }
-
-        /// <summary>
-        /// The last quote of the symbol, or null before its first quote.
-        /// </summary>
-        public QuoteData GetLastPrice(string symbol)
-        {
-            QuoteData quote;
-            lock (_lastPrices)
-                return _lastPrices.TryGetValue(symbol, out quote) ? quote : null;
-        }
-
         /// <summary>
         /// NaN for a symbol without a known pip size.
         /// </summary>
-        public double GetPipSize(string symbol)
+        public override double GetPipSize(string symbol)
         {
             double pipSize;
             return ActTraderHelper.SymbolsPipSize.TryGetValue(symbol, out pipSize) ? pipSize : double.NaN;
-        }
-
-        /// <summary>
-        /// Currency pairs have no company.
-        /// </summary>
-        public string GetCompanyName(string symbol)
-        {
-            return string.Empty;
-        }
-
-        private void ServerOnQuote(string symbol, DateTime time, double bid, double ask)
-        {
-            var quote = new QuoteData { Symbol = symbol, Date = time, BidPrice = bid, AskPrice = ask, Price = bid, PipSize = GetPipSize(symbol), FeedName = Name };
-            lock (_lastPrices)
-                _lastPrices[symbol] = quote;
-            var handler = OnQuote;
-            if (handler != null)
-                handler(this, new QuoteEventArgs(quote));
         }
 
         #endregion
 
         #region History
 
-        public Guid GetHistory(ChartSelection chartSelection)
+        public override Guid GetHistory(ChartSelection chartSelection)
         {
             var request = new HistoryRequestParams(Guid.NewGuid(), chartSelection);
-            ThreadPool.QueueUserWorkItem(state => SendHistory(request));
+            SendHistory(request.Guid, request.Selection, (server, bars) => ReadBars(server, bars, request));
             return request.Guid;
         }
 
-        private void SendHistory(HistoryRequestParams request)
+        protected override bool IsServed(string symbol)
+        {
+            return ActTraderHelper.SymbolIdByName(symbol) != string.Empty;
+        }
+
+        private static string ReadBars(PriceServer server, List<BarData> bars, HistoryRequestParams request)
         {
             var selection = request.Selection;
-            var server = _server;
-            var bars = new List<BarData>();
-            string error = null;
-            if (ActTraderHelper.SymbolIdByName(selection.Symbol) == string.Empty)
-                error = "Unknown symbol " + selection.Symbol;
-            else if (server == null)
-                error = "Not connected to ActTrader";
-            else
-            {
-                var period = (BarPeriod)Enum.Parse(typeof(BarPeriod), selection.Periodicity.ToString());
-                foreach (var bar in server.GetBars(selection.Symbol, period, selection.Interval, selection.BarsAmount))
-                    AddToGroup(bars, bar, request);
-            }
-            var handler = OnBars;
-            if (handler != null)
-                handler(this, new BarsEventArgs(request.Guid, bars, error));
+            var period = (BarPeriod)Enum.Parse(typeof(BarPeriod), selection.Periodicity.ToString());
+            foreach (var bar in server.GetBars(selection.Symbol, period, selection.Interval, selection.BarsAmount))
+                AddToGroup(bars, bar, request);
+            return null;
         }
 
         /// <summary>
@@ -273,24 +149,6 @@ namespace LORRIRIA.ActTrader
                 : periodicity == EPeriodicity.Week ? 7 * TimeSpan.TicksPerDay : TimeSpan.TicksPerDay);
             var ticks = (time - GroupsOrigin).Ticks;
             return GroupsOrigin.AddTicks(ticks - ticks % span);
-        }
-
-        #endregion
-
-        #region Journal
-
-        private void Journal(string message, Exception exception)
-        {
-            var handler = DataFeedJournal;
-            if (handler != null)
-                handler(this, new DataFeedJournalEventArgs(message, exception));
-        }
-
-        private void RaiseConnectionStatus(bool isConnected)
-        {
-            var handler = ConnectionStatus;
-            if (handler != null)
-                handler(this, new ConnectionStatusEventArgs(isConnected));
         }
 
         #endregion

@@ -1,4 +1,3 @@
-using System;
 using System.ComponentModel;
 using System.Windows;
 
@@ -11,20 +10,20 @@ namespace LORRIRIA.Chart
     /// </summary>
     public partial class wndProgressBar : Window
     {
-        private volatile bool _isCanceled;
-        private volatile bool _closedByOwner;
+        private readonly ProgressWindowState _state;
         private string _label;
         private double _value;
         private double _maximum = 100;
 
         public wndProgressBar()
         {
+            _state = new ProgressWindowState(this);
             InitializeComponent();
         }
 
         public bool IsCanceled
         {
-            get { return _isCanceled; }
+            get { return _state.IsCanceled; }
         }
 
         public string Label
@@ -33,7 +32,7 @@ namespace LORRIRIA.Chart
             set
             {
                 _label = value;
-                OnUiThread(() => txtLabel.Text = value);
+                _state.OnUiThread(() => txtLabel.Text = value);
             }
         }
 
@@ -43,7 +42,7 @@ namespace LORRIRIA.Chart
             set
             {
                 _value = value;
-                OnUiThread(() => pbProgress.Value = value);
+                _state.OnUiThread(() => pbProgress.Value = value);
             }
         }
 
@@ -53,42 +52,23 @@ namespace LORRIRIA.Chart
             set
             {
                 _maximum = value;
-                OnUiThread(() => pbProgress.Maximum = value);
+                _state.OnUiThread(() => pbProgress.Maximum = value);
             }
         }
 
         public new void Close()
         {
-            _closedByOwner = true;
-            if (Dispatcher.CheckAccess())
-                base.Close();
-            else
-                Dispatcher.BeginInvoke(new Action(base.Close));
-        }
-
-        private void OnUiThread(Action update)
-        {
-            if (Dispatcher.CheckAccess())
-                update();
-            else
-                Dispatcher.BeginInvoke(update);
+            _state.Close();
         }
 
         private void BtnCancel_OnClick(object sender, RoutedEventArgs e)
         {
-            _isCanceled = true;
+            _state.Cancel();
         }
 
-        /// <summary>
-        /// The user closing the window cancels the work but leaves the window open until the
-        /// worker has stopped and the owner closes it.
-        /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (_closedByOwner)
-                return;
-            _isCanceled = true;
-            e.Cancel = true;
+            _state.OnClosing(e);
         }
     }
 }

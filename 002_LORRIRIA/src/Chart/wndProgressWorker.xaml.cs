@@ -1,4 +1,3 @@
-using System;
 using System.ComponentModel;
 using System.Windows;
 using LORRIRIA.Interfaces;
@@ -12,11 +11,11 @@ namespace LORRIRIA.Chart
     /// </summary>
     public partial class wndProgressWorker : Window, IProgressWorker
     {
-        private volatile bool _isStopped;
-        private volatile bool _isFinished;
+        private readonly ProgressWindowState _state;
 
         public wndProgressWorker(string title)
         {
+            _state = new ProgressWindowState(this);
             InitializeComponent();
             Title = title;
             txtInfo.Text = title;
@@ -24,38 +23,29 @@ namespace LORRIRIA.Chart
 
         public bool IsStopped
         {
-            get { return _isStopped; }
+            get { return _state.IsCanceled; }
         }
 
         /// <param name="i">Percent done, 0 to 100.</param>
         public void SetProgress(int i)
         {
-            OnUiThread(() => pbProgress.Value = i);
+            _state.OnUiThread(() => pbProgress.Value = i);
         }
 
         public void SetAdditionalInfo(string info)
         {
-            OnUiThread(() => txtInfo.Text = info);
+            _state.OnUiThread(() => txtInfo.Text = info);
         }
 
         public void Stop()
         {
-            _isStopped = true;
-            _isFinished = true;
-            OnUiThread(Close);
-        }
-
-        private void OnUiThread(Action update)
-        {
-            if (Dispatcher.CheckAccess())
-                update();
-            else
-                Dispatcher.BeginInvoke(update);
+            _state.Cancel();
+            _state.Close();
         }
 
         private void BtnCancel_OnClick(object sender, RoutedEventArgs e)
         {
-            _isStopped = true;
+            _state.Cancel();
         }
 
         /// <summary>
@@ -64,10 +54,7 @@ namespace LORRIRIA.Chart
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (_isFinished)
-                return;
-            _isStopped = true;
-            e.Cancel = true;
+            _state.OnClosing(e);
         }
     }
 }

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Threading;
-using System.Windows.Controls;
 using ActTraderServer;
+using LORRIRIA.ActTrader;
 using LORRIRIA.Interfaces;
 
 namespace LORRIRIA.DataFeed
@@ -15,7 +14,7 @@ namespace LORRIRIA.DataFeed
     /// (stubs/ActTraderServer). History is answered through OnBars on a pool thread, after
     /// GetHistory has returned the request id; quotes of the subscribed symbols come through OnQuote.
     /// </summary>
-    public class DataFeed : IDataFeed
+    public class DataFeed : PriceServerDataFeed
     {
         #region Fields
 
@@ -46,9 +45,6 @@ namespace LORRIRIA.DataFeed
         };
 
         private readonly string _version;
-        private readonly HashSet<string> _subscribed = new HashSet<string>();
-        private readonly Dictionary<string, QuoteData> _lastPrices = new Dictionary<string, QuoteData>();
-        private PriceServer _server;
 
         #endregion
 
@@ -57,6 +53,7 @@ namespace LORRIRIA.DataFeed
         /// <param name="user">The program's user, for whom the session is opened.</param>
         /// <param name="version">Version of the feed's protocol the program speaks.</param>
         public DataFeed(string user, string version)
+            : base(false)
         {
             User = user;
             _version = version;
@@ -66,133 +63,36 @@ namespace LORRIRIA.DataFeed
 
         #endregion
 
-        #region Events
-
-        public event EventHandler<QuoteEventArgs> OnQuote;
-        public event EventHandler<BarsEventArgs> OnBars;
-        public event EventHandler<DataFeedJournalEventArgs> DataFeedJournal;
-        public event EventHandler<ConnectionStatusEventArgs> ConnectionStatus;
-
-        #endregion
-
         #region Properties
 
-        public string Name
+        public override string Name
         {
             get { return "DataFeed"; }
         }
 
-        public ReadOnlyCollection<Symbol> AllowedSymbols { get; private set; }
-
-        public ReadOnlyCollection<Symbol> AllowedSubSymbols { get; private set; }
-
-        public ReadOnlyCollection<TimeFrame> SupportedTimeFrames
+        public override ReadOnlyCollection<TimeFrame> SupportedTimeFrames
         {
             get { return TimeFrames.AsReadOnly(); }
         }
 
-        public bool IsConnected
+        protected override string ServerTitle
         {
-            get { return _server != null; }
+            get { return "the data feed"; }
         }
 
-        public string User { get; private set; }
-
-        #endregion
-
-        #region Login
-
-        /// <summary>
-        /// Opens a session and subscribes again the symbols subscribed so far. Returns the session
-        /// id, or string.Empty when the servers can't be reached.
-        /// </summary>
-        public string LoginMain()
+        protected override string ConnectedMessage
         {
-            var server = new PriceServer(false);
-            string session;
-            try
-            {
-                session = server.Login();
-            }
-            catch (Exception e)
-            {
-                Journal("Connection to the data feed failed.", e);
-                return string.Empty;
-            }
-            server.Quote += ServerOnQuote;
-            lock (_subscribed)
-                foreach (var symbol in _subscribed)
-                    server.Subscribe(symbol);
-            _server = server;
-            Journal(string.Format("Connected to the data feed as {0} (protocol {1}).", User, _version), null);
-            RaiseConnectionStatus(true);
-            return session;
-        }
-
-        /// <summary>
-        /// This feed is only a main one.
-        /// </summary>
-        public bool LoginAdditional(string credentials)
-        {
-            throw new NotSupportedException();
-        }
-
-        public void Logout()
-        {
-            var server = _server;
-            if (server == null)
-                return;
-            _server = null;
-            server.Quote -= ServerOnQuote;
-            server.Logout();
-            Journal("Disconnected from the data feed.", null);
-            RaiseConnectionStatus(false);
-        }
-
-        /// <summary>
-        /// The feed needs no login fields.
-        /// </summary>
-        public UserControl GetLoginControl()
-        {
-            throw new NotSupportedException();
+            get { return string.Format("Connected to the data feed as {0} (protocol {1}).", User, _version); }
         }
 
         #endregion
 
         #region Quotes
 
-        public void Subscribe(string symbol)
-        {
-            lock (_subscribed)
-                _subscribed.Add(symbol);
-            var server = _server;
-            if (server != null)
-                server.Subscribe(symbol);
-        }
-
-        public void Unsubscribe(string symbol)
-        {
-            lock (_subscribed)
-                _subscribed.Remove(symbol);
-            var server = _server;
-            if (server != null)
-                server.Unsubscribe(symbol);
-        }
-
-        /// <summary>
-        /// The last quote of the symbol, or null before its first quote.
-        /// </summary>
-        public QuoteData GetLastPrice(string symbol)
-        {
-            QuoteData quote;
-            lock (_lastPrices)
-                return _lastPrices.TryGetValue(symbol, out quote) ? quote : null;
-        }
-
         /// <summary>
         /// NaN for a symbol the feed doesn't serve.
         /// </summary>
-        public double GetPipSize(string symbol)
+        public override double GetPipSize(string symbol)
         {
             if (!ForexSymbols.Contains(symbol))
                 return double.NaN;
@@ -200,76 +100,33 @@ namespace LORRIRIA.DataFeed
             return OtherPipSizes.TryGetValue(symbol, out pipSize) ? pipSize : 0.0001;
         }
 
-        /// <summary>
-        /// Currency pairs have no company.
-        /// </summary>
-        public string GetCompanyName(string symbol)
-        {
-            return string.Empty;
-        }
-
-        private void ServerOnQuote(string symbol, DateTime time, double bid, double ask)
-        {
-            var quote = new QuoteData { Symbol = symbol, Date = time, BidPrice = bid, AskPrice = ask, Price = bid, PipSize = GetPipSize(symbol), FeedName = Name };
-            lock (_lastPrices)
-                _lastPrices[symbol] = quote;
-            var handler = OnQuote;
-            if (handler != null)
-                handler(this, new QuoteEventArgs(quote));
-        }
-
         #endregion
 
         #region History
 
-        public Guid GetHistory(ChartSelection chartSelection)
+        public override Guid GetHistory(ChartSelection chartSelection)
         {
             var id = Guid.NewGuid();
-            ThreadPool.QueueUserWorkItem(state => SendHistory(id, chartSelection));
+            SendHistory(id, chartSelection, (server, bars) => ReadBars(server, bars, chartSelection));
             return id;
+        }
+
+        protected override bool IsServed(string symbol)
+        {
+            return ForexSymbols.Contains(symbol);
         }
 
         /// <summary>
         /// Hours come in any number of hours; days, weeks and months one at a time.
         /// </summary>
-        private void SendHistory(Guid id, ChartSelection selection)
+        private static string ReadBars(PriceServer server, List<BarData> bars, ChartSelection selection)
         {
-            var server = _server;
-            var bars = new List<BarData>();
-            string error = null;
-            if (!ForexSymbols.Contains(selection.Symbol))
-                error = "Unknown symbol " + selection.Symbol;
-            else if (server == null)
-                error = "Not connected to the data feed";
-            else if (!TimeFrames.Any(t => t.Periodicity == selection.Periodicity && (t.Interval == selection.Interval || selection.Periodicity == EPeriodicity.Hour)))
-                error = string.Format("Unsupported time frame {0} {1}", selection.Interval, selection.Periodicity);
-            else
-            {
-                var period = (BarPeriod)Enum.Parse(typeof(BarPeriod), selection.Periodicity.ToString());
-                bars.AddRange(server.GetBars(selection.Symbol, period, selection.Interval, selection.BarsAmount)
-                                    .Select(bar => new BarData { Date = bar.Time, Open = bar.Open, High = bar.High, Low = bar.Low, Close = bar.Close, Volume = bar.Volume }));
-            }
-            var handler = OnBars;
-            if (handler != null)
-                handler(this, new BarsEventArgs(id, bars, error));
-        }
-
-        #endregion
-
-        #region Journal
-
-        private void Journal(string message, Exception exception)
-        {
-            var handler = DataFeedJournal;
-            if (handler != null)
-                handler(this, new DataFeedJournalEventArgs(message, exception));
-        }
-
-        private void RaiseConnectionStatus(bool isConnected)
-        {
-            var handler = ConnectionStatus;
-            if (handler != null)
-                handler(this, new ConnectionStatusEventArgs(isConnected));
+            if (!TimeFrames.Any(t => t.Periodicity == selection.Periodicity && (t.Interval == selection.Interval || selection.Periodicity == EPeriodicity.Hour)))
+                return string.Format("Unsupported time frame {0} {1}", selection.Interval, selection.Periodicity);
+            var period = (BarPeriod)Enum.Parse(typeof(BarPeriod), selection.Periodicity.ToString());
+            bars.AddRange(server.GetBars(selection.Symbol, period, selection.Interval, selection.BarsAmount)
+                                .Select(bar => new BarData { Date = bar.Time, Open = bar.Open, High = bar.High, Low = bar.Low, Close = bar.Close, Volume = bar.Volume }));
+            return null;
         }
 
         #endregion

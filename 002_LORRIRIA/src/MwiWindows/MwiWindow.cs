@@ -431,15 +431,7 @@ namespace LORRIRIA.MwiWindows
                          _minPanel.Children.Remove(child);
                      });
 
-            if (_selectedChild == child)
-            {
-                var next = AttachedNotMinChildren.OrderByDescending(Panel.GetZIndex).FirstOrDefault();
-                if (next != null)
-                    next.IsSelected = true;
-                else
-                    SetSelectedChild(null);
-            }
-
+            SelectNextIfSelected(child);
             CheckScroll();
             OnPropertyChanged("Children");
         }
@@ -459,15 +451,7 @@ namespace LORRIRIA.MwiWindows
             PutInMinStrip(child);
             child.IsSelected = false;
 
-            if (_selectedChild == child)
-            {
-                var next = AttachedNotMinChildren.OrderByDescending(Panel.GetZIndex).FirstOrDefault();
-                if (next != null)
-                    next.IsSelected = true;
-                else
-                    SetSelectedChild(null);
-            }
-
+            SelectNextIfSelected(child);
             CheckScroll();
         }
 
@@ -629,6 +613,21 @@ namespace LORRIRIA.MwiWindows
                 return;
             _selectedChild = child;
             OnPropertyChanged("SelectedChild");
+        }
+
+        /// <summary>
+        /// When the child that leaves the canvas was the selected one, the topmost child left on
+        /// the canvas is selected, or none.
+        /// </summary>
+        private void SelectNextIfSelected(MwiChild child)
+        {
+            if (_selectedChild != child)
+                return;
+            var next = AttachedNotMinChildren.OrderByDescending(Panel.GetZIndex).FirstOrDefault();
+            if (next != null)
+                next.IsSelected = true;
+            else
+                SetSelectedChild(null);
         }
 
         private void PlaceChildren(IList<MwiChild> children, IList<Rect> rects)

@@ -62,15 +62,7 @@ namespace LORRIRIA.Chart.Alerts
         /// </summary>
         private void WndAddAlert_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var viewModel = e.NewValue as AddAlertBaseViewModel;
-            if (viewModel == null)
-                return;
-
-            viewModel.PropertyChanged += (o, args) =>
-            {
-                if (args.PropertyName == "DialogResult" && viewModel.DialogResult.HasValue && IsVisible)
-                    DialogResult = viewModel.DialogResult;
-            };
+            AlertWindowHelper.CloseOnDialogResult(this, e.NewValue);
         }
     }
 }

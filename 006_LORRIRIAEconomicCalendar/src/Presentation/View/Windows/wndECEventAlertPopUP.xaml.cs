@@ -1,6 +1,4 @@
 using System.Collections.ObjectModel;
-using System.ComponentModel;
-using System.Windows;
 using LORRIRIA.Interfaces.EconomicCalendar;
 using LORRIRIA;
 
@@ -11,7 +9,7 @@ namespace LORRIRIA.EconomicCalendar.Presentation.View.Windows
     /// set, so it keeps its alerts for the next one. As the program's other pop-ups, it is shown
     /// and hidden through its PopupManager, which stacks the pop-ups down the screen.
     /// </summary>
-    public partial class wndECEventAlertPopUP : Window, IPopupWindow
+    public partial class wndECEventAlertPopUP : PopupWindow
     {
         private readonly ObservableCollection<ECEventAlert> _alerts = new ObservableCollection<ECEventAlert>();
 
@@ -21,46 +19,9 @@ namespace LORRIRIA.EconomicCalendar.Presentation.View.Windows
             lbAlerts.ItemsSource = _alerts;
         }
 
-        public bool IsClosing { get; set; }
-
-        public bool IsShown
-        {
-            get { return Visibility == Visibility.Visible; }
-            set
-            {
-                if ((Visibility == Visibility.Visible) == value)
-                    return;
-                if (value)
-                    Manager.ShowPopup(this);
-                else
-                    Manager.HidePopup(this);
-            }
-        }
-
-        public PopupManager Manager { get; set; }
-
-        public new void Show()
-        {
-            IsShown = true;
-        }
-
-        public new void Hide()
-        {
-            IsShown = false;
-        }
-
         public void AddNewAlert(ECEventAlert alert)
         {
             _alerts.Insert(0, alert);
-        }
-
-        private void WndECEventAlertPopUP_OnClosing(object sender, CancelEventArgs e)
-        {
-            if (!IsClosing)
-            {
-                e.Cancel = true;
-                Hide();
-            }
         }
     }
 }
