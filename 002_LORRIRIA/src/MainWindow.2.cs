@@ -461,7 +461,7 @@ namespace LORRIRIA
             // Symbols are compared with "/" removed from both sides, so "EUR/USD" matches
             // "EURUSD". This first query takes orders that are still live, are not pending, and
             // are not placed by a pending-order rule.
-            var orders = Core.Broker.CurrentBroker.GetOrders(p => !p.IsCanceled && !p.IsClosed && !p.IsPlaced && !p.IsRejected && p.PlacedBy != EPlaceBy.PendingOrderRule && p.Type != EOrderType.Market && chart.Symbol.Replace("/", "").Equals(p.Symbol.Replace("/", "")));
+            var orders = Core.Broker.CurrentBroker.GetOrders(p => !p.IsCanceled && !p.IsClosed && !p.IsPlaced && !p.IsRejected && p.PlacedBy != EPlaceBy.PendingOrderRule && p.Type == EOrderType.Market && chart.Symbol.Replace("/", "").Equals(p.Symbol.Replace("/", "")));
 
             foreach (var order in orders)
             {

@@ -1,6 +1,7 @@
 // Stand-in for the date and time picker of the Xceed Extended WPF Toolkit (Xceed.Wpf.Toolkit): a text box
 // that shows its nullable Value through ConvertValueToText and takes a typed date back through
-// ConvertTextToValue (both in CultureInfo) when it loses focus or Enter is pressed.
+// ConvertTextToValue (both in CultureInfo) when it loses focus or Enter is pressed, and raises ValueChanged
+// with the old and new value.
 using System;
 using System.Globalization;
 using System.Windows;
@@ -12,7 +13,9 @@ namespace Xceed.Wpf.Toolkit
     public class DateTimePicker : TextBox
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(DateTime?), typeof(DateTimePicker),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DateTimePicker)d).ShowValue()));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
+        public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent("ValueChanged", RoutingStrategy.Bubble,
+            typeof(RoutedPropertyChangedEventHandler<object>), typeof(DateTimePicker));
 
         public DateTimePicker()
         {
@@ -26,6 +29,19 @@ namespace Xceed.Wpf.Toolkit
         }
 
         public CultureInfo CultureInfo { get; set; }
+
+        public event RoutedPropertyChangedEventHandler<object> ValueChanged
+        {
+            add { AddHandler(ValueChangedEvent, value); }
+            remove { RemoveHandler(ValueChangedEvent, value); }
+        }
+
+        private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var picker = (DateTimePicker)d;
+            picker.ShowValue();
+            picker.RaiseEvent(new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue, ValueChangedEvent));
+        }
 
         protected virtual DateTime? ConvertTextToValue(string text)
         {

@@ -677,6 +677,123 @@ namespace LORRIRIA.Chart
 				case UserActions.ContextMenu:
 					ShowContextMenu();
 					break;
+
+				// Drawing, pattern and smart-tool shortcuts run the toolbar's commands; Delete runs the
+				// Delete-key command, which removes the selection.
+				case UserActions.Circle:
+					if (AddCircleCommand.CanExecute(this))
+					{
+						AddCircleCommand.Execute(this);
+					}
+					break;
+				case UserActions.Rectangle:
+					if (AddRectangleCommand.CanExecute(this))
+					{
+						AddRectangleCommand.Execute(this);
+					}
+					break;
+				case UserActions.ParallelLine:
+					if (AddParallelLineCommand.CanExecute(this))
+					{
+						AddParallelLineCommand.Execute(this);
+					}
+					break;
+				case UserActions.FreeHandDraw:
+					if (AddFreeHandDrawCommand.CanExecute(this))
+					{
+						AddFreeHandDrawCommand.Execute(this);
+					}
+					break;
+				case UserActions.TrendAngle:
+					if (AddTrendAngleCommand.CanExecute(this))
+					{
+						AddTrendAngleCommand.Execute(this);
+					}
+					break;
+				case UserActions.Text:
+					if (DrawTextCommand.CanExecute(this))
+					{
+						DrawTextCommand.Execute(this);
+					}
+					break;
+				case UserActions.ABCDTool:
+					if (AddAbcdToolCommand.CanExecute(this))
+					{
+						AddAbcdToolCommand.Execute(this);
+					}
+					break;
+				case UserActions.KingsKrown:
+					if (AddKingsCrownCommand.CanExecute(this))
+					{
+						AddKingsCrownCommand.Execute(this);
+					}
+					break;
+				case UserActions.HeadAndShoulders:
+					if (AddHeadAndShoulderCommand.CanExecute(this))
+					{
+						AddHeadAndShoulderCommand.Execute(this);
+					}
+					break;
+				case UserActions.XABCD:
+					if (AddXabcdCommand.CanExecute(this))
+					{
+						AddXabcdCommand.Execute(this);
+					}
+					break;
+				case UserActions.TrianglePattern:
+					if (AddTrianglePatternCommand.CanExecute(this))
+					{
+						AddTrianglePatternCommand.Execute(this);
+					}
+					break;
+				case UserActions.ABCDLabel:
+					if (AddAabcdeToolsCommand.CanExecute(this))
+					{
+						AddAabcdeToolsCommand.Execute(this);
+					}
+					break;
+				case UserActions.Label12345:
+					if (Add12345ToolsCommand.CanExecute(this))
+					{
+						Add12345ToolsCommand.Execute(this);
+					}
+					break;
+				case UserActions.LORRIRIAFiboRetracement:
+					if (AddLORRIRIAFiboRetracementCommand.CanExecute(this))
+					{
+						AddLORRIRIAFiboRetracementCommand.Execute(this);
+					}
+					break;
+				case UserActions.FiboFan:
+					if (AddFiboFanCommand.CanExecute(this))
+					{
+						AddFiboFanCommand.Execute(this);
+					}
+					break;
+				case UserActions.FiboExpansion:
+					if (AddFiboExpansionCommand.CanExecute(this))
+					{
+						AddFiboExpansionCommand.Execute(this);
+					}
+					break;
+				case UserActions.SmartFibo:
+					if (UpAutoAbcdToolCommand.CanExecute(this))
+					{
+						UpAutoAbcdToolCommand.Execute(this);
+					}
+					break;
+				case UserActions.SmartTrend:
+					if (AutoTrendlineUpToolCommand.CanExecute(this))
+					{
+						AutoTrendlineUpToolCommand.Execute(this);
+					}
+					break;
+				case UserActions.Delete:
+					if (DeleteKeyCommand.CanExecute(this))
+					{
+						DeleteKeyCommand.Execute(this);
+					}
+					break;
 			}
 		}
 
