@@ -19,8 +19,7 @@ namespace LORRIRIA.Tests
     /// the program's assembly is loaded, Mono's WCF configuration can no longer list the loaded
     /// types (the program's WPF ones don't load), which breaks the feed tests that run after.
     /// Mono can't load Core either, so the alerts are made as DataContractSerializer makes them
-    /// from a saved file: without a constructor, then Initialize. An alert class that is not in the
-    /// build yet (it waits on Core and the other areas' types) leaves its test ignored.
+    /// from a saved file: without a constructor, then Initialize.
     /// </summary>
     [TestFixture]
     public class AlertsTests
@@ -31,9 +30,6 @@ namespace LORRIRIA.Tests
             try
             {
                 domain.DoCallBack(scenario);
-                var missing = (string)domain.GetData("missing");
-                if (missing != null)
-                    Assert.Ignore(missing + " is not in the build yet");
                 return (string)domain.GetData("result");
             }
             finally
@@ -77,7 +73,7 @@ namespace LORRIRIA.Tests
 
     /// <summary>
     /// The scenarios, run in the alerts' own domain; each leaves its outcome as the domain's
-    /// "result", or the missing alert class as "missing".
+    /// "result".
     /// </summary>
     static class AlertScenarios
     {
@@ -88,10 +84,7 @@ namespace LORRIRIA.Tests
 
         static Type AlertType(string name)
         {
-            Type type = typeof(ISymbolSource).Assembly.GetType("LORRIRIA.Chart.Alerts." + name);
-            if (type == null)
-                AppDomain.CurrentDomain.SetData("missing", name);
-            return type;
+            return typeof(ISymbolSource).Assembly.GetType("LORRIRIA.Chart.Alerts." + name, true);
         }
 
         static string Fired(List<double> fired)
@@ -100,15 +93,11 @@ namespace LORRIRIA.Tests
         }
 
         /// <summary>
-        /// An initialised alert of the named type, or null when the type is not built; its fired
-        /// prices are added to the list.
+        /// An initialised alert of the named type; its fired prices are added to the list.
         /// </summary>
         static object NewAlert(string name, List<double> fired)
         {
             Type type = AlertType(name);
-            if (type == null)
-                return null;
-
             dynamic alert = FormatterServices.GetUninitializedObject(type);
             alert.Initialize();
             alert.AlertFired += new EventHandler((sender, e) => fired.Add(((dynamic)sender).TriggeredPrice));
@@ -151,8 +140,6 @@ namespace LORRIRIA.Tests
         {
             var fired = new List<double>();
             object alert = NewAlert("IndicatorAlerts.CrossingUpIndicatorAlert", fired);
-            if (alert == null)
-                return;
 
             StartSymbolAlert(alert, 1.1990, 1.2000, null);
             Quote(alert, 1.1995, 1.1980);
@@ -167,8 +154,6 @@ namespace LORRIRIA.Tests
             var left = new List<double>();
             object entering = NewAlert("EnteringChannelIndicatorAlert", entered);
             object exiting = NewAlert("IndicatorAlerts.ExitingChannelIndicatorAlert", left);
-            if (entering == null || exiting == null)
-                return;
 
             // The bounds may be given either way round.
             StartSymbolAlert(entering, 1.5, 2.0, 1.0);
@@ -200,8 +185,6 @@ namespace LORRIRIA.Tests
         {
             var fired = new List<double>();
             dynamic alert = NewAlert("ObjectAlerts.CrossesUpObjectAlert", fired);
-            if (alert == null)
-                return;
 
             // The line's value at the tick's bar, the previous price and the price.
             MethodInfo onNewValue = ((object)alert).GetType().GetMethod("OnNewValue", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -217,8 +200,6 @@ namespace LORRIRIA.Tests
         {
             Type type = AlertType("PriceMoreIndicatorAlert");
             Type seriesAlert = AlertType("SeriesAlert");
-            if (type == null || seriesAlert == null)
-                return;
 
             dynamic alert = FormatterServices.GetUninitializedObject(type);
             alert.Initialize();
