@@ -25,6 +25,14 @@ namespace LORRIRIA.Chart
             DialogResult = false;
         }
 
+        private void Window_OnClosed(object sender, System.EventArgs e)
+        {
+            // Asks whether to save edits that neither Save nor Apply stored.
+            var vm = DataContext as CommandsViewModel;
+            if (vm != null)
+                vm.ViewCloseCommand.Execute(this);
+        }
+
         private void Apply_OnClick(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
