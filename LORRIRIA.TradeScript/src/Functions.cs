@@ -205,7 +205,7 @@ namespace LORRIRIA.TradeScript
             Add("WPR|WILLIAMSPCTR", "N", a => a.Out(Oscillators.WilliamsPctR(Nav, a.Bars(), a.I(0), Result), Result));
             Add("WAD|WILLIAMSACCUMULATIONDISTRIBUTION", "", a => a.Out(Oscillators.WilliamsAccumulationDistribution(Nav, a.Bars(), Result), Result));
             // VO(short, long, method): method 1 (the default) averages exponentially, any other simply.
-            Add("VO|VOLUMEOSCILLATOR", "NNn", a => a.Out(Oscillators.VolumeOscillator(Nav, a.Bar("Volume"), a.I(0), a.I(1), a.I(2, 1), Result), Result));
+            Add("VO|VOLUMEOSCILLATOR", "NNnn", a => a.Out(Oscillators.VolumeOscillator(Nav, a.Bar("Volume"), a.I(0), a.I(1), a.Has(3) ? a.I(3) : a.I(2, 1), Result), Result));
             Add("CV|CHAIKINVOLATILITY", "NNm", a => a.Out(Oscillators.ChaikinVolatility(Nav, a.Bars(), a.I(0), a.I(1), a.M(2), Result), Result));
             Add("PO|PRICEOSCILLATOR", "SNNm", a => a.Out(Oscillators.PriceOscillator(Nav, a.F(0), a.I(1), a.I(2), a.M(3), Result), Result));
             Add("EOM|EASEOFMOVEMENT", "Nm", a => a.Out(Oscillators.EaseOfMovement(Nav, a.Bars(), a.I(0), a.M(1), Result), Result));
@@ -279,7 +279,7 @@ namespace LORRIRIA.TradeScript
             Add("ASI|ACCUMULATIVESWINGINDEX", "N", a =>
             {
                 double? total = 0;
-                return a.Out(Indices.SwingIndex(Nav, a.Bars(), a.D(0), Result), Result).Select((v, i) => i == 0 ? 0 : total += v).ToArray();
+                return a.Out(Indices.SwingIndex(Nav, a.Bars(), a.D(0), Result), Result).Select((v, i) => i == 0 ? 0 : total += v ?? 0).ToArray();
             });
             // Stochastic momentum index (%K periods, %K smoothing, %K double smoothing, %D periods, %K and %D average types).
             Add("SMIK", "NNNNmm", a => a.Out(Indices.StochasticMomentumIndex(Nav, a.Bars(), a.I(0), a.I(3), a.I(1), a.I(2), a.M(4), a.M(5)), "StochasticMomentumIndex"));

@@ -160,6 +160,16 @@ namespace LORRIRIA.TradeScript
                 {
                     while (i < _text.Length && (char.IsDigit(_text[i]) || _text[i] == '.'))
                         i++;
+                    // An exponent, as invariant ToString writes small values: 1E-05.
+                    int e = i < _text.Length && (_text[i] == 'E' || _text[i] == 'e') ? i + 1 : -1;
+                    if (e > 0 && e < _text.Length && (_text[e] == '+' || _text[e] == '-'))
+                        e++;
+                    if (e > 0 && e < _text.Length && char.IsDigit(_text[e]))
+                    {
+                        i = e;
+                        while (i < _text.Length && char.IsDigit(_text[i]))
+                            i++;
+                    }
                     token.Kind = TokenKind.Number;
                 }
                 else if (char.IsLetter(c) || c == '_')

@@ -57,6 +57,15 @@ namespace LORRIRIA.TradeScript
                     throw new InvalidOperationException(e.Message, e);
                 return "Error: " + e.Message;
             }
+            catch (Exception e)
+            {
+                // A fault while running a script that passed the checks (a period of 0, say) is
+                // answered the same way.
+                VariableNames = evaluator.Names.Distinct().ToList();
+                if (throwOnError)
+                    throw;
+                return "Error: " + e.Message;
+            }
         }
     }
 }

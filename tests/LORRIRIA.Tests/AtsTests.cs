@@ -74,6 +74,15 @@ namespace LORRIRIA.Tests
             Assert.AreEqual("Argument 2 of RSI must be a number at line 1, column 12", new Validator().ExtendValidate(ref unknown).FullErrorMessage);
         }
 
+        [Test]
+        public void Script_ReadsExponentNumbers_AndAnswersARunFaultAsAnError()
+        {
+            // A wizard's fixed value of 0.00001 is written as 1E-05; a period of 0 passes the
+            // checks but can't be run.
+            Assert.AreEqual("ALERT", new Script { m_records = Records(1) }.RunScript("CLOSE > 1E-05 AND CLOSE < 2.5e+0", false));
+            StringAssert.StartsWith("Error: ", new Script { m_records = Records(1, 2, 3) }.RunScript("SMA(CLOSE, 0) > 1", false));
+        }
+
         static string Run(CrossAppDomainDelegate scenario)
         {
             AppDomain domain = AppDomain.CreateDomain("Ats", null, AppDomain.CurrentDomain.SetupInformation);

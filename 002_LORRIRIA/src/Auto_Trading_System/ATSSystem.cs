@@ -37,6 +37,8 @@ namespace LORRIRIA.Auto_Trading_System
         [NonSerialized]
         private double _addToPositionPrice;
         [NonSerialized]
+        private DateTime _dayBreakCheckedOn;
+        [NonSerialized]
         private Dictionary<AutoTradingAlert, DateTime> _alertedOn = new Dictionary<AutoTradingAlert, DateTime>();
 
         public event EventHandler<TradingAlertEventArgs> OnAlert;
@@ -111,6 +113,13 @@ namespace LORRIRIA.Auto_Trading_System
         /// </summary>
         public void StartSystem(IChartDataProvider chart)
         {
+            // An "[Auto]" order is set to the chart's symbol in the broker's format, as the preview
+            // and the backtest do, so that the alert's handler finds it allowed.
+            foreach (var open in AlertsList.Select(a => a.TradingAction).OfType<OpenOrderAction>())
+            {
+                if (open.Order != null && open.Order.Symbol == "[Auto]")
+                    open.Order.Symbol = Core.GlobalCore.SymbolToBrokerFormat(chart.SourceSelection.Symbol);
+            }
             StartSystem(chart, Core.GlobalCore.Broker.CurrentBroker);
         }
 
@@ -135,6 +144,7 @@ namespace LORRIRIA.Auto_Trading_System
             _trader = trader;
             _live = live;
             _alertedOn.Clear();
+            _dayBreakCheckedOn = DateTime.MinValue;
             foreach (var alert in AlertsList)
             {
                 alert.TSName = Name;
@@ -366,8 +376,14 @@ namespace LORRIRIA.Auto_Trading_System
             if (DayBreak.CheckCloseOpenOders())
                 Close(_trader.Positions().ToList());
 
-            DateTime? candle;
-            var order = DayBreak.Check(bars, _trader.Point(symbol), _trader.Equity, out candle);
+            // The breakout is looked for once a bar, so quotes in Rate mode place no second order.
+            DateTime? candle = null;
+            AtsOrder order = null;
+            if (bars.Last().Date != _dayBreakCheckedOn)
+            {
+                _dayBreakCheckedOn = bars.Last().Date;
+                order = DayBreak.Check(bars, _trader.Point(symbol), _trader.Equity, out candle);
+            }
             if (candle.HasValue && CandleEncapsulation != null)
                 CandleEncapsulation(candle.Value);
             if (order != null && canTrade)
@@ -387,7 +403,10 @@ namespace LORRIRIA.Auto_Trading_System
                 var add = DayBreak.CheckAddToPosition(position);
                 if (add == null)
                     continue;
-                var added = _trader.Open(ToAtsOrder(add), true);
+                // The position's stop and limit are prices already, also on a simulated position.
+                var addOrder = ToAtsOrder(add);
+                addOrder.TpPriceUnit = addOrder.SlPriceUnit = EPriceUnit.NotSet;
+                var added = _trader.Open(addOrder, true);
                 if (added != null)
                     RaiseTradingAction(true, new List<Order> { added });
                 break;
@@ -573,7 +592,25 @@ namespace LORRIRIA.Auto_Trading_System
                     return null;
                 }
                 Tickets.Add(result.Obj.Ticket);
+                if (order.TrailingType != ETrailingType.None)
+                    AddTrailing(order, result.Obj);
                 return result.Obj;
+            }
+
+            /// <summary>
+            /// The order's trailing stop is kept by the trailing manager, as for alert orders.
+            /// </summary>
+            private void AddTrailing(AtsOrder order, Order placed)
+            {
+                var op = _broker.GetOrderParams(order.Symbol);
+                Core.GlobalCore.TrailingManager.AddOrder((Order)placed.Clone(), new TrailingDescription
+                {
+                    OrderSide = order.Side,
+                    PipSize = op != null ? (decimal)op.Point : 0.00001m,
+                    SLTrailingType = order.TrailingType,
+                    TPTrailingType = ETrailingType.None,
+                    SLMgn = (decimal)order.TrailingMargin
+                });
             }
 
             public override void Close(Order position)

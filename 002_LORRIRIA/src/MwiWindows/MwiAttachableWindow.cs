@@ -46,14 +46,17 @@ namespace LORRIRIA.MwiWindows
         }
 
         /// <summary>
-        /// Closes the window after its child was closed.
+        /// Closes the window after its child was closed. When the window's own closing closed the
+        /// child, the window is already closing and is not closed again.
         /// </summary>
         internal void CloseForChild()
         {
+            var closing = _releasingChild;
             _releasingChild = true;
             Content = null;
             Child.ParentAttachableWindow = null;
-            Close();
+            if (!closing)
+                Close();
         }
 
         protected override void OnClosing(CancelEventArgs e)
@@ -63,8 +66,12 @@ namespace LORRIRIA.MwiWindows
                 return;
 
             // The user closed the window: the child goes with it.
+            _releasingChild = true;
             if (!Child.Close(true))
+            {
+                _releasingChild = false;
                 e.Cancel = true;
+            }
         }
     }
 }
