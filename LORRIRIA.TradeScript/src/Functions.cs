@@ -63,6 +63,20 @@ namespace LORRIRIA.TradeScript
             return Has(index) ? Evaluator.AverageTypes[((NameNode)_call.Args[index]).Name] : IndicatorType.Simple;
         }
 
+        public Node Arg(int index)
+        {
+            return _call.Args[index];
+        }
+
+        /// <summary>
+        /// A yes/no argument: true only when it is the name TRUE, as the program reads "true".
+        /// </summary>
+        public bool B(int index)
+        {
+            var name = Has(index) ? _call.Args[index] as NameNode : null;
+            return name != null && name.Name == "TRUE";
+        }
+
         public Field F(int index)
         {
             return Evaluator.ToField("Source", S(index));
@@ -142,6 +156,30 @@ namespace LORRIRIA.TradeScript
                 default:
                     return Averages.SimpleMovingAverage(Nav, source, periods, Result);
             }
+        }
+
+        private static double?[] VolatilityStop(FunctionArgs a, int direction)
+        {
+            var r = Oscillators.VolatilityStop(Nav, a.Bars(), a.F(0), a.I(1), a.D(2), Result);
+            return Evaluator.Map(a.Out(r, Result), a.Out(r, "dir"), (stop, dir) => dir == direction ? stop : null);
+        }
+
+        private static double?[] AwesomeOscillator(FunctionArgs a, string line)
+        {
+            var median = Evaluator.ToField("source", a.Records.Select(r => (double?)(r.High + r.Low) / 2).ToArray());
+            return a.Out(Oscillators.AwesomeOscillator(Nav, median, a.I(0), a.I(1), a.I(2), a.I(3), a.I(1), "AO"), line);
+        }
+
+        private static double?[] StochRsi(FunctionArgs a, int line)
+        {
+            return Indicators.Grouped(a.Records, a.I(5), r => Indicators.StochRsi(
+                ReferenceEquals(r, a.Records) ? a.S(0) : new Evaluator(r).Eval(a.Arg(0)), a.I(1), a.I(2), a.I(3), a.I(4), line));
+        }
+
+        private static double?[] Stoller(FunctionArgs a, string line)
+        {
+            var periods = a.I(0);
+            return a.Out(BandsOf.Keltner(Nav, a.Bars(), periods, a.D(1), a.M(2), Result), line).Select((v, i) => i < periods ? null : v).ToArray();
         }
 
         static Functions()
@@ -296,6 +334,62 @@ namespace LORRIRIA.TradeScript
             Add("TWIGGSMONEYFLOW", "N", a => a.Out(Indices.TwiggsMoneyFlow(Nav, a.Bars(), a.I(0), Result), Result));
             Add("SSL", "NNN", a => a.Out(Indices.SentimentStrengthLine(Nav, a.Bars(), a.I(0), a.I(1), a.I(2), Result), Result));
             Add("MPD", "NNN", a => a.Out(Indices.MicroPriceDetector(Nav, a.Bars(), a.D(0), a.I(1), a.I(2), Result), Result));
+
+            // The program's own indicators (010), see Indicators. A yes/no argument is TRUE or FALSE.
+            // TRSUM(periods): Wilder's sum of the true range of the directional movement system.
+            Add("TRSUM", "N", a => Indicators.TrueRangeSum(a.Records, a.I(0)));
+            // Volatility stop (series, periods, multiplier): the stop while the direction is up or down.
+            Add("VSU|VOLATILITYSTOPUP", "SNN", a => VolatilityStop(a, 1));
+            Add("VSD|VOLATILITYSTOPDOWN", "SNN", a => VolatilityStop(a, -1));
+            // Awesome oscillator lines (fast, slow, signal, MACD fast) of (high + low) / 2: AO - SMA(AO, signal), the MACD (MACD fast, slow) and its EMA over signal.
+            Add("AOMA|AWESOMEOSCILLATORMA", "NNNN", a => AwesomeOscillator(a, "AC"));
+            Add("AOWMA|AWESOMEOSCILLATORWMA", "NNNN", a => AwesomeOscillator(a, "F1"));
+            Add("AOEMA|AWESOMEOSCILLATOREMA", "NNNN", a => AwesomeOscillator(a, "F2"));
+            // Flipit (periods, pip distance, group interval): the SMA of highs (short) or of lows (long) while it is the stop.
+            Add("FLIPIT|FLIPITSHORT", "NNn", a => Indicators.Grouped(a.Records, a.I(2), r => Indicators.Flipit(r, a.I(0), a.D(1), false)));
+            Add("FLIPITLONG", "NNn", a => Indicators.Grouped(a.Records, a.I(2), r => Indicators.Flipit(r, a.I(0), a.D(1), true)));
+            // Stochastic RSI (series, RSI periods, stochastic periods, %K periods, %D periods, group interval).
+            Add("STOCHRSI", "SNNNNn", a => StochRsi(a, 0));
+            Add("STOCHRSID", "SNNNNn", a => StochRsi(a, 1));
+            Add("STOCHRSIDSLOW", "SNNNNn", a => StochRsi(a, 2));
+            // Chandelier stops (ATR periods, ATR multiplier, use close, group interval).
+            Add("CHANDELIERSTOPUP", "NNSn", a => Indicators.Grouped(a.Records, a.I(3), r => Indicators.ChandelierStops(r, a.I(0), a.D(1), a.B(2), true)));
+            Add("CHANDELIERSTOPDOWN", "NNSn", a => Indicators.Grouped(a.Records, a.I(3), r => Indicators.ChandelierStops(r, a.I(0), a.D(1), a.B(2), false)));
+            // T3TILSON(series, periods, volume factor).
+            Add("T3TILSON", "SNN", a => Indicators.T3Tilson(a.S(0), a.I(1), a.D(2)));
+            // Alligator (jaw periods, jaw shift, teeth periods, teeth shift, lips periods, lips shift).
+            Add("ALLIGATORJAWS|AJAWS", "NNNNNN", a => Indicators.Alligator(a.Records, a.I(0), a.I(1)));
+            Add("ALLIGATORTEETH|ATEETH", "NNNNNN", a => Indicators.Alligator(a.Records, a.I(2), a.I(3)));
+            Add("ALLIGATORLIPS|ALIPS", "NNNNNN", a => Indicators.Alligator(a.Records, a.I(4), a.I(5)));
+            // Stoller average range channels (periods, multiplier, average type): Keltner bands, null before record periods.
+            Add("SARC|STOLLERAVERAGERANGECHANNELSTOP", "NNm", a => Stoller(a, "upper"));
+            Add("STOLLERAVERAGERANGECHANNELSMEDIAN", "NNm", a => Stoller(a, Result));
+            Add("SARCB|STOLLERAVERAGERANGECHANNELSBOTTOM", "NNm", a => Stoller(a, "lower"));
+            // Fractals and Heikin-Ashi bars.
+            Add("FRACTALSUP", "", a => Indicators.Fractals(a.Records, true));
+            Add("FRACTALSDOWN", "", a => Indicators.Fractals(a.Records, false));
+            Add("HEIKENASHIOPEN", "", a => Indicators.HeikinAshi(a.Records, 0));
+            Add("HEIKENASHIHIGH", "", a => Indicators.HeikinAshi(a.Records, 1));
+            Add("HEIKENASHILOW", "", a => Indicators.HeikinAshi(a.Records, 2));
+            Add("HEIKENASHICLOSE", "", a => Indicators.HeikinAshi(a.Records, 3));
+            // Pivots (time frame: 0 daily, the default, 1 weekly, 2 monthly, 3 yearly).
+            Add("PIVOT|PIVOTP", "n", a => Indicators.Pivot(a.Records, a.I(0), 0));
+            Add("PIVOTR1", "n", a => Indicators.Pivot(a.Records, a.I(0), 1));
+            Add("PIVOTR2", "n", a => Indicators.Pivot(a.Records, a.I(0), 2));
+            Add("PIVOTR3", "n", a => Indicators.Pivot(a.Records, a.I(0), 3));
+            Add("PIVOTS1", "n", a => Indicators.Pivot(a.Records, a.I(0), 4));
+            Add("PIVOTS2", "n", a => Indicators.Pivot(a.Records, a.I(0), 5));
+            Add("PIVOTS3", "n", a => Indicators.Pivot(a.Records, a.I(0), 6));
+            // Classic targets of the day, week and month.
+            Add("CLASSICTARGETSDAY|CLASSICTARGETS", "", a => Indicators.ClassicTargets(a.Records, (p, t) => t.Day != p.Day));
+            Add("CLASSICTARGETSWEEK", "", a => Indicators.ClassicTargets(a.Records, (p, t) => t.DayOfWeek < p.DayOfWeek));
+            Add("CLASSICTARGETSMONTH", "", a => Indicators.ClassicTargets(a.Records, (p, t) => t.Month != p.Month));
+            // CI average (filter type, periods, offset, average method, color mode): the average, its rising and falling parts.
+            Add("CIAVERAGE", "NNNNN", a => new CIAverage(a.Records, a.I(0), a.I(1), a.I(2), a.I(3), a.I(4)).Line);
+            Add("CIAVERAGEUP", "NNNNN", a => new CIAverage(a.Records, a.I(0), a.I(1), a.I(2), a.I(3), a.I(4)).Up);
+            Add("CIAVERAGEDOWN", "NNNNN", a => new CIAverage(a.Records, a.I(0), a.I(1), a.I(2), a.I(3), a.I(4)).Down);
+            // DYNAMICTRIO(EMA periods, use current bar, fill %): the top channel line, with no tick rounding.
+            Add("DYNAMICTRIO", "NSN", a => a.Out(new CustomIndicators().DynamicTrio(Nav, a.Bars(), a.I(0), a.B(1), a.D(2), 0), "TopChannel"));
         }
     }
 }

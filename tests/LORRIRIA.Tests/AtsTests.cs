@@ -83,6 +83,31 @@ namespace LORRIRIA.Tests
             StringAssert.StartsWith("Error: ", new Script { m_records = Records(1, 2, 3) }.RunScript("SMA(CLOSE, 0) > 1", false));
         }
 
+        [Test]
+        public void ChartIndicatorLines_HeikinAshiTrueRangeSumAndPivot_MatchValuesWorkedByHand()
+        {
+            // Heikin-Ashi on closes 10, 12, 14 (open = close): the first bar is the record (open 10),
+            // then open = (10 + 10) / 2 = 10 and close = (12 + 12.5 + 11.5 + 12) / 4 = 12, then
+            // open = (10 + 12) / 2 = 11.
+            CollectionAssert.AreEqual(new[] { "", "", "ALERT" }, RunOnEachBar("HEIKENASHIOPEN() = 11", Records(10, 12, 14)));
+
+            // Closes 10, 11, 10.5, 12 (high/low +-0.5): true ranges from bar 1 are 11.5 - 10 = 1.5,
+            // 11 - 10 = 1 and 12.5 - 10.5 = 2; Wilder's 2-bar average starts at 1.25 on bar 2 and
+            // goes half way to 2, 1.625, on bar 3; the sum is twice that, 2.5 then 3.25.
+            CollectionAssert.AreEqual(new[] { Script.NotEnoughData, Script.NotEnoughData, "", "ALERT" },
+                RunOnEachBar("TRSUM(2) = 3.25", Records(10, 11, 10.5, 12)));
+
+            // Hourly bars from midnight; the day rolls over at 17:00, so bars 0 to 16 are one day:
+            // high 12.5 (bar 5), low 9.5, last close 11. From bar 17: P = (12.5 + 9.5 + 11) / 3 = 11,
+            // R1 = 2 * 11 - 9.5 = 12.5, S1 = 2 * 11 - 12.5 = 9.5.
+            var closes = Enumerable.Repeat(10.0, 18).ToArray();
+            closes[5] = 12;
+            closes[16] = 11;
+            var results = RunOnEachBar("PIVOT() = 11 AND PIVOTR1(0) = 12.5 AND PIVOTS1() = 9.5", Records(closes));
+            Assert.AreEqual(Script.NotEnoughData, results[16]);
+            Assert.AreEqual("ALERT", results[17]);
+        }
+
         static string Run(CrossAppDomainDelegate scenario)
         {
             AppDomain domain = AppDomain.CreateDomain("Ats", null, AppDomain.CurrentDomain.SetupInformation);
