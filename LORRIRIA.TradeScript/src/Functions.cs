@@ -384,10 +384,6 @@ namespace LORRIRIA.TradeScript
             Add("CLASSICTARGETSDAY|CLASSICTARGETS", "", a => Indicators.ClassicTargets(a.Records, (p, t) => t.Day != p.Day));
             Add("CLASSICTARGETSWEEK", "", a => Indicators.ClassicTargets(a.Records, (p, t) => t.DayOfWeek < p.DayOfWeek));
             Add("CLASSICTARGETSMONTH", "", a => Indicators.ClassicTargets(a.Records, (p, t) => t.Month != p.Month));
-            // CI average (filter type, periods, offset, average method, color mode): the average, its rising and falling parts.
-            Add("CIAVERAGE", "NNNNN", a => new CIAverage(a.Records, a.I(0), a.I(1), a.I(2), a.I(3), a.I(4)).Line);
-            Add("CIAVERAGEUP", "NNNNN", a => new CIAverage(a.Records, a.I(0), a.I(1), a.I(2), a.I(3), a.I(4)).Up);
-            Add("CIAVERAGEDOWN", "NNNNN", a => new CIAverage(a.Records, a.I(0), a.I(1), a.I(2), a.I(3), a.I(4)).Down);
             // DYNAMICTRIO(EMA periods, use current bar, fill %): the top channel line, with no tick rounding.
             Add("DYNAMICTRIO", "NSN", a => a.Out(new CustomIndicators().DynamicTrio(Nav, a.Bars(), a.I(0), a.B(1), a.D(2), 0), "TopChannel"));
         }
