@@ -31,6 +31,7 @@ namespace LORRIRIA.Auto_Trading_System
 
         private readonly Core _core = Core.GlobalCore;
         private ATSSystem _system;
+        private bool _restoringWizard;
         private string _savedName;
         private PreviewTradingManager _preview;
         private ATSSystem _previewSystem;
@@ -46,6 +47,12 @@ namespace LORRIRIA.Auto_Trading_System
             cbMode.ItemsSource = Enum.GetValues(typeof(CalculationMode));
             if (string.IsNullOrEmpty(system) || !Open(system))
                 NewSystem();
+            // In the chart's own window, not a workspace child, the preview stops when it closes.
+            Unloaded += (sender, e) =>
+            {
+                if (ParentWindow == null)
+                    StopPreview();
+            };
         }
 
         #region System
@@ -356,8 +363,17 @@ namespace LORRIRIA.Auto_Trading_System
             if (alert == null)
                 return;
             var rows = alert.SimpleScript != null ? alert.SimpleScript.ScriptRows : new List<SimpleScriptRow>();
-            foreach (var row in rows)
-                AddWizardRow(alert).Row = row;
+            // A restored AND or OR asks for no new row: the saved rows follow.
+            _restoringWizard = true;
+            try
+            {
+                foreach (var row in rows)
+                    AddWizardRow(alert).Row = row;
+            }
+            finally
+            {
+                _restoringWizard = false;
+            }
             if (rows.Count == 0)
                 AddWizardRow(alert);
         }
@@ -424,6 +440,8 @@ namespace LORRIRIA.Auto_Trading_System
         /// </summary>
         private void WizardRowOnNewScript(object sender, bool another)
         {
+            if (_restoringWizard)
+                return;
             var index = spWizard.Children.IndexOf((UIElement)sender);
             if (another && index == spWizard.Children.Count - 1 && SelectedAlert != null)
                 AddWizardRow(SelectedAlert);

@@ -52,7 +52,8 @@ namespace LORRIRIA.Auto_Trading_System
         }
 
         /// <summary>
-        /// A protected system starts only with its password.
+        /// A protected system runs without its password, which guards only its editing; the chart
+        /// hides the indicators it uses.
         /// </summary>
         private void Start_OnClick(object sender, RoutedEventArgs e)
         {
@@ -67,9 +68,6 @@ namespace LORRIRIA.Auto_Trading_System
                 MessageBox.Show(this, "Failed to load ATS system: " + SystemName, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            if (!string.IsNullOrEmpty(system.Password) && new wndEnterPassword(system.Password) { Owner = this }.ShowDialog() != true)
-                return;
-
             var account = cbAccounts.SelectedItem as Interfaces.AccountParams;
             system.UserSettings = new ATSUserSettings
             {

@@ -140,6 +140,8 @@ namespace LORRIRIA.Custom_Controls
         {
         }
 
+        public bool IsChartAttachedControl { get; set; }
+
         public object SaveState()
         {
             return null;
@@ -147,12 +149,12 @@ namespace LORRIRIA.Custom_Controls
 
         /// <summary>
         /// As the other order views, a free-standing panel goes back to the orders window as a tab
-        /// when it closes.
+        /// when it closes; a chart-attached one does not.
         /// </summary>
         public bool OnClosing()
         {
             var ordersControl = _core.MainWindow.GetOrdersWindow();
-            if (ordersControl != null)
+            if (ordersControl != null && !IsChartAttachedControl)
             {
                 ordersControl.AttachOrderTab(typeof(ucPendingOrders));
                 ParentOrdersControl = ordersControl;
