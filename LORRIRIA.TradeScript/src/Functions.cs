@@ -290,7 +290,7 @@ namespace LORRIRIA.TradeScript
             Add("SCHAFFTRENDCYCLE", "SNNN", a => a.Out(Oscillators.SchaffTrendCycle(Nav, a.F(0), a.I(1), a.I(2), a.I(3), Result), Result));
             // KLINGERVOLUMEOSCILLATOR(slow, fast).
             Add("KLINGERVOLUMEOSCILLATOR", "NN", a => a.Out(Oscillators.KlingerVolumeOscillator(Nav, a.Bars(), 13, a.I(0), a.I(1), Result), Result));
-            Add("PRETTYGOODOSCILLATOR", "N", a => a.Out(Oscillators.PrettyGoodOscillator(Nav, a.Bars(), a.I(0), Result), Result));
+            Add("PRETTYGOODOSCILLATOR", "N", a => a.Out(Oscillators.PrettyGoodOscillator(Nav, a.Bars(), a.I(0), Result), Result).Select(v => v - 1).ToArray());
             Add("ULTIMATEOSCILLATOR", "NNN", a => a.Out(Oscillators.UltimateOscillator(Nav, a.Bars(), a.I(0), a.I(1), a.I(2), Result), Result));
             Add("CENTEROFGRAVITY|COG", "Nn", a => a.Out(Oscillators.CenterOfGravity(Nav, a.Bars(), CustomPriceType.Close, a.I(0), IndicatorType.Simple, a.I(1, 1), Result), Result + "Fast"));
             Add("CENTEROFGRAVITYTRIGGER|COGTRIGGER", "Nn", a => a.Out(Oscillators.CenterOfGravity(Nav, a.Bars(), CustomPriceType.Close, a.I(0), IndicatorType.Simple, a.I(1, 1), Result), Result));

@@ -1,7 +1,8 @@
 // Stand-in for the ActTrader price servers that LORRIRIA.ActTrader.ActTraderDataFeed talks to.
 // Their wire protocol is not in the source tree and the servers can't be had here, so a session
 // answers in-process from a sample file of hourly bars named by DataFile: history is built from
-// the file's bars, and quotes replay the file's closes as bids with a fixed spread.
+// the file's bars, and quotes replay the file's closes as bids with a fixed spread, stamped an hour
+// apart after the file's last hour, so that they go on from the history.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -116,21 +117,27 @@ namespace ActTraderServer
             }
         }
 
-        /// <summary>Sends each subscribed symbol's next close, starting again after its last bar.</summary>
+        /// <summary>
+        /// Sends each subscribed symbol's next close, starting again after its last bar; the n-th
+        /// quote of a symbol is stamped n hours after the file's last hour.
+        /// </summary>
         private void SendQuotes()
         {
-            var quotes = new List<Row>();
+            var quotes = new List<KeyValuePair<Row, int>>();
             lock (_subscriptions)
                 foreach (var symbol in _subscriptions.Keys.ToList())
                 {
                     var rows = _rows.Where(r => r.Symbol == symbol).ToList();
+                    var sent = _subscriptions[symbol]++;
                     if (rows.Count > 0)
-                        quotes.Add(rows[_subscriptions[symbol]++ % rows.Count]);
+                        quotes.Add(new KeyValuePair<Row, int>(rows[sent % rows.Count], sent + 1));
                 }
             var handler = Quote;
-            if (handler != null)
-                foreach (var row in quotes)
-                    handler(row.Symbol, row.Time, row.Close, row.Close + SpreadPoints * row.Point);
+            if (handler == null || quotes.Count == 0)
+                return;
+            var end = _rows.Max(r => r.Time);
+            foreach (var quote in quotes)
+                handler(quote.Key.Symbol, end.AddHours(quote.Value), quote.Key.Close, quote.Key.Close + SpreadPoints * quote.Key.Point);
         }
 
         private class Row : Bar

@@ -24,11 +24,14 @@ namespace ModulusFE.Tasdk
 
 		public Recordset ComparativeRelativeStrength(Navigator navigator, Field x, Field y, string name) => Out(name, Map(x.Data, y.Data, Div));
 
-		/// <summary>Elder's one-bar force index: close change times volume.</summary>
+		/// <summary>
+		/// Elder's force index: close change times volume, smoothed by the library itself (its caller
+		/// passes no period) with Elder's 13-period EMA.
+		/// </summary>
 		public Recordset ElderForceIndex(Recordset recordset, string name)
 		{
 			var p = Px(recordset, "CV");
-			return Out(name, Map(Diff(p[0]), p[1], (d, v) => d * v));
+			return Out(name, Ema(Map(Diff(p[0]), p[1], (d, v) => d * v), 13));
 		}
 
 		/// <summary>Elder's thermometer: the larger of the high's rise and the low's fall, at least 0.</summary>

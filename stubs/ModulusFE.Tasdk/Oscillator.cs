@@ -170,11 +170,14 @@ namespace ModulusFE.Tasdk
 			return Out(name, r);
 		}
 
-		/// <summary>(close - SMA(close)) / EMA(true range), over periods.</summary>
+		/// <summary>
+		/// (close - SMA(close)) / EMA(true range), over periods, plus 1: the chart's indicator (010)
+		/// takes 1 off every value.
+		/// </summary>
 		public Recordset PrettyGoodOscillator(Navigator navigator, Recordset recordset, int periods, string name)
 		{
 			var p = Px(recordset, "HLC");
-			return Out(name, Map(Map(p[2], Sma(p[2], periods), (c, m) => c - m), Ema(Calc.TrueRange(p[0], p[1], p[2]), periods), Div));
+			return Out(name, Map(Map(p[2], Sma(p[2], periods), (c, m) => c - m), Ema(Calc.TrueRange(p[0], p[1], p[2]), periods), (d, a) => Div(d, a) + 1));
 		}
 
 		/// <summary>100 * (MA(fast) - MA(slow)) / MA(slow).</summary>
