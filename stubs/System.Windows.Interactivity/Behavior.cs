@@ -1,9 +1,10 @@
 // Stand-in for the behaviours of the Blend SDK's System.Windows.Interactivity, which no package registry
 // serves: a behaviour is attached to one object (AssociatedObject), through Interaction.Behaviors or
-// Attach, and gets OnAttached and OnDetaching calls.
+// Attach, and gets OnAttached and OnDetaching calls; bindings on it see its object's data context.
 using System;
-using System.Collections.ObjectModel;
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media.Animation;
 
@@ -58,33 +59,38 @@ namespace System.Windows.Interactivity
         }
     }
 
-    /// <summary>The behaviours of one object: each is attached when added and detached when removed.</summary>
-    public sealed class BehaviorCollection : ObservableCollection<Behavior>
+    /// <summary>
+    /// The behaviours of one object: each is attached when added and detached when removed. As a
+    /// freezable collection held by the object, it hands the object's data context on to them.
+    /// </summary>
+    public sealed class BehaviorCollection : FreezableCollection<Behavior>
     {
         private readonly DependencyObject _owner;
+        private readonly List<Behavior> _attached = new List<Behavior>();
 
         internal BehaviorCollection(DependencyObject owner)
         {
             _owner = owner;
+            ((INotifyCollectionChanged)this).CollectionChanged += OnCollectionChanged;
         }
 
-        protected override void InsertItem(int index, Behavior item)
+        private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            base.InsertItem(index, item);
-            item.Attach(_owner);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Detach();
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (var behavior in this)
+            foreach (var behavior in _attached.Except(this).ToList())
+            {
                 behavior.Detach();
-            base.ClearItems();
+                _attached.Remove(behavior);
+            }
+            foreach (var behavior in this.Except(_attached).ToList())
+            {
+                behavior.Attach(_owner);
+                _attached.Add(behavior);
+            }
+        }
+
+        protected override Freezable CreateInstanceCore()
+        {
+            return new BehaviorCollection(_owner);
         }
     }
 
