@@ -11,20 +11,24 @@ using NUnit.Framework;
 namespace LORRIRIA.Tests
 {
     /// <summary>
-    /// Broker (005) with a forex demo account on a feed whose quotes the test chooses, and the order
-    /// managers joined to it as Core.DataManagersInitialized joins them, through a broker container
-    /// that passes the broker's events on.
+    /// Broker (005) with a forex demo account of the fixture's user on a feed whose quotes the test
+    /// chooses, through a broker container that passes the broker's events on.
     /// </summary>
-    [TestFixture]
-    public class BrokerTests
+    public abstract class DemoForexBrokerFixture
     {
-        const string Eur = "EUR/USD";
+        protected const string Eur = "EUR/USD";
 
-        Mock<IDataFeed> _feed;
-        QuoteData _last;
-        Broker.Broker _broker;
-        Mock<IBrokerContainer> _container;
-        AccountParams _account;
+        readonly string _user;
+        protected Mock<IDataFeed> _feed;
+        protected QuoteData _last;
+        protected Broker.Broker _broker;
+        protected Mock<IBrokerContainer> _container;
+        protected AccountParams _account;
+
+        protected DemoForexBrokerFixture(string user)
+        {
+            _user = user;
+        }
 
         [SetUp]
         public void LogIn()
@@ -41,7 +45,7 @@ namespace LORRIRIA.Tests
             _broker.OrderUpdate += (s, e) => _container.Raise(c => c.OrderUpdate += null, e);
             _broker.SymbolUpdateNeeded += (s, e) => _container.Raise(c => c.SymbolUpdateNeeded += null, e);
 
-            _account = new AccountParams { Name = "Demo", BrokerName = Broker.Broker.FOREX_DEMO_BROKER, User = "1001", Balance = 100000, ServerName = "Demo server", IsDemo = true };
+            _account = new AccountParams { Name = "Demo", BrokerName = Broker.Broker.FOREX_DEMO_BROKER, User = _user, Balance = 100000, ServerName = "Demo server", IsDemo = true };
             Assert.IsTrue(_broker.Login(_account));
             _broker.SetDefaultConnection(_account);
             Quote(1.1000);
@@ -54,10 +58,21 @@ namespace LORRIRIA.Tests
         }
 
         /// <summary>The feed quotes a 5-pip spread, wider than the demo client's own 2.5 to 3.5.</summary>
-        void Quote(double bid)
+        protected void Quote(double bid)
         {
             _last = new QuoteData { Symbol = Eur, BidPrice = bid, AskPrice = bid + 0.0005, PipSize = 0.0001, Date = DateTime.UtcNow, FeedName = "Test" };
             _feed.Raise(f => f.OnQuote += null, new QuoteEventArgs(_last));
+        }
+    }
+
+    /// <summary>
+    /// The order managers joined to the demo broker as Core.DataManagersInitialized joins them.
+    /// </summary>
+    [TestFixture]
+    public class BrokerTests : DemoForexBrokerFixture
+    {
+        public BrokerTests() : base("1001")
+        {
         }
 
         ActionResult Place(EOrderSide side, EOrderType type = EOrderType.Market, double rate = 0, double sl = 0)

@@ -21,43 +21,10 @@ namespace LORRIRIA.Tests
     /// demo account, on a feed whose quotes the test chooses) and the MT4 server stand-in.
     /// </summary>
     [TestFixture]
-    public class TradingTests
+    public class TradingTests : DemoForexBrokerFixture
     {
-        const string Eur = "EUR/USD";
-
-        Mock<IDataFeed> _feed;
-        QuoteData _last;
-        Broker.Broker _broker;
-        Mock<IBrokerContainer> _container;
-
-        [SetUp]
-        public void LogIn()
+        public TradingTests() : base("1002")
         {
-            _feed = new Mock<IDataFeed>();
-            _feed.Setup(f => f.AllowedSymbols).Returns(new ReadOnlyCollection<Symbol>(new List<Symbol> { new Symbol { Name = Eur } }));
-            _feed.Setup(f => f.GetPipSize(It.IsAny<string>())).Returns(0.0001);
-            _feed.Setup(f => f.GetLastPrice(It.IsAny<string>())).Returns(() => _last);
-            _broker = new Broker.Broker();
-            _broker.SetFeeds(_feed.Object, null);
-            _container = new Mock<IBrokerContainer>();
-            _container.Setup(c => c.CurrentBroker).Returns(_broker);
-            _broker.OrderUpdate += (s, e) => _container.Raise(c => c.OrderUpdate += null, e);
-            var account = new AccountParams { Name = "Demo", BrokerName = Broker.Broker.FOREX_DEMO_BROKER, User = "1002", Balance = 100000, ServerName = "Demo server", IsDemo = true };
-            Assert.IsTrue(_broker.Login(account));
-            _broker.SetDefaultConnection(account);
-            Quote(1.1000);
-        }
-
-        [TearDown]
-        public void LogOut()
-        {
-            _broker.Logout();
-        }
-
-        void Quote(double bid)
-        {
-            _last = new QuoteData { Symbol = Eur, BidPrice = bid, AskPrice = bid + 0.0005, PipSize = 0.0001, Date = DateTime.UtcNow, FeedName = "Test" };
-            _feed.Raise(f => f.OnQuote += null, new QuoteEventArgs(_last));
         }
 
         Order Place(EOrderSide side, EOrderType type, double rate)
