@@ -50,21 +50,16 @@ namespace LORRIRIA.TradeScript
                     return NotEnoughData;
                 return last.Value != 0 ? Alert : string.Empty;
             }
-            catch (ScriptException e)
-            {
-                VariableNames = evaluator.Names.Distinct().ToList();
-                if (throwOnError)
-                    throw new InvalidOperationException(e.Message, e);
-                return "Error: " + e.Message;
-            }
             catch (Exception e)
             {
                 // A fault while running a script that passed the checks (a period of 0, say) is
-                // answered the same way.
+                // answered as a script error is.
                 VariableNames = evaluator.Names.Distinct().ToList();
-                if (throwOnError)
-                    throw;
-                return "Error: " + e.Message;
+                if (!throwOnError)
+                    return "Error: " + e.Message;
+                if (e is ScriptException)
+                    throw new InvalidOperationException(e.Message, e);
+                throw;
             }
         }
     }
