@@ -79,15 +79,15 @@ namespace LORRIRIA.Broker
 				// title x give "OCO A-B-x".
 				var str = string.Format("OCO {0}-{1}", string.Join("-", names), title);
 
-				// IDs stay unique: a clash appends -1, -2 and so on, e.g. "OCO A-x" taken
+				// Descriptions stay unique: a clash appends -1, -2 and so on, e.g. "OCO A-x" taken
 				// gives "OCO A-x-1".
-				if (_groups.Any(a => a.ID.Equals(str, StringComparison.InvariantCulture)))
+				if (_groups.Any(a => a.Description.Equals(str, StringComparison.InvariantCulture)))
 				{
 					var num = 1;
 					var name = str;
 					do
 						str = name + "-" + num++;
-					while (_groups.Any(a => a.ID.Equals(str, StringComparison.InvariantCulture)));
+					while (_groups.Any(a => a.Description.Equals(str, StringComparison.InvariantCulture)));
 				}
 
 				var group = new OCOGroup(str, title, ocoOrders);

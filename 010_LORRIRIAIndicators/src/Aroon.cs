@@ -19,7 +19,7 @@ namespace LORRIRIA.Indicators
 		{
 			var highs = bars.Select( b => b.High ).Cast<double?>().ToArray();
 			var lows = bars.Select( b => b.Low ).Cast<double?>().ToArray();
-			var heds = bars.Select( b => (b.High + b.Low) / 2 ).Cast<double?>().ToArray();
+			var heds = bars.Select( b => b.MedianPrice ).Cast<double?>().ToArray();
 			var volumes = bars.Select( b => b.Volume ).Cast<double?>().ToArray();
 
 			// Parameter 1 is the lookback length; parameter 0 is not read here, so the period

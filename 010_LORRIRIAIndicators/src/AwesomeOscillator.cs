@@ -23,7 +23,7 @@ namespace LORRIRIA.Indicators
             // Index 2 is read for both the slow period and the MACD slow period, so those two
             // values are always equal.
             var macdSlowPeriods = ParamInt(2);
-            var source = bars.Select(b => (b.High + b.Low) / 2).Cast<double?>().ToArray();
+            var source = bars.Select(b => b.MedianPrice).Cast<double?>().ToArray();
 
             var sourceField = ToField("source", source);
             var navigator = CreateNavigator(new[] { sourceField });

@@ -224,9 +224,9 @@ namespace LORRIRIA.Indicators
             
             for (i = 1; i < bars.Count; ++i)
             {
-                // A change of day-of-month starts a new day; on hourly periodicity every bar counts
-                // as a new period.
-                if (bars[i].Date.Day != bars[i - 1].Date.Day || IndicatorManager.DefaultPeriodicity == EPeriodicity.Hour || (Periodicity != null && Periodicity.Value == EPeriodicity.Hour))
+                // A change of day-of-month starts a new day; on intraday periodicity every bar
+                // counts as a new period.
+                if (bars[i].Date.Day != bars[i - 1].Date.Day || IndicatorManager.DefaultPeriodicity < EPeriodicity.Day || (Periodicity != null && Periodicity.Value < EPeriodicity.Day))
                 {
                     double cl = bars[i - 1].Close;
                     double target = (hh + ll + cl) / 3;

@@ -31,7 +31,7 @@ namespace LORRIRIA.Indicators
             var sl = barsGrouped.Select(b => b.Low).Cast<double?>().ToArray();
             var sc = barsGrouped.Select(b => b.Close).Cast<double?>().ToArray();
             // The median of each grouped bar is the input the transform works on.
-            var sm = barsGrouped.Select(b => (b.High + b.Low) / 2).Cast<double?>().ToArray();
+            var sm = barsGrouped.Select(b => b.Median).Cast<double?>().ToArray();
 
             var periods = ParamInt(1);
 

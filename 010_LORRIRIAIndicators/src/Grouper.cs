@@ -160,7 +160,8 @@ namespace LORRIRIA.Indicators
                     }
                     if(i >= unchained.Count-1)
                         break;
-                    // Steps back while the bar lies past the window, so the next group starts after it.
+                    // The scan above leaves bar i inside the window, so this never steps back and
+                    // the next group starts at the bar after it.
                     if (i<unchained.Count - 1)
                         while (unchained[i].Date > date)
                             i--;

@@ -29,7 +29,7 @@ namespace LORRIRIA.Indicators
             double?[] low = barDataList.Select(x => x.Low).Cast<double?>().ToArray();
             double?[] close = barDataList.Select(x => x.Close).Cast<double?>().ToArray();
             double?[] volume = barDataList.Select(x => x.Volume).Cast<double?>().ToArray();
-            double?[] basis = barDataList.Select(x => x.Close).Cast<double?>().ToArray();
+            double?[] basis = barDataList.Select(x => x.Basis).Cast<double?>().ToArray();
             return Calculate(open, high, low, close, volume, basis, ParamInt(0), ParamInt(1), ParamInt(2));
         }
 

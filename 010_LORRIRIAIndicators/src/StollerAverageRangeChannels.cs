@@ -39,7 +39,7 @@ namespace LORRIRIA.Indicators
             double?[] high = bars.Select(bar => bar.High).Cast<double?>().ToArray();
             double?[] low  = bars.Select(bar => bar.Low).Cast<double?>().ToArray();
             double?[] close = bars.Select(bar => bar.Close).Cast<double?>().ToArray();
-            double?[] average = bars.Select(bar => (bar.Open + bar.High + bar.Low + bar.Close) / 4).Cast<double?>().ToArray();
+            double?[] average = bars.Select(bar => bar.Average).Cast<double?>().ToArray();
             int periods = ParamInt(InputIndex_Periods);
             double multiplier = ParamDouble(InputIndex_Multiplier);
             IndicatorType averageType = ParamIndicatorType(InputIndex_AverageType);

@@ -34,7 +34,7 @@ namespace LORRIRIA.Indicators
             double?[] high = bars.Select(bar => bar.High).Cast<double?>().ToArray();
             double?[] low = bars.Select(bar => bar.Low).Cast<double?>().ToArray();
             double?[] close = bars.Select(bar => bar.Close).Cast<double?>().ToArray();
-            double?[] average = bars.Select(bar => (bar.Open + bar.High + bar.Low + bar.Close) / 4).Cast<double?>().ToArray();
+            double?[] average = bars.Select(bar => bar.Average).Cast<double?>().ToArray();
             // The limit move is read as an integer and widened to double for the library call.
             double limitMove = ParamInt(InputIndex_LimitMove);
             return TASDKSwingIndex(open, high, low, close, average,limitMove);

@@ -22,9 +22,9 @@ namespace LORRIRIA.Indicators
             var high = bars.Select(b => b.High).Cast<double?>().ToArray();
             var low = bars.Select(b => b.Low).Cast<double?>().ToArray();
             var close = bars.Select(b => b.Close).Cast<double?>().ToArray();
-            // The bar's close is sent as the "InputIndicator" field alongside open, high,
+            // The bar's Price column is sent as the "InputIndicator" field alongside open, high,
             // low and close.
-            var inputIndicator = bars.Select(b => b.Close).Cast<double?>().ToArray();
+            var inputIndicator = bars.Select(b => b.Price).Cast<double?>().ToArray();
 
             return CalculateBars(open, high, low, close, inputIndicator);
         }

@@ -36,14 +36,12 @@ namespace ModulusFE.APR
 
 	public class PatternRecognizer
 	{
-		public const int WrongLicenceKey = -100;
-
 		public event Action<int, int> ProgressCallback;
 		public List<PatternValue> Results { get; } = new List<PatternValue>();
 		public void Init() { }
 		public void AppendRecords(List<Ohlcv> data) { }
 
-		/// <summary>Returns the number of patterns found, or a negative code; every licence key is refused.</summary>
-		public int Scan(string patternFile, string licenceKey) => WrongLicenceKey;
+		/// <summary>Returns the number of patterns found, or a negative code; every licence key is refused with -100 (wrong licence key).</summary>
+		public int Scan(string patternFile, string licenceKey) => -100;
 	}
 }

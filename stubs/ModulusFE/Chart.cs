@@ -65,11 +65,9 @@ namespace ModulusFE
 		public ChartPanel(StockChartX chart, PositionType position)
 		{
 			Chart = chart;
-			Position = position;
 		}
 
-		public StockChartX Chart { get; }
-		public PositionType Position { get; }
+		internal StockChartX Chart { get; }
 		public int Index { get; internal set; }
 		public Canvas _rootCanvas => this;
 		public TextBlock ChartPanelLabel { get; } = new TextBlock();
@@ -139,8 +137,6 @@ namespace ModulusFE
 
 	public class UserDrawingCompleteEventArgs : System.EventArgs
 	{
-		public LineStudies.LineStudy.StudyTypeEnum StudyType { get; set; }
-		public string Key { get; set; }
 	}
 
 	public class EditIndicatorEventArgs : System.EventArgs

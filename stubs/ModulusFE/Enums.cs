@@ -39,7 +39,7 @@ namespace ModulusFE
 
 	public enum SeriesTitleType { None, Title, Value }
 
-	public enum TickBoxPosition { None, Left, Right }
+	public enum TickBoxPosition { None, Right }
 
 	public enum InfoPanelPositionEnum { TopLeft }
 

@@ -359,5 +359,5 @@ namespace ModulusFE.LineStudies
 
 namespace ModulusFE.LineStudies.ImageObject
 {
-	public enum ImageAlign { Left, Center, Right }
+	public enum ImageAlign { Center }
 }

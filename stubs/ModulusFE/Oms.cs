@@ -7,7 +7,7 @@ using ModulusFE.OMS.Interface;
 
 namespace ModulusFE.OMS.Interface
 {
-	public enum Periodicity { MINUTE, HOUR, DAY }
+	public enum Periodicity { MINUTE }
 
 	public class BarData
 	{
@@ -34,10 +34,10 @@ namespace ModulusFE.DS.Random
 	{
 		readonly System.Random random = new System.Random();
 
-		/// <summary>Answers with BarCount bars of a random walk ending now, one bar per BarSize periods.</summary>
+		/// <summary>Answers with BarCount bars of a random walk ending now, one bar per BarSize minutes.</summary>
 		public void GetHistory(HistoryRequest request, Action<IEnumerable<BarData>> callback)
 		{
-			var step = TimeSpan.FromMinutes(request.BarSize * (request.Periodicity == OMS.Interface.Periodicity.DAY ? 1440 : request.Periodicity == OMS.Interface.Periodicity.HOUR ? 60 : 1));
+			var step = TimeSpan.FromMinutes(request.BarSize);
 			var start = DateTime.Now - TimeSpan.FromTicks(step.Ticks * request.BarCount);
 			var close = 100.0;
 			callback(Enumerable.Range(0, request.BarCount).Select(i =>

@@ -240,7 +240,7 @@ namespace ModulusFE
 			if (study == null) return;
 			drawing = null;
 			lineStudies.Remove(study);
-			UserDrawingCanceled?.Invoke(this, new UserDrawingCompleteEventArgs { StudyType = study.StudyType, Key = study.Key });
+			UserDrawingCanceled?.Invoke(this, new UserDrawingCompleteEventArgs());
 		}
 		public void UpdateEventMarkers() { }
 		public void RemoveEconomicEvents() => lineStudies.RemoveAll(s => s.StudyType == LineStudy.StudyTypeEnum.HistoricalEventsTool);

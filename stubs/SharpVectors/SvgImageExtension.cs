@@ -11,10 +11,7 @@ namespace SharpVectors.Converters
     {
         public SvgImageExtension(string uriSource)
         {
-            UriSource = uriSource;
         }
-
-        public string UriSource { get; set; }
 
         public override object ProvideValue(IServiceProvider serviceProvider)
         {

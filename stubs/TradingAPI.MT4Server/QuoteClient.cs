@@ -44,7 +44,7 @@ namespace TradingAPI.MT4Server
 
         public string[] Symbols { get { return Connected ? TradeServer.Symbols : new string[0]; } }
 
-        /// <summary>The replacement server reports no company.</summary>
+        /// <summary>The company the server holds for the account; none before the first login.</summary>
         public AccountDetails Account { get { return new AccountDetails { company = ServerAccount == null ? null : ServerAccount.Company }; } }
 
         public DateTime ServerTime { get { return Connected ? TradeServer.Now : DateTime.MinValue; } }
@@ -100,7 +100,7 @@ namespace TradingAPI.MT4Server
             return Request(() => TradeServer.Info(symbol));
         }
 
-        /// <summary>Every symbol trades from 0.01 to 100 lots in steps of 0.01 (the server's group settings).</summary>
+        /// <summary>The symbol's lot limits from the server: a currency pair in steps of 0.01 lot, a stock in whole lots.</summary>
         public SymbolGroupParams GetSymbolGroupParams(string symbol)
         {
             return Request(() => TradeServer.GroupParams(symbol));

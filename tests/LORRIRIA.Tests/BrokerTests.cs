@@ -136,6 +136,19 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
+        public void OCO_AGroupIsNamedAfterItsAccountsAndTitle_AClashGetsANumber()
+        {
+            var oco = new OCOManager(_container.Object);
+            Place(EOrderSide.Buy, EOrderType.Stop, 1.1050);
+            Place(EOrderSide.Sell, EOrderType.Stop, 1.0950);
+            var orders = oco.GetAvailableOrders();
+
+            Assert.AreEqual("OCO 1001-x", oco.CreateOCO("x", orders));
+            Assert.AreEqual("OCO 1001-x-1", oco.CreateOCO("x", orders));
+            CollectionAssert.AreEqual(new[] { "OCO 1001-x", "OCO 1001-x-1" }, oco.Groups.Select(g => g.Description));
+        }
+
+        [Test]
         public void Trailing_MovesTheStopBehindTheRisingPrice()
         {
             var trailing = new TrailingManager(_container.Object);

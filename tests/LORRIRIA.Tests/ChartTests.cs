@@ -91,16 +91,15 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void NeuralNetwork_ForecastsTheNextValuesOfASineWave()
+        public void NeuralNetwork_PredictsTheNextValueOfASineWaveAtEachBar()
         {
-            var sine = Enumerable.Range(0, 60).Select(i => Math.Sin(i * Math.PI / 10)).ToList();
+            var sine = Enumerable.Range(0, 61).Select(i => Math.Sin(i * Math.PI / 10)).ToList();
             var network = new NeuralNetworkForecaster(AsyncNeuralNetwork.Window, 8);
-            network.Train(sine, 100);
+            network.Train(sine.Take(60).ToList(), 100);
 
-            var forecast = network.Forecast(sine, 5);
-
-            for (var i = 0; i < 5; i++)
-                Assert.AreEqual(Math.Sin((60 + i) * Math.PI / 10), forecast[i], 0.05);
+            // As the chart draws it: each bar from the window's last on gets the value expected next.
+            for (var i = AsyncNeuralNetwork.Window - 1; i < 60; i++)
+                Assert.AreEqual(sine[i + 1], network.PredictNext(sine, i), 0.05);
         }
     }
 }

@@ -131,6 +131,7 @@ namespace LORRIRIA.Tests
 
             Assert.AreEqual(Boxes(bars.Where(b => b.Date.Hour >= 6 && b.Date.Hour < 10), b => b.Date.Date), Boxes(regions));
             Assert.AreEqual(3, regions.Count);
+            Assert.AreEqual("0706-0710", regions[0].StartDate.ToString("ddHH") + "-" + regions[0].EndDate.ToString("ddHH"), "the panel shade spans the whole session, in the bars' zone");
         }
 
         [Test]

@@ -34,7 +34,7 @@ namespace LORRIRIA.Chart
                     if (newPriceStyleSettings.MPDSettings.SelectedRenkoStyle != this.MPDSettings.SelectedRenkoStyle)
                         return true;
 
-                    // The box size matters only for Traditional style, and the ATR length only for
+                    // The box size matters only for Fixed style, and the ATR length only for
                     // ATR style, so a change to an unused value is ignored.
                     if (newPriceStyleSettings.MPDSettings.SelectedRenkoStyle == RenkoStyle.Fixed &&
                         newPriceStyleSettings.MPDSettings.BoxSize != this.MPDSettings.BoxSize)

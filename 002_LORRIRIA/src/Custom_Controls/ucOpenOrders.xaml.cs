@@ -694,7 +694,7 @@ namespace LORRIRIA.Custom_Controls
 			{
 				desc.SLTrailingType = wnd.SLSelectedTrailingType;
 				desc.TPTrailingType = wnd.TPSelectedTrailingType;
-				// A margin from the dialog is kept only for the Point trailing type; any other
+				// A margin from the dialog is kept only for the Stop trailing type; any other
 				// type gets a fixed 0.1.
 				desc.SLMgn = desc.SLTrailingType == ETrailingType.Stop ? wnd.SLSelectedTrailingMgn : 0.1M;
 				desc.TPMgn = desc.TPTrailingType == ETrailingType.Stop ? wnd.TPSelectedTrailingMgn : 0.1M;

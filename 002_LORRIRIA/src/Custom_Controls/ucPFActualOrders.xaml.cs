@@ -457,7 +457,7 @@ namespace LORRIRIA.Custom_Controls
                 description.SLTrailingType = editWindow.SLSelectedTrailingType;
                 description.TPTrailingType = editWindow.TPSelectedTrailingType;
 
-                // Only pips trailing keeps the user's margin; other types store a fixed 0.1.
+                // Only Stop trailing keeps the user's margin; other types store a fixed 0.1.
                 description.SLMgn = description.SLTrailingType == ETrailingType.Stop ? editWindow.SLSelectedTrailingMgn : 0.1m;
                 description.TPMgn = description.TPTrailingType == ETrailingType.Stop ? editWindow.TPSelectedTrailingMgn : 0.1m;
 

@@ -210,7 +210,7 @@ namespace LORRIRIA.Custom_Controls
 
             foreach (HistoricalEventTradeOrder item in Items)
             {
-                // Any side other than Buy or Sell, including Invalid, is shown as "-".
+                // Any side other than Buy or Sell, including None, is shown as "-".
                 string strSide = "-";
 
                 if (item.Side == EOrderSide.Buy)
@@ -235,12 +235,12 @@ namespace LORRIRIA.Custom_Controls
                 csv.Append(String.Format("{0},", (item.ClosePrice == 0.0) ? "-" : item.ClosePrice.ToString("N5").Replace(',', '.')));
                 csv.Append(String.Format("{0},", item.OpenTime.ToString("g")));
                 csv.Append(String.Format("{0},", item.CloseTime.ToString("g")));
-                // For Invalid-side rows, SL and TP come from the order settings as a pip shift,
+                // For rows with side None, SL and TP come from the order settings as a pip shift,
                 // for example "20 pips shift". Other rows show the actual price level to 5
                 // decimals.
                 csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? item.OrderInfo.StopLoss + " pips shift" : item.SL.ToString("N5").Replace(',', '.')));
                 csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? item.OrderInfo.TakeProfit + " pips shift" :item.TP.ToString("N5").Replace(',', '.')));
-                // NetPL and PipPL have no meaning without a side, so Invalid rows show "-".
+                // NetPL and PipPL have no meaning without a side, so None rows show "-".
                 csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? "-" : item.NetPL.ToString("N5").Replace(',', '.')));
                 csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? "-" : item.PipPL.ToString("N2").Replace(',', '.')));
                 csv.Append(String.Format("{0},", item.OrderInfo.SpreadProtector.ToString("N1").Replace(',', '.')));

@@ -693,7 +693,7 @@ namespace LORRIRIA.GridTrading
 
                             if (matrixMarketOrders.Count > 0)
                             {
-                                // Net is the sum of PipProfit over the buy positions only; pending
+                                // Net is the sum of PipProfit over the market positions only; pending
                                 // orders are not counted. It must strictly exceed CloseOnNet, so
                                 // with a target of 50 a net of exactly 50 does not close the set.
                                 var net = matrixMarketOrders.Sum(a => a.PipProfit);

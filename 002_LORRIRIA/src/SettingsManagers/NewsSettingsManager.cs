@@ -35,7 +35,6 @@ namespace LORRIRIA.SettingsManagers
             /// </summary>
             private readonly String _settingsFullFileName;
 
-            private readonly Core _core;
             private bool _hasNewMassages;
             private bool _checkNews;
             private bool _notifyNewMessage;
@@ -89,11 +88,10 @@ namespace LORRIRIA.SettingsManagers
             /// <summary>
             /// Базовый контсруктор для "Менеджера" настроек
             /// </summary>
-            /// <param name="core">Journal of the program</param>
+            /// <param name="core">The program's core; nothing reads it.</param>
             /// <param name="settings">Путь к папке с настроками приложения</param>
             public NewsManager(Core core, String settings)
             {
-                _core = core;
                 _settingsFullFileName = Path.Combine(settings, NewsFileName);
                 News = new ObservableCollection<NewsItem>();
                 _checkNews = true;
@@ -107,8 +105,6 @@ namespace LORRIRIA.SettingsManagers
             {
                 News.Add(new NewsItem { Msg = message, Subject = subject, PlainText = plainText, IsUnread = true });
                 HasNewMassages = true;
-                if (_core != null)
-                    _core.AddItemToJournal("Messages", "New message: " + subject);
             }
 
             /// <summary>

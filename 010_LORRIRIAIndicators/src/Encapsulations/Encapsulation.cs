@@ -333,8 +333,8 @@ namespace LORRIRIA.Indicators.Encapsulations
                             {
                                  ShadeColors.Add(new PanelShadeItem
                                  {
-                                     StartDate = item.StartBarDate,
-                                     EndDate = item.EndBarDate,
+                                     StartDate = item.StartDate,
+                                     EndDate = item.EndDate,
                                      Color = color,
                                      StartBarDate = item.StartBarDate,
                                      EndBarDate = item.EndBarDate,

@@ -200,12 +200,16 @@ namespace LORRIRIA.Indicators.Encapsulations
                     regionData.Add(_);
                 }
             }
+            Func<DateTime, DateTime> toBarsZone = d => object.Equals(barsTimeZone, timeFramesZone) ? d : TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(d, DateTimeKind.Unspecified), timeFramesZone, barsTimeZone);
             foreach (var _ in regionBars)
             {
                 var matchingBars = _.Value.OrderBy(d => d.Date).ToList();
                 // The region covers the bars actually present, not the full window, so a partly
                 // filled week is drawn only over its bars.
                 regions.Add(new Region() { StartBarDate = matchingBars.First().Date, EndBarDate = matchingBars.Last().Date, Max = _.Value.Max(e => e.High), Min = _.Value.Min(e => e.Low) });
+                // StartDate and EndDate keep the whole window, in the bars' time zone.
+                regions.Last().StartDate = toBarsZone(_.Key.Item1);
+                regions.Last().EndDate = toBarsZone(_.Key.Item2);
             }
             return regions;
         }
@@ -255,6 +259,12 @@ namespace LORRIRIA.Indicators.Encapsulations
 
     public class Region
     {
+        /// <summary>Gets or sets the start of the session window the region lies in.</summary>
+        public DateTime StartDate { get; set; }
+
+        /// <summary>Gets or sets the end of the session window the region lies in.</summary>
+        public DateTime EndDate { get; set; }
+
         public DateTime StartBarDate { get; set; }
 
         public DateTime EndBarDate { get; set; }

@@ -6,7 +6,10 @@ using System.Windows.Media;
 using LORRIRIA.DataManager;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces;
+using LORRIRIA.MVVM;
+using LORRIRIA.Windows;
 using ModulusFE;
+using ModulusFE.LineStudies;
 
 namespace LORRIRIA.CompareSymbolsManager
 {
@@ -56,18 +59,22 @@ namespace LORRIRIA.CompareSymbolsManager
         }
 
         /// <summary>
-        /// Lets the user choose the compared symbols among the chart's symbols (all but its own).
-        /// Symbols taken off are removed from the chart; new ones are loaded.
+        /// Lets the user choose the compared symbols in the symbol picker, which starts with the
+        /// compared ones; the chart's own symbol is left out. Symbols taken off are removed from
+        /// the chart; new ones are loaded.
         /// </summary>
         public void ShowDialog()
         {
-            var symbols = (_symbols ?? Core.GlobalCore.DataManager.AllSymbols.ToList())
-                .Where(s => s.Name != _selection.Symbol);
-            var dialog = new wndCompareSymbols(symbols, _compared) { Owner = Application.Current.MainWindow };
+            var dialog = new wndSelectSymbols { Owner = Application.Current.MainWindow };
+            var symbolsVm = (SelectSymbolsViewModel)dialog.DataContext;
+            foreach (var symbol in (_symbols ?? Core.GlobalCore.DataManager.AllSymbols.ToList()).Where(s => _compared.Contains(s.Name)))
+            {
+                symbolsVm.SelectedSymbolsCollection.Add(symbol);
+            }
             if (dialog.ShowDialog() != true)
                 return;
 
-            var selected = dialog.SelectedSymbols;
+            var selected = symbolsVm.SelectedSymbolsCollection.Select(s => s.Name).Where(s => s != _selection.Symbol).ToList();
             foreach (var removed in _compared.Except(selected).ToList())
             {
                 _compared.Remove(removed);
@@ -157,13 +164,7 @@ namespace LORRIRIA.CompareSymbolsManager
         {
             var name = SeriesPrefix + symbol;
             _chart.RemoveSeries(name);
-            var dates = new List<DateTime>();
-            for (var i = 0; i < _chart.RecordCount; i++)
-            {
-                dates.Add(_chart.GetTimestampByIndex(i).Value);
-            }
-
-            var values = CompareSeriesAligner.Align(dates, _mainFirstBar.Close, bars.OrderBy(b => b.Date).ToList());
+            var values = CompareSeriesAligner.Align(AnchorDetails.GetChartDates(_chart), _mainFirstBar.Close, bars.OrderBy(b => b.Date).ToList());
             _chart.AddSeries(name, _panel.Index);
             _chart.SeriesColor(name, Palette[_compared.IndexOf(symbol) % Palette.Length]);
             for (var i = 0; i < values.Count; i++)

@@ -6,7 +6,7 @@ namespace LORRIRIA.Chart.NeuralNetwork
 {
     /// <summary>
     /// A small feed-forward network (one tanh hidden layer, linear output) that learns to predict
-    /// the next value of a series from the Window values before it. Values are scaled to -1..1 by
+    /// the next value of a series from the window of values before it. Values are scaled to -1..1 by
     /// the series' own range for training and scaled back for the forecasts. The weights start from
     /// a fixed seed, so the same series always gives the same forecast.
     /// </summary>
@@ -40,13 +40,8 @@ namespace LORRIRIA.Chart.NeuralNetwork
             }
         }
 
-        public int Window
-        {
-            get { return _window; }
-        }
-
         /// <summary>
-        /// Trains on every run of Window+1 consecutive values of the series, epochs times over.
+        /// Trains on every run of window + 1 consecutive values of the series, epochs times over.
         /// epochDone is called after each epoch with its number (1-based) and may stop the training
         /// by returning false.
         /// </summary>
@@ -81,7 +76,7 @@ namespace LORRIRIA.Chart.NeuralNetwork
         }
 
         /// <summary>
-        /// The value predicted to follow the Window values that end at index last (inclusive).
+        /// The value predicted to follow the window of values that ends at index last (inclusive).
         /// </summary>
         public double PredictNext(IList<double> series, int last)
         {
@@ -89,23 +84,6 @@ namespace LORRIRIA.Chart.NeuralNetwork
             for (var i = 0; i < _window; i++)
                 scaled[i] = Scale(series[last - _window + 1 + i]);
             return Unscale(Run(scaled, 0, new double[_hidden]));
-        }
-
-        /// <summary>
-        /// The next steps values after the end of the series, each forecast fed back as input for
-        /// the following one.
-        /// </summary>
-        public List<double> Forecast(IList<double> series, int steps)
-        {
-            var values = series.ToList();
-            var forecast = new List<double>();
-            for (var step = 0; step < steps; step++)
-            {
-                var next = PredictNext(values, values.Count - 1);
-                forecast.Add(next);
-                values.Add(next);
-            }
-            return forecast;
         }
 
         private double Run(double[] inputs, int start, double[] hidden)

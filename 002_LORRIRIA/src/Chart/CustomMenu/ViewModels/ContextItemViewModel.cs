@@ -12,13 +12,10 @@ namespace LORRIRIA.Chart.CustomMenu.ViewModels
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register(
             "IsChecked", typeof(bool), typeof(ContextItemViewModel), new PropertyMetadata(false));
 
-        /// <param name="owner">The group or item whose context menu holds this entry.</param>
+        /// <param name="owner">The group or item whose context menu holds this entry; nothing reads it.</param>
         public ContextItemViewModel(object owner)
         {
-            Owner = owner;
         }
-
-        public object Owner { get; private set; }
 
         public string Id { get; set; }
 
