@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using LORRIRIA.ActTrader;
+using LORRIRIA.GlobalSettings;
 using LORRIRIA.Interfaces;
 using LORRIRIA.KiBotXignite;
 using LORRIRIA.MVVM;
@@ -37,7 +38,7 @@ namespace LORRIRIA
         /// <summary>
         /// Protocol version of the secondary feed, as the feed switcher opens it.
         /// </summary>
-        private const string SecondaryFeedVersion = "2.1.3.1";
+        private const string SecondaryFeedVersion = UltimateChartSettings.Version;
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 

@@ -28,7 +28,7 @@ namespace LORRIRIA.Broker
     public partial class Broker : IBroker, IConnector
     {
         #region Fields
-        public static string FXCM_API_BROKER = @"FXCM Broker API";
+        public static string FXCM_API_BROKER = @"FXCM";
         public static string FXCM_API_REAL = @"FXCM Broker API (Real Account)";
         public static string FXCM_API_DEMO = @"FXCM Broker API (Demo Account)";
         public static string FOREX_DEMO_BROKER = @"Demo_Forex";

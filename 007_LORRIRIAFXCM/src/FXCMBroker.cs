@@ -2106,11 +2106,11 @@ namespace LORRIRIA.FXCM
             {
                 return;
             }
+            Connected = status == O2GSessionStatusCode.Connected;
             if (status == O2GSessionStatusCode.Connected)
             {
                 _loginResetEvent.Set();
             }
-            Connected = status == O2GSessionStatusCode.Connected;
         }
 
         public void onLoginFailed(string error)

@@ -393,7 +393,13 @@ namespace ModulusFE
 		public void Freeze() { }
 		public void Melt() { }
 		public void Cleanup() { }
-		public Image GetImage() => new Image();
+		/// <summary>The control rendered to a bitmap of its size (blank: the stand-in draws nothing), which the chart prints.</summary>
+		public Image GetImage()
+		{
+			var bitmap = new System.Windows.Media.Imaging.RenderTargetBitmap((int)ActualWidth, (int)ActualHeight, 96, 96, PixelFormats.Pbgra32);
+			bitmap.Render(this);
+			return new Image { Source = bitmap };
+		}
 		#endregion
 
 		#region Events

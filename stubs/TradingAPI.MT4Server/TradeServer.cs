@@ -1,6 +1,7 @@
 // Stand-in for the broker's MT4 trading server that QuoteClient and OrderClient talk to, which can't
-// be had here: a small one in the process. It serves the accounts registered with AddAccount (a
-// login with another host, user or password is refused), and its market is a sample file of hourly
+// be had here: a small one in the process. It serves its own accounts, the MT4 rows of the accounts
+// file beside the sample data, and those registered with AddAccount (a login with another host,
+// user or password is refused), and its market is a sample file of hourly
 // bars named by DataFile. Symbols are the file's without the slash ("EUR/USD" is "EURUSD"). The
 // server clock starts at the file's last hour and moves one hour every QuoteInterval while the file's
 // hours are replayed over and over: a symbol's quote is its bar's close as the bid (the ask is 20
@@ -28,7 +29,16 @@ namespace TradingAPI.MT4Server
 
         private const int SpreadPoints = 20;
         internal static readonly object Lock = new object();
-        private static readonly List<Account> Accounts = new List<Account>();
+        /// <summary>
+        /// The server's own accounts: the rows of the accounts file (CSV: Server,Host/Connection,User,
+        /// Password,Name,Balance,Leverage) for the server "MT4".
+        /// </summary>
+        private static readonly List<Account> Accounts = File.ReadLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MarketData", "accounts.csv"))
+            .Select(line => line.Split(',')).Where(cells => cells[0] == "MT4").Select(cells => new Account
+            {
+                Host = cells[1], User = uint.Parse(cells[2]), Password = cells[3], Name = cells[4], Company = cells[1],
+                Balance = double.Parse(cells[5], CultureInfo.InvariantCulture), Leverage = int.Parse(cells[6])
+            }).ToList();
         private static readonly List<QuoteClient> Clients = new List<QuoteClient>();
         private static readonly List<Action> Events = new List<Action>();
         private static List<Row> _rows;
@@ -39,14 +49,14 @@ namespace TradingAPI.MT4Server
         /// <summary>
         /// Opens an account at the server on this host, with this balance in dollars and nothing
         /// traded; the user logs in to it with this password. It replaces any account the user had there.
-        /// The broker company that the account reports is the given one, else the host.
+        /// The broker company that the account reports is the host.
         /// </summary>
-        public static void AddAccount(string host, uint user, string password, string name, double balance, int leverage, string company = null)
+        public static void AddAccount(string host, uint user, string password, string name, double balance, int leverage)
         {
             lock (Lock)
             {
                 Accounts.RemoveAll(a => a.Host == host && a.User == user);
-                Accounts.Add(new Account { Host = host, User = user, Password = password, Name = name, Balance = balance, Leverage = leverage, Company = company ?? host });
+                Accounts.Add(new Account { Host = host, User = user, Password = password, Name = name, Balance = balance, Leverage = leverage, Company = host });
             }
         }
 

@@ -102,7 +102,7 @@ namespace fxcore2
                     _tables.Orders.Add(new O2GOrderTableRow
                     {
                         OrderID = id, TradeID = id, RequestID = request.RequestID, RequestTXT = values.Get<string>(O2GRequestParamsEnum.CustomID),
-                        AccountID = account.AccountID, OfferID = offer.OfferID, Type = type, Status = "W", Stage = "O", BuySell = side,
+                        OfferID = offer.OfferID, Type = type, Status = "W", Stage = "O", BuySell = side,
                         Amount = amount, Rate = rate, StatusTime = getServerTime(), ExpireDate = Expiry(values)
                     });
                     return AttachStops(request, id);
@@ -137,7 +137,7 @@ namespace fxcore2
             _tables.Orders.Add(new O2GOrderTableRow
             {
                 OrderID = TradingServer.NextId(), TradeID = tradeId, ContingentOrderID = mainOrderId, PrimaryID = mainOrderId, ContingencyType = 3,
-                RequestID = request.RequestID, AccountID = values.Get<string>(O2GRequestParamsEnum.AccountID), OfferID = values.Get<string>(O2GRequestParamsEnum.OfferID),
+                RequestID = request.RequestID, OfferID = values.Get<string>(O2GRequestParamsEnum.OfferID),
                 Type = type, Status = "W", Stage = "C", BuySell = side, Amount = values.Get<int>(O2GRequestParamsEnum.Amount), Rate = rate,
                 StatusTime = getServerTime(), ExpireDate = NoExpiry
             });

@@ -48,7 +48,6 @@ namespace fxcore2
         public string TradeID { get; internal set; }
         public string RequestID { get; internal set; }
         public string RequestTXT { get; internal set; }
-        public string AccountID { get; internal set; }
         public string OfferID { get; internal set; }
         public string Type { get; internal set; }
         public string Status { get; internal set; }

@@ -1,6 +1,7 @@
 // Stand-in for FXCM's trading server, which the ForexConnect API (fxcore2) reaches over the
-// network and which can't be had here. It lives in the process: it serves the accounts registered
-// with AddAccount, and its instruments and prices come from a sample file of hourly bars named by
+// network and which can't be had here. It lives in the process: it serves its own accounts, the
+// FXCM rows of the accounts file beside the sample data, and those registered with AddAccount, and
+// its instruments and prices come from a sample file of hourly bars named by
 // DataFile (the bids; asks are 20 steps of the data's last decimal above). Prices don't move: each
 // offer stands at its instrument's last bar.
 using System;
@@ -23,7 +24,13 @@ namespace fxcore2
         /// <summary>Most bars one market-data snapshot answers with.</summary>
         public static int MaxSnapshotBars = 300;
 
-        private static readonly Dictionary<string, ServerAccount> Accounts = new Dictionary<string, ServerAccount>();
+        /// <summary>
+        /// The server's own accounts: the rows of the accounts file (CSV: Server,Host/Connection,User,
+        /// Password,Name,Balance,Leverage; it takes no name and leverage) for the server "FXCM".
+        /// </summary>
+        private static readonly Dictionary<string, ServerAccount> Accounts = File.ReadLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MarketData", "accounts.csv"))
+            .Select(line => line.Split(',')).Where(cells => cells[0] == "FXCM")
+            .ToDictionary(cells => cells[2], cells => new ServerAccount(cells[2], cells[3], cells[1], double.Parse(cells[5], CultureInfo.InvariantCulture)));
         private static int _lastId;
 
         /// <summary>

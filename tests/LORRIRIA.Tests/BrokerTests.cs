@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using LORRIRIA.Broker;
 using LORRIRIA.Interfaces;
+using LORRIRIA.Windows;
 using Moq;
 using NUnit.Framework;
 
@@ -181,6 +183,54 @@ namespace LORRIRIA.Tests
             Until(() => { lock (journal) return journal.Count > 0; });
             StringAssert.StartsWith("Close Sell order of 0.1 volume", journal[0]);
             manager.Stop();
+        }
+    }
+
+    /// <summary>
+    /// Accounts of the trading-server stand-ins' accounts file (MarketData/accounts.csv beside the
+    /// program), as the account window saves them for a broker of the Meta Trader Servers folder,
+    /// logged in through the broker container that Core installs.
+    /// </summary>
+    [TestFixture]
+    public class ServerAccountsTests
+    {
+        static string[] ServerFiles(string broker)
+        {
+            return Directory.GetFiles(Path.Combine(TestContext.CurrentContext.TestDirectory, "Meta Trader Servers", broker));
+        }
+
+        /// <summary>The account (holding a wrong password) is refused; with this password it connects.</summary>
+        static void LogsInOnlyWith(string password, AccountParams account)
+        {
+            var container = new BrokerContainer();
+            container.InitializeBroker(new Broker.Broker());
+            Assert.IsFalse(container.CurrentBroker.Login(account), "a wrong password is refused");
+            account.Password = password;
+            Assert.IsTrue(container.CurrentBroker.Login(account));
+            Assert.IsTrue(account.IsConnected);
+            container.CurrentBroker.Logout(account);
+        }
+
+        [Test]
+        public void MT4Account_LogsInToItsServer()
+        {
+            var file = ServerFiles("MT4 Stand-in").Single();
+            LogsInOnlyWith("demo5001", new AccountParams
+            {
+                Name = "MT4 demo", BrokerName = "MT4 Stand-in", ServerName = Path.GetFileNameWithoutExtension(file), User = "5001", Password = "wrong",
+                Host = BrokerHelper.GetServerHost(file), Port = BrokerHelper.GetServerPort(file)
+            });
+        }
+
+        /// <summary>The window offers Trading Station only for the broker folder "FXCM", which must hold a server file.</summary>
+        [Test]
+        public void FXCMTradingStationAccount_LogsInThroughTheFXCMClient()
+        {
+            Assert.IsNotEmpty(ServerFiles("FXCM"));
+            LogsInOnlyWith("demo", new AccountParams
+            {
+                Name = "FXCM demo", BrokerName = "FXCM", ServerName = Broker.Broker.FXCM_API_DEMO, User = "fxcmdemo", Password = "wrong", UseCurrentAPIImplementation = true
+            });
         }
     }
 }

@@ -92,6 +92,28 @@ namespace LORRIRIA.Tests
             }
         }
 
+        /// <summary>The saved list is stamped with the program's version, which must not be below the oldest one it loads.</summary>
+        [Test]
+        public void SavedScanners_ComeBackAtTheNextStart()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var scanners = new ScannerSettingsManager(dir);
+                ((ISettingsManager)scanners).LoadSettings();
+                scanners.AddOrUpdateScanner(new StockScanner.Models.ScannerM { Id = Guid.NewGuid(), Name = "Gappers" });
+
+                var next = new ScannerSettingsManager(dir);
+                ((ISettingsManager)next).LoadSettings();
+                Assert.AreEqual("Gappers", next.Scanners.Single().Name);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         [Test]
         public void SecondaryFeed_AnswersHistoryAndQuotesThroughThePriceServer()
         {

@@ -493,7 +493,7 @@ namespace LORRIRIA.Windows
 				IsDemoBrokerSelected = false;
 
 			// Only the exact key "FXCM" offers a platform choice.
-			if (SelectedBroker.Key.Equals("FXCM", StringComparison.InvariantCulture))
+			if (SelectedBroker.Key.Equals(Broker.Broker.FXCM_API_BROKER, StringComparison.InvariantCulture))
 			{
 			    IsSupportCurrentPlatformAPI = true;
                 BrokerPlatform.Clear();
