@@ -5,11 +5,7 @@ namespace LORRIRIA.KiBotXignite
     /// </summary>
     static class KiBotPeriodicity
     {
-        /// <summary>
-        /// One-minute bars. The same text is the date and time format of a bar row's first two
-        /// fields joined by a space, and HistoricalBarFeed parses the rows with it.
-        /// </summary>
-        public const string Minute = "yyyy-MM-dd HH:mm";
+        public const string Minute = "1";
         public const string Minute_5 = "5";
         public const string Minute_10 = "10";
         public const string Minute_15 = "15";

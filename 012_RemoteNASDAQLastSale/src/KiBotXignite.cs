@@ -363,7 +363,7 @@ sealed class HistoricalBarFeed
                     continue;
             }
             else if (barVals.Count() != 7 ||
-                     !DateTime.TryParseExact(barVals[0] + " " + barVals[1], KiBotPeriodicity.Minute, _ci,
+                     !DateTime.TryParseExact(barVals[0] + " " + barVals[1], @"yyyy-MM-dd HH:mm", _ci,
                                              DateTimeStyles.None, out date))
                 continue;
 

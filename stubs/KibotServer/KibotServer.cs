@@ -7,7 +7,9 @@
 //       the symbol's bars of its last <days> dates as CSV rows "yyyy-MM-dd,HH:mm,open,high,low,close,volume"
 //       in New York time, oldest first; session "bars" keeps the regular session (09:30-16:00).
 //       Only the file's own interval (60 minutes) is served; anything else gets an error text.
-// Run "KibotServer <port> <user> <password>" and point the two settings at the address it prints.
+// It also answers Xignite's last-sale service (XigniteLastSale) at <address>xNASDAQLastSale.asmx.
+// Run "KibotServer <port> <user> <password>" and point the two settings and the Xignite endpoint at
+// the addresses it prints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +36,7 @@ namespace KibotServer
         private readonly List<string[]> _rows;
         private readonly string _user;
         private readonly string _password;
+        private readonly XigniteLastSale _xignite;
 
         /// <summary>Starts serving; port 0 takes a free one.</summary>
         public KibotServer(int port, string user, string password)
@@ -42,6 +45,7 @@ namespace KibotServer
             _password = password;
             _rows = File.ReadLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DataFile)).Skip(1)
                 .Select(line => line.Split(',')).ToList();
+            _xignite = new XigniteLastSale(_rows, _newYork);
             if (port == 0)
             {
                 var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -69,6 +73,7 @@ namespace KibotServer
             {
                 Console.WriteLine("KiBotClientCreationFormat: " + server.Address + "login?user={0}&password={1}");
                 Console.WriteLine("KiBotDownloadFormat: " + server.Address + "history?symbol={0}&interval={1}&days={2}&session={3}");
+                Console.WriteLine("XigniteNASDAQLastSaleSoap endpoint: " + server.Address.TrimEnd('/') + XigniteLastSale.Path);
                 Console.ReadLine();
             }
         }
@@ -87,9 +92,16 @@ namespace KibotServer
                     return;
                 }
                 var query = context.Request.QueryString;
-                var reply = context.Request.Url.AbsolutePath == "/login"
-                    ? (query["user"] == _user && query["password"] == _password ? "1: " + _user : "Invalid user or password.")
-                    : History(query["symbol"], query["interval"], int.Parse(query["days"]), query["session"]);
+                string reply;
+                if (context.Request.Url.AbsolutePath == XigniteLastSale.Path)
+                {
+                    context.Response.ContentType = "text/xml; charset=utf-8";
+                    reply = _xignite.Answer(context.Request.InputStream);
+                }
+                else
+                    reply = context.Request.Url.AbsolutePath == "/login"
+                        ? (query["user"] == _user && query["password"] == _password ? "1: " + _user : "Invalid user or password.")
+                        : History(query["symbol"], query["interval"], int.Parse(query["days"]), query["session"]);
                 var bytes = Encoding.UTF8.GetBytes(reply);
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();

@@ -1,16 +1,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.ExceptionServices;
-using System.ServiceModel.Configuration;
-using System.Text;
 using System.Threading;
-using System.Xml.Linq;
 using ActTraderServer;
 using ForexDemo;
 using LORRIRIA.ActTrader;
@@ -235,40 +229,49 @@ namespace LORRIRIA.Tests
 
     /// <summary>
     /// The stock demo broker over the stock feed, with the Kibot stand-in (started as
-    /// KibotXigniteTests does) and a Xignite peer on 127.0.0.1.
+    /// KibotXigniteTests does), which also answers the feed's last-sale polls.
     /// </summary>
     [TestFixture]
     public class StockDemoTests
     {
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
         readonly KibotXigniteTests _kibot = new KibotXigniteTests();
-        XignitePeer _xignite;
-        ClientSection _clients;
+        readonly BlockingCollection<Interfaces.QuoteEventArgs> _quotes = new BlockingCollection<Interfaces.QuoteEventArgs>();
+        Interfaces.QuoteData _next;
 
         [OneTimeSetUp]
         public void Start()
         {
             _kibot.StartKibot();
-            _xignite = new XignitePeer();
-            // The feed's SOAP client takes its endpoint from the configuration; Mono lets a test add it.
-            _clients = (ClientSection)ConfigurationManager.GetSection("system.serviceModel/client");
-            _clients.Endpoints.Add(_xignite.Endpoint);
         }
 
         [OneTimeTearDown]
         public void Stop()
         {
-            _clients.Endpoints.Remove(_xignite.Endpoint);
-            _xignite.Dispose();
             _kibot.StopKibot();
         }
 
+        /// <summary>
+        /// Waits for a poll whose symbols match. The stand-in stamps the quotes of one poll alike,
+        /// so a poll ends where the next one's first quote, kept in _next, comes.
+        /// </summary>
         void NextPoll(Func<string, bool> match)
         {
             var deadline = DateTime.UtcNow + Wait;
+            Func<Interfaces.QuoteData> take = () =>
+            {
+                Interfaces.QuoteEventArgs quote;
+                Assert.IsTrue(_quotes.TryTake(out quote, deadline - DateTime.UtcNow), "no such poll");
+                return quote.Quota;
+            };
             string symbols;
             do
-                Assert.IsTrue(_xignite.Polls.TryTake(out symbols, deadline - DateTime.UtcNow), "no such poll");
+            {
+                var first = _next ?? take();
+                symbols = first.Symbol;
+                while ((_next = take()).Date == first.Date)
+                    symbols += "," + _next.Symbol;
+            }
             while (!match(symbols));
         }
 
@@ -276,6 +279,7 @@ namespace LORRIRIA.Tests
         public void StockDemo_HasTheStockFeedPollTheSymbolsOfItsOpenOrders()
         {
             var feed = new KibotXigniteDataFeed();
+            feed.OnQuote += (s, q) => _quotes.Add(q);
             try
             {
                 Assert.IsTrue(feed.LoginAdditional("trader,secret,xignite-user"));
@@ -299,70 +303,6 @@ namespace LORRIRIA.Tests
             finally
             {
                 feed.Logout();
-            }
-        }
-
-        /// <summary>
-        /// Xignite's last-sale service for the feed's SOAP client: it lists AAPL and MSFT, and
-        /// answers each poll with a new last sale for each of them that the poll names, keeping the
-        /// polled symbols.
-        /// </summary>
-        sealed class XignitePeer : IDisposable
-        {
-            const string Reply = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><{0}Response xmlns=\"http://www.xignite.com/services/\"><{0}Result>{1}</{0}Result></{0}Response></s:Body></s:Envelope>";
-            static readonly string[] Stocks = { "AAPL", "MSFT" };
-            readonly HttpListener _http = new HttpListener();
-            public readonly BlockingCollection<string> Polls = new BlockingCollection<string>();
-            public readonly ChannelEndpointElement Endpoint;
-
-            public XignitePeer()
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-                probe.Stop();
-                _http.Prefixes.Add(address);
-                _http.Start();
-                Endpoint = new ChannelEndpointElement { Address = new Uri(address), Binding = "basicHttpBinding", Contract = "RemoteNASDAQLastSale.XigniteNASDAQLastSaleSoap" };
-                new Thread(Serve) { IsBackground = true }.Start();
-            }
-
-            void Serve()
-            {
-                for (var last = 100; ; last++)
-                {
-                    HttpListenerContext context;
-                    try
-                    {
-                        context = _http.GetContext();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-                    XNamespace xignite = "http://www.xignite.com/services/";
-                    var polled = XDocument.Load(context.Request.InputStream).Descendants(xignite + "Symbols").Select(e => e.Value).FirstOrDefault();
-                    string reply;
-                    if (polled == null)
-                        reply = string.Format(Reply, "ListTradedSymbols", "<Outcome>Success</Outcome><SecurityDescriptions>"
-                            + string.Concat(Stocks.Select(s => "<SecurityDescription><Symbol>" + s + "</Symbol><Name>" + s + " Inc.</Name></SecurityDescription>"))
-                            + "</SecurityDescriptions>");
-                    else
-                    {
-                        Polls.Add(polled);
-                        reply = string.Format(Reply, "GetLastSales", string.Concat(Stocks.Where(polled.Contains).Select(s =>
-                            "<LastSaleQuote><Outcome>Success</Outcome><Symbol>" + s + "</Symbol><Date>2026-12-09</Date><Time>10:00:00</Time><Last>" + last + "</Last></LastSaleQuote>")));
-                    }
-                    var body = Encoding.UTF8.GetBytes(reply);
-                    context.Response.ContentType = "text/xml; charset=utf-8";
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            }
-
-            public void Dispose()
-            {
-                _http.Close();
             }
         }
     }

@@ -15,6 +15,8 @@ namespace LORRIRIA.Tests
     /// <summary>
     /// The calendar manager over the FXStreet client against a local peer that hands out a token
     /// and serves Data/calendar. Event dates are set relative to "tomorrow" in a UTC+5 zone.
+    /// The calendar panel's view model, ECEconomicCalendarVM (the selected event's details and
+    /// history, the day header rows), has WPF types in its fields and can't be loaded under Mono.
     /// </summary>
     [TestFixture]
     public class EconomicCalendarTests

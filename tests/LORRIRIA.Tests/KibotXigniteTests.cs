@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.ServiceModel.Configuration;
 using System.Threading;
 using LORRIRIA.Interfaces;
 using LORRIRIA.KiBotXignite;
@@ -11,7 +14,10 @@ using NUnit.Framework;
 
 namespace LORRIRIA.Tests
 {
-    /// <summary>The stock feed against the Kibot stand-in (stubs/KibotServer) on 127.0.0.1.</summary>
+    /// <summary>
+    /// The stock feed against the Kibot stand-in (stubs/KibotServer) on 127.0.0.1, which also
+    /// answers the feed's Xignite client.
+    /// </summary>
     [TestFixture]
     public class KibotXigniteTests
     {
@@ -19,6 +25,8 @@ namespace LORRIRIA.Tests
         KibotServer.KibotServer _server;
         KibotXigniteDataFeed _feed;
         string _tzDir;
+        ClientSection _clients;
+        ChannelEndpointElement _xignite;
 
         [OneTimeSetUp]
         public void StartKibot()
@@ -38,11 +46,16 @@ namespace LORRIRIA.Tests
             _server = new KibotServer.KibotServer(0, "trader", "secret");
             Settings.Default["KiBotClientCreationFormat"] = _server.Address + "login?user={0}&password={1}";
             Settings.Default["KiBotDownloadFormat"] = _server.Address + "history?symbol={0}&interval={1}&days={2}&session={3}";
+            // The feed's SOAP client takes its endpoint from the configuration; Mono lets a test add it.
+            _xignite = new ChannelEndpointElement { Address = new Uri(_server.Address + "xNASDAQLastSale.asmx"), Binding = "basicHttpBinding", Contract = "RemoteNASDAQLastSale.XigniteNASDAQLastSaleSoap" };
+            _clients = (ClientSection)ConfigurationManager.GetSection("system.serviceModel/client");
+            _clients.Endpoints.Add(_xignite);
         }
 
         [OneTimeTearDown]
         public void StopKibot()
         {
+            _clients.Endpoints.Remove(_xignite);
             _server.Dispose();
             if (_tzDir == null)
                 return;
@@ -62,12 +75,12 @@ namespace LORRIRIA.Tests
             _feed.Logout();
         }
 
-        BarsEventArgs History(string symbol, int barsAmount)
+        BarsEventArgs History(string symbol, int barsAmount, EPeriodicity periodicity = EPeriodicity.Hour)
         {
             BarsEventArgs answer = null;
             var arrived = new ManualResetEventSlim();
             _feed.OnBars += (s, e) => { answer = e; arrived.Set(); };
-            var id = _feed.GetHistory(new ChartSelection { Symbol = symbol, Periodicity = EPeriodicity.Hour, Interval = 1, BarsAmount = barsAmount });
+            var id = _feed.GetHistory(new ChartSelection { Symbol = symbol, Periodicity = periodicity, Interval = 1, BarsAmount = barsAmount });
             Assert.IsTrue(arrived.Wait(Wait), "no OnBars");
             Assert.AreEqual(id, answer.Id);
             return answer;
@@ -94,6 +107,48 @@ namespace LORRIRIA.Tests
                                           new[] { bars[i].Open, bars[i].High, bars[i].Low, bars[i].Close, bars[i].Volume });
                 // 14:00 UTC is 09:00 in New York in December, before the 09:30 open.
                 Assert.AreEqual(bars[i].Date.Hour == 14, bars[i].IsPostMarketData, row[1]);
+            }
+        }
+
+        [Test]
+        public void OneMinuteHistory_AsksKibotForTheInterval1()
+        {
+            var journal = new List<string>();
+            _feed.DataFeedJournal += (s, e) => journal.Add(e.Msg);
+
+            CollectionAssert.IsEmpty(History("AAPL", 10, EPeriodicity.Minute).Bars);
+
+            // The stand-in serves only the sample's hourly bars and names the interval it was asked.
+            CollectionAssert.AreEqual(new[] { "Interval 1 is not available." }, journal);
+        }
+
+        [Test]
+        public void LastSales_ListTheSamplesStocksAndReplayTheirClosesAnHourApartAfterItsLastHour()
+        {
+            var rows = File.ReadLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MarketData", "bars.csv")).Skip(1)
+                .Select(l => l.Split(',')).ToList();
+            var end = rows.Max(r => DateTime.ParseExact(r[1], "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
+            var closes = rows.Where(r => r[0] == "MSFT").Select(r => double.Parse(r[5], CultureInfo.InvariantCulture)).ToList();
+            var quotes = new BlockingCollection<QuoteData>();
+            _feed.OnQuote += (s, e) => quotes.Add(e.Quota);
+
+            Assert.IsTrue(_feed.LoginAdditional("trader,secret,xignite-user"));
+            CollectionAssert.AreEqual(new[] { "AAPL", "MSFT" }, _feed.AllowedSymbols.Select(s => s.Name));
+            _feed.Subscribe("MSFT");
+
+            QuoteData quote, previous = null;
+            for (int i = 0; i < 3; i++, previous = quote)
+            {
+                Assert.IsTrue(quotes.TryTake(out quote, Wait), "no quote");
+                Assert.AreEqual("MSFT", quote.Symbol);
+                // The n-th poll (from 0) is stamped n + 1 hours after the sample's last hour and
+                // replays each stock's n-th close, with the close before it as the previous one.
+                var poll = (int)(quote.Date - end).TotalHours - 1;
+                Assert.GreaterOrEqual(poll, 0);
+                Assert.AreEqual(closes[poll % closes.Count], quote.Price);
+                Assert.AreEqual(closes[(poll + closes.Count - 1) % closes.Count], quote.Close);
+                if (previous != null)
+                    Assert.AreEqual(previous.Date.AddHours(1), quote.Date);
             }
         }
 

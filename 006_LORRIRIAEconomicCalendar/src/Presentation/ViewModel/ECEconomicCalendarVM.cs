@@ -182,16 +182,15 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
         }
 
         /// <summary>
-        /// Matches on EventIDUnique. Because the header row copies its first event, both that
-        /// header and the real row may share the ID, and only the first match, the header, is
-        /// updated.
+        /// Matches on EventIDUnique. The header row copies its first event and shares its ID; the
+        /// event's own row is the one updated.
         /// </summary>
         public void UpdateEvent(ECEconomicEvent ecEvent)
         {
             if (EventsCollectionObservable == null) return;
             lock (EventsCollectionObservable)
             {
-                var eventToUpdate = EventsCollectionObservable.FirstOrDefault(d => d.EventIDUnique == ecEvent.EventIDUnique);
+                var eventToUpdate = EventsCollectionObservable.FirstOrDefault(d => !d.IsGroupItem && d.EventIDUnique == ecEvent.EventIDUnique);
                 if (eventToUpdate != null)
                 {
                     eventToUpdate.UpdateEvent(ecEvent);

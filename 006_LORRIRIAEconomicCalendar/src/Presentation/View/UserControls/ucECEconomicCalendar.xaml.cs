@@ -16,6 +16,8 @@ namespace LORRIRIA.EconomicCalendar.Presentation.View.UserControls
         {
             InitializeComponent();
             DataContext = _calendar = new ECEconomicCalendarVM(null);
+            // The selected event shows its description, link and history below its row.
+            _calendar.RowDetailsVisible = DataGridRowDetailsVisibilityMode.VisibleWhenSelected;
             Reload();
         }
 
