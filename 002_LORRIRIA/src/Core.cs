@@ -1357,6 +1357,8 @@ namespace LORRIRIA
         var chart = this.MainWindow.AllCharts.FirstOrDefault(p => p.IndicatorsAlertsContainer != null && p.IndicatorsAlertsContainer.Alerts.Contains(alert));
         if (chart != null)
           symbol = chart.Symbol;
+        else
+          symbol = ((SeriesAlert)alert).Symbol;
       }
       else
         return;

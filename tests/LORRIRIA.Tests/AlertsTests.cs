@@ -1,12 +1,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Chart.Alerts;
+using LORRIRIA.Interfaces;
 using ModulusFE;
 using Moq;
 using NUnit.Framework;
@@ -68,6 +71,13 @@ namespace LORRIRIA.Tests
         public void Alert_SavedAndLoadedBack_KeepsItsSettingsAndGetsANewId()
         {
             Assert.AreEqual("Above 1.3 EURUSD 1.3 running More trader@example.com stopped new id", Run(AlertScenarios.SaveAndLoad));
+        }
+
+        [Test]
+        public void AlertTradingAction_OpensTheOrderOnTheChosenAccountAndClosesItsBuys()
+        {
+            // The alert trades on account 2302 only; 2301, the default, keeps the buy placed on it.
+            Assert.AreEqual("placed: Buy 0.1 EUR/USD on 2302; after closing: Buy on 2301", Run(AlertScenarios.TradingAction));
         }
     }
 
@@ -194,6 +204,60 @@ namespace LORRIRIA.Tests
             string before = Fired(fired);
             onNewValue.Invoke(alert, new object[] { 1.2, 1.195, 1.205, null });
             Result("before: " + before + "; fired at " + Fired(fired) + " on line " + ((double)alert.TriggerPrice).ToString(CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>
+        /// A price alert, made as the alert manager's dialog makes it (a series alert on a symbol),
+        /// fires with the trading action set in its window: Core.ProcessAlertTradingAction places
+        /// the action's order on each of the alert's accounts, and a close-positions action closes
+        /// that account's buys. Mono loads neither Core (its MainWindow is a WPF ribbon window) nor
+        /// the add-alert view model (its fields are WPF Visibility values), so the action and
+        /// accounts are stored on the alert as ProcessOk stores them, and Core's steps are taken
+        /// here through the classes it calls; the windows and AlertWindowHelper are WPF too.
+        /// </summary>
+        public static void TradingAction()
+        {
+            const string eur = "EUR/USD";
+            var quote = new QuoteData { Symbol = eur, BidPrice = 1.1, AskPrice = 1.1005, PipSize = 0.0001, Date = DateTime.UtcNow, FeedName = "Test" };
+            var feed = new Mock<IDataFeed>();
+            feed.Setup(f => f.AllowedSymbols).Returns(new ReadOnlyCollection<Symbol>(new List<Symbol> { new Symbol { Name = eur } }));
+            feed.Setup(f => f.GetPipSize(It.IsAny<string>())).Returns(0.0001);
+            feed.Setup(f => f.GetLastPrice(It.IsAny<string>())).Returns(quote);
+            var broker = new Broker.Broker();
+            broker.SetFeeds(feed.Object, null);
+            var accounts = new[] { "2301", "2302" }.Select(user => new AccountParams { Name = user, BrokerName = Broker.Broker.FOREX_DEMO_BROKER, User = user, Balance = 100000, ServerName = "Demo server", IsDemo = true }).ToList();
+            accounts.ForEach(account => broker.Login(account));
+            broker.SetDefaultConnection(accounts[0]);
+            feed.Raise(f => f.OnQuote += null, new LORRIRIA.Interfaces.QuoteEventArgs(quote));
+            broker.PlaceOrder(new Order { BrokerID = "-1", Symbol = eur, Side = EOrderSide.Buy, Type = EOrderType.Market, Size = 0.1 });
+
+            dynamic alert = FormatterServices.GetUninitializedObject(AlertType("PriceMoreIndicatorAlert"));
+            alert.Initialize();
+            alert.IsSymbolAlert = true;
+            alert.Symbol = eur;
+            // The order as wndAtsNewPosition gives it, "[Auto]" standing for the alert's symbol.
+            var action = new OpenOrderAction { Order = new AtsOrder { Symbol = "[Auto]", Type = EOrderType.Market, Side = EOrderSide.Buy, Size = 0.1 } };
+            alert.TradingAction = action.Clone();
+            alert.Ids = new List<string> { accounts[1].AccountID };
+
+            foreach (string id in alert.Ids)
+            {
+                var order = (AtsOrder)((OpenOrderAction)alert.TradingAction).Order.Clone();
+                order.BrokerID = id;
+                // On no chart, a series alert's own symbol.
+                order.Symbol = alert.Symbol;
+                if (ATSSystem.PreProcessAtsOrder(broker, order, false))
+                    broker.PlaceOrder(order);
+            }
+            string placed = string.Join(", ", broker.GetOrders(o => o.BrokerID == accounts[1].AccountID)
+                .Select(o => string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} on {3}", o.Side, o.Size, o.Symbol, o.BrokerID)));
+
+            var close = new ClosePositionAction { AllBuys = true };
+            foreach (string id in alert.Ids)
+                foreach (var order in broker.GetOrders(o => o.Symbol == eur && o.Side == (close.AllBuys ? EOrderSide.Buy : EOrderSide.Sell) && o.BrokerID == id))
+                    broker.CloseOrder(order);
+            Result("placed: " + placed + "; after closing: " + string.Join(", ", broker.GetOrders(o => true).Select(o => o.Side + " on " + o.BrokerID)));
+            broker.Logout();
         }
 
         public static void SaveAndLoad()

@@ -64,5 +64,18 @@ namespace LORRIRIA.Chart.Alerts
         {
             AlertWindowHelper.CloseOnDialogResult(this, e.NewValue);
         }
+
+        /// <summary>
+        /// "Open order..." and "Close positions..." set the alert's trading action.
+        /// </summary>
+        private void TradingAction_OnClick(object sender, RoutedEventArgs e)
+        {
+            AlertWindowHelper.EditTradingAction(this, sender == btnCloseAction);
+        }
+
+        private void Accounts_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            AlertWindowHelper.SelectAccounts((DataGrid)sender);
+        }
     }
 }
