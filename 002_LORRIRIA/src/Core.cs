@@ -1405,17 +1405,7 @@ namespace LORRIRIA
                   if (result.State)
                   {
                     if (order.TrailingType != ETrailingType.None)
-                    {
-                      var op = GlobalCore.Broker.CurrentBroker.GetOrderParams(order.Symbol);
-                      GlobalCore.TrailingManager.AddOrder((Order)result.Obj.Clone(), new TrailingDescription
-                        {
-                          OrderSide = orderCopy.Side,
-                          PipSize = op != null ? (decimal)op.Point : 0.00001m,
-                          SLTrailingType = order.TrailingType,
-                          TPTrailingType = ETrailingType.None,
-                          SLMgn = (decimal)order.TrailingMargin
-                        });
-                    }
+                      ATSSystem.AddTrailing(order, orderCopy, result);
                     this.AddItemToJournal("Alert manager", string.Format("Order #{0} placed from alert '{1}'.", result.Obj.Ticket, alert.Name));
                   }
                   else

@@ -39,7 +39,7 @@ namespace LORRIRIA.Indicators
         /// The value averaged at bar i is drawn at bar i + shift; values shifted past the last bar
         /// are dropped.
         /// </summary>
-        private static double?[] ShiftedAverage(Field median, int periods, int shift)
+        public static double?[] ShiftedAverage(Field median, int periods, int shift)
         {
             var average = FromField(MovingAverage.WellesWilderSmoothing(median, periods, "SMMA").GetField("SMMA"),
                                     (index, value) => RemoveExtraPrePeriods(index, value, periods));

@@ -41,7 +41,7 @@ namespace LORRIRIA.Indicators
         }
 
 
-        private double?[] CalculateChandelierStops(int periodsCount, double atrMultiplier, bool useCloseForExtremum, List<BarData> bars, out double?[] twinA)
+        public static double?[] CalculateChandelierStops(int periodsCount, double atrMultiplier, bool useCloseForExtremum, List<BarData> bars, out double?[] twinA)
         {
             int i;
             double v;

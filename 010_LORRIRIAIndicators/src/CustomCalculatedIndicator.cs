@@ -211,7 +211,7 @@ namespace LORRIRIA.Indicators
         internal static General General = new General();
         internal static LinearRegression LinearRegression = new LinearRegression();
 
-        internal double? NULL_VALUE = null;
+        internal static readonly double? NULL_VALUE = null;
 
         /// <summary>
         /// Result column for library calls that take one; bands and MACD add their own suffixes.
@@ -219,9 +219,10 @@ namespace LORRIRIA.Indicators
         protected const string ResultKey = "Result";
 
         /// <summary>
-        /// Result column named after the indicator type, e.g. "DirectionalMovementSystem".
+        /// Result column named after the indicator's class, e.g. "DirectionalMovementSystem" (the
+        /// type's name may be one of its aliases).
         /// </summary>
-        protected string IndicatorName { get { return IndicatorType.ToString(); } }
+        protected string IndicatorName { get { return GetType().Name; } }
 
         /// <summary>
         /// Blanks the warm-up: values before index periods become null.

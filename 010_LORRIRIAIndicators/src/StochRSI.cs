@@ -45,7 +45,7 @@ namespace LORRIRIA.Indicators
             return g.UnGroup(retVal, false);
         }
 
-        Double?[] CalculateStochRSI(int rsiPeriod, int stochPeriod, int kPeriod, int dPeriod, int size,
+        public static Double?[] CalculateStochRSI(int rsiPeriod, int stochPeriod, int kPeriod, int dPeriod, int size,
             Double?[] values, out Double?[] retTDS, out Double?[] retSignL)
         {
             Field field = ToField("A", values);

@@ -66,7 +66,7 @@ namespace LORRIRIA.Indicators
         /// The source must be non-null from startIndex onward, because the values are cast to
         /// double.
         /// </summary>
-        public double?[] ExponentialMovingAverage(double?[] pSource, int periods,int startIndex)
+        public static double?[] ExponentialMovingAverage(double?[] pSource, int periods,int startIndex)
         {
 
             double sum = 0;

@@ -16,14 +16,17 @@ namespace LORRIRIA.TradeScript
         internal static readonly string[] Series = { "OPEN", "HIGH", "LOW", "CLOSE", "VOLUME", "TIME" };
 
         /// <summary>
-        /// Average types, as the indicator dialogs write them, and the kind each names.
+        /// Average types, as the indicator dialogs write them, and the kind each names; the
+        /// wizard writes the kind's own name (TIMESERIES, TRIANGLUAR).
         /// </summary>
         internal static readonly Dictionary<string, IndicatorType> AverageTypes = new Dictionary<string, IndicatorType>
         {
             { "SIMPLE", IndicatorType.Simple },
             { "EXPONENTIAL", IndicatorType.Exponential },
             { "TIME_SERIES", IndicatorType.TimeSeries },
+            { "TIMESERIES", IndicatorType.TimeSeries },
             { "TRIANGULAR", IndicatorType.Triangluar },
+            { "TRIANGLUAR", IndicatorType.Triangluar },
             { "VARIABLE", IndicatorType.Variable },
             { "WEIGHTED", IndicatorType.Weighted },
             { "VOLATILITY", IndicatorType.Volatility },
@@ -96,33 +99,61 @@ namespace LORRIRIA.TradeScript
             if (function == null)
                 throw new ScriptException("Unknown function '" + call.Name + "'", call.Line, call.Column);
 
-            var required = function.Args.Count(char.IsUpper);
-            if (call.Args.Count < required || call.Args.Count > function.Args.Length)
+            call.Slots = Slots(function.Args, call.Args);
+            if (call.Slots == null)
             {
+                var required = function.Args.Count(char.IsUpper);
                 var count = required == function.Args.Length ? required.ToString() : required + " to " + function.Args.Length;
                 throw new ScriptException(string.Format("{0} takes {1} argument(s), not {2}", call.Name, count, call.Args.Count), call.Line, call.Column);
             }
 
-            for (int i = 0; i < call.Args.Count; i++)
+            for (int i = 0; i < call.Slots.Length; i++)
             {
-                var arg = call.Args[i];
+                var arg = call.Slots[i];
+                if (arg == null)
+                    continue;
+                var number = call.Args.IndexOf(arg) + 1;
+                var type = arg as NameNode;
                 switch (char.ToUpperInvariant(function.Args[i]))
                 {
                     case 'S':
+                    case 'V':
                         Check(arg);
                         break;
                     case 'N':
                         if (Constant(arg) == null)
-                            throw new ScriptException(string.Format("Argument {0} of {1} must be a number", i + 1, call.Name), arg.Line, arg.Column);
+                            throw new ScriptException(string.Format("Argument {0} of {1} must be a number", number, call.Name), arg.Line, arg.Column);
                         break;
                     case 'M':
-                        var type = arg as NameNode;
                         if (type == null || !AverageTypes.ContainsKey(type.Name))
-                            throw new ScriptException(string.Format("Argument {0} of {1} must be an average type ({2})", i + 1, call.Name, string.Join(", ", AverageTypes.Keys)), arg.Line, arg.Column);
+                            throw new ScriptException(string.Format("Argument {0} of {1} must be an average type ({2})", number, call.Name, string.Join(", ", AverageTypes.Keys)), arg.Line, arg.Column);
+                        break;
+                    case 'X':
+                        if (Constant(arg) == null && (type == null || !AverageTypes.ContainsKey(type.Name)))
+                            throw new ScriptException(string.Format("Argument {0} of {1} must be a number or an average type", number, call.Name), arg.Line, arg.Column);
                         break;
                 }
             }
             Names.Add(call.Text);
+        }
+
+        /// <summary>
+        /// The arguments in the places of a function's Args, null where one is left out, or null
+        /// when they don't fit. A 'v' place (a series the chart indicator takes, such as its volume,
+        /// that a script may leave out) takes its argument unless that is a number or is needed
+        /// for the required places after it; other places left out are the last ones.
+        /// </summary>
+        private static Node[] Slots(string places, List<Node> args)
+        {
+            var slots = new Node[places.Length];
+            int next = 0;
+            for (int i = 0; i < places.Length && next < args.Count; i++)
+            {
+                if (places[i] == 'v' && (Constant(args[next]) != null || args.Count - next <= places.Skip(i + 1).Count(char.IsUpper)))
+                    continue;
+                slots[i] = args[next++];
+            }
+            return next < args.Count || slots.Where((s, i) => s == null && char.IsUpper(places[i])).Any() ? null : slots;
         }
 
         /// <summary>
@@ -283,20 +314,20 @@ namespace LORRIRIA.TradeScript
         }
 
         /// <summary>
-        /// The records as open, high, low, close and volume fields; close replaced by the given
-        /// series when one is given.
+        /// The records as open, high, low, close and volume fields; close and volume replaced by
+        /// the given series when one is given.
         /// </summary>
-        internal Recordset Bars(double?[] close = null)
+        internal Recordset Bars(double?[] close = null, double?[] volume = null)
         {
-            if (close == null && _bars != null)
+            if (close == null && volume == null && _bars != null)
                 return _bars;
             var recordset = new Recordset();
             recordset.AddField(ToField("Open", Name("OPEN")));
             recordset.AddField(ToField("High", Name("HIGH")));
             recordset.AddField(ToField("Low", Name("LOW")));
             recordset.AddField(ToField("Close", close ?? Name("CLOSE")));
-            recordset.AddField(ToField("Volume", Name("VOLUME")));
-            if (close == null)
+            recordset.AddField(ToField("Volume", volume ?? Name("VOLUME")));
+            if (close == null && volume == null)
                 _bars = recordset;
             return recordset;
         }

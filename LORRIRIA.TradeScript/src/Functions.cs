@@ -9,7 +9,9 @@ namespace LORRIRIA.TradeScript
 {
     /// <summary>
     /// One script function. Args lists its arguments in order: S a series (any expression), N a
-    /// number, M an average type (SIMPLE, EXPONENTIAL...); a lower-case letter is optional.
+    /// number, M an average type (SIMPLE, EXPONENTIAL...), X a number or an average type; a
+    /// lower-case letter is optional, and v is a series the chart indicator takes (its volume)
+    /// that may be left out before the others (see Evaluator.Slots).
     /// </summary>
     internal class Function
     {
@@ -33,24 +35,19 @@ namespace LORRIRIA.TradeScript
 
         public static readonly Navigator Navigator = new Navigator();
 
-        public int Count
-        {
-            get { return _evaluator.Count; }
-        }
-
         public bool Has(int index)
         {
-            return index < _call.Args.Count;
+            return index < _call.Slots.Length && _call.Slots[index] != null;
         }
 
         public double?[] S(int index)
         {
-            return _evaluator.Eval(_call.Args[index]);
+            return _evaluator.Eval(_call.Slots[index]);
         }
 
         public double D(int index, double fallback = 0)
         {
-            return Has(index) ? Evaluator.Constant(_call.Args[index]).Value : fallback;
+            return Has(index) ? Evaluator.Constant(_call.Slots[index]).Value : fallback;
         }
 
         public int I(int index, int fallback = 0)
@@ -60,12 +57,12 @@ namespace LORRIRIA.TradeScript
 
         public IndicatorType M(int index)
         {
-            return Has(index) ? Evaluator.AverageTypes[((NameNode)_call.Args[index]).Name] : IndicatorType.Simple;
+            return Has(index) ? Evaluator.AverageTypes[((NameNode)_call.Slots[index]).Name] : IndicatorType.Simple;
         }
 
         public Node Arg(int index)
         {
-            return _call.Args[index];
+            return Has(index) ? _call.Slots[index] : null;
         }
 
         /// <summary>
@@ -73,7 +70,7 @@ namespace LORRIRIA.TradeScript
         /// </summary>
         public bool B(int index)
         {
-            var name = Has(index) ? _call.Args[index] as NameNode : null;
+            var name = Arg(index) as NameNode;
             return name != null && name.Name == "TRUE";
         }
 
@@ -87,6 +84,14 @@ namespace LORRIRIA.TradeScript
             return Bars().GetField(name);
         }
 
+        /// <summary>
+        /// The volume series given at index, else the records' volume.
+        /// </summary>
+        public Field Volume(int index)
+        {
+            return Has(index) ? F(index) : Bar("Volume");
+        }
+
         public List<DataRecord> Records
         {
             get { return _evaluator.Records; }
@@ -95,6 +100,14 @@ namespace LORRIRIA.TradeScript
         public Recordset Bars(double?[] close = null)
         {
             return _evaluator.Bars(close);
+        }
+
+        /// <summary>
+        /// The records with the volume series given at index, if one is.
+        /// </summary>
+        public Recordset BarsWithVolume(int index)
+        {
+            return _evaluator.Bars(null, Has(index) ? S(index) : null);
         }
 
         public double?[] Out(Recordset recordset, string name)
@@ -176,6 +189,30 @@ namespace LORRIRIA.TradeScript
                 ReferenceEquals(r, a.Records) ? a.S(0) : new Evaluator(r).Eval(a.Arg(0)), a.I(1), a.I(2), a.I(3), a.I(4), line));
         }
 
+        /// <summary>
+        /// A line of the stochastic oscillator (%K periods, %K slowing, %D periods, %D average
+        /// type, group interval).
+        /// </summary>
+        private static double?[] Stochastic(FunctionArgs a, string line)
+        {
+            return Indicators.Grouped(a.Records, a.I(4), r =>
+            {
+                var bars = new Evaluator(r);
+                return bars.FromField(Oscillators.StochasticOscillator(Nav, bars.Bars(), a.I(0), a.I(1), a.I(2), a.M(3)), line);
+            });
+        }
+
+        /// <summary>
+        /// The volume oscillator's method at index: a number, 1 (the default) averaging
+        /// exponentially and any other simply, or, as the chart indicator takes it, EXPONENTIAL or
+        /// another average type.
+        /// </summary>
+        private static int VolumeMethod(FunctionArgs a, int index)
+        {
+            var name = a.Arg(index) as NameNode;
+            return name == null ? a.I(index, 1) : name.Name == "EXPONENTIAL" ? 1 : 2;
+        }
+
         private static double?[] Stoller(FunctionArgs a, string line)
         {
             var periods = a.I(0);
@@ -225,8 +262,8 @@ namespace LORRIRIA.TradeScript
             Add("KCT|KELTNERCHANNELTOP", "NNm", a => a.Out(BandsOf.Keltner(Nav, a.Bars(), a.I(0), a.D(1), a.M(2), Result), "upper"));
             Add("KCM|KELTNERCHANNELMEDIAN", "NNm", a => a.Out(BandsOf.Keltner(Nav, a.Bars(), a.I(0), a.D(1), a.M(2), Result), Result));
             Add("KCB|KELTNERCHANNELBOTTOM", "NNm", a => a.Out(BandsOf.Keltner(Nav, a.Bars(), a.I(0), a.D(1), a.M(2), Result), "lower"));
-            Add("MAET|MOVINGAVERAGEENVELOPETOP", "SNMN", a => a.Out(BandsOf.MovingAverageEnvelope(Nav, a.F(0), a.I(1), a.M(2), a.D(3)), "Top"));
-            Add("MAEB|MOVINGAVERAGEENVELOPEBOTTOM", "SNMN", a => a.Out(BandsOf.MovingAverageEnvelope(Nav, a.F(0), a.I(1), a.M(2), a.D(3)), "Bottom"));
+            Add("MAET|MOVINGAVERAGEENVELOPETOP|MOVINGAVERAGEENVELOPEUP", "SNMN", a => a.Out(BandsOf.MovingAverageEnvelope(Nav, a.F(0), a.I(1), a.M(2), a.D(3)), "Top"));
+            Add("MAEB|MOVINGAVERAGEENVELOPEBOTTOM|MOVINGAVERAGEENVELOPEDOWN", "SNMN", a => a.Out(BandsOf.MovingAverageEnvelope(Nav, a.F(0), a.I(1), a.M(2), a.D(3)), "Bottom"));
             Add("PNBT", "", a => a.Out(BandsOf.PrimeNumberBands(Nav, a.Bar("High"), a.Bar("Low")), "OutReal"));
             Add("PNBB", "", a => a.Out(BandsOf.PrimeNumberBands(Nav, a.Bar("High"), a.Bar("Low")), "OutReal2"));
             Add("HIGHLOWBANDSTOP", "N", a => a.Out(BandsOf.HighLowBands(Nav, a.Bar("Low"), a.Bar("High"), a.Bar("Close"), a.I(0)), "Upper"));
@@ -242,11 +279,11 @@ namespace LORRIRIA.TradeScript
             Add("VHF|VERTICALHORIZONTALFILTER", "SN", a => a.Out(Oscillators.VerticalHorizontalFilter(Nav, a.F(0), a.I(1), Result), Result));
             Add("WPR|WILLIAMSPCTR", "N", a => a.Out(Oscillators.WilliamsPctR(Nav, a.Bars(), a.I(0), Result), Result));
             Add("WAD|WILLIAMSACCUMULATIONDISTRIBUTION", "", a => a.Out(Oscillators.WilliamsAccumulationDistribution(Nav, a.Bars(), Result), Result));
-            // VO(short, long, method): method 1 (the default) averages exponentially, any other simply.
-            Add("VO|VOLUMEOSCILLATOR", "NNnn", a => a.Out(Oscillators.VolumeOscillator(Nav, a.Bar("Volume"), a.I(0), a.I(1), a.Has(3) ? a.I(3) : a.I(2, 1), Result), Result));
+            // VO(volume, short, long, method): the method is the third or fourth argument after the volume (see VolumeMethod).
+            Add("VO|VOLUMEOSCILLATOR", "vNNxx", a => a.Out(Oscillators.VolumeOscillator(Nav, a.Volume(0), a.I(1), a.I(2), VolumeMethod(a, a.Has(4) ? 4 : 3), Result), Result));
             Add("CV|CHAIKINVOLATILITY", "NNm", a => a.Out(Oscillators.ChaikinVolatility(Nav, a.Bars(), a.I(0), a.I(1), a.M(2), Result), Result));
             Add("PO|PRICEOSCILLATOR", "SNNm", a => a.Out(Oscillators.PriceOscillator(Nav, a.F(0), a.I(1), a.I(2), a.M(3), Result), Result));
-            Add("EOM|EASEOFMOVEMENT", "Nm", a => a.Out(Oscillators.EaseOfMovement(Nav, a.Bars(), a.I(0), a.M(1), Result), Result));
+            Add("EOM|EASEOFMOVEMENT", "vNm", a => a.Out(Oscillators.EaseOfMovement(Nav, a.BarsWithVolume(0), a.I(1), a.M(2), Result), Result));
             Add("DPO|DETRENDEDPRICEOSCILLATOR", "SNm", a => a.Out(Oscillators.DetrendedPriceOscillator(Nav, a.F(0), a.I(1), a.M(2), Result), Result));
             Add("PNO|PRIMENUMBEROSCILLATOR", "S", a => a.Out(Oscillators.PrimeNumberOscillator(Nav, a.F(0), Result), Result));
             Add("TR|TRUERANGE", "", a => a.Out(Oscillators.TrueRange(Nav, a.Bars(), Result), Result));
@@ -274,9 +311,8 @@ namespace LORRIRIA.TradeScript
             Add("AROONUP", "N", a => a.Out(Oscillators.Aroon(Nav, a.Bars(), a.I(0)), "AroonUp"));
             Add("AROONDOWN", "N", a => a.Out(Oscillators.Aroon(Nav, a.Bars(), a.I(0)), "AroonDown"));
             Add("AROONOSCILLATOR", "N", a => a.Out(Oscillators.Aroon(Nav, a.Bars(), a.I(0)), "AroonUpDown"));
-            // Stochastic oscillator (%K periods, %K slowing, %D periods, %D average type).
-            Add("SOPK|STOCHASTICOSCILLATORPCTK", "NNNm", a => a.Out(Oscillators.StochasticOscillator(Nav, a.Bars(), a.I(0), a.I(1), a.I(2), a.M(3)), "StochasticOscillator"));
-            Add("SOPD|STOCHASTICOSCILLATORPCTD", "NNNm", a => a.Out(Oscillators.StochasticOscillator(Nav, a.Bars(), a.I(0), a.I(1), a.I(2), a.M(3)), "Signal"));
+            Add("SOPK|STOCHASTICOSCILLATORPCTK", "NNNmn", a => Stochastic(a, "StochasticOscillator"));
+            Add("SOPD|STOCHASTICOSCILLATORPCTD", "NNNmn", a => Stochastic(a, "Signal"));
             Add("VS|VOLATILITYSTOP", "SNN", a => a.Out(Oscillators.VolatilityStop(Nav, a.Bars(), a.F(0), a.I(1), a.D(2), Result), Result));
             // AO(series, fast, slow).
             Add("AO|AWESOMEOSCILLATOR", "SNN", a => a.Out(Oscillators.AwesomeOscillator(Nav, a.F(0), a.I(1), a.I(2), 5, 12, 26, Result), Result));
@@ -298,21 +334,25 @@ namespace LORRIRIA.TradeScript
             Add("ATR|AVERAGETRUERANGE", "N", a => a.Out(Averages.WellesWilderSmoothing(Evaluator.ToField("TR", a.Out(Oscillators.TrueRange(Nav, a.Bars(), Result), Result)), a.I(0), Result), Result));
 
             // Indices.
-            Add("CMF|CHAIKINMONEYFLOW", "N", a => a.Out(Indices.ChaikinMoneyFlow(Nav, a.Bars(), a.I(0), Result), Result));
-            Add("MFI|MONEYFLOWINDEX", "N", a => a.Out(Indices.MoneyFlowIndex(Nav, a.Bars(), a.I(0), Result), Result));
+            // A volume series before the periods, as the chart indicators take one, may be left out.
+            Add("CMF|CHAIKINMONEYFLOW", "vN", a => a.Out(Indices.ChaikinMoneyFlow(Nav, a.BarsWithVolume(0), a.I(1), Result), Result));
+            Add("MFI|MONEYFLOWINDEX", "vN", a => a.Out(Indices.MoneyFlowIndex(Nav, a.BarsWithVolume(0), a.I(1), Result), Result));
             Add("MI|MASSINDEX", "N", a => a.Out(Indices.MassIndex(Nav, a.Bars(), a.I(0), Result), Result));
-            Add("HVI|HISTORICALVOLATILITYINDEX|HISTORICALVOLATILITY|HISTORICVOLATILITY|HISTORICVOLATILITYINDEX", "SNN",
-                a => a.Out(Indices.HistoricalVolatility(Nav, a.F(0), a.I(1), a.I(2), 1, Result), Result));
+            // HVI(series, periods, unit, separate with null): 0 gives 0 rather than null where there is no value yet.
+            Add("HVI|HISTORICALVOLATILITYINDEX|HISTORICALVOLATILITY|HISTORICVOLATILITY|HISTORICVOLATILITYINDEX", "SNNn",
+                a => a.Out(Indices.HistoricalVolatility(Nav, a.F(0), a.I(1), a.I(2), a.I(3, 1), Result), Result));
             Add("RSI|RELATIVESTRENGTHINDEX", "SN", a => a.Out(Indices.RelativeStrengthIndex(Nav, a.F(0), a.I(1), Result), Result));
-            Add("CRSI|COMPARATIVERELATIVESTRENGTHINDEX", "SS", a => a.Out(Indices.ComparativeRelativeStrength(Nav, a.F(0), a.F(1), Result), Result));
-            Add("PVT|PRICEVOLUMETREND", "S", a => a.Out(Indices.PriceVolumeTrend(Nav, a.F(0), a.Bar("Volume"), Result), Result));
-            Add("PVI|POSITIVEVOLUMEINDEX", "S", a => a.Out(Indices.PositiveVolumeIndex(Nav, a.F(0), a.Bar("Volume"), Result), Result));
-            Add("NVI|NEGATIVEVOLUMEINDEX", "S", a => a.Out(Indices.NegativeVolumeIndex(Nav, a.F(0), a.Bar("Volume"), Result), Result));
+            Add("CRSI|COMPARATIVERELATIVESTRENGTHINDEX|COMPARATIVERELATIVESTRENGTH", "SS", a => a.Out(Indices.ComparativeRelativeStrength(Nav, a.F(0), a.F(1), Result), Result));
+            // The price series and, as the chart indicators take it, the volume series (the records' own when left out).
+            Add("PVT|PRICEVOLUMETREND", "Ss", a => a.Out(Indices.PriceVolumeTrend(Nav, a.F(0), a.Volume(1), Result), Result));
+            Add("PVI|POSITIVEVOLUMEINDEX", "Ss", a => a.Out(Indices.PositiveVolumeIndex(Nav, a.F(0), a.Volume(1), Result), Result));
+            Add("NVI|NEGATIVEVOLUMEINDEX", "Ss", a => a.Out(Indices.NegativeVolumeIndex(Nav, a.F(0), a.Volume(1), Result), Result));
             Add("PFI|PERFORMANCEINDEX", "S", a => a.Out(Indices.Performance(Nav, a.F(0), Result), Result));
-            Add("OBV|ONBALANCEVOLUME", "S", a => a.Out(Indices.OnBalanceVolume(Nav, a.F(0), a.Bar("Volume"), Result), Result));
-            Add("TVI|TRADEVOLUMEINDEX", "SN", a => a.Out(Indices.TradeVolumeIndex(Nav, a.F(0), a.Bar("Volume"), a.D(1), Result), Result));
+            Add("OBV|ONBALANCEVOLUME", "Ss", a => a.Out(Indices.OnBalanceVolume(Nav, a.F(0), a.Volume(1), Result), Result));
+            Add("TVI|TRADEVOLUMEINDEX", "SvN", a => a.Out(Indices.TradeVolumeIndex(Nav, a.F(0), a.Volume(1), a.D(2), Result), Result));
             Add("CCI|COMMODITYCHANNELINDEX", "SNn", a => a.Out(Indices.CommodityChannelIndex(Nav, a.F(0), a.I(1), a.D(2, 0.015), Result), Result));
-            Add("SI|SWINGINDEX", "N", a => a.Out(Indices.SwingIndex(Nav, a.Bars(), a.D(0), Result), Result));
+            // The swing index has one line (010), which the wizard's long and short lines both name.
+            Add("SI|SWINGINDEX|SWINGINDEXLONG|SWINGINDEXSHORT", "N", a => a.Out(Indices.SwingIndex(Nav, a.Bars(), a.D(0), Result), Result));
             // ASI(limit move): the running total of the swing index.
             Add("ASI|ACCUMULATIVESWINGINDEX", "N", a =>
             {
@@ -353,8 +393,8 @@ namespace LORRIRIA.TradeScript
             Add("STOCHRSID", "SNNNNn", a => StochRsi(a, 1));
             Add("STOCHRSIDSLOW", "SNNNNn", a => StochRsi(a, 2));
             // Chandelier stops (ATR periods, ATR multiplier, use close, group interval).
-            Add("CHANDELIERSTOPUP", "NNSn", a => Indicators.Grouped(a.Records, a.I(3), r => Indicators.ChandelierStops(r, a.I(0), a.D(1), a.B(2), true)));
-            Add("CHANDELIERSTOPDOWN", "NNSn", a => Indicators.Grouped(a.Records, a.I(3), r => Indicators.ChandelierStops(r, a.I(0), a.D(1), a.B(2), false)));
+            Add("CHANDELIERSTOPUP", "NNSn", a => Indicators.Grouped(a.Records, a.I(3), r => Indicators.ChandelierStops(Indicators.Bars(r), a.I(0), a.D(1), a.B(2), true)));
+            Add("CHANDELIERSTOPDOWN", "NNSn", a => Indicators.Grouped(a.Records, a.I(3), r => Indicators.ChandelierStops(Indicators.Bars(r), a.I(0), a.D(1), a.B(2), false)));
             // T3TILSON(series, periods, volume factor).
             Add("T3TILSON", "SNN", a => Indicators.T3Tilson(a.S(0), a.I(1), a.D(2)));
             // Alligator (jaw periods, jaw shift, teeth periods, teeth shift, lips periods, lips shift).
@@ -366,8 +406,8 @@ namespace LORRIRIA.TradeScript
             Add("STOLLERAVERAGERANGECHANNELSMEDIAN", "NNm", a => Stoller(a, Result));
             Add("SARCB|STOLLERAVERAGERANGECHANNELSBOTTOM", "NNm", a => Stoller(a, "lower"));
             // Fractals and Heikin-Ashi bars.
-            Add("FRACTALSUP", "", a => Indicators.Fractals(a.Records, true));
-            Add("FRACTALSDOWN", "", a => Indicators.Fractals(a.Records, false));
+            Add("FRACTALSUP", "", a => Indicators.Fractals(Indicators.Bars(a.Records), true));
+            Add("FRACTALSDOWN", "", a => Indicators.Fractals(Indicators.Bars(a.Records), false));
             Add("HEIKENASHIOPEN", "", a => Indicators.HeikinAshi(a.Records, 0));
             Add("HEIKENASHIHIGH", "", a => Indicators.HeikinAshi(a.Records, 1));
             Add("HEIKENASHILOW", "", a => Indicators.HeikinAshi(a.Records, 2));

@@ -1,16 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LORRIRIA.Interfaces;
 using ModulusFE;
 using ModulusFE.Tasdk;
-using TasdkIndex = ModulusFE.Tasdk.Index;
+using Chart = LORRIRIA.Indicators;
 
 namespace LORRIRIA.TradeScript
 {
     /// <summary>
     /// The program's own chart indicators (010) worked out on the records, for the functions that
-    /// read one of their lines. Values are 0-based per record; Tasdk fields are 1-based, so a read
-    /// of field record i is the value of record i - 1, as in 010.
+    /// read one of their lines: with 010's own calculations where they can be called on bars, else
+    /// as 010 works them out inside its chart-bound indicators. Values are 0-based per record;
+    /// Tasdk fields are 1-based, so a read of field record i is the value of record i - 1, as in
+    /// 010.
     /// </summary>
     internal static class Indicators
     {
@@ -33,8 +36,18 @@ namespace LORRIRIA.TradeScript
         }
 
         /// <summary>
+        /// The records as the bars 010's calculations take.
+        /// </summary>
+        internal static List<BarData> Bars(List<DataRecord> records)
+        {
+            return records.Select(r => new BarData { Date = r.DateTime, Open = r.Open, High = r.High, Low = r.Low, Close = r.Close, Volume = r.Volume }).ToList();
+        }
+
+        /// <summary>
         /// Works out on bars grouped by interval records' time (interval times the smallest gap of
         /// the first ten records) when interval is over 1, each record getting its group's value.
+        /// 010's Grouper can't serve here: it hands back one value per group bar, and with an
+        /// interval of 1 it leaves out the last two bars.
         /// </summary>
         internal static double?[] Grouped(List<DataRecord> records, int interval, Func<List<DataRecord>, double?[]> compute)
         {
@@ -75,11 +88,7 @@ namespace LORRIRIA.TradeScript
         /// </summary>
         internal static double?[] Alligator(List<DataRecord> records, int periods, int shift)
         {
-            var average = Averages.WellesWilderSmoothing(Evaluator.ToField("Median", Of(records, r => (r.High + r.Low) / 2)), periods, "SMMA")
-                .GetField("SMMA").Values().Select((v, i) => i < periods ? null : v).ToArray();
-            var shifted = new double?[average.Length];
-            Array.Copy(average, 0, shifted, Math.Min(shift, average.Length), Math.Max(average.Length - shift, 0));
-            return shifted;
+            return Chart.Alligator.ShiftedAverage(Evaluator.ToField("Median", Of(records, r => (r.High + r.Low) / 2)), periods, shift);
         }
 
         /// <summary>
@@ -115,90 +124,20 @@ namespace LORRIRIA.TradeScript
         /// </summary>
         internal static double?[] StochRsi(double?[] source, int rsiPeriods, int stochPeriods, int kPeriods, int dPeriods, int line)
         {
-            var rsi = new TasdkIndex().RelativeStrengthIndex(Nav, Evaluator.ToField("A", source), rsiPeriods, "RSI").GetField("RSI");
-            var general = new General();
-            var llv = general.LLV(Nav, rsi, stochPeriods, "LLV").GetField("LLV");
-            var hhv = general.HHV(Nav, rsi, stochPeriods, "HHV").GetField("HHV");
-            var raw = new double?[source.Length];
-            for (int i = rsiPeriods + stochPeriods; i < source.Length; ++i)
-            {
-                if (!rsi.Value(i).HasValue || !llv.Value(i).HasValue || !hhv.Value(i).HasValue)
-                    continue;
-                raw[i] = hhv.ValueEx(i).Equals(llv.ValueEx(i))
-                    ? 100 * (rsi.ValueEx(i) - llv.ValueEx(i))
-                    : 100 * (rsi.ValueEx(i) - llv.ValueEx(i)) / (hhv.ValueEx(i) - llv.ValueEx(i));
-            }
-            return line == 0 ? raw : Sma(raw, line == 1 ? kPeriods : dPeriods);
+            double?[] k, d;
+            var raw = Chart.StochRSI.CalculateStochRSI(rsiPeriods, stochPeriods, kPeriods, dPeriods, source.Length, source, out k, out d);
+            return line == 0 ? raw : line == 1 ? k : d;
         }
 
         /// <summary>
         /// Chandelier stops: the stop while up (twin line) or down (main line); none with fewer
         /// than two records or periods over half of them.
         /// </summary>
-        internal static double?[] ChandelierStops(List<DataRecord> bars, int periodsCount, double atrMultiplier, bool useCloseForExtremum, bool upLine)
+        internal static double?[] ChandelierStops(List<BarData> bars, int periodsCount, double atrMultiplier, bool useCloseForExtremum, bool upLine)
         {
-            int count = bars.Count;
-            double?[] ret = new double?[count], twinA = new double?[count];
-            if (count < 2 || periodsCount < 0 || periodsCount > count / 2)
-                return ret;
-            double sum = (double)(periodsCount - 1) / periodsCount;
-            double avg = 0, e = 0, up1 = 0, dn1 = 0, extremum = 0, v;
-            bool up = true;
-            for (int i = 0; i < count; ++i)
-            {
-                if (i == 0)
-                {
-                    v = bars[i].High - bars[i].Low;
-                    avg = v;
-                    up1 = sum + 1.0;
-                    dn1 = 1.0 / up1;
-                    // As in 010, the first stop goes to the other line than its direction.
-                    if (bars[i + 1].Close - Math.Min(bars[i].Low, bars[i + 1].Low) < Math.Max(bars[i].High, bars[i + 1].High) - bars[i + 1].Close)
-                    {
-                        extremum = bars[i].Low;
-                        e = extremum + atrMultiplier * v;
-                        twinA[i] = e;
-                        up = false;
-                    }
-                    else
-                    {
-                        extremum = bars[i].High;
-                        e = extremum - atrMultiplier * v;
-                        ret[i] = e;
-                        up = true;
-                    }
-                    continue;
-                }
-                v = (bars[i].High - bars[i].Low + Math.Abs(bars[i].High - bars[i - 1].Close) + Math.Abs(bars[i - 1].Close - bars[i].Low)) / 2;
-                avg = avg * (1 - dn1) + dn1 * v;
-                up1 = up1 * sum + 1.0;
-                dn1 = 1.0 / up1;
-                if (up && bars[i].Low < e && (!useCloseForExtremum || bars[i].Close < e))
-                {
-                    up = false;
-                    extremum = bars[i].Low;
-                    e = extremum + atrMultiplier * avg;
-                }
-                else if (!up && bars[i].High > e && (!useCloseForExtremum || bars[i].Close > e))
-                {
-                    up = true;
-                    extremum = bars[i].High;
-                    e = extremum - atrMultiplier * avg;
-                }
-                if (up)
-                {
-                    extremum = Math.Max(extremum, bars[i].High);
-                    e = Math.Max(e, extremum - atrMultiplier * avg);
-                    twinA[i] = e;
-                }
-                else
-                {
-                    extremum = Math.Min(extremum, bars[i].Low);
-                    e = Math.Min(e, extremum + atrMultiplier * avg);
-                    ret[i] = e;
-                }
-            }
-            return upLine ? twinA : ret;
+            double?[] twinA = null;
+            var ret = bars.Count < 2 ? null : Chart.ChandelierStops.CalculateChandelierStops(periodsCount, atrMultiplier, useCloseForExtremum, bars, out twinA);
+            return (upLine ? twinA : ret) ?? new double?[bars.Count];
         }
 
         /// <summary>
@@ -208,12 +147,12 @@ namespace LORRIRIA.TradeScript
         internal static double?[] T3Tilson(double?[] source, int period, double increment)
         {
             double?[] ema3, ema4, ema5, ema6;
-            var ema1 = T3Ema(source, period, 0);
-            var ema2 = T3Ema(ema1, period, period - 1);
-            ema3 = T3Ema(ema2, period, (period - 1) * 2);
-            ema4 = T3Ema(ema3, period, (period - 1) * 3);
-            ema5 = T3Ema(ema4, period, (period - 1) * 4);
-            ema6 = T3Ema(ema5, period, (period - 1) * 5);
+            var ema1 = Chart.T3Tilson.ExponentialMovingAverage(source, period, 0);
+            var ema2 = Chart.T3Tilson.ExponentialMovingAverage(ema1, period, period - 1);
+            ema3 = Chart.T3Tilson.ExponentialMovingAverage(ema2, period, (period - 1) * 2);
+            ema4 = Chart.T3Tilson.ExponentialMovingAverage(ema3, period, (period - 1) * 3);
+            ema5 = Chart.T3Tilson.ExponentialMovingAverage(ema4, period, (period - 1) * 4);
+            ema6 = Chart.T3Tilson.ExponentialMovingAverage(ema5, period, (period - 1) * 5);
             double c6 = -increment * increment * increment;
             double c5 = 3 * increment * increment + 3 * increment * increment * increment;
             double c4 = -6 * increment * increment - 3 * increment - 3 * increment * increment * increment;
@@ -224,44 +163,16 @@ namespace LORRIRIA.TradeScript
             return t3;
         }
 
-        private static double?[] T3Ema(double?[] source, int periods, int startIndex)
-        {
-            var historical = new double?[source.Length];
-            if ((periods + 1) + startIndex >= source.Length)
-                return historical;
-            double k1 = 2.0 / (periods + 1.0), sum = 0;
-            int i;
-            for (i = startIndex; i < periods + startIndex; i++)
-                sum += (double)source[i];
-            sum /= periods;
-            historical[periods + startIndex - 1] = source[i] * (1.0 - k1) + sum * k1;
-            for (i = periods + startIndex; i < source.Length; i++)
-                historical[i] = (double)(historical[i - 1] * (1.0 - k1) + source[i] * k1);
-            return historical;
-        }
-
         /// <summary>
         /// Fractals: the high (up) or low (down) of a record that tops (bottoms) the two records
-        /// after it and the two before it, or a flat run of up to four before it; records from
-        /// count - 3 on are not tested.
+        /// after it and the two before it, or a flat run before it; records from count - 3 on are
+        /// not tested.
         /// </summary>
-        internal static double?[] Fractals(List<DataRecord> records, bool upLine)
+        internal static double?[] Fractals(List<BarData> bars, bool upLine)
         {
-            var x = records.Select(r => upLine ? r.High : -r.Low).ToArray();
-            var result = new double?[x.Length];
-            for (int i = 2; i < x.Length - 3; ++i)
-            {
-                double p = x[i];
-                bool after = p > x[i + 1] && p > x[i + 2];
-                bool found = after && (p > x[i - 1] && p > x[i - 2]
-                    || i > 2 && p == x[i - 1] && p > x[i - 2] && p > x[i - 3]
-                    || i > 3 && p >= x[i - 1] && p == x[i - 2] && p > x[i - 3] && p > x[i - 4]
-                    || i > 4 && p >= x[i - 1] && p == x[i - 2] && p == x[i - 3] && p > x[i - 4] && p > x[i - 5]
-                    || i > 5 && p >= x[i - 1] && p == x[i - 2] && p >= x[i - 3] && p == x[i - 4] && p > x[i - 5] && p > x[i - 6]);
-                if (found)
-                    result[i] = upLine ? p : -p;
-            }
-            return result;
+            double?[] up, down;
+            Chart.Fractals.CalculateFractal(bars, out up, out down);
+            return upLine ? up : down;
         }
 
         /// <summary>

@@ -70,6 +70,12 @@ namespace LORRIRIA.TradeScript
     {
         public string Name;
         public List<Node> Args = new List<Node>();
+
+        /// <summary>
+        /// The arguments in the places of the function's arguments, null where one is left out;
+        /// set by the check.
+        /// </summary>
+        public Node[] Slots;
     }
 
     /// <summary>
@@ -333,6 +339,10 @@ namespace LORRIRIA.TradeScript
                 return ParseTime(first);
 
             var call = new CallNode { Name = name };
+            // An empty first argument is the chart's symbol, which the wizard writes for an
+            // indicator of the chart's own bars ("PARABOLICSAR(,0.02,0.2)"): it is skipped.
+            if (IsSymbol(","))
+                Next();
             if (!IsSymbol(")"))
             {
                 call.Args.Add(ParseOr());

@@ -1,7 +1,8 @@
 // Stand-in for the indicator metadata of the ModulusFE StockChartX charting library (ModulusFE.StockChartX_IndicatorsParameters):
 // for each indicator the program can add, its display name and its parameter definitions (name, kind, default value, value type)
 // in the order the indicator classes read them by index. An indicator whose class passes another IndicatorType to its base
-// (for example Mom for MomentumOscillator) finds the same definitions under either type.
+// (for example Mom for MomentumOscillator) finds the same definitions under either type. A source or volume parameter names
+// a series as the program's parameter editor lists them (CLOSE, VOLUME).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,8 +31,8 @@ namespace ModulusFE
 
 		static IndicatorParameter P(string name, ParameterType type, object value) => new IndicatorParameter { Name = name, ParameterType = type, DefaultValue = value, ValueType = value.GetType() };
 		static IndicatorParameter Sym() => P("Symbol", ParameterType.SymbolSelectionBox, string.Empty);
-		static IndicatorParameter Src(string name = "Source", string value = ".Close") => P(name, ParameterType.ViewLineBidCloseBarsSource, value);
-		static IndicatorParameter Vol() => P("Volume", ParameterType.VolumeSeries, ".Volume");
+		static IndicatorParameter Src(string name = "Source", string value = "CLOSE") => P(name, ParameterType.BaseSeries, value);
+		static IndicatorParameter Vol() => P("Volume", ParameterType.VolumeSeries, "VOLUME");
 		static IndicatorParameter Int(string name, int value) => P(name, ParameterType.Numeric, value);
 		static IndicatorParameter Dbl(string name, double value) => P(name, ParameterType.Numeric, value);
 		static IndicatorParameter MA(string name = "MA Type") => P(name, ParameterType.MovingAverageType, IndicatorType.Simple);
@@ -110,7 +111,7 @@ namespace ModulusFE
 			D(IndicatorType.CenterOfGravity, "Center Of Gravity", Sym(), Price("Price", CustomPriceType.Close), Periods(10), MA(), Int("Offset", 0)),
 			D(IndicatorType.ChaikinMoneyFlow, "Chaikin Money Flow", Sym(), Vol(), Periods(20)),
 			D(IndicatorType.ChaikinVolatility, "Chaikin Volatility", Sym(), Int("Rate Of Change Periods", 10), Int("MA Periods", 10), MA()),
-			D(IndicatorType.ComparativeRelativeStrength, "Comparative Relative Strength", Src("Source 1"), Src("Source 2", ".Open")),
+			D(IndicatorType.ComparativeRelativeStrength, "Comparative Relative Strength", Src("Source 1"), Src("Source 2", "OPEN")),
 			D(IndicatorType.CoppockCurve, "Coppock Curve", Src()),
 			D(IndicatorType.DirectionalMovementSystem, "Directional Movement System", Sym(), Periods()),
 			D(IndicatorType.EaseOfMovement, "Ease Of Movement", Sym(), Vol(), Periods(), MA()),

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using LORRIRIA.Interfaces;
 using LORRIRIA.TradeScript;
@@ -106,6 +107,14 @@ namespace LORRIRIA.Tests
             var results = RunOnEachBar("PIVOT() = 11 AND PIVOTR1(0) = 12.5 AND PIVOTS1() = 9.5", Records(closes));
             Assert.AreEqual(Script.NotEnoughData, results[16]);
             Assert.AreEqual("ALERT", results[17]);
+        }
+
+        [Test]
+        public void WizardIndicatorItems_ValidateAndRunAsTheWizardWritesThem()
+        {
+            // Each item's script as IndicatorTS writes it (e.g. "ParabolicSAR(,0.02,0.2)",
+            // "MoneyFlowIndex(,VOLUME,2)"), checked against the value worked by hand.
+            Assert.AreEqual("ok ok ok ok ok", Run(AtsScenarios.WizardIndicatorItems));
         }
 
         static string Run(CrossAppDomainDelegate scenario)
@@ -229,6 +238,62 @@ namespace LORRIRIA.Tests
             alert.Script = script;
             alert.TradingAction = action;
             return alert;
+        }
+
+        /// <summary>
+        /// Indicator items as the wizard makes them: an indicator's parameters from the chart
+        /// library's list (the period set to 2, as its editor would), the script from IndicatorTS,
+        /// run over closes 10, 11, 10.5, 12 (high and low 0.5 away, volume 100). The wizard is a
+        /// WPF control and IndicatorTS's constructors make a series list of WPF colours, neither of
+        /// which Mono loads: the items are made here as the wizard's GetIndicators makes them.
+        /// </summary>
+        public static void WizardIndicatorItems()
+        {
+            var t = Types("Classes.IndicatorTS", "Classes.IndicatorParameterEx");
+            if (t == null)
+                return;
+            var records = new[] { 10, 11, 10.5, 12 }.Select((c, i) => new DataRecord
+            {
+                DateTime = new DateTime(2020, 1, 1).AddHours(i), Open = c, High = c + 0.5, Low = c - 0.5, Close = c, Volume = 100
+            }).ToList();
+            var items = new[]
+            {
+                // From the first low 9.5 towards the high 10.5 by 0.02, then towards 11.5 by 0.04
+                // twice: 9.52, 9.5992, 9.675232.
+                Tuple.Create(ModulusFE.IndicatorType.ParabolicSAR, "", 9.675232),
+                // The typical price is the close; of the last two bars 12 * 100 rose and 10.5 * 100
+                // fell: 100 * 1200 / 2250.
+                Tuple.Create(ModulusFE.IndicatorType.MoneyFlowIndex, "", 53.33333),
+                // Wilder's 2-bar averages reach gain 1 and loss 0.125: 100 - 100 / 9.
+                Tuple.Create(ModulusFE.IndicatorType.RelativeStrengthIndex, "", 88.88889),
+                // +100, -100, +100.
+                Tuple.Create(ModulusFE.IndicatorType.OnBalanceVolume, "", 100.0),
+                // (10.5 + 12) / 2, 5 % up.
+                Tuple.Create(ModulusFE.IndicatorType.MovingAverageEnvelope, "Up", 11.8125)
+            };
+            var results = new List<string>();
+            foreach (var item in items)
+            {
+                var parameters = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(t[1]));
+                foreach (var p in ModulusFE.StockChartX_IndicatorsParameters.GetIndicatorParameters(item.Item1))
+                {
+                    dynamic parameter = New(t[1]);
+                    parameter.Name = p.Name;
+                    parameter.ParameterType = p.ParameterType;
+                    parameter.ValueType = p.ValueType;
+                    parameter.DefaultValue = p.Name == "Periods" ? 2 : p.DefaultValue;
+                    parameters.Add(parameter);
+                }
+                dynamic indicator = FormatterServices.GetUninitializedObject(t[0]);
+                indicator.Type = item.Item1;
+                indicator.SerieName = item.Item2;
+                indicator.Params = (dynamic)parameters;
+                string script = indicator.ToString();
+                var verdict = new Script { m_records = records }.RunScript(
+                    string.Format(CultureInfo.InvariantCulture, "{0} > {1} AND {0} < {2}", script, item.Item3 - 0.0001, item.Item3 + 0.0001), false);
+                results.Add(verdict == Script.Alert ? "ok" : script + " gave '" + verdict + "'");
+            }
+            Result(string.Join(" ", results));
         }
 
         /// <summary>

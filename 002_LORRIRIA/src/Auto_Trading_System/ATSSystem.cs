@@ -99,12 +99,6 @@ namespace LORRIRIA.Auto_Trading_System
             get { return AlertsList.Where(a => !string.IsNullOrWhiteSpace(a.Script)).SelectMany(a => TSHelper.GetIndicatorsFromScript(a.Script)).Distinct().ToList(); }
         }
 
-        [XmlIgnore]
-        public bool IsRunning
-        {
-            get { return _trader != null; }
-        }
-
         #region Start and stop
 
         /// <summary>
@@ -203,11 +197,14 @@ namespace LORRIRIA.Auto_Trading_System
         /// Checks the ranges, the add to position and the day breakout on the bars, then runs every
         /// script on the closed ones and raises OnAlert for each "ALERT" (taking the action at once
         /// in a backtest). An alert is raised at most once on a bar, however many quotes it sees.
+        /// OnAlert is raised once the lock is released: a handler may wait for the user, whose
+        /// confirmation calls Execute.
         /// </summary>
         private void Evaluate(List<BarData> closed, List<BarData> bars)
         {
             if (closed.Count == 0)
                 return;
+            var alerted = new List<AutoTradingAlert>();
             lock (_sync)
             {
                 if (_trader == null)
@@ -240,12 +237,16 @@ namespace LORRIRIA.Auto_Trading_System
                         continue;
                     }
                     _alertedOn[alert] = closed.Last().Date;
-                    var description = alert.TradingAction == null ? string.Empty : alert.TradingAction.ToString();
-                    if (OnAlert != null)
-                        OnAlert(this, new TradingAlertEventArgs(alert, this, UserSettings.ExecutionType, description, "ATS alert triggered"));
-                    if (!_live)
-                        Execute(alert);
+                    alerted.Add(alert);
                 }
+            }
+            foreach (var alert in alerted)
+            {
+                var description = alert.TradingAction == null ? string.Empty : alert.TradingAction.ToString();
+                if (OnAlert != null)
+                    OnAlert(this, new TradingAlertEventArgs(alert, this, UserSettings.ExecutionType, description, "ATS alert triggered"));
+                if (!_live)
+                    Execute(alert);
             }
         }
 
@@ -452,9 +453,9 @@ namespace LORRIRIA.Auto_Trading_System
 
         /// <summary>
         /// Turns the order's distances into prices from the broker's quote: a pending order's Rate
-        /// (pips below the ask for a buy limit, above it for a buy stop, the other way round from
-        /// the bid for a sell) unless rateIsPrice, then SL and TP from the rate, or from the market
-        /// for a market order. False when the broker has no quote for the symbol.
+        /// (tenths of a pip below the ask for a buy limit, above it for a buy stop, the other way
+        /// round from the bid for a sell) unless rateIsPrice, then SL and TP from the rate, or from
+        /// the market for a market order. False when the broker has no quote for the symbol.
         /// </summary>
         internal static bool PreProcessAtsOrder(IBroker broker, AtsOrder order, bool rateIsPrice)
         {
@@ -474,13 +475,33 @@ namespace LORRIRIA.Auto_Trading_System
             }
             if (!rateIsPrice)
             {
-                var distance = order.Rate * point * 10;
+                // As the backtest and the preview take it, Rate * pipSize / 10: a point is a tenth
+                // of a pip.
+                var distance = order.Rate * point;
                 var below = (order.Type == EOrderType.Limit) == (order.Side == EOrderSide.Buy);
                 order.Rate = (order.Side == EOrderSide.Buy ? quote.AskPrice : quote.BidPrice) + (below ? -distance : distance);
             }
             order.OpenPrice = order.Rate;
             MTOp.SetRelativeTpAndSl(order, quote.AskPrice, quote.BidPrice, point, lotSize, 1, true);
             return true;
+        }
+
+        /// <summary>
+        /// Hands a placed order's trailing stop to the trailing manager, for an alert's order and a
+        /// system's: order as the alert or system holds it, orderCopy as it was placed, result the
+        /// broker's answer.
+        /// </summary>
+        internal static void AddTrailing(AtsOrder order, AtsOrder orderCopy, ActionResult result)
+        {
+            var op = Core.GlobalCore.Broker.CurrentBroker.GetOrderParams(order.Symbol);
+            Core.GlobalCore.TrailingManager.AddOrder((Order)result.Obj.Clone(), new TrailingDescription
+            {
+                OrderSide = orderCopy.Side,
+                PipSize = op != null ? (decimal)op.Point : 0.00001m,
+                SLTrailingType = order.TrailingType,
+                TPTrailingType = ETrailingType.None,
+                SLMgn = (decimal)order.TrailingMargin
+            });
         }
 
         /// <summary>
@@ -593,24 +614,8 @@ namespace LORRIRIA.Auto_Trading_System
                 }
                 Tickets.Add(result.Obj.Ticket);
                 if (order.TrailingType != ETrailingType.None)
-                    AddTrailing(order, result.Obj);
+                    AddTrailing(order, order, result);
                 return result.Obj;
-            }
-
-            /// <summary>
-            /// The order's trailing stop is kept by the trailing manager, as for alert orders.
-            /// </summary>
-            private void AddTrailing(AtsOrder order, Order placed)
-            {
-                var op = _broker.GetOrderParams(order.Symbol);
-                Core.GlobalCore.TrailingManager.AddOrder((Order)placed.Clone(), new TrailingDescription
-                {
-                    OrderSide = order.Side,
-                    PipSize = op != null ? (decimal)op.Point : 0.00001m,
-                    SLTrailingType = order.TrailingType,
-                    TPTrailingType = ETrailingType.None,
-                    SLMgn = (decimal)order.TrailingMargin
-                });
             }
 
             public override void Close(Order position)

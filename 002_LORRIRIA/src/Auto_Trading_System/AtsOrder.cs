@@ -7,7 +7,7 @@ namespace LORRIRIA.Auto_Trading_System
     /// <summary>
     /// An order a trading system or an alert places. Until the order is placed, SL and TP are
     /// distances in their price units (pips or dollars) and, for a pending order, Rate may be a
-    /// distance in pips from the market (see ATSSystem.PreProcessAtsOrder).
+    /// distance in tenths of a pip from the market (see ATSSystem.PreProcessAtsOrder).
     /// </summary>
     [Serializable]
     [DataContract]

@@ -431,6 +431,7 @@ namespace LORRIRIA.Auto_Trading_System
         {
             var row = new ucWizardComponent(alert);
             row.OnNewScript += (sender, e) => WizardRowOnNewScript(sender, e.Data);
+            row.ScriptChanged += WizardOnScriptChanged;
             spWizard.Children.Add(row);
             return row;
         }
@@ -447,19 +448,21 @@ namespace LORRIRIA.Auto_Trading_System
                 AddWizardRow(SelectedAlert);
             else if (!another)
                 spWizard.Children.RemoveRange(index + 1, spWizard.Children.Count - index - 1);
+            WizardOnScriptChanged(sender, EventArgs.Empty);
         }
 
-        private void ApplyWizard_OnClick(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// A change in the wizard writes the alert's script from its rows once every row is
+        /// complete.
+        /// </summary>
+        private void WizardOnScriptChanged(object sender, EventArgs e)
         {
             var alert = SelectedAlert;
-            if (alert == null)
+            if (alert == null || _restoringWizard)
                 return;
             var rows = spWizard.Children.OfType<ucWizardComponent>().Select(c => c.GetScriptObject()).ToList();
             if (rows.Any(r => r == null))
-            {
-                MessageBox.Show("Please complete every condition of the wizard.", "Warning", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return;
-            }
             alert.SimpleScript = new SimpleScript { ScriptRows = rows };
             tbScript.Text = string.Concat(rows.Select(r => r.GetScript())).Trim();
         }
