@@ -105,11 +105,6 @@ namespace LORRIRIA
             }
         }
 
-        private void SimulatedDataFeed_OnClick(object sender, RoutedEventArgs e)
-        {
-            new DataManager.wndSimulatedDataFeed { Owner = this }.Show();
-        }
-
         #endregion
 
         /// <summary>

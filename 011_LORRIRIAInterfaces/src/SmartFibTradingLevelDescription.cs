@@ -14,7 +14,7 @@ namespace LORRIRIA.Interfaces
     public bool isBLevel { get; set; }
 
     /// <summary>Gets or sets the ticket of the placed order; -1 when none is placed.</summary>
-    public int OrderID { get; set; }
+    public int OrderID { get; set; } = -1;
 
     public bool Placed { get; set; }
 

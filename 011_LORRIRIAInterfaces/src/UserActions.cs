@@ -361,8 +361,6 @@ namespace LORRIRIA.Interfaces
         DrawHistoryPatternTool,
 
         // Tools
-        [Description("Info box"), ActionGroup("Tools"), ActionDefinition(ShortCutModifiers.None, Key.None)]
-        InfoBox,
         [Description("Remove all drawings"), ActionGroup("Tools"), ActionDefinition(ShortCutModifiers.None, Key.None)]
         RemoveAllDrawings,
 

@@ -68,7 +68,7 @@ namespace ModulusFE.LineStudies
 		public bool IsLock { get; set; }
 		public bool OnExpertWsp { get; set; }
 		public bool IsAlertAttached { get; set; }
-		public string AlertID { get; set; }
+		public string AlertID { get; set; } = Guid.NewGuid().ToString();
 		public void UpdateAlertsList(List<string> alerts) { }
 		public AnchorDetails AnchorDetails { get; set; }
 		public Dictionary<string, string> SaveableTags { get; } = new Dictionary<string, string>();
@@ -199,8 +199,9 @@ namespace ModulusFE.LineStudies
 		public void SetMarketOrdersLines(List<KeyValuePair<decimal, double>> lines) { }
 
 		/// <summary>
-		/// The prices of the shown levels between the tool's last two points: level 0 at the last point, level 1 at the
-		/// point before it (a retracement of that move). Null when no level is shown.
+		/// The prices of the shown levels of the tool's last two points: level 0 at the last point, level 1 at the
+		/// point before it, levels up to 1 a retracement of that move and the extensions (1.18, 1.27, 1.618) the move
+		/// carried on from level 1 beyond level 0. Null when no level is shown.
 		/// </summary>
 		public List<FiboLevelPrice> GetLastNumbers()
 		{
@@ -208,7 +209,7 @@ namespace ModulusFE.LineStudies
 			if (shown.Count == 0 || PlotedPoints.Count < 2) return null;
 			var from = PlotedPoints[PlotedPoints.Count - 2].Y;
 			var to = PlotedPoints[PlotedPoints.Count - 1].Y;
-			return shown.Select(n => new FiboLevelPrice(n.Number, to - (to - from) * n.Number)).ToList();
+			return shown.Select(n => new FiboLevelPrice(n.Number, n.Number <= 1 ? to - (to - from) * n.Number : from + (to - from) * n.Number)).ToList();
 		}
 	}
 

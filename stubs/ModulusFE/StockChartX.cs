@@ -255,7 +255,7 @@ namespace ModulusFE
 		}
 
 		/// <summary>
-		/// Saves the saveable line studies: type, key, panel, points (X as dates, so they can be placed again on other bars),
+		/// Saves the saveable line studies: type, key, id, panel, points (X as dates, so they can be placed again on other bars),
 		/// tags, lock, hidden and anchor state, creation arguments, dialog settings and a picture's image.
 		/// </summary>
 		public byte[] SaveLineStudies(TimeSpan timeFrame, Func<LineStudy, bool> filter = null)
@@ -272,6 +272,7 @@ namespace ModulusFE
 				writer.Write(s.Key);
 				writer.Write(s.Panel?.Index ?? 0);
 				writer.Write(s.GetType().FullName);
+				StudyValues.Write(writer, s.AlertID);
 				writer.Write(s.PlotedPoints.Count);
 				foreach (var p in s.PlotedPoints)
 				{
@@ -315,6 +316,7 @@ namespace ModulusFE
 				var key = reader.ReadString();
 				var panel = reader.ReadInt32();
 				var study = LineStudy.Create(type, key, null, GetPanelByIndex(panel), typeof(LineStudy).Assembly.GetType(reader.ReadString()));
+				study.AlertID = (string)StudyValues.Read(reader);
 				study.PlotedPoints = Enumerable.Range(0, reader.ReadInt32()).Select(i =>
 				{
 					double? x;

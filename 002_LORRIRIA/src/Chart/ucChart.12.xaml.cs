@@ -489,7 +489,7 @@ namespace LORRIRIA.Chart
 					MagnetTool = !MagnetTool;
 					break;
 
-				case UserActions.InfoBox:
+				case UserActions.Ruler:
 					IsInfoBoxActive = !IsInfoBoxActive;
 					break;
 
