@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -61,6 +62,12 @@ namespace LORRIRIA.PropertyGrid
         }
 
         /// <summary>
+        /// The one group (VisibleCategory) of SelectedObject to show; every group when empty. Set
+        /// before SelectedObject.
+        /// </summary>
+        public string VisibleCategory { get; set; }
+
+        /// <summary>
         /// Lets go of the object and of the custom editors.
         /// </summary>
         public void Dispose()
@@ -84,7 +91,7 @@ namespace LORRIRIA.PropertyGrid
         {
             ClearRows();
             if (SelectedObject != null)
-                _body.Children.Add(BuildRows(SelectedObject));
+                _body.Children.Add(BuildRows(SelectedObject, VisibleCategory));
         }
 
         /// <summary>
@@ -92,10 +99,15 @@ namespace LORRIRIA.PropertyGrid
         /// </summary>
         private FrameworkElement BuildRows(object component)
         {
+            return BuildRows(component, null);
+        }
+
+        private FrameworkElement BuildRows(object component, string visibleCategory)
+        {
             var panel = new StackPanel();
             Grid table = null;
             string category = null;
-            foreach (var item in PropertyItems.Collect(component))
+            foreach (var item in PropertyItems.Collect(component).Where(i => string.IsNullOrEmpty(visibleCategory) || i.Category == visibleCategory))
             {
                 if (table == null || item.Category != category)
                 {

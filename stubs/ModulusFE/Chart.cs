@@ -77,6 +77,8 @@ namespace ModulusFE
 		public EventHandler ATSLabelDoubleClick;
 		public Brush YAxesBackground { get; set; }
 		public int YAxisScalePrecision { get; set; } = 2;
+		/// <summary>Step between the Y axis' prices; 0 lets the chart choose (the axis is not drawn here).</summary>
+		public double YAxisTickSize { get; set; }
 		public string FormatYValueString { get; set; }
 		public bool DraggingLock { get; set; }
 		public List<Indicator> IndicatorsCollection => Chart.IndicatorsCollection.Where(i => i.Panel == this).ToList();

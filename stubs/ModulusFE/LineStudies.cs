@@ -4,12 +4,14 @@
 // [DialogProperty]: the program's undo/redo snapshots them, and the chart saves them with the drawing. Painting is inert.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
 namespace ModulusFE.LineStudies
 {
+	[TypeDescriptionProvider(typeof(DialogPropertiesProvider))]
 	public class LineStudy
 	{
 		public enum ValuePresenterAlignmentType { Left, Right }
@@ -33,10 +35,10 @@ namespace ModulusFE.LineStudies
 			TrianglePattern, Tweezer12345, UpRyanFib, VBar, VLine, VerticalLine, VerticalRyanFib, Vertical_Line, XABCD, XabcdTools
 		}
 
-		/// <summary>Creates the given class, else the class named like the type (a rectangle is a BarRectangle), else a plain LineStudy.</summary>
+		/// <summary>Creates the given class, else the class that draws the type (StudyClasses), else the class named like the type, else a plain LineStudy.</summary>
 		internal static LineStudy Create(StudyTypeEnum type, string key, Brush stroke, ChartPanel panel, Type cls = null)
 		{
-			cls = cls ?? (type == StudyTypeEnum.Rectangle ? typeof(BarRectangle) : typeof(LineStudy).Assembly.GetType(typeof(LineStudy).Namespace + "." + type));
+			cls = cls ?? (StudyClasses.TryGetValue(type, out var drawn) ? drawn : typeof(LineStudy).Assembly.GetType(typeof(LineStudy).Namespace + "." + type));
 			var study = cls != null && typeof(LineStudy).IsAssignableFrom(cls) ? (LineStudy)Activator.CreateInstance(cls) : new LineStudy();
 			study.StudyType = type;
 			study.Key = key;
@@ -75,11 +77,36 @@ namespace ModulusFE.LineStudies
 		public Dictionary<string, object> Tags { get; } = new Dictionary<string, object>();
 		public object[] ExtraArgs { get; private set; }
 		public virtual void SetArgs(params object[] args) => ExtraArgs = args;
-		public bool _drawn => Panel != null;
+		public bool _drawn => Panel != null && Panel.Chart.drawing != this;
 		public virtual bool IsActive() => !isLineStudyHidden;
 		public void Paint() { }
 		public void Update() { }
 		public void Reset() { }
+
+		/// <summary>
+		/// The class of each type the chart's toolbar, menus and shortcuts draw whose class is named otherwise (the
+		/// program tests a drawing's class: an image is a CustomImage, a trend line a TrendLine, an ABCD an ABCDTools...).
+		/// </summary>
+		static readonly Dictionary<StudyTypeEnum, Type> StudyClasses = new Dictionary<StudyTypeEnum, Type>
+		{
+			{ StudyTypeEnum.Rectangle, typeof(BarRectangle) }, { StudyTypeEnum.Circle, typeof(Ellipse) },
+			{ StudyTypeEnum.Trendline, typeof(TrendLine) }, { StudyTypeEnum.TrendLineTool, typeof(TrendLine) },
+			{ StudyTypeEnum.HBar, typeof(HorizontalLine) }, { StudyTypeEnum.HLine, typeof(HorizontalLine) },
+			{ StudyTypeEnum.VBar, typeof(VerticalLine) }, { StudyTypeEnum.VLine, typeof(VerticalLine) },
+			{ StudyTypeEnum.FreeHand, typeof(FreeHandDraw) }, { StudyTypeEnum.ABCD, typeof(ABCDTools) },
+			{ StudyTypeEnum.ABCDE, typeof(TextLineStudy) }, { StudyTypeEnum.Tweezer12345, typeof(TextLineStudy) },
+			{ StudyTypeEnum.ExtendedABCD, typeof(XABCD) }, { StudyTypeEnum.HeadAndShoulder, typeof(HeadAndShoulders) },
+			{ StudyTypeEnum.ElliottWaveTool, typeof(ElliottWave) }, { StudyTypeEnum.KingsCrownA, typeof(KingsCrown) },
+			{ StudyTypeEnum.Andrews_Pitchforks, typeof(AndrewsPitchfork) },
+			{ StudyTypeEnum.FiboArc, typeof(FibonacciArcs) }, { StudyTypeEnum.FibonacciArcTool, typeof(FibonacciArcs) },
+			{ StudyTypeEnum.FiboChannel, typeof(FibonacciChannel) }, { StudyTypeEnum.FiboChannelTool2Points, typeof(FibonacciChannel) },
+			{ StudyTypeEnum.FiboExpansion, typeof(FibonacciExpansion) }, { StudyTypeEnum.FiboFan, typeof(FibonacciFan) },
+			{ StudyTypeEnum.FiboRet, typeof(FibonacciRetracements) }, { StudyTypeEnum.FiboRetracementTool, typeof(FibonacciRetracements) },
+			{ StudyTypeEnum.LORRIRIAFiboRetracement, typeof(FibonacciRetracementsLORRIRIA) },
+			{ StudyTypeEnum.FiboTZ, typeof(FibonacciTimeZones) }, { StudyTypeEnum.FiboTimeZone, typeof(FibonacciTimeZones) },
+			{ StudyTypeEnum.Text, typeof(StaticText) }, { StudyTypeEnum.Custom_Image, typeof(CustomImage) },
+			{ StudyTypeEnum.AutoAbcdUpFree, typeof(AutoABCDUpTool) }, { StudyTypeEnum.AutoTrendlineUpTool, typeof(AutoTrendUp) }
+		};
 	}
 
 	public interface IExtendedLineStudy { bool Extended { get; set; } }
@@ -249,19 +276,21 @@ namespace ModulusFE.LineStudies
 
 	public class PitchforkLevels : List<PitchforkLevel> { }
 
+	/// <summary>A Fibonacci drawing; a new one shows the textbook levels of its kind.</summary>
 	public class FibonacciTool : TextLineStudy, IFiboDrawing
 	{
+		protected FibonacciTool(params double[] levels) { Numbers.AddRange(levels.Select(level => new FiboNumber(true, level, Colors.Black))); }
 		[DialogProperty] public FibonacciNumbers Numbers { get; set; } = new FibonacciNumbers();
 		[DialogProperty] public bool Extended { get; set; }
 	}
 
-	public class FibonacciRetracements : FibonacciTool { }
-	public class FibonacciRetracementsLORRIRIA : FibonacciTool { }
-	public class FibonacciArcs : FibonacciTool { }
-	public class FibonacciExpansion : FibonacciTool { }
-	public class FibonacciTimeZones : FibonacciTool { }
-	public class FibonacciFan : FibonacciTool { }
-	public class FibonacciChannel : FibonacciTool { }
+	public class FibonacciRetracements : FibonacciTool { public FibonacciRetracements() : base(0, 0.236, 0.382, 0.5, 0.618, 0.786, 1) { } }
+	public class FibonacciRetracementsLORRIRIA : FibonacciTool { public FibonacciRetracementsLORRIRIA() : base(0, 0.236, 0.382, 0.5, 0.618, 0.786, 1, 1.272, 1.618, 2.618, 4.236) { } }
+	public class FibonacciArcs : FibonacciTool { public FibonacciArcs() : base(0.382, 0.5, 0.618) { } }
+	public class FibonacciExpansion : FibonacciTool { public FibonacciExpansion() : base(0.618, 1, 1.618, 2.618) { } }
+	public class FibonacciTimeZones : FibonacciTool { public FibonacciTimeZones() : base(1, 2, 3, 5, 8, 13, 21, 34) { } }
+	public class FibonacciFan : FibonacciTool { public FibonacciFan() : base(0.382, 0.5, 0.618) { } }
+	public class FibonacciChannel : FibonacciTool { public FibonacciChannel() : base(0, 0.618, 1, 1.618, 2.618) { } }
 	public class ElliottWave : LineStudy { }
 	public class XABCD : LineStudy { }
 	public class TrianglePattern : LineStudy { }
@@ -350,6 +379,29 @@ namespace ModulusFE.LineStudies
 
 	[AttributeUsage(AttributeTargets.Property)]
 	public class DialogPropertyAttribute : Attribute { }
+
+	/// <summary>
+	/// A property grid shows a drawing's dialog settings only: its other members (key, panel, points, tags, alert...)
+	/// are not browsable there, though they stay readable.
+	/// </summary>
+	class DialogPropertiesProvider : TypeDescriptionProvider
+	{
+		public DialogPropertiesProvider() : base(TypeDescriptor.GetProvider(typeof(object))) { }
+
+		public override ICustomTypeDescriptor GetTypeDescriptor(Type objectType, object instance) => new Descriptor(base.GetTypeDescriptor(objectType, instance));
+
+		class Descriptor : CustomTypeDescriptor
+		{
+			public Descriptor(ICustomTypeDescriptor parent) : base(parent) { }
+
+			public override PropertyDescriptorCollection GetProperties() => GetProperties(null);
+
+			public override PropertyDescriptorCollection GetProperties(Attribute[] attributes) =>
+				new PropertyDescriptorCollection(base.GetProperties().Cast<PropertyDescriptor>()
+					.Select(p => p.Attributes[typeof(DialogPropertyAttribute)] != null ? p : TypeDescriptor.CreateProperty(p.ComponentType, p, BrowsableAttribute.No))
+					.Where(p => attributes == null || attributes.All(a => a.Match(p.Attributes[a.GetType()]))).ToArray());
+		}
+	}
 
 	public static class StudyTypeExtensions
 	{

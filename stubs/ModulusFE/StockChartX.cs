@@ -21,7 +21,7 @@ namespace ModulusFE
 		readonly List<ChartPanel> panels = new List<ChartPanel>();
 		readonly List<LineStudy> lineStudies = new List<LineStudy>();
 		int? lastScrollRecord;
-		LineStudy drawing;
+		internal LineStudy drawing;
 		int uniqueName, seriesCounter;
 
 		public StockChartX() { Loaded += (s, e) => ChartLoaded?.Invoke(this, System.EventArgs.Empty); }

@@ -65,7 +65,7 @@ namespace LORRIRIA.Chart {
             PostMarketColor = Colors.Cyan;
             XGridStyle = ChartAxisStyle.Dash;
             YGridStyle = ChartAxisStyle.Dash;
-            TickSize = EConfigurablePipSize.Default;
+            TickSize = EConfigurablePipSize.Symbol;
             ZoomScroll = true;
             AnchorObjects = true;
             Drawings = new DrawingSaveItem();

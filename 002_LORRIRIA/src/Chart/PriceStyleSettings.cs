@@ -1,4 +1,5 @@
 using LORRIRIA.Interfaces;
+using LORRIRIA.PropertyGrid;
 using System.ComponentModel;
 
 namespace LORRIRIA.Chart
@@ -12,8 +13,10 @@ namespace LORRIRIA.Chart
         }
 
         [DisplayName("Renko Settings")]
+        [AggregateObject, Category("Renko Settings")]
         public MPDSettings MPDSettings { get; set; }  
         [DisplayName("Line Break Settings")]
+        [AggregateObject, Category("Line Break Settings")]
         public SSLSettings SSLSettings { get; set; }
 
         public PriceStyleSettings Clone()

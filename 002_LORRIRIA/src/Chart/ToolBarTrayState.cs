@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
+using LORRIRIA.Chart.CustomMenu.ViewModels;
+using LORRIRIA.MVVM;
 
 namespace LORRIRIA.Chart
 {
@@ -47,6 +50,33 @@ namespace LORRIRIA.Chart
             return new ToolBarTrayState()
             {
                 Version = Assembly.GetExecutingAssembly().GetName().Version
+            };
+        }
+
+        /// <summary>
+        /// The chart view's side of the toolbar layout, which the toolbar's view model asks for:
+        /// save answers the current state of the trays' groups (tray, place and wrapping), load
+        /// wraps or unwraps each group a state names as it was saved. Groups stay in the places
+        /// the profile's tree gives them, as the profile editor may have moved them since.
+        /// </summary>
+        public static void AttachView(ViewCommand save, ViewCommand load, IDictionary<string, IList<GroupViewModel>> trays)
+        {
+            save.Call += (sender, e) =>
+            {
+                var state = CreateCurrentVersionState();
+                state.StateItems.AddRange(trays.SelectMany(tray => tray.Value.Select((group, index) => new ToolBarStateItem
+                    { Id = group.Id.ToString(), ToolBarTrayName = tray.Key, BandIndex = index, IsWrapped = group.IsWrapped })));
+                e.Param = state;
+            };
+            load.Call += (sender, e) =>
+            {
+                var groups = trays.Values.SelectMany(tray => tray).ToList();
+                foreach (var item in ((ToolBarTrayState)e.Param).StateItems)
+                {
+                    var group = groups.FirstOrDefault(g => g.Id.ToString() == item.Id);
+                    if (group != null)
+                        group.IsWrapped = item.IsWrapped;
+                }
             };
         }
     }

@@ -645,6 +645,8 @@ namespace LORRIRIA.Chart
                     return 0.001;
                 case EConfigurablePipSize.TenMillionth:
                     return 0.0001;
+                case EConfigurablePipSize.Symbol:
+                    return _core.DataManager.GetPipSize(Symbol);
                 default:
                     throw new InvalidEnumArgumentException("Invalid EConfigurablePipSize value");
             }

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
 using LORRIRIA.AttachedProperties;
 using LORRIRIA.Chart.CustomMenu;
+using LORRIRIA.Chart.CustomMenu.ViewModels;
 using LORRIRIA.Cloud;
 using LORRIRIA.Indicators;
 using LORRIRIA.Interfaces.CloudEntities;
@@ -451,6 +453,10 @@ namespace LORRIRIA.Chart
             // The custom menu view model is created last and receives this control, so every
             // command above already exists when it is built.
             CommandsVM = new ChartCustomMenuVM(this);
+            // This view answers the toolbar layout that Save/Load Layout and the profile editor ask for.
+            ToolBarTrayState.AttachView(CommandsVM.SaveLayoutViewCommand, CommandsVM.LoadLayoutViewCommand,
+                new Dictionary<string, IList<GroupViewModel>>
+                    { { "Top", CommandsVM.TopMenuItems }, { "Left", CommandsVM.LeftMenuItems } });
         }
 
         private void OverlayBarsExecute(object o)

@@ -40,11 +40,6 @@ namespace LORRIRIA.Chart
 
         private void BtnOk_OnClick(object sender, RoutedEventArgs e)
         {
-            if (string.IsNullOrEmpty(SelectedImageSource))
-            {
-                MessageBox.Show(this, "Please enter an image file or URL.");
-                return;
-            }
             DialogResult = true;
         }
     }
