@@ -52,6 +52,7 @@ namespace LORRIRIA.Tests
             return File.ReadLines(PriceServer.DataFile).Where(pick).First().Split(',');
         }
 
+        /// <summary>The feed asks the server for hourly bars (HistoryRequestParams) and groups them itself.</summary>
         [Test]
         public void FourHourHistory_IsBuiltFromHourlyBars()
         {

@@ -74,10 +74,10 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void AlertTradingAction_OpensTheOrderOnTheChosenAccountAndClosesItsBuys()
+        public void AlertTradingAction_OrderGoesToTheChosenAccountWithItsStopFromTheQuote()
         {
-            // The alert trades on account 2302 only; 2301, the default, keeps the buy placed on it.
-            Assert.AreEqual("placed: Buy 0.1 EUR/USD on 2302; after closing: Buy on 2301", Run(AlertScenarios.TradingAction));
+            // 2301 is the default account; the alert trades on 2302.
+            Assert.AreEqual("Buy 0.1 EUR/USD on 2302, stop 20 pips below the ask", Run(AlertScenarios.TradingAction));
         }
     }
 
@@ -207,13 +207,14 @@ namespace LORRIRIA.Tests
         }
 
         /// <summary>
-        /// A price alert, made as the alert manager's dialog makes it (a series alert on a symbol),
-        /// fires with the trading action set in its window: Core.ProcessAlertTradingAction places
-        /// the action's order on each of the alert's accounts, and a close-positions action closes
-        /// that account's buys. Mono loads neither Core (its MainWindow is a WPF ribbon window) nor
-        /// the add-alert view model (its fields are WPF Visibility values), so the action and
-        /// accounts are stored on the alert as ProcessOk stores them, and Core's steps are taken
-        /// here through the classes it calls; the windows and AlertWindowHelper are WPF too.
+        /// An alert's order action (issue 23): the add-alert window stores the order and the chosen
+        /// accounts on the alert, and when it fires Core.ProcessAlertTradingAction copies the order
+        /// for each account, makes it ready with ATSSystem.PreProcessAtsOrder and has the broker
+        /// place it. Mono loads neither Core (its main window is a WPF ribbon window) nor
+        /// AddAlertBaseViewModel (its fields are WPF Visibility values), so this starts from the
+        /// order as Core hands it on for one account, a market buy with a stop 20 pips away: the
+        /// preprocessing turns the stop into a price from the broker's quote, and the broker places
+        /// the order on that account.
         /// </summary>
         public static void TradingAction()
         {
@@ -229,34 +230,16 @@ namespace LORRIRIA.Tests
             accounts.ForEach(account => broker.Login(account));
             broker.SetDefaultConnection(accounts[0]);
             feed.Raise(f => f.OnQuote += null, new LORRIRIA.Interfaces.QuoteEventArgs(quote));
-            broker.PlaceOrder(new Order { BrokerID = "-1", Symbol = eur, Side = EOrderSide.Buy, Type = EOrderType.Market, Size = 0.1 });
 
-            dynamic alert = FormatterServices.GetUninitializedObject(AlertType("PriceMoreIndicatorAlert"));
-            alert.Initialize();
-            alert.IsSymbolAlert = true;
-            alert.Symbol = eur;
-            // The order as wndAtsNewPosition gives it, "[Auto]" standing for the alert's symbol.
-            var action = new OpenOrderAction { Order = new AtsOrder { Symbol = "[Auto]", Type = EOrderType.Market, Side = EOrderSide.Buy, Size = 0.1 } };
-            alert.TradingAction = action.Clone();
-            alert.Ids = new List<string> { accounts[1].AccountID };
-
-            foreach (string id in alert.Ids)
-            {
-                var order = (AtsOrder)((OpenOrderAction)alert.TradingAction).Order.Clone();
-                order.BrokerID = id;
-                // On no chart, a series alert's own symbol.
-                order.Symbol = alert.Symbol;
-                if (ATSSystem.PreProcessAtsOrder(broker, order, false))
-                    broker.PlaceOrder(order);
-            }
-            string placed = string.Join(", ", broker.GetOrders(o => o.BrokerID == accounts[1].AccountID)
-                .Select(o => string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} on {3}", o.Side, o.Size, o.Symbol, o.BrokerID)));
-
-            var close = new ClosePositionAction { AllBuys = true };
-            foreach (string id in alert.Ids)
-                foreach (var order in broker.GetOrders(o => o.Symbol == eur && o.Side == (close.AllBuys ? EOrderSide.Buy : EOrderSide.Sell) && o.BrokerID == id))
-                    broker.CloseOrder(order);
-            Result("placed: " + placed + "; after closing: " + string.Join(", ", broker.GetOrders(o => true).Select(o => o.Side + " on " + o.BrokerID)));
+            var order = new AtsOrder { BrokerID = accounts[1].AccountID, Symbol = eur, Type = EOrderType.Market, Side = EOrderSide.Buy, Size = 0.1, SL = 20, SlPriceUnit = EPriceUnit.Pips };
+            var ask = broker.GetQuote(eur).AskPrice;
+            if (!ATSSystem.PreProcessAtsOrder(broker, order, false))
+                throw new InvalidOperationException("no quote");
+            var placed = broker.PlaceOrder(order);
+            if (!placed.State)
+                throw new InvalidOperationException(placed.Msg);
+            var held = broker.GetOrders(o => o.Ticket == placed.Obj.Ticket).Single();
+            Result(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} on {3}, stop {4} pips below the ask", held.Side, held.Size, held.Symbol, held.BrokerID, Math.Round((ask - held.SL) / 0.0001, 1)));
             broker.Logout();
         }
 
@@ -276,11 +259,12 @@ namespace LORRIRIA.Tests
             alert.WasRunning = true;
             string id = alert.ID;
 
-            // AlertManager.SaveAlert and LoadAlerts write and read the list this way.
+            // AlertManager.SaveAlert and LoadAlerts write and read the list this way (into Core's
+            // settings folder, which Mono can't reach).
             var saved = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(seriesAlert));
             saved.Add(alert);
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".alt");
-            var knownTypes = new[] { type, typeof(EmailCollection) };
+            var knownTypes = AlertManager.KnownAlerts;
             MethodInfo[] methods = typeof(LORRIRIA.Helper.SerializerHelper).GetMethods();
             methods.Single(m => m.Name == "ContractSerialize" && m.GetParameters()[0].ParameterType == typeof(string))
                 .MakeGenericMethod(typeof(IList<>).MakeGenericType(seriesAlert)).Invoke(null, new object[] { path, saved, knownTypes });

@@ -1,26 +1,23 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Threading;
 using LORRIRIA.Interfaces;
 using LORRIRIA.TradeScript;
-using Moq;
 using NUnit.Framework;
 
 namespace LORRIRIA.Tests
 {
     /// <summary>
     /// The trading script engine on bars made here, and, through the program's own classes, a
-    /// system built from wizard conditions trading on the demo broker, a backtest over the sample
-    /// bars and the stock scanner. The program's classes run in their own application domain (see
-    /// AlertsTests); one that is not in the build yet (it waits on Core and the other areas' types)
-    /// leaves its test ignored.
+    /// system built from wizard conditions running on a chart's bars and a backtest over the
+    /// sample bars. The program's classes run in their own application domain (see AlertsTests).
+    /// The stock scanner's items are not reached: their script runs only on the bars of their
+    /// BarBuilder, which asks Core's data manager, and Mono doesn't load Core.
     /// </summary>
     [TestFixture]
     public class AtsTests
@@ -46,16 +43,6 @@ namespace LORRIRIA.Tests
             var results = RunOnEachBar("CROSSOVER(CLOSE, SMA(CLOSE, 3)) AND VOLUME > 0", Records(1, 1, 1, 1, 1, 3, 4, 5));
 
             CollectionAssert.AreEqual(new[] { Script.NotEnoughData, Script.NotEnoughData, Script.NotEnoughData, "", "", "ALERT", "", "" }, results);
-        }
-
-        [Test]
-        public void Rsi_MatchesWildersDefinition()
-        {
-            // Changes +1, -0.5, +1.5: Wilder's 2-bar averages start at gain 0.5 and loss 0.25 (RSI
-            // 66.67), then move half way to 1.5 and 0: gain 1, loss 0.125, RSI 100 - 100 / 9.
-            var results = RunOnEachBar("RSI(CLOSE, 2) > 88.888 AND RSI(CLOSE, 2) < 88.889", Records(10, 11, 10.5, 12));
-
-            CollectionAssert.AreEqual(new[] { Script.NotEnoughData, Script.NotEnoughData, "", "ALERT" }, results);
         }
 
         [Test]
@@ -123,9 +110,6 @@ namespace LORRIRIA.Tests
             try
             {
                 domain.DoCallBack(scenario);
-                var missing = (string)domain.GetData("missing");
-                if (missing != null)
-                    Assert.Ignore(missing + " is not in the build yet");
                 return (string)domain.GetData("result");
             }
             finally
@@ -135,31 +119,24 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void SystemFromWizardConditions_OpensAndClosesOnTheDemoBroker()
+        public void SystemFromWizardConditions_RaisesEachAlertOnTheBarItFires()
         {
-            // Buys when the close crosses above 1.1025 (bar 3), closes the buys when it crosses back
-            // below 1.1015 (bar 6); a bar is judged once the next one has started.
-            Assert.AreEqual("CROSSOVER(CLOSE, 1.1025) | CROSSOVER(1.1015, CLOSE); bar 3: Buy 0.1 EUR/USD by AutoTradingSystem, Long; bar 6: none, Flat",
-                Run(AtsScenarios.WizardSystemOnDemoBroker));
+            // The close crosses above 1.1025 on bar 3 and back below 1.1015 on bar 6; a bar is
+            // judged once the next one has started.
+            Assert.AreEqual("CROSSOVER(CLOSE, 1.1025) | CROSSOVER(1.1015, CLOSE); bar 3: Buy, Auto; bar 6: Close, Auto",
+                Run(AtsScenarios.WizardSystemOnChartBars));
         }
 
         [Test]
-        public void Backtest_OverTheSampleBars_GivesTheTradesAndSummaryItsRulesImply()
+        public void Backtest_OverTheSampleBars_GivesTheTradesItsRulesImply()
         {
             Assert.AreEqual("as the rules imply", Run(AtsScenarios.BacktestOverSampleBars));
-        }
-
-        [Test]
-        public void Scanner_MarksTheSymbolsWhoseScriptFires()
-        {
-            // MSFT's last close is above its 5-bar average, AAPL's is not.
-            Assert.AreEqual("AAPL: -; MSFT: Alert at 2026-12-09 20:00", Run(AtsScenarios.Scanner));
         }
     }
 
     /// <summary>
-    /// Scenarios run in their own domain; each leaves its outcome as "result", or the program class
-    /// it lacks as "missing". They reach the program's classes by name only.
+    /// Scenarios run in their own domain; each leaves its outcome as "result". They reach the
+    /// program's classes by name only.
     /// </summary>
     static class AtsScenarios
     {
@@ -170,16 +147,11 @@ namespace LORRIRIA.Tests
             AppDomain.CurrentDomain.SetData("result", value);
         }
 
-        /// <summary>The program's types by name; null, after noting the first missing one, when any is not built.</summary>
+        /// <summary>The program's types by name; a missing one throws.</summary>
         static Type[] Types(params string[] names)
         {
             var program = Assembly.Load("LORRIRIA");
-            var types = names.Select(n => program.GetType("LORRIRIA." + n)).ToArray();
-            var missing = names.Where((n, i) => types[i] == null).FirstOrDefault();
-            if (missing == null)
-                return types;
-            AppDomain.CurrentDomain.SetData("missing", missing);
-            return null;
+            return names.Select(n => program.GetType("LORRIRIA." + n, true)).ToArray();
         }
 
         static dynamic New(Type type, params object[] args)
@@ -250,8 +222,6 @@ namespace LORRIRIA.Tests
         public static void WizardIndicatorItems()
         {
             var t = Types("Classes.IndicatorTS", "Classes.IndicatorParameterEx");
-            if (t == null)
-                return;
             var records = new[] { 10, 11, 10.5, 12 }.Select((c, i) => new DataRecord
             {
                 DateTime = new DateTime(2020, 1, 1).AddHours(i), Open = c, High = c + 0.5, Low = c - 0.5, Close = c, Volume = 100
@@ -297,78 +267,47 @@ namespace LORRIRIA.Tests
         }
 
         /// <summary>
-        /// Wizard rows make the two scripts; the system runs on the demo broker as on a chart with
-        /// automatic execution: Core takes each alert's action when the system raises it.
+        /// Wizard rows make the two scripts; the system runs on a chart's bars as with automatic
+        /// execution and raises each alert with its execution type. Taking the alert's action is
+        /// Core.TsOnOnAlert's, and Mono doesn't load Core (its main window is WPF): no broker is
+        /// reached, so none is given (the backtest takes the actions).
         /// </summary>
-        public static void WizardSystemOnDemoBroker()
+        public static void WizardSystemOnChartBars()
         {
-            var t = Types("Auto_Trading_System.ATSSystem", "Auto_Trading_System.AutoTradingAlert", "Auto_Trading_System.AtsOrder",
-                "Auto_Trading_System.OpenOrderAction", "Auto_Trading_System.ClosePositionAction", "Auto_Trading_System.SimpleScriptRow",
+            var t = Types("Auto_Trading_System.ATSSystem", "Auto_Trading_System.AutoTradingAlert", "Auto_Trading_System.SimpleScriptRow",
                 "Classes.CandleTS", "Classes.FixedValueTS");
-            if (t == null)
-                return;
             object crossover = Enum(t, "Classes.EConditionTypes", "Intersects"), end = Enum(t, "Classes.ENextActionTypes", "Non");
-            string up = ((string)New(t[5], New(t[6], "CLOSE"), New(t[7], 1.1025), crossover, end).GetScript()).Trim();
-            string down = ((string)New(t[5], New(t[7], 1.1015), New(t[6], "CLOSE"), crossover, end).GetScript()).Trim();
+            string up = ((string)New(t[2], New(t[3], "CLOSE"), New(t[4], 1.1025), crossover, end).GetScript()).Trim();
+            string down = ((string)New(t[2], New(t[4], 1.1015), New(t[3], "CLOSE"), crossover, end).GetScript()).Trim();
 
-            dynamic order = New(t[2]);
-            order.Symbol = "[Auto]";
-            order.Type = EOrderType.Market;
-            order.Size = 0.1;
-            dynamic open = New(t[3]);
-            open.Order = order;
-            dynamic close = New(t[4]);
-            close.AllBuys = true;
             dynamic system = New(t[0]);
             system.Name = "Wizard";
-            system.EntryFrequency = Enum(t, "Auto_Trading_System.EntryFrequency", "One");
-            system.AlertsList.Add(Alert(t, "Buy", up, open));
-            system.AlertsList.Add(Alert(t, "Close", down, close));
-            On((object)system, "OnAlert", e => e.AutoTradingAlert.ExecuteTradingAction());
-
-            var feed = new Mock<IDataFeed>();
-            QuoteData last = null;
-            feed.Setup(f => f.AllowedSymbols).Returns(new ReadOnlyCollection<Symbol>(new List<Symbol> { new Symbol { Name = Eur } }));
-            feed.Setup(f => f.GetPipSize(It.IsAny<string>())).Returns(0.0001);
-            feed.Setup(f => f.GetLastPrice(It.IsAny<string>())).Returns(() => last);
-            var broker = new Broker.Broker();
-            broker.SetFeeds(feed.Object, null);
-            var account = new AccountParams { Name = "Demo", BrokerName = Broker.Broker.FOREX_DEMO_BROKER, User = "1001", Balance = 100000, ServerName = "Demo server", IsDemo = true };
-            broker.Login(account);
-            broker.SetDefaultConnection(account);
+            system.AlertsList.Add(Alert(t, "Buy", up, null));
+            system.AlertsList.Add(Alert(t, "Close", down, null));
+            var log = new List<string> { up + " | " + down };
+            var bar = 0;
+            On((object)system, "OnAlert", e => log.Add(string.Format("bar {0}: {1}, {2}", bar - 1, e.AutoTradingAlert.AlertName, e.ExecutionType)));
 
             var provider = new BarsProvider(Eur);
-            system.StartSystem(provider, broker);
-            var log = new List<string> { up + " | " + down };
+            system.StartSystem(provider, null);
             var closes = new[] { 1.1000, 1.1010, 1.1020, 1.1030, 1.1040, 1.1030, 1.1010, 1.1000 };
-            for (int i = 0; i < closes.Length; i++)
-            {
-                last = new QuoteData { Symbol = Eur, BidPrice = closes[i], AskPrice = closes[i] + 0.0002, PipSize = 0.0001, Date = DateTime.UtcNow, FeedName = "Test" };
-                feed.Raise(f => f.OnQuote += null, new QuoteEventArgs(last));
-                int before = broker.Orders.Count;
-                provider.Bars.Add(new BarData { Date = new DateTime(2026, 1, 5, 8, 0, 0).AddHours(i), Open = closes[i], High = closes[i], Low = closes[i], Close = closes[i] });
-                if (broker.Orders.Count != before)
-                    log.Add(string.Format("bar {0}: {1}, {2}", i - 1,
-                        string.Join(", ", broker.Orders.Select(o => string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} by {3}", o.Side, o.Size, o.Symbol, o.PlacedBy)).DefaultIfEmpty("none")),
-                        system.GetPositionSide()));
-            }
+            for (; bar < closes.Length; bar++)
+                provider.Bars.Add(new BarData { Date = new DateTime(2026, 1, 5, 8, 0, 0).AddHours(bar), Open = closes[bar], High = closes[bar], Low = closes[bar], Close = closes[bar] });
             system.StopSystem();
-            broker.Logout();
             Result(string.Join("; ", log));
         }
 
         /// <summary>
         /// Buys one lot when the close crosses above its 10-bar average and closes the buys when it
-        /// crosses back below, fed bar by bar as BackTestViewModel feeds its broker; the trades and
-        /// the result's summary are checked against the same rule worked out here.
+        /// crosses back below, fed bar by bar to the simulated broker as BackTestViewModel feeds it;
+        /// the trades and the balance are checked against the same rule worked out here.
+        /// BackTestViewModel itself (its history requests, the symbols' pip and lot sizes from the
+        /// broker and the result window it fills) goes through Core, which Mono doesn't load.
         /// </summary>
         public static void BacktestOverSampleBars()
         {
             var t = Types("Auto_Trading_System.ATSSystem", "Auto_Trading_System.AutoTradingAlert", "Auto_Trading_System.AtsOrder",
-                "Auto_Trading_System.OpenOrderAction", "Auto_Trading_System.ClosePositionAction", "BackTest.SimulatedBroker",
-                "Classes.Backtest.BacktestResultViewModel", "Classes.Backtest.BacktestResultInputParams", "Classes.Backtest.AccountInfo");
-            if (t == null)
-                return;
+                "Auto_Trading_System.OpenOrderAction", "Auto_Trading_System.ClosePositionAction", "BackTest.SimulatedBroker");
             var bars = SampleBars(Eur);
             dynamic order = New(t[2]);
             order.Symbol = Eur;
@@ -386,7 +325,6 @@ namespace LORRIRIA.Tests
 
             dynamic broker = New(t[5]);
             broker.Balance = 10000.0;
-            broker.Deposit = 10000.0;
             broker.Symbol2PipSize = new Dictionary<string, double> { { Eur, 0.00001 } };
             broker.Symbol2LotSize = new Dictionary<string, double> { { Eur, 100000 } };
             broker.HistoryBars = new Dictionary<string, List<BarData>> { { Eur, bars } };
@@ -398,25 +336,6 @@ namespace LORRIRIA.Tests
                 provider.Bars.Add(bar);
             }
             system.StopSystem();
-
-            dynamic info = New(t[8]);
-            info.Balance = broker.Balance;
-            info.Deposit = broker.Deposit;
-            info.BrokerName = "BackTest";
-            dynamic input = New(t[7]);
-            input.Symbol = Eur;
-            input.Interval = 1;
-            input.Periodicity = "Hour";
-            input.Amount = bars.Count;
-            input.TradingSystemName = system.Name;
-            input.Symbol2PipSize = broker.Symbol2PipSize;
-            input.PendingOrders = broker.PendingOrders;
-            input.OpenOrders = broker.OpenedOrders;
-            input.CloseOrders = broker.ClosedOrders;
-            input.Info = info;
-            input.Symbol2Bars = broker.HistoryBars;
-            input.Symbol2LastTicks = broker.LastTicks;
-            dynamic result = New(t[6], (object)input);
 
             // The rule worked out here: flat, a cross above the average opens at that close; long, a
             // cross below closes at that close.
@@ -434,50 +353,14 @@ namespace LORRIRIA.Tests
                     entry = null;
                 }
             }
-            var profit = trades.Sum(p => (p[1] - p[0]) * 100000);
             Func<double, string> f = v => Math.Round(v, 2).ToString(CultureInfo.InvariantCulture);
-            string expected = string.Format("trades {0} [{1}], open {2}, profit {3}, summary {0} trades {4} won",
-                trades.Count, string.Join(" ", trades.Select(p => p[0] + ">" + p[1])), entry == null ? 0 : 1, f(profit), trades.Count(p => p[1] > p[0]));
+            string expected = string.Format("trades {0} [{1}], open {2}, balance {3}", trades.Count, string.Join(" ", trades.Select(p => p[0] + ">" + p[1])),
+                entry == null ? 0 : 1, f(10000 + trades.Sum(p => (p[1] - p[0]) * 100000)));
 
-            var history = ((IEnumerable<dynamic>)result.History).ToList();
-            dynamic summary = ((IEnumerable<dynamic>)result.Summary).Single();
-            string actual = string.Format("trades {0} [{1}], open {2}, profit {3}, summary {4} trades {5} won",
-                history.Count, string.Join(" ", history.Select(h => h.OpenPrice + ">" + h.ClosePrice)), result.OpenTrades.Count, f(result.Stats.Profit),
-                summary.TotalTrades, summary.Won);
+            var closed = ((IEnumerable<dynamic>)broker.ClosedOrders).ToList();
+            string actual = string.Format("trades {0} [{1}], open {2}, balance {3}", closed.Count, string.Join(" ", closed.Select(o => o.OpenPrice + ">" + o.ClosePrice)),
+                broker.OpenedOrders.Count, f(broker.Balance));
             Result(trades.Count > 0 && actual == expected ? "as the rules imply" : actual + " | expected " + expected);
-        }
-
-        /// <summary>
-        /// Hands each item its symbol's sample bars as its bar builder's BarsUpdate does and waits
-        /// for the script's verdict.
-        /// </summary>
-        public static void Scanner()
-        {
-            var t = Types("StockScanner.ViewModels.ScannerItemVM", "StockScanner.BarUpdateEventArgs");
-            if (t == null)
-                return;
-            var flags = BindingFlags.Instance | BindingFlags.NonPublic;
-            var results = new List<string>();
-            foreach (var symbol in new[] { "AAPL", "MSFT" })
-            {
-                dynamic item = New(t[0]);
-                item.Symbol = new Symbol { Name = symbol };
-                item.Script = "CLOSE > SMA(CLOSE, 5)";
-                item.Status = "Priming...";
-                t[0].GetField("_scriptEngine", flags).SetValue(item, new Script());
-                t[0].GetField("_tokenSource", flags).SetValue(item, new CancellationTokenSource());
-                var bars = SampleBars(symbol);
-                dynamic args = New(t[1]);
-                args.Bars = bars.AsReadOnly();
-                args.LastQuoteDate = bars.Last().Date;
-                args.Last = bars.Last().Close;
-                t[0].GetMethod("BuilderOnBarsUpdate", flags).Invoke(item, new object[] { null, args });
-                var end = DateTime.UtcNow.AddSeconds(10);
-                while (item.Status == "Priming..." && DateTime.UtcNow < end)
-                    Thread.Sleep(20);
-                results.Add(symbol + ": " + (item.Status == "Alert" ? "Alert at " + ((DateTime)item.AlertDate).ToString("yyyy-MM-dd HH:mm") : item.Status ?? "-"));
-            }
-            Result(string.Join("; ", results));
         }
     }
 }

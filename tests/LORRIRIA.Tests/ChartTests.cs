@@ -7,7 +7,6 @@ using LORRIRIA.Chart;
 using LORRIRIA.Chart.CustomMenu;
 using LORRIRIA.Chart.CustomMenu.ViewModels;
 using LORRIRIA.Chart.NeuralNetwork;
-using LORRIRIA.Chart.UndoRedo;
 using LORRIRIA.CompareSymbolsManager;
 using LORRIRIA.Interfaces;
 using LORRIRIA.MVVM;
@@ -18,8 +17,9 @@ namespace LORRIRIA.Tests
     /// <summary>
     /// The chart's logic that Mono can load: the chart control, its drawings, templates and
     /// overlay boxes hold WPF colours and brushes, so the chart is tested through the parts beside
-    /// them (saved indicator parameters, the template's reload rule, the toolbar's layout,
-    /// undo/redo, compare alignment, the neural network's engine).
+    /// them (saved indicator parameters, the template's reload rule, the toolbar's layout, compare
+    /// alignment, the neural network's engine). Undo and redo are not reached: the chart's undo
+    /// entries hold a drawing's WPF brush.
     /// </summary>
     [TestFixture]
     public class ChartTests
@@ -84,25 +84,6 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void AddedDrawing_IsUndoneAndRedoneAndANewChangeDropsTheRedo()
-        {
-            var drawings = new List<string>();
-            var manager = new UndoRedoManager();
-            drawings.Add("TrendLine_1");
-            manager.TrackChange(() => drawings.Add("TrendLine_1"), () => drawings.Remove("TrendLine_1"));
-
-            manager.Undo();
-            Assert.IsEmpty(drawings);
-            Assert.IsTrue(manager.CanRedo());
-            manager.Redo();
-            CollectionAssert.AreEqual(new[] { "TrendLine_1" }, drawings);
-
-            manager.Undo();
-            manager.TrackChange(() => drawings.Add("Rectangle_1"), () => drawings.Remove("Rectangle_1"));
-            Assert.IsFalse(manager.CanRedo(), "a new change drops the undone one");
-        }
-
-        [Test]
         public void ComparedSymbol_IsAlignedToTheMainDatesAndStartsAtTheMainFirstClose()
         {
             var start = new DateTime(2020, 1, 6, 10, 0, 0);
@@ -119,6 +100,10 @@ namespace LORRIRIA.Tests
                                       CompareSeriesAligner.Align(mainDates, 100, compared.Skip(1).ToList()).Select(v => v.HasValue ? Math.Round(v.Value, 2) : v));
         }
 
+        /// <summary>
+        /// Trained and asked as AsyncNeuralNetwork does (window, 8 hidden neurons, 100 epochs); the
+        /// chart it reads and draws on, IChart, takes WPF colours, so it is not reached.
+        /// </summary>
         [Test]
         public void NeuralNetwork_PredictsTheNextValueOfASineWaveAtEachBar()
         {

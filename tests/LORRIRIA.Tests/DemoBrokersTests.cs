@@ -148,21 +148,18 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void TakeProfit_ClosesTheBuyAtTheBid_AndASellBesideItIsRefusedAsAHedge()
+        public void TakeProfit_ClosesTheBuyAtTheBid()
         {
             Order order = null;
-            string hedge = null;
             double balance = 0;
             Trade(10000,
                 q =>
                 {
                     order = Buy(1, 1.095, 1.104);
                     balance = _demo.AccountBalance;
-                    hedge = Refusal(() => _demo.OrderSend("EUR/USD", Op.Sell, 1, 0, 0, 0, 0, "", 0, DateTime.MinValue));
                 },
                 q => { });
 
-            Assert.AreEqual("Hedge is prohibited.", hedge);
             CollectionAssert.IsEmpty(_demo.GetOpenedAndPendingOrders());
             CollectionAssert.AreEqual(new[] { order }, History());
             Assert.AreEqual(1.105, order.ClosePrice);

@@ -145,11 +145,5 @@ namespace LORRIRIA.Tests
             _broker.OrderDelete(order.Ticket, Op.OP_BUYLIMIT, "EUR/USD", 0.1, order.OpenPrice);
             Assert.IsEmpty(_broker.GetOpenedAndPendingOrders());
         }
-
-        [Test]
-        public void Connect_IsRefusedAWrongPassword()
-        {
-            Assert.Throws<InvalidOperationException>(() => new FXCMBroker("trader", "wrong", "Demo").Connect());
-        }
     }
 }

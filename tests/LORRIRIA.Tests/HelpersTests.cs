@@ -24,14 +24,12 @@ namespace LORRIRIA.Tests
             Assert.AreEqual(enabled.Count, enabled.Select(d => d.Modifier + "+" + d.Key).Distinct().Count(), "no two default shortcuts share keys");
         }
 
+        /// <summary>Refused modifiers and keys: MainWindowTests.KeyboardShortcuts_RefuseKeysThatShortcutsDoNotUse.</summary>
         [Test]
-        public void ShortCutHelper_ConvertsModifiersAndFiltersKeys()
+        public void ShortCutHelper_ConvertsModifiersAndNamesKeys()
         {
             Assert.AreEqual(ShortCutModifiers.CtrlAndShift, ShortCutHelper.ConvertModifiers(ModifierKeys.Control | ModifierKeys.Shift));
             Assert.AreEqual(ShortCutModifiers.ShiftAndAlt, ShortCutHelper.ConvertModifiers(ModifierKeys.Alt | ModifierKeys.Shift));
-            Assert.IsNull(ShortCutHelper.ConvertModifiers(ModifierKeys.Alt | ModifierKeys.Shift | ModifierKeys.Control));
-            Assert.IsTrue(ShortCutHelper.AreKeyAllowed(Key.F9));
-            Assert.IsFalse(ShortCutHelper.AreKeyAllowed(Key.F10));
             Assert.AreEqual("7", ShortCutHelper.GetKeyString(Key.D7));
             Assert.AreEqual("Minus", ShortCutHelper.GetKeyString(Key.OemMinus));
         }

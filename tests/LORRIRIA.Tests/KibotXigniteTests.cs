@@ -110,6 +110,7 @@ namespace LORRIRIA.Tests
             }
         }
 
+        /// <summary>Also the path of any reply that is not bars: it goes to the journal, and no bars come.</summary>
         [Test]
         public void OneMinuteHistory_AsksKibotForTheInterval1()
         {
@@ -122,8 +123,13 @@ namespace LORRIRIA.Tests
             CollectionAssert.AreEqual(new[] { "Interval 1 is not available." }, journal);
         }
 
+        /// <summary>
+        /// The stand-in's n-th poll (from 0) replays each stock's n-th close, stamped n + 1 hours
+        /// after the sample's last hour (sent in New York time), with the close before it as the
+        /// previous one: the quote's UTC hour, price and previous close show the feed read the sale.
+        /// </summary>
         [Test]
-        public void LastSales_ListTheSamplesStocksAndReplayTheirClosesAnHourApartAfterItsLastHour()
+        public void LastSales_ListTheSamplesStocksAndQuoteASubscribedOnesLastSaleInUtc()
         {
             var rows = File.ReadLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MarketData", "bars.csv")).Skip(1)
                 .Select(l => l.Split(',')).ToList();
@@ -136,34 +142,16 @@ namespace LORRIRIA.Tests
             CollectionAssert.AreEqual(new[] { "AAPL", "MSFT" }, _feed.AllowedSymbols.Select(s => s.Name));
             _feed.Subscribe("MSFT");
 
-            QuoteData quote, previous = null;
-            for (int i = 0; i < 3; i++, previous = quote)
-            {
-                Assert.IsTrue(quotes.TryTake(out quote, Wait), "no quote");
-                Assert.AreEqual("MSFT", quote.Symbol);
-                // The n-th poll (from 0) is stamped n + 1 hours after the sample's last hour and
-                // replays each stock's n-th close, with the close before it as the previous one.
-                var poll = (int)(quote.Date - end).TotalHours - 1;
-                Assert.GreaterOrEqual(poll, 0);
-                Assert.AreEqual(closes[poll % closes.Count], quote.Price);
-                Assert.AreEqual(closes[(poll + closes.Count - 1) % closes.Count], quote.Close);
-                if (previous != null)
-                    Assert.AreEqual(previous.Date.AddHours(1), quote.Date);
-            }
+            QuoteData quote;
+            Assert.IsTrue(quotes.TryTake(out quote, Wait), "no quote");
+            Assert.AreEqual("MSFT", quote.Symbol);
+            var poll = (int)(quote.Date - end).TotalHours - 1;
+            Assert.GreaterOrEqual(poll, 0);
+            Assert.AreEqual(closes[poll % closes.Count], quote.Price);
+            Assert.AreEqual(closes[(poll + closes.Count - 1) % closes.Count], quote.Close);
         }
 
-        [Test]
-        public void UnknownSymbol_PutsKibotsReplyInTheJournalAndAnswersNoBars()
-        {
-            var journal = new List<string>();
-            _feed.DataFeedJournal += (s, e) => journal.Add(e.Msg);
-
-            var answer = History("NOSUCH", 10);
-
-            CollectionAssert.IsEmpty(answer.Bars);
-            CollectionAssert.Contains(journal, "Symbol NOSUCH not found.");
-        }
-
+        /// <summary>The feed takes a login reply not starting "1:" or "CREATED" as a refusal.</summary>
         [Test]
         public void WrongKibotPassword_FailsTheLoginAndReportsDisconnected()
         {

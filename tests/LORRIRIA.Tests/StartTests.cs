@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using ActTraderServer;
 using LORRIRIA.Interfaces;
 using LORRIRIA.PernissionManager;
@@ -24,7 +25,7 @@ namespace LORRIRIA.Tests
         [OneTimeSetUp]
         public void LoadTheStockFeedFirst()
         {
-            Assert.IsNotNull(typeof(KiBotXignite.KibotXigniteDataFeed).Assembly);
+            Assembly.Load("LORRIRIA.KiBotXignite");
         }
     }
 
@@ -42,6 +43,11 @@ namespace LORRIRIA.Tests
             return (long)(utc - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
         }
 
+        /// <summary>
+        /// The groups of the user server's login answer (the test's peer), handed to the permission
+        /// manager as LoginViewModel.LoginMain hands them; the view model itself goes through Core,
+        /// which Mono doesn't load.
+        /// </summary>
         [Test]
         public void Permissions_NoneBeforeLogin_ThenOnlyThoseOfTheLoginsGroupsInTheirSubscription()
         {
@@ -50,24 +56,31 @@ namespace LORRIRIA.Tests
             foreach (var permission in all)
                 Assert.IsFalse(permissions[permission], permission.ToString());
 
-            permissions.SetUserGroups(
-                new[]
+            using (var peer = new UserServerTests.UserServerPeer())
+            {
+                var server = new UserServer.UserServer();
+                peer.Groups = new[]
                 {
                     new UserGroup { ID = 1, Name = "matrix" },
                     new UserGroup { ID = 2, Name = "SkyTrader" },
                     new UserGroup { ID = 3, Name = "3" },
                     new UserGroup { ID = 4, Name = "Traders" }
-                },
-                new[] { new SubscriptionDates { ID = 2, END_DATE = UnixMilliseconds(DateTime.UtcNow.AddDays(-1)) } });
-            var granted = new List<PermissionType>();
-            foreach (var permission in all)
-                if (permissions[permission])
-                    granted.Add(permission);
-            CollectionAssert.AreEqual(new[] { PermissionType.Matrix }, granted,
-                                      "an ended subscription, a number and an unknown name grant nothing");
+                };
+                peer.SubscriptionDates = new[] { new SubscriptionDates { ID = 2, END_DATE = UnixMilliseconds(DateTime.UtcNow.AddDays(-1)) } };
+                var login = server.Login(peer.Host, "trader", "secret", "1.0");
+                permissions.SetUserGroups(login.UserGroups, login.SubscriptionGroupDates);
+                var granted = new List<PermissionType>();
+                foreach (var permission in all)
+                    if (permissions[permission])
+                        granted.Add(permission);
+                CollectionAssert.AreEqual(new[] { PermissionType.Matrix }, granted,
+                                          "an ended subscription, a number and an unknown name grant nothing");
 
-            permissions.SetUserGroups(new UserGroup[0], null);
-            Assert.IsFalse(permissions[PermissionType.Matrix], "the next login without the group withdraws it");
+                peer.Groups = null;
+                login = server.Login(peer.Host, "trader", "secret", "1.0");
+                permissions.SetUserGroups(login.UserGroups, login.SubscriptionGroupDates);
+                Assert.IsFalse(permissions[PermissionType.Matrix], "the next login without the group withdraws it");
+            }
         }
 
         [Test]
@@ -114,44 +127,31 @@ namespace LORRIRIA.Tests
             }
         }
 
+        /// <summary>
+        /// DataFeed's own rules: its time frames. Its session, quotes and history errors are the
+        /// price-server feed's, as ActTraderTests runs them.
+        /// </summary>
         [Test]
-        public void SecondaryFeed_AnswersHistoryAndQuotesThroughThePriceServer()
+        public void SecondaryFeed_AnswersHourlyHistoryAndRefusesMinuteBars()
         {
             PriceServer.DataFile = Path.Combine(TestContext.CurrentContext.TestDirectory, "MarketData", "bars.csv");
             IDataFeed feed = new DataFeed.DataFeed("trader", "2.1.3.1");
             var answers = new BlockingCollection<BarsEventArgs>();
-            var quotes = new BlockingCollection<QuoteData>();
             feed.OnBars += (s, e) => answers.Add(e);
-            feed.OnQuote += (s, e) => quotes.Add(e.Quota);
-            Func<EPeriodicity, int, int, BarsEventArgs> history = (periodicity, interval, amount) =>
+            Func<EPeriodicity, BarsEventArgs> history = periodicity =>
             {
-                var id = feed.GetHistory(new ChartSelection { Symbol = "EUR/USD", Periodicity = periodicity, Interval = interval, BarsAmount = amount });
+                var id = feed.GetHistory(new ChartSelection { Symbol = "EUR/USD", Periodicity = periodicity, Interval = 1, BarsAmount = 4 });
                 BarsEventArgs answer;
                 Assert.IsTrue(answers.TryTake(out answer, 5000), "no answer");
                 Assert.AreEqual(id, answer.Id);
                 return answer;
             };
 
-            StringAssert.StartsWith("Not connected", history(EPeriodicity.Hour, 1, 4).Error);
-            feed.Subscribe("EUR/USD");
             Assert.IsNotEmpty(feed.LoginMain());
             try
             {
-                var hourly = history(EPeriodicity.Hour, 1, 4).Bars;
-                var twoHours = history(EPeriodicity.Hour, 2, 2).Bars;
-                Assert.AreEqual(4, hourly.Count);
-                Assert.AreEqual(2, twoHours.Count);
-                Assert.AreEqual(hourly[0].Date, twoHours[0].Date);
-                Assert.AreEqual(Math.Max(hourly[2].High, hourly[3].High), twoHours[1].High);
-                Assert.AreEqual(hourly[3].Close, twoHours[1].Close);
-                StringAssert.StartsWith("Unsupported time frame", history(EPeriodicity.Minute, 1, 4).Error);
-
-                QuoteData quote;
-                Assert.IsTrue(quotes.TryTake(out quote, 5000), "no quote");
-                Assert.AreEqual("EUR/USD", quote.Symbol);
-                Assert.Greater(quote.AskPrice, quote.BidPrice);
-                Assert.AreEqual(0.0001, quote.PipSize);
-                Assert.AreSame(quote, feed.GetLastPrice("EUR/USD"));
+                Assert.AreEqual(4, history(EPeriodicity.Hour).Bars.Count);
+                StringAssert.StartsWith("Unsupported time frame", history(EPeriodicity.Minute).Error);
             }
             finally
             {

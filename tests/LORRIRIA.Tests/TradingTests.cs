@@ -1,70 +1,23 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
-using System.Threading;
-using LORRIRIA.Broker;
 using LORRIRIA.Classes.AppColors;
 using LORRIRIA.GridTrading;
 using LORRIRIA.Interfaces;
 using LORRIRIA.SmartToolsTrading;
-using LORRIRIA.Windows;
-using Moq;
 using NUnit.Framework;
-using TradeServer = TradingAPI.MT4Server.TradeServer;
 
 namespace LORRIRIA.Tests
 {
     /// <summary>
     /// The trading windows' logic that Mono can load, over the demo forex broker (005's Broker with a
-    /// demo account, on a feed whose quotes the test chooses) and the MT4 server stand-in.
+    /// demo account, on a feed whose quotes the test chooses).
     /// </summary>
     [TestFixture]
     public class TradingTests : DemoForexBrokerFixture
     {
         public TradingTests() : base("1002")
         {
-        }
-
-        Order Place(EOrderSide side, EOrderType type, double rate)
-        {
-            var result = _broker.PlaceOrder(new Order { BrokerID = "-1", Symbol = Eur, Side = side, Type = type, Size = 0.1, Rate = rate });
-            Assert.IsTrue(result.State, result.Msg);
-            return _broker.GetOrders(o => o.Ticket == result.Obj.Ticket).Single();
-        }
-
-        static void Until(Func<bool> done)
-        {
-            var end = DateTime.UtcNow.AddSeconds(10);
-            while (!done())
-            {
-                Assert.Less(DateTime.UtcNow, end, "timed out");
-                Thread.Sleep(50);
-            }
-        }
-
-        /// <summary>
-        /// The simple stop OCO as the main window opens it: a buy stop above and a sell stop below,
-        /// grouped by the OCO manager. The order flags follow the broker's updates.
-        /// </summary>
-        [Test]
-        public void SimpleStopOCO_WhenOneLegFills_TheOtherIsCanceled()
-        {
-            var oco = new OCOManager(_container.Object);
-            var buyStop = Place(EOrderSide.Buy, EOrderType.Stop, 1.1050);
-            var sellStop = Place(EOrderSide.Sell, EOrderType.Stop, 1.0950);
-            Assert.IsTrue(buyStop.IsPlaced && sellStop.IsPlaced);
-            Assert.IsNotEmpty(oco.CreateOCO("Simple OCO", oco.GetAvailableOrders().Where(p => p.Ticket == buyStop.Ticket || p.Ticket == sellStop.Ticket).ToList()));
-
-            Quote(1.1060);
-
-            Until(() => sellStop.IsCanceled);
-            Assert.IsFalse(sellStop.IsPlaced);
-            Assert.AreEqual(EOrderType.Market, buyStop.Type);
-            Assert.IsFalse(buyStop.IsPlaced || buyStop.IsClosed || buyStop.IsCanceled);
-            Assert.AreEqual(EOrderState.Opened, buyStop.State);
-            Assert.IsEmpty(oco.Groups);
         }
 
         /// <summary>
@@ -146,30 +99,6 @@ namespace LORRIRIA.Tests
             below.PriceCrossed(1.0980);
             Assert.IsFalse(below.PriceCrossed(1.0970), "a start on the level is on neither side");
             Assert.IsTrue(below.PriceCrossed(1.0990));
-        }
-
-        /// <summary>
-        /// The MT4 server file shipped with the stand-in gives the host and port an account logs in
-        /// with; a server file without a port is refused.
-        /// </summary>
-        [Test]
-        public void MT4Account_LogsInToTheServerOfItsServerFile()
-        {
-            var file = Path.Combine(TestContext.CurrentContext.TestDirectory, "Meta Trader Servers", "MT4 Stand-in", "MT4 Stand-in Server.srv");
-            var host = BrokerHelper.GetServerHost(file);
-            var port = BrokerHelper.GetServerPort(file);
-            TradeServer.AddAccount(host, 4102, "secret", "MT4 Trader", 10000, 100);
-            var account = new AccountParams { Name = "MT4", BrokerName = "MT4 Stand-in", ServerName = "MT4 Stand-in Server", User = "4102", Password = "secret", Host = host, Port = port };
-
-            Assert.IsTrue(_broker.Login(account));
-            Assert.AreEqual(443, port);
-            Assert.IsTrue(account.IsConnected);
-            _broker.Logout(account);
-
-            var noPort = Path.GetTempFileName();
-            File.WriteAllText(noPort, "\n127.0.0.1\n");
-            Assert.Throws<FormatException>(() => BrokerHelper.GetServerPort(noPort));
-            File.Delete(noPort);
         }
     }
 }

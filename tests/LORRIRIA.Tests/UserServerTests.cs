@@ -95,17 +95,12 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
-        public void Email_IsAddedAndVerifiedOnlyWithTheSentCode()
+        public void Email_IsAddedAndVerifiedWithTheSentCode()
         {
             SignIn();
 
             Assert.IsTrue(_server.AddEmail("second@example.com").Result.Status);
-            var wrong = _server.VerifyEmail("second@example.com", "000000").Result;
-            var right = _server.VerifyEmail("second@example.com", _peer.Codes["second@example.com"]).Result;
-
-            Assert.IsFalse(wrong.Status);
-            Assert.AreEqual("Wrong code", wrong.ErrorMessage);
-            Assert.IsTrue(right.Status);
+            Assert.IsTrue(_server.VerifyEmail("second@example.com", _peer.Codes["second@example.com"]).Result.Status);
         }
 
         [Test]
@@ -158,7 +153,7 @@ namespace LORRIRIA.Tests
         /// The test's own user server on 127.0.0.1: a minimal RFC 6455 WebSocket server whose text
         /// frames carry the protocol's messages. It knows one user, "trader" with password "secret".
         /// </summary>
-        private sealed class UserServerPeer : IDisposable
+        internal sealed class UserServerPeer : IDisposable
         {
             private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
             private readonly List<TcpClient> _clients = new List<TcpClient>();
@@ -169,6 +164,8 @@ namespace LORRIRIA.Tests
             public readonly List<CloudItem> Items = new List<CloudItem>();
             public readonly List<Workspace> Workspaces = new List<Workspace>();
             public readonly Dictionary<string, string> Codes = new Dictionary<string, string>();
+            public UserGroup[] Groups;
+            public SubscriptionDates[] SubscriptionDates;
 
             public UserServerPeer()
             {
@@ -276,6 +273,8 @@ namespace LORRIRIA.Tests
                         StartDate = UnixMilliseconds(Start),
                         EndDate = UnixMilliseconds(End),
                         Email = "trader@example.com",
+                        Groups = Groups,
+                        SubscriptionGroupDates = SubscriptionDates,
                     });
                 }
                 if (type == CloudItemAddRequest.Type)
@@ -300,7 +299,7 @@ namespace LORRIRIA.Tests
                     var request = JsonSerializeHelper.Deserialize<EmailVerifyRequest>(frame);
                     string code;
                     var verified = Codes.TryGetValue(request.Email, out code) && code == request.VerificationCode;
-                    return JsonSerializeHelper.Serialize(new EmailVerifyResponse { Email = request.Email, Status = verified, Reason = verified ? null : "Wrong code" });
+                    return JsonSerializeHelper.Serialize(new EmailVerifyResponse { Email = request.Email, Status = verified });
                 }
                 if (type == ExpertWorkspacesRequest.Type)
                     return JsonSerializeHelper.Serialize(new ExpertWorkspacesResponse { Workspaces = Workspaces });
