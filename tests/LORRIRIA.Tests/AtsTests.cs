@@ -480,4 +480,57 @@ namespace LORRIRIA.Tests
             Result(string.Join("; ", results));
         }
     }
+
+    /// <summary>
+    /// A basket as a trading system's action: the system opens a market order at the basket's
+    /// amount for each symbol of the basket, on its side. The basket window (ucBasketOrders, a WPF
+    /// control) and Core's saving and loading of baskets can't be loaded under Mono; the system
+    /// runs as BackTestViewModel runs it, on the simulated broker, which has each symbol's tick
+    /// before the bar is added.
+    /// </summary>
+    [TestFixture]
+    public class BasketOrderTests
+    {
+        class BarsOnChart : IAlertDataProvider
+        {
+            public RangeObservableCollection<BarData> Bars { get; set; }
+            public ChartSelection SourceSelection { get; set; }
+            public DateTime LastQuoteTime { get { return Bars.Last().Date; } }
+            public double LastQuotePrice { get { return Bars.Last().Close; } }
+            public event EventHandler OnSourceElementChanged;
+            public event EventHandler OnSourceDisconnected;
+        }
+
+        [Test]
+        public void BasketAction_OpensAMarketOrderForEachSymbolOnItsSide()
+        {
+            var basket = new Windows.BasketOrder { Name = "Dollar", Amount = 0.3 };
+            basket.Buy.AddRange(new[] { "EUR/USD", "GBP/USD" });
+            basket.Sell.Add("AUD/USD");
+            var system = new Auto_Trading_System.ATSSystem { Name = "Basket" };
+            system.AlertsList.Add(new Auto_Trading_System.AutoTradingAlert
+            {
+                AlertName = "Now", Script = "CLOSE > 1", TradingAction = new Auto_Trading_System.BasketOrderAction { BasketOrder = basket }
+            });
+            var symbols = new[] { "EUR/USD", "GBP/USD", "AUD/USD" };
+            var broker = new BackTest.SimulatedBroker
+            {
+                Symbol2PipSize = symbols.ToDictionary(s => s, s => 0.0001), Symbol2LotSize = symbols.ToDictionary(s => s, s => 100000.0)
+            };
+            var chart = new BarsOnChart { Bars = new RangeObservableCollection<BarData>(), SourceSelection = new ChartSelection { Symbol = "EUR/USD" } };
+            system.StartBacktestSystem(chart, broker);
+
+            var date = new DateTime(2026, 1, 5, 8, 0, 0);
+            broker.UpdateTick4Symbol("EUR/USD", date, 1.1, 1.1002, 1.0995, 1.1005);
+            broker.UpdateTick4Symbol("GBP/USD", date, 1.3, 1.3003, 1.2995, 1.3005);
+            broker.UpdateTick4Symbol("AUD/USD", date, 0.7, 0.7002, 0.6995, 0.7005);
+            chart.Bars.Add(new BarData { Date = date, Open = 1.1, High = 1.1005, Low = 1.0995, Close = 1.1 });
+            system.StopSystem();
+
+            var opened = new List<string>();
+            foreach (var order in broker.OpenedOrders)
+                opened.Add(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} at {3}", order.Side, order.Size, order.Symbol, order.OpenPrice));
+            CollectionAssert.AreEqual(new[] { "Buy 0.3 EUR/USD at 1.1002", "Buy 0.3 GBP/USD at 1.3003", "Sell 0.3 AUD/USD at 0.7" }, opened);
+        }
+    }
 }

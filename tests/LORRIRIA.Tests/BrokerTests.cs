@@ -246,4 +246,31 @@ namespace LORRIRIA.Tests
             });
         }
     }
+
+    /// <summary>
+    /// Without the MT4 server library Core installs the empty broker (001) in the broker container,
+    /// and trading is not available: the demo account Core adds on a first start is not kept nor
+    /// logged in, and orders are refused.
+    /// </summary>
+    [TestFixture]
+    public class EmptyBrokerTests
+    {
+        [Test]
+        public void EmptyBroker_RefusesAccountsAndOrders()
+        {
+            var container = new BrokerContainer();
+            container.InitializeBroker(new EmptyBroker.EmptyBroker());
+            container.InitializeDemoBroker(new Mock<IDataFeed>().Object, null);
+            var demo = container.CreateDemoForex();
+            container.CurrentBroker.Accounts.Add(demo);
+
+            Assert.IsEmpty(container.CurrentBroker.Accounts);
+            Assert.IsFalse(container.CurrentBroker.Login(demo));
+            var refused = container.CurrentBroker.PlaceOrder(new Order { BrokerID = "-1", Symbol = "EUR/USD", Side = EOrderSide.Buy, Type = EOrderType.Market, Size = 0.1 });
+            Assert.IsFalse(refused.State);
+            Assert.AreEqual("Traiding is disabled.", refused.Msg);
+            Assert.IsFalse(container.IsDemo);
+            Assert.IsEmpty(container.CurrentBroker.Orders);
+        }
+    }
 }

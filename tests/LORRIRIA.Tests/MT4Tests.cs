@@ -101,5 +101,53 @@ namespace LORRIRIA.Tests
             Assert.AreEqual("Not enough money", refused.Message, "a lot of EURUSD takes about 1085 dollars at 1:100");
             Assert.IsEmpty(_client.GetOpenedOrders());
         }
+
+        /// <summary>
+        /// An MT4 account's pending order changed and deleted as the program does it: through the
+        /// broker (005), whose client for the account is MT4BrokerClient. The broker rounds the new
+        /// rate to the symbol's digits, and its own copy of the order follows the server's updates.
+        /// </summary>
+        [Test]
+        public void PendingOrder_IsModifiedAndDeletedThroughTheBroker()
+        {
+            TradeServer.AddAccount(Host, 4003, "secret", "Pending Trader", 10000, 100);
+            var account = new Interfaces.AccountParams { Name = "MT4", BrokerName = "MT4 Stand-in", ServerName = "MT4 Stand-in Server", User = "4003", Password = "secret", Host = Host, Port = 443 };
+            var broker = new Broker.Broker();
+            var updates = new BlockingCollection<Interfaces.EUpdateAction>();
+            broker.OrderUpdate += (s, e) => updates.Add(e.Action);
+            Action<Interfaces.EUpdateAction> awaitUpdate = expected =>
+            {
+                Interfaces.EUpdateAction action;
+                do
+                    Assert.IsTrue(updates.TryTake(out action, 5000), "no " + expected);
+                while (action != expected);
+            };
+            Assert.IsTrue(broker.Login(account));
+            try
+            {
+                var placed = broker.PlaceOrder(new Interfaces.Order
+                {
+                    BrokerID = account.AccountID, Symbol = "EURUSD", Side = Interfaces.EOrderSide.Buy, Type = Interfaces.EOrderType.Limit, Size = 0.1, Rate = 1.05
+                });
+                Assert.IsTrue(placed.State, placed.Msg);
+                awaitUpdate(Interfaces.EUpdateAction.Accepted);
+                var held = broker.GetOrders(o => o.Ticket == placed.Obj.Ticket).Single();
+
+                var change = held.Clone();
+                change.Rate = 1.0412345;
+                change.SL = 1.03;
+                Assert.IsTrue(broker.ModifyOrder(change).State);
+                awaitUpdate(Interfaces.EUpdateAction.PendingOrderModified);
+                Assert.AreEqual(new[] { 1.04123, 1.03 }, new[] { held.Rate, held.SL }, "the rate rounded to the symbol's 5 digits");
+
+                Assert.IsTrue(broker.DeleteOrder(held).State);
+                awaitUpdate(Interfaces.EUpdateAction.Deleted);
+                Assert.IsEmpty(broker.GetOrders(o => true));
+            }
+            finally
+            {
+                broker.Logout();
+            }
+        }
     }
 }
