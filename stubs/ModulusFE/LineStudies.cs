@@ -18,21 +18,30 @@ namespace ModulusFE.LineStudies
 
 		public enum StudyTypeEnum
 		{
-			Unknown, None, NONE, NoDrawing, Normal, ABCD, ABCDE, ABCDLabel, ABCDTool, AndrewsPitchfork, AndrewsPitchforkLine, Andrews_Pitchforks, AnnotationsElement,
-			AppAutoABCDDownTool, AppAutoABCDUpTool, AppAutoPivotLineStudy, AppAutoResistanceLineStudy, AppAutoSupportLineStudy, AppAutoTrendDownTool, AppAutoTrendUpTool,
-			ArcArrows_L, Arrow, ArrowHeadTool, ArrowLineTool, ArtTool, AutoABCD, AutoABCDToolDown, AutoABCDToolUp, AutoABCDUpTool, AutoAbcdUpFree, AutoFiboBase,
-			AutoPivotLine, AutoResistanceLine, AutoSupportLine, AutoTrendlineUpTool, BackwardFib, BaseLine, ChannelToolWithinRetracement, Circle, Custom_Image,
-			DownRyanFib, ElliottWave, ElliottWaveTool, Ellipse, EllipseFib, EnvelopeLines, ErrorChannel, ExtendedABCD, ExtendedLineTool, FibFanClosed, FibFanOpen,
-			FibFanOpenDown, FibFanOpenUp, FiboArc, FiboChannel, FiboChannelTool2Points, FiboExpansion, FiboFan, FiboProjection, FiboRet, FiboRetracementTool, FiboTZ,
-			FiboTimeZone, FibonacciArcTool, FibonacciArcs, FibonacciChannel, FibonacciExpansion, FibonacciFan, FibonacciRetrace, FibonacciRetraceLORRIRIA,
-			FibonacciRetracements, FibonacciTimeZones, Fibonacci_Arc, Fibonacci_Retracement, FreeHand, FreeHandDraw, Freehand, GannBox, GannFan, GannGrid, Gann_Fan,
-			Gann_Line, HBar, HLine, HalfHLine, HeadAndShoulder, HeadAndShoulders, HistoricalEventsTool, Horizontal, HorizontalLine, HorizontalLines, Horizontal_Line,
-			ImageObject, ImpulseTool, KingsCrown, KingsCrown2, KingsCrownA, LORRIRIAFiboRetracement, LORRIRIAFibonaccis, LORRIRIAPicture, LS12345Label, Linear,
-			LongShortPosition, Marker, MultiLine, ParallelLine, ParallelLines, Parallel_Lines, Pencil, Picture, Polygon, Polyline, PowerfundyFanTool, PriceChannel,
-			PriceProjection, PriceRetracement, QuadrantLines, RaffRegression, RayLineTool, Rectangle, RectangleFanPlus, RegressionLine, ReverseElliottWaveTool,
-			SemiCircleFibo, SineWave, SmartFib, SpeedLines, SpiralFib, Square, StarLineTool, StaticText, StaticTextSequence, StaticTextX, StaticTextZ, Studies_Line,
-			SymbolObject, TLine, Tape, Text, TextObject, TironeLevels, TrendAngle, TrendAngleLine, TrendDown, TrendLine, TrendLineTool, TrendUp, Trendline, Triangle,
-			TrianglePattern, Tweezer12345, UpRyanFib, VBar, VLine, VerticalLine, VerticalRyanFib, Vertical_Line, XABCD, XabcdTools
+			Unknown, None, NONE, NoDrawing, Normal, ABCDLabel, ABCDTool, AndrewsPitchfork, AndrewsPitchforkLine, AnnotationsElement, AppAutoABCDDownTool, AppAutoABCDUpTool,
+			AppAutoPivotLineStudy, AppAutoResistanceLineStudy, AppAutoSupportLineStudy, AppAutoTrendDownTool, AppAutoTrendUpTool, ArcArrows_L, Arrow, ArrowHeadTool,
+			ArrowLineTool, ArtTool, AutoABCD, AutoABCDToolDown, AutoABCDToolUp, AutoABCDUpTool, AutoAbcdUpFree, AutoFiboBase, BackwardFib, BaseLine,
+			ChannelToolWithinRetracement, Circle, DownRyanFib, ElliottWave, EllipseFib, EnvelopeLines, ErrorChannel, ExtendedLineTool, FibFanClosed, FibFanOpen,
+			FibFanOpenDown, FibFanOpenUp, FiboProjection, FibonacciArcs, FibonacciChannel, FibonacciExpansion, FibonacciFan, FibonacciRetracements, FibonacciTimeZones,
+			Fibonacci_Arc, Fibonacci_Retracement, Freehand, GannBox, GannFan, GannGrid, Gann_Fan, Gann_Line, HalfHLine, HeadAndShoulders, HistoricalEventsTool,
+			HorizontalLines, ImageObject, ImpulseTool, KingsCrown, KingsCrown2, LORRIRIAFibonaccis, LORRIRIAPicture, LS12345Label, Linear, LongShortPosition, Marker,
+			MultiLine, ParallelLines, Pencil, Polygon, Polyline, PowerfundyFanTool, PriceChannel, PriceProjection, PriceRetracement, QuadrantLines, RaffRegression,
+			RayLineTool, Rectangle, RectangleFanPlus, RegressionLine, ReverseElliottWaveTool, SemiCircleFibo, SineWave, SmartFib, SpeedLines, SpiralFib, Square,
+			StarLineTool, StaticText, StaticTextX, StaticTextZ, Studies_Line, SymbolObject, TLine, Tape, TextObject, TironeLevels, TrendAngleLine, TrendDown, TrendLine,
+			TrendUp, Triangle, TrianglePattern, UpRyanFib, VerticalLine, VerticalRyanFib, XabcdTools,
+			// The other names the program gives a tool: what the toolbar, menus and shortcuts draw, and what the drawing-in-progress check compares,
+			// are the name its style is kept under (AppDrawingsStyle, the chart settings' Colors tab).
+			HBar = HorizontalLines, HLine = HorizontalLines, HorizontalLine = HorizontalLines, Horizontal_Line = HorizontalLines, Horizontal = HorizontalLines,
+			VBar = VerticalLine, VLine = VerticalLine, Vertical_Line = VerticalLine, Trendline = TrendLine, TrendLineTool = TrendLine,
+			ParallelLine = ParallelLines, Parallel_Lines = ParallelLines, Ellipse = Circle, FreeHand = Freehand, FreeHandDraw = Freehand, TrendAngle = TrendAngleLine,
+			Andrews_Pitchforks = AndrewsPitchfork, ABCD = ABCDTool, ABCDE = ABCDLabel, Tweezer12345 = LS12345Label, StaticTextSequence = LS12345Label,
+			KingsCrownA = KingsCrown, HeadAndShoulder = HeadAndShoulders, ElliottWaveTool = ElliottWave, ExtendedABCD = XabcdTools, XABCD = XabcdTools,
+			FiboRet = FibonacciRetracements, FiboRetracementTool = FibonacciRetracements, FibonacciRetrace = FibonacciRetracements,
+			LORRIRIAFiboRetracement = LORRIRIAFibonaccis, FibonacciRetraceLORRIRIA = LORRIRIAFibonaccis, FiboFan = FibonacciFan, FiboArc = FibonacciArcs,
+			FibonacciArcTool = FibonacciArcs, FiboChannel = FibonacciChannel, FiboChannelTool2Points = FibonacciChannel, FiboExpansion = FibonacciExpansion,
+			FiboTZ = FibonacciTimeZones, FiboTimeZone = FibonacciTimeZones, Text = StaticText, Picture = LORRIRIAPicture, Custom_Image = LORRIRIAPicture,
+			AutoTrendlineUpTool = AppAutoTrendUpTool, AutoSupportLine = AppAutoSupportLineStudy, AutoResistanceLine = AppAutoResistanceLineStudy,
+			AutoPivotLine = AppAutoPivotLineStudy
 		}
 
 		/// <summary>Creates the given class, else the class that draws the type (StudyClasses), else the class named like the type, else a plain LineStudy.</summary>
@@ -84,28 +93,30 @@ namespace ModulusFE.LineStudies
 		public void Reset() { }
 
 		/// <summary>
-		/// The class of each type the chart's toolbar, menus and shortcuts draw whose class is named otherwise (the
-		/// program tests a drawing's class: an image is a CustomImage, a trend line a TrendLine, an ABCD an ABCDTools...).
+		/// The class of each type the chart's toolbar, menus and shortcuts draw whose class is named otherwise or that has
+		/// several names, as ToString gives any one of them (the program tests a drawing's class: an image is a CustomImage,
+		/// a trend line a TrendLine, an ABCD an ABCDTools...).
 		/// </summary>
 		static readonly Dictionary<StudyTypeEnum, Type> StudyClasses = new Dictionary<StudyTypeEnum, Type>
 		{
 			{ StudyTypeEnum.Rectangle, typeof(BarRectangle) }, { StudyTypeEnum.Circle, typeof(Ellipse) },
-			{ StudyTypeEnum.Trendline, typeof(TrendLine) }, { StudyTypeEnum.TrendLineTool, typeof(TrendLine) },
-			{ StudyTypeEnum.HBar, typeof(HorizontalLine) }, { StudyTypeEnum.HLine, typeof(HorizontalLine) },
-			{ StudyTypeEnum.VBar, typeof(VerticalLine) }, { StudyTypeEnum.VLine, typeof(VerticalLine) },
-			{ StudyTypeEnum.FreeHand, typeof(FreeHandDraw) }, { StudyTypeEnum.ABCD, typeof(ABCDTools) },
-			{ StudyTypeEnum.ABCDE, typeof(TextLineStudy) }, { StudyTypeEnum.Tweezer12345, typeof(TextLineStudy) },
-			{ StudyTypeEnum.ExtendedABCD, typeof(XABCD) }, { StudyTypeEnum.HeadAndShoulder, typeof(HeadAndShoulders) },
-			{ StudyTypeEnum.ElliottWaveTool, typeof(ElliottWave) }, { StudyTypeEnum.KingsCrownA, typeof(KingsCrown) },
-			{ StudyTypeEnum.Andrews_Pitchforks, typeof(AndrewsPitchfork) },
-			{ StudyTypeEnum.FiboArc, typeof(FibonacciArcs) }, { StudyTypeEnum.FibonacciArcTool, typeof(FibonacciArcs) },
-			{ StudyTypeEnum.FiboChannel, typeof(FibonacciChannel) }, { StudyTypeEnum.FiboChannelTool2Points, typeof(FibonacciChannel) },
-			{ StudyTypeEnum.FiboExpansion, typeof(FibonacciExpansion) }, { StudyTypeEnum.FiboFan, typeof(FibonacciFan) },
-			{ StudyTypeEnum.FiboRet, typeof(FibonacciRetracements) }, { StudyTypeEnum.FiboRetracementTool, typeof(FibonacciRetracements) },
-			{ StudyTypeEnum.LORRIRIAFiboRetracement, typeof(FibonacciRetracementsLORRIRIA) },
-			{ StudyTypeEnum.FiboTZ, typeof(FibonacciTimeZones) }, { StudyTypeEnum.FiboTimeZone, typeof(FibonacciTimeZones) },
-			{ StudyTypeEnum.Text, typeof(StaticText) }, { StudyTypeEnum.Custom_Image, typeof(CustomImage) },
-			{ StudyTypeEnum.AutoAbcdUpFree, typeof(AutoABCDUpTool) }, { StudyTypeEnum.AutoTrendlineUpTool, typeof(AutoTrendUp) }
+			{ StudyTypeEnum.TrendLine, typeof(TrendLine) }, { StudyTypeEnum.TrendAngleLine, typeof(TrendAngle) },
+			{ StudyTypeEnum.ParallelLines, typeof(ParallelLine) },
+			{ StudyTypeEnum.HorizontalLines, typeof(HorizontalLine) }, { StudyTypeEnum.VerticalLine, typeof(VerticalLine) },
+			{ StudyTypeEnum.Freehand, typeof(FreeHandDraw) }, { StudyTypeEnum.ABCDTool, typeof(ABCDTools) },
+			{ StudyTypeEnum.ABCDLabel, typeof(TextLineStudy) }, { StudyTypeEnum.LS12345Label, typeof(TextLineStudy) },
+			{ StudyTypeEnum.XabcdTools, typeof(XABCD) }, { StudyTypeEnum.HeadAndShoulders, typeof(HeadAndShoulders) },
+			{ StudyTypeEnum.ElliottWave, typeof(ElliottWave) }, { StudyTypeEnum.KingsCrown, typeof(KingsCrown) },
+			{ StudyTypeEnum.AndrewsPitchfork, typeof(AndrewsPitchfork) },
+			{ StudyTypeEnum.FibonacciArcs, typeof(FibonacciArcs) }, { StudyTypeEnum.FibonacciChannel, typeof(FibonacciChannel) },
+			{ StudyTypeEnum.FibonacciExpansion, typeof(FibonacciExpansion) }, { StudyTypeEnum.FibonacciFan, typeof(FibonacciFan) },
+			{ StudyTypeEnum.FibonacciRetracements, typeof(FibonacciRetracements) },
+			{ StudyTypeEnum.LORRIRIAFibonaccis, typeof(FibonacciRetracementsLORRIRIA) },
+			{ StudyTypeEnum.FibonacciTimeZones, typeof(FibonacciTimeZones) },
+			{ StudyTypeEnum.StaticText, typeof(StaticText) }, { StudyTypeEnum.LORRIRIAPicture, typeof(CustomImage) },
+			{ StudyTypeEnum.AppAutoSupportLineStudy, typeof(AutoSupportLine) }, { StudyTypeEnum.AppAutoResistanceLineStudy, typeof(AutoResistanceLine) },
+			{ StudyTypeEnum.AppAutoPivotLineStudy, typeof(AutoPivotLine) }, { StudyTypeEnum.AppAutoTrendUpTool, typeof(AutoTrendUp) },
+			{ StudyTypeEnum.AutoAbcdUpFree, typeof(AutoABCDUpTool) }
 		};
 	}
 
