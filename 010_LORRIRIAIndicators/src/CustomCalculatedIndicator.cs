@@ -433,6 +433,13 @@ namespace LORRIRIA.Indicators
 
             this.IndicatorManager.BeginInvokeInUi(chart =>
             {
+                foreach (var indicator in new CustomIndicator[] { this }.Concat(Twins))
+                {
+                    var values = indicator.Values ?? new double?[0];
+                    for (int i = 0; i < values.Length; i++)
+                        chart.EditValueByRecord(indicator.Name, i, values[i]);
+                }
+                this.IndicatorManager.OnIndicatorNewData();
             });
         }
 

@@ -618,6 +618,11 @@ namespace LORRIRIA.Indicators
                     }
                 }
             }
+
+            foreach (var barColor in newIndicatorBarColors)
+            {
+                StockChartX.BarBrush(barColor.Key, new SolidColorBrush(barColor.Value));
+            }
         }
 
         /// <summary>

@@ -83,6 +83,7 @@ namespace ModulusFE
 		public int SeriesCount => Chart.SeriesCollection.Count(s => s.Panel == this);
 
 		public event EventHandler BeforPanelPaintedEvent;
+		internal void OnBeforPanelPainted() => BeforPanelPaintedEvent?.Invoke(this, System.EventArgs.Empty);
 
 		public void SetShade(string key, DateTime startDate, DateTime endDate, Color color) { }
 		public void ClearPanelShade() { }

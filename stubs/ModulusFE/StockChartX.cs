@@ -2,6 +2,7 @@
 // It works as a data store: timestamps, series values, panels, indicators and line studies with their geometry,
 // settings and anchors, which it saves to bytes and loads back. A drawing the user starts (AddLineStudy, AddArtTool)
 // waits for mouse clicks, which never come here: it stays in progress until CancelDrawing takes it away.
+// Each update raises the panels' BeforPanelPaintedEvent, as a chart paints after it; bar brushes are kept.
 // Rendering, colours, zoom, scrolling, printing and the mouse are inert properties and no-ops.
 using System;
 using System.Collections.Generic;
@@ -20,6 +21,7 @@ namespace ModulusFE
 		readonly List<Series> series = new List<Series>();
 		readonly List<ChartPanel> panels = new List<ChartPanel>();
 		readonly List<LineStudy> lineStudies = new List<LineStudy>();
+		readonly Dictionary<DateTime, Brush> barBrushes = new Dictionary<DateTime, Brush>();
 		int? lastScrollRecord;
 		internal LineStudy drawing;
 		int uniqueName, seriesCounter;
@@ -387,10 +389,13 @@ namespace ModulusFE
 		public PriceStyleEnum PriceStyle { get; set; }
 		public int YAxisWidth { get; set; }
 		public int PanelMinHeight { get; set; }
-		public void BarBrush(DateTime date, Brush brush) { }
-		public void Update() => RecalculateIndicators();
-		public void LightUpdate() { }
-		public void ForceUpdate() => RecalculateIndicators();
+		/// <summary>Keeps the bar's brush (nothing is painted).</summary>
+		public void BarBrush(DateTime date, Brush brush) => barBrushes[date] = brush;
+		public void Update() { RecalculateIndicators(); Paint(); }
+		public void LightUpdate() => Paint();
+		public void ForceUpdate() { RecalculateIndicators(); Paint(); }
+		/// <summary>A chart paints after each update: each panel is told before it would be painted.</summary>
+		void Paint() => panels.ToList().ForEach(p => p.OnBeforPanelPainted());
 		public void RequestPreRender() { }
 		public void Freeze() { }
 		public void Melt() { }

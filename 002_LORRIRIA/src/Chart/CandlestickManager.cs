@@ -74,6 +74,10 @@ namespace LORRIRIA.Chart
 
         void mainPanel_BeforPanelPaintedEvent(object sender, EventArgs e)
         {
+            foreach (var barColor in BarsColor)
+            {
+                _Chart.BarBrush(barColor.Key, new SolidColorBrush(barColor.Value));
+            }
         }
 
         void series_IndicatorPaintedEvent(object sender, EventArgs e)
