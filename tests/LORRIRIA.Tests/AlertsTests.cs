@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -9,10 +8,12 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using LORRIRIA.Auto_Trading_System;
 using LORRIRIA.Chart.Alerts;
+using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
 using ModulusFE;
 using Moq;
 using NUnit.Framework;
+using TradingAPI.MT4Server;
 
 namespace LORRIRIA.Tests
 {
@@ -76,8 +77,8 @@ namespace LORRIRIA.Tests
         [Test]
         public void AlertTradingAction_OrderGoesToTheChosenAccountWithItsStopFromTheQuote()
         {
-            // 2301 is the default account; the alert trades on 2302.
-            Assert.AreEqual("Buy 0.1 EUR/USD on 2302, stop 20 pips below the ask", Run(AlertScenarios.TradingAction));
+            // 2301 is the default account; the alert trades on the shipped 5001.
+            Assert.AreEqual("Buy 0.1 EURUSD on 5001, stop 20 pips below the fill", Run(AlertScenarios.TradingAction));
         }
     }
 
@@ -207,39 +208,34 @@ namespace LORRIRIA.Tests
         }
 
         /// <summary>
-        /// An alert's order action (issue 23): the add-alert window stores the order and the chosen
-        /// accounts on the alert, and when it fires Core.ProcessAlertTradingAction copies the order
-        /// for each account, makes it ready with ATSSystem.PreProcessAtsOrder and has the broker
+        /// An alert's order action (issues 23 and 33): the add-alert window stores the order and the
+        /// chosen accounts on the alert, and when it fires Core.ProcessAlertTradingAction copies the
+        /// order for each account, gives an "[Auto]" symbol the chart's ("EUR/USD"), makes it ready
+        /// with ATSSystem.PreProcessAtsOrder, maps it to the account's symbol and has the broker
         /// place it. Mono loads neither Core (its main window is a WPF ribbon window) nor
         /// AddAlertBaseViewModel (its fields are WPF Visibility values), so this starts from the
-        /// order as Core hands it on for one account, a market buy with a stop 20 pips away: the
-        /// preprocessing turns the stop into a price from the broker's quote, and the broker places
-        /// the order on that account.
+        /// order as Core hands it on for the shipped MT4 account (the MT4 server knows "EURUSD"),
+        /// a market buy with a stop 20 pips away: the preprocessing turns the stop into a price from
+        /// the broker's quote, and the broker places the order on that account.
         /// </summary>
         public static void TradingAction()
         {
-            const string eur = "EUR/USD";
-            var quote = new QuoteData { Symbol = eur, BidPrice = 1.1, AskPrice = 1.1005, PipSize = 0.0001, Date = DateTime.UtcNow, FeedName = "Test" };
-            var feed = new Mock<IDataFeed>();
-            feed.Setup(f => f.AllowedSymbols).Returns(new ReadOnlyCollection<Symbol>(new List<Symbol> { new Symbol { Name = eur } }));
-            feed.Setup(f => f.GetPipSize(It.IsAny<string>())).Returns(0.0001);
-            feed.Setup(f => f.GetLastPrice(It.IsAny<string>())).Returns(quote);
+            TradeServer.QuoteInterval = TimeSpan.FromHours(1);
+            TradeServer.AddAccount("127.0.0.1", 2301, "demo2301", "Default Trader", 10000, 100);
             var broker = new Broker.Broker();
-            broker.SetFeeds(feed.Object, null);
-            var accounts = new[] { "2301", "2302" }.Select(user => new AccountParams { Name = user, BrokerName = Broker.Broker.FOREX_DEMO_BROKER, User = user, Balance = 100000, ServerName = "Demo server", IsDemo = true }).ToList();
+            var accounts = new[] { "2301", "5001" }.Select(user => new AccountParams { Name = user, BrokerName = "MT4 Stand-in", ServerName = "MT4 Stand-in Server", User = user, Password = "demo" + user, Host = "127.0.0.1", Port = 443 }).ToList();
             accounts.ForEach(account => broker.Login(account));
             broker.SetDefaultConnection(accounts[0]);
-            feed.Raise(f => f.OnQuote += null, new LORRIRIA.Interfaces.QuoteEventArgs(quote));
 
-            var order = new AtsOrder { BrokerID = accounts[1].AccountID, Symbol = eur, Type = EOrderType.Market, Side = EOrderSide.Buy, Size = 0.1, SL = 20, SlPriceUnit = EPriceUnit.Pips };
-            var ask = broker.GetQuote(eur).AskPrice;
+            var order = new AtsOrder { BrokerID = accounts[1].AccountID, Symbol = "EUR/USD", Type = EOrderType.Market, Side = EOrderSide.Buy, Size = 0.1, SL = 20, SlPriceUnit = EPriceUnit.Pips };
             if (!ATSSystem.PreProcessAtsOrder(broker, order, false))
                 throw new InvalidOperationException("no quote");
+            order.Symbol = accounts[1].AccountInfo.AllowedSymbols.First(s => s.AreSymbolsEqual(order.Symbol));
             var placed = broker.PlaceOrder(order);
             if (!placed.State)
                 throw new InvalidOperationException(placed.Msg);
             var held = broker.GetOrders(o => o.Ticket == placed.Obj.Ticket).Single();
-            Result(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} on {3}, stop {4} pips below the ask", held.Side, held.Size, held.Symbol, held.BrokerID, Math.Round((ask - held.SL) / 0.0001, 1)));
+            Result(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} on {3}, stop {4} pips below the fill", held.Side, held.Size, held.Symbol, held.BrokerID, Math.Round((held.OpenPrice - held.SL) / 0.0001, 1)));
             broker.Logout();
         }
 

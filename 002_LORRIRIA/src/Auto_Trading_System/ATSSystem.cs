@@ -6,6 +6,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using LORRIRIA.Auto_Trading_System.BreakOut;
 using LORRIRIA.BackTest;
+using LORRIRIA.Helpers;
 using LORRIRIA.Interfaces;
 using LORRIRIA.TradeScript;
 using NLog;
@@ -455,18 +456,20 @@ namespace LORRIRIA.Auto_Trading_System
         /// Turns the order's distances into prices from the broker's quote: a pending order's Rate
         /// (tenths of a pip below the ask for a buy limit, above it for a buy stop, the other way
         /// round from the bid for a sell) unless rateIsPrice, then SL and TP from the rate, or from
-        /// the market for a market order. False when the broker has no quote for the symbol.
+        /// the market for a market order. False when the broker has no quote for the symbol. The
+        /// broker is asked under its own form of the symbol (an alert's order holds the chart's).
         /// </summary>
         internal static bool PreProcessAtsOrder(IBroker broker, AtsOrder order, bool rateIsPrice)
         {
-            var quote = broker.GetQuote(order.Symbol);
+            var symbol = broker.AllowedSymbols.Where(s => s.AreSymbolsEqual(order.Symbol)).OrderBy(s => s != order.Symbol).FirstOrDefault() ?? order.Symbol;
+            var quote = broker.GetQuote(symbol);
             if (quote == null)
                 return false;
-            var orderParams = broker.GetOrderParams(order.Symbol);
+            var orderParams = broker.GetOrderParams(symbol);
             var point = orderParams != null ? orderParams.Point : 0;
             if ((decimal)point == 0)
                 point = order.Symbol.EndsWith("JPY", StringComparison.InvariantCultureIgnoreCase) ? 0.001d : 0.00001d;
-            var lotSize = broker.GetContractSize(order.Symbol) ?? 100000;
+            var lotSize = broker.GetContractSize(symbol) ?? 100000;
 
             if (order.Type == EOrderType.Market)
             {

@@ -473,8 +473,9 @@ namespace LORRIRIA.Auto_Trading_System {
                 // appended so the counts line up before the symbol check below.
                 switch(type) {
                     case ModulusFE.IndicatorType.MovingAverage:
+                        // The group interval: 1 is no grouping.
                         if(indicator.Value.Count == 2) {
-                            indicator.Value.Add("0");
+                            indicator.Value.Add("1");
                         }
                         break;
 

@@ -952,6 +952,8 @@ namespace LORRIRIA.Chart
                             indicatorSeriesName = "ATSLive_" + AtsSystem.Name + "_" + indicatorState.IndicatorType;
                         }
 
+                        // A bare series argument of the script ("close") names the chart's own series ("EURUSD.close").
+                        indicatorState.IndicatorParamStates = indicatorState.IndicatorParamStates.Select(p => new[] { TSHelper.Open, TSHelper.High, TSHelper.Low, TSHelper.Close, TSHelper.Volume }.Contains(p as string, StringComparer.OrdinalIgnoreCase) ? StockChartX.Symbol + "." + p : p).ToList();
                         var ind = _indManager.AddIndicator(indicatorState.IndicatorType, indicatorSeriesName, null, null, null, indicatorState.IndicatorParamStates, null, GlobalCore._appTimeZone, true);
                         _atsIndicatorsList.Add(ind);
                         UpdateIndicatorSeries(indicatorState.Lines, ind.Name, false);
