@@ -97,7 +97,9 @@ namespace LORRIRIA.ActTrader
         private static string ReadBars(PriceServer server, List<BarData> bars, HistoryRequestParams request)
         {
             var selection = request.Selection;
-            var period = (BarPeriod)Enum.Parse(typeof(BarPeriod), selection.Periodicity.ToString());
+            BarPeriod period;
+            if (!Enum.TryParse(selection.Periodicity.ToString(), out period))
+                return string.Format("Unsupported time frame {0} {1}", selection.Interval, selection.Periodicity);
             foreach (var bar in server.GetBars(selection.Symbol, period, selection.Interval, selection.BarsAmount))
                 AddToGroup(bars, bar, request);
             return null;

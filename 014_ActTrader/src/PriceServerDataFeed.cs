@@ -203,7 +203,7 @@ namespace LORRIRIA.ActTrader
         /// <summary>
         /// Answers the request through OnBars on a pool thread. An unknown symbol or a closed
         /// session is an error; else readBars adds the bars from the servers to the list and
-        /// returns null, or returns the error.
+        /// returns null, or returns the error. An error also goes to the journal.
         /// </summary>
         protected void SendHistory(Guid id, ChartSelection selection, Func<PriceServer, List<BarData>, string> readBars)
         {
@@ -218,6 +218,8 @@ namespace LORRIRIA.ActTrader
                     error = "Not connected to " + ServerTitle;
                 else
                     error = readBars(server, bars);
+                if (error != null)
+                    Journal(error, null);
                 var handler = OnBars;
                 if (handler != null)
                     handler(this, new BarsEventArgs(id, bars, error));

@@ -6,7 +6,9 @@
 //   history?symbol={0}&interval={1}&days={2}&session={3}
 //       the symbol's bars of its last <days> dates as CSV rows "yyyy-MM-dd,HH:mm,open,high,low,close,volume"
 //       in New York time, oldest first; session "bars" keeps the regular session (09:30-16:00).
-//       Only the file's own interval (60 minutes) is served; anything else gets an error text.
+//       Interval 60 gives the file's own hourly bars; daily, weekly, monthly and yearly group them
+//       into bars of a day, a week from Sunday, a month or a year, each stamped at 09:30 (the
+//       regular session's open) of its first day. Minute intervals get an error text.
 // It also answers Xignite's last-sale service (XigniteLastSale) at <address>xNASDAQLastSale.asmx.
 // Run "KibotServer <port> <user> <password>" and point the two settings and the Xignite endpoint at
 // the addresses it prints.
@@ -31,6 +33,8 @@ namespace KibotServer
         public static string DataFile = Path.Combine("MarketData", "bars.csv");
 
         private static readonly CultureInfo Ci = CultureInfo.InvariantCulture;
+        private static readonly string[] Intervals = { "60", "daily", "weekly", "monthly", "yearly" };
+        private static readonly TimeSpan SessionOpen = new TimeSpan(9, 30, 0);
         private readonly TimeZoneInfo _newYork = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
         private readonly HttpListener _listener = new HttpListener();
         private readonly List<string[]> _rows;
@@ -110,17 +114,38 @@ namespace KibotServer
 
         private string History(string symbol, string interval, int days, string session)
         {
-            if (interval != "60")
+            if (!Intervals.Contains(interval))
                 return "Interval " + interval + " is not available.";
             var bars = _rows.Where(r => r[0] == symbol)
-                .Select(r => new { Row = r, Time = TimeZoneInfo.ConvertTimeFromUtc(DateTime.ParseExact(r[1], "yyyy-MM-dd HH:mm", Ci), _newYork) })
-                .Where(b => session != "bars" || b.Time.TimeOfDay >= new TimeSpan(9, 30, 0) && b.Time.TimeOfDay < new TimeSpan(16, 0, 0))
+                .Select(r => new { Values = r.Skip(2).Select(v => double.Parse(v, Ci)).ToArray(), Time = TimeZoneInfo.ConvertTimeFromUtc(DateTime.ParseExact(r[1], "yyyy-MM-dd HH:mm", Ci), _newYork) })
+                .Where(b => session != "bars" || b.Time.TimeOfDay >= SessionOpen && b.Time.TimeOfDay < new TimeSpan(16, 0, 0))
                 .ToList();
             if (bars.Count == 0)
                 return "Symbol " + symbol + " not found.";
             var dates = bars.Select(b => b.Time.Date).Distinct().OrderByDescending(d => d).Take(days).ToList();
-            return string.Concat(bars.Where(b => dates.Contains(b.Time.Date))
-                .Select(b => b.Time.ToString("yyyy-MM-dd,HH:mm", Ci) + "," + string.Join(",", b.Row.Skip(2)) + "\r\n"));
+            return string.Concat(bars.Where(b => dates.Contains(b.Time.Date)).GroupBy(b => Start(b.Time, interval))
+                .Select(g => g.Key.ToString("yyyy-MM-dd,HH:mm", Ci) + "," + string.Join(",", new[]
+                {
+                    g.First().Values[0], g.Max(b => b.Values[1]), g.Min(b => b.Values[2]), g.Last().Values[3], g.Sum(b => b.Values[4])
+                }.Select(v => v.ToString(Ci))) + "\r\n"));
+        }
+
+        /// <summary>Opening time of the bar of the interval that holds the hour.</summary>
+        private static DateTime Start(DateTime time, string interval)
+        {
+            switch (interval)
+            {
+                case "60":
+                    return time;
+                case "daily":
+                    return time.Date + SessionOpen;
+                case "weekly":
+                    return time.Date.AddDays(-(int)time.DayOfWeek) + SessionOpen;
+                case "monthly":
+                    return new DateTime(time.Year, time.Month, 1) + SessionOpen;
+                default:
+                    return new DateTime(time.Year, 1, 1) + SessionOpen;
+            }
         }
     }
 }

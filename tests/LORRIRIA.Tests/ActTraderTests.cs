@@ -96,15 +96,22 @@ namespace LORRIRIA.Tests
             Assert.IsNull(_feed.GetLastPrice("EUR/USD"));
         }
 
+        /// <summary>The servers have no second bars: the request is refused, not thrown on the pool thread.</summary>
         [Test]
-        public void HistoryErrors_ComeBackThroughOnBars()
+        public void HistoryErrors_ComeBackThroughOnBarsAndTheJournal()
         {
+            var journal = new BlockingCollection<string>();
+            _feed.DataFeedJournal += (s, e) => journal.Add(e.Msg);
             StringAssert.StartsWith("Not connected", History("EUR/USD", EPeriodicity.Hour, 1, 10).Error);
 
             Login();
             var unknown = History("FOO/BAR", EPeriodicity.Hour, 1, 10);
             Assert.AreEqual("Unknown symbol FOO/BAR", unknown.Error);
             Assert.IsEmpty(unknown.Bars);
+            var seconds = History("EUR/USD", EPeriodicity.Second, 1, 10);
+            Assert.AreEqual("Unsupported time frame 1 Second", seconds.Error);
+            Assert.IsEmpty(seconds.Bars);
+            CollectionAssert.Contains(journal, seconds.Error);
         }
     }
 }
