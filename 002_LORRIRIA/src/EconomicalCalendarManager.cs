@@ -941,6 +941,41 @@ namespace LORRIRIA
 
     private void initState()
     {
+      if (_isStateInit)
+        return;
+      try
+      {
+        if (File.Exists(_settingsFileFullName))
+        {
+          ECTradesOrdersState state = SerializerHelper.XmlDeserialize<ECTradesOrdersState>(File.ReadAllText(_settingsFileFullName));
+          // The events of the history orders are kept in the state; a trade takes the live event of its date.
+          foreach (var order in state.HistoricalOrders)
+            order.EconomicEvent = state.EconomicalEvents.FirstOrDefault(a => a.EventIDUnique == order.EventIDUnique);
+          AddToHistorical(state.HistoricalOrders);
+          lock (_eventTrades)
+          {
+            foreach (var trade in state.Trades)
+            {
+              var economicEvent = GetECEconomicEventByID(trade.EconomicEvent.EventID);
+              if (economicEvent != null && economicEvent.EventIDUnique == trade.EventIDUnique)
+                trade.EconomicEvent = economicEvent;
+              foreach (var order in trade.TradeOrdersSet)
+                order.EventTrade = trade;
+              if (!_eventTrades.ContainsKey(trade.EventIDUnique))
+                _eventTrades.Add(trade.EventIDUnique, new List<ECEconomicEventTrade>());
+              _eventTrades[trade.EventIDUnique].Add(trade);
+              _ordersHolder.AddTradeOrders(trade.TradeOrdersSet);
+            }
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        Logger.ErrorException(null, ex);
+      }
+      _isStateInit = true;
+      OnActiveOrdersUpdated();
+      OnHistoricalOrdersUpdated();
     }
 
     private void InitStateOld()

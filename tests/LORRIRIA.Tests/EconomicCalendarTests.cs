@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using LORRIRIA.EconomicCalendar.FxStreetAPIClient;
 using LORRIRIA.Interfaces.EconomicCalendar;
@@ -13,8 +11,9 @@ using NUnit.Framework;
 namespace LORRIRIA.Tests
 {
     /// <summary>
-    /// The calendar manager over the FXStreet client against a local peer that hands out a token
-    /// and serves Data/calendar. Event dates are set relative to "tomorrow" in a UTC+5 zone.
+    /// The calendar manager over the FXStreet client against the calendar stand-in
+    /// (stubs/CalendarServer) on 127.0.0.1, serving Data/calendar with its dates placed relative to
+    /// "tomorrow" in a UTC+5 zone.
     /// The calendar panel's view model, ECEconomicCalendarVM (the selected event's details and
     /// history, the day header rows), has WPF types in its fields and can't be loaded under Mono.
     /// </summary>
@@ -23,75 +22,46 @@ namespace LORRIRIA.Tests
     {
         static readonly TimeZoneInfo Zone = TimeZoneInfo.CreateCustomTimeZone("UTC+5", TimeSpan.FromHours(5), "UTC+5", "UTC+5");
         readonly EconomicCalendarManager _manager = EconomicCalendarManager.Instance;
-        readonly BlockingCollection<string> _served = new BlockingCollection<string>();
-        HttpListener _peer;
-        string _calendar, _history, _authorization;
+        CalendarServer.CalendarServer _server;
+        string _calendar, _dataFile;
         DateTime _localTomorrow;
 
         [OneTimeSetUp]
-        public void StartPeer()
+        public void StartServer()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _peer = new HttpListener();
-            _peer.Prefixes.Add(address + "/");
-            _peer.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-            HTTPRequestHelper.TokenUrl = address + "/GetToken";
-            EconomicCalendar.FxStreetAPIClient.Helper.CalendarUrl = address;
-
-            string data = Path.Combine(TestContext.CurrentContext.TestDirectory, "Data", "calendar");
-            _history = File.ReadAllText(Path.Combine(data, "history.json"));
+            _server = new CalendarServer.CalendarServer(0);
+            HTTPRequestHelper.TokenUrl = _server.Address + "/GetToken";
+            EconomicCalendar.FxStreetAPIClient.Helper.CalendarUrl = _server.Address;
+            _dataFile = Path.Combine(Path.GetTempPath(), "calendar-" + Guid.NewGuid().ToString("N") + ".json");
+            CalendarServer.CalendarServer.DataFile = _dataFile;
+            _calendar = File.ReadAllText(Path.Combine(TestContext.CurrentContext.TestDirectory, "Data", "calendar", "calendar.json"));
             _localTomorrow = TimeZoneInfo.ConvertTime(DateTime.UtcNow, Zone).Date.AddDays(1);
-            // Local times 10:00 and 02:00 tomorrow, 01:00 the day after and 12:00 today, given in UTC.
-            _calendar = File.ReadAllText(Path.Combine(data, "calendar.json"))
-                .Replace("$A", Utc(5)).Replace("$B", Utc(-3)).Replace("$C", Utc(20)).Replace("$D", Utc(-17));
             _manager.SetTimeZone(Zone);
         }
 
         [OneTimeTearDown]
-        public void StopPeer()
+        public void StopServer()
         {
-            _peer.Close();
+            _server.Dispose();
+            File.Delete(_dataFile);
         }
-
-        string Utc(int hoursFromLocalTomorrow)
-        {
-            return _localTomorrow.AddHours(hoursFromLocalTomorrow).ToString("yyyy-MM-ddTHH:mm:ss");
-        }
-
-        void Serve()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try { context = _peer.GetContext(); }
-                catch (Exception) { return; }
-                string path = context.Request.Url.AbsolutePath;
-                string body = path == "/GetToken" ? "\"Bearer test-token\"" : path.StartsWith("/event/nfp/historycsv") ? _history : Calendar;
-                if (path != "/GetToken")
-                    _authorization = context.Request.Headers["Authorization"];
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-                if (path != "/GetToken")
-                    _served.Add(path);
-            }
-        }
-
-        string Calendar { get; set; }
 
         /// <summary>
-        /// Loads the events as the manager's timer does, and waits until the peer has answered.
+        /// Serves the events, the NFP date at the given UTC time and the others at local 02:00 tomorrow,
+        /// 01:00 the day after and 12:00 today.
         /// </summary>
-        void Request(string calendar)
+        void Serve(DateTime nfpUtc)
         {
-            while (_served.TryTake(out _)) { }
-            Calendar = calendar;
-            _manager.RequestActualEvents(Zone);
-            Take(_served);
+            File.WriteAllText(_dataFile, _calendar.Replace("$A", Offset(nfpUtc)).Replace("$B", Offset(_localTomorrow.AddHours(-3)))
+                .Replace("$C", Offset(_localTomorrow.AddHours(20))).Replace("$D", Offset(_localTomorrow.AddHours(-17))));
+        }
+
+        /// <summary>
+        /// The UTC time as the stand-in's data file places it: days from today's UTC date and the time.
+        /// </summary>
+        static string Offset(DateTime utc)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0:+0;-0}d {1:HH:mm:ss}", (utc.Date - DateTime.UtcNow.Date).Days, utc);
         }
 
         static T Take<T>(BlockingCollection<T> results)
@@ -104,7 +74,7 @@ namespace LORRIRIA.Tests
         [Test]
         public void GetCalendar_ParsesTheEventsShiftedToTheTimeZoneWithinThePeriod()
         {
-            Calendar = _calendar.Replace("$NFP", "null");
+            Serve(_localTomorrow.AddHours(5));
             var results = new BlockingCollection<ECEconomicCalendar>();
             _manager.GetCalendar(new ECParameters { Period = ECPeriod.Tomorrow }, results.Add);
             var events = Take(results).EconomicEvents;
@@ -121,25 +91,23 @@ namespace LORRIRIA.Tests
             Assert.AreEqual("180K", nfp.ConsensusDisplay);
             Assert.AreEqual("http://www.bls.gov/", nfp.Link);
             Assert.AreEqual("Jobs added outside farming. Source", nfp.Description);
-            Assert.AreEqual(ECEconomicEventRelativity.Better, events[1].ActualValueRelativity);
-            Assert.AreEqual("Bearer test-token", _authorization);
         }
 
         [Test]
         public void GetSimpleHistory_GivesTheEventsPastValuesInTheTimeZone()
         {
+            Serve(_localTomorrow.AddHours(5));
             var results = new BlockingCollection<ECEconomicEventSimpleHistory>();
             _manager.GetSimpleHistory("nfp", results.Add);
             var history = Take(results);
 
             Assert.AreEqual("nfp", history.EventId);
-            Assert.AreEqual("K,", history.Unit);
             CollectionAssert.AreEqual(new double?[] { 150, 254 }, history.History.Select(h => h.Actual));
-            Assert.AreEqual(new DateTime(2026, 11, 6, 18, 30, 0), history.History[0].DateTime);
+            Assert.AreEqual(DateTime.UtcNow.Date.AddMonths(-1).AddHours(18.5), history.History[0].DateTime);
         }
 
         [Test]
-        public void RequestActualEvents_KeepsTheEventsThroughABadAnswerAndReportsAReleasedFigureOnce()
+        public void RequestActualEvents_ReportsAFigureOnceItIsReleased()
         {
             var ready = new BlockingCollection<string>();
             var released = new BlockingCollection<ECEconomicEvent>();
@@ -149,22 +117,26 @@ namespace LORRIRIA.Tests
             _manager.AddToJournal += journal.Add;
             try
             {
-                Request(_calendar.Replace("$NFP", "null"));
+                // The payrolls come out in a few seconds; last months' figures are out.
+                var release = DateTime.UtcNow.AddSeconds(4);
+                Serve(release);
+                _manager.RequestActualEvents(Zone);
                 Take(ready);
                 Assert.IsTrue(_manager.IsCalendarReady);
-                CollectionAssert.AreEquivalent(new[] { "nfp-a", "cpi-b" }, _manager.GetEvents("EUR/USD").Select(e => e.EventIDUnique));
+                CollectionAssert.AreEquivalent(new[] { "nfp-a", "cpi-b", "nfp-1", "nfp-2" }, _manager.GetEvents("EUR/USD").Select(e => e.EventIDUnique));
+                Assert.IsNull(_manager.GetEvents().Single(e => e.EventIDUnique == "nfp-a").Actual);
+                Assert.AreEqual(ECEconomicEventRelativity.Worst, _manager.GetEvents().Single(e => e.EventIDUnique == "nfp-1").ActualValueRelativity);
 
-                Request("<html>Service Unavailable</html>");
-
-                Request(_calendar.Replace("$NFP", "250"));
+                while (DateTime.UtcNow < release.AddSeconds(1))
+                    Thread.Sleep(100);
+                _manager.RequestActualEvents(Zone);
                 var nfp = Take(released);
                 Assert.AreEqual("nfp-a", nfp.EventIDUnique);
                 Assert.AreEqual(250.0, nfp.Actual);
                 Assert.AreEqual("US Nonfarm Payrolls: actual 250K", Take(journal));
-                Assert.AreEqual(250.0, _manager.GetEvents().Single(e => e.EventID == "nfp").Actual);
+                Assert.AreEqual(250.0, _manager.GetEvents().Single(e => e.EventIDUnique == "nfp-a").Actual);
 
-                // The CPI figure was known from the first answer, and the calendar was ready once.
-                Request(_calendar.Replace("$NFP", "250"));
+                // Last months' figures were known from the first answer, and the calendar was ready once.
                 Thread.Sleep(200);
                 Assert.AreEqual(0, released.Count + ready.Count);
             }

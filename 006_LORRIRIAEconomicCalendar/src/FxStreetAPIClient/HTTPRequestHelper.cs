@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using fxstreetClient.Model;
 using LORRIRIA.EconomicCalendar.FxStreetAPIClient.Model;
+using LORRIRIA.EconomicCalendar.Properties;
 using Newtonsoft.Json;
 using System.Text;
 using LORRIRIA.Interfaces.EconomicCalendar;
@@ -16,9 +17,9 @@ namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
     public class HTTPRequestHelper
     {
         /// <summary>
-        /// The token service; a run or test may point it at another server.
+        /// The token service (setting TokenUrl); a test may point it at another server.
         /// </summary>
-        public static string TokenUrl = @"http://token-server.example:8090/GetToken";
+        public static string TokenUrl = Settings.Default.TokenUrl;
 
         /// <summary>
         /// Returns an empty string when the token or the data request fails; errorMessage then

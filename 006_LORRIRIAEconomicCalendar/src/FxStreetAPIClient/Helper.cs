@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
+using LORRIRIA.EconomicCalendar.Properties;
 using LORRIRIA.Interfaces.EconomicCalendar;
 
 namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
@@ -13,9 +14,9 @@ namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
     public class Helper
     {
         /// <summary>
-        /// The calendar service every request goes to; a run or test may point it at another server.
+        /// The calendar service every request goes to (setting CalendarUrl); a test may point it at another server.
         /// </summary>
-        public static string CalendarUrl = "http://calendar.fxstreet.com";
+        public static string CalendarUrl = Settings.Default.CalendarUrl;
 
         #region String Creators
 
