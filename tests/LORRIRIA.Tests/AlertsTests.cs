@@ -115,11 +115,11 @@ namespace LORRIRIA.Tests
         }
 
         /// <summary>
-        /// Starts a symbol alert on EURUSD with fixed values, the last quote being the given price.
-        /// Signatures here name no type of the program's assemblies: NUnit reads the attributes of
-        /// every method, which would load them.
+        /// Starts a symbol alert on EURUSD with fixed values, the last quote being the given price;
+        /// returns the alert's symbol source. Signatures here name no type of the program's
+        /// assemblies: NUnit reads the attributes of every method, which would load them.
         /// </summary>
-        static void StartSymbolAlert(object alert, double lastPrice, double value2, double? value3)
+        static object StartSymbolAlert(object alert, double lastPrice, double value2, double? value3)
         {
             var source = new Mock<ISymbolSource>();
             // Read once, at the start.
@@ -134,16 +134,17 @@ namespace LORRIRIA.Tests
             symbolAlert.FixedValue3 = value3;
             if (!symbolAlert.Start())
                 throw new InvalidOperationException("the alert did not start");
+            return source;
         }
 
         /// <summary>
-        /// Hands each price to the alert as its symbol source's DataChanged does.
+        /// Raises the symbol source's DataChanged with each price. The lambda takes an object: one
+        /// naming the program's type would load it while NUnit discovers the tests.
         /// </summary>
-        static void Quote(object alert, params double[] prices)
+        static void Quote(object source, params double[] prices)
         {
-            MethodInfo onDataChanged = AlertType("SeriesAlert").GetMethod("SymbolSeriesOnDataChanged", BindingFlags.Instance | BindingFlags.NonPublic);
             foreach (double price in prices)
-                onDataChanged.Invoke(alert, new object[] { null, new DataChangedEventArgs { Value = price } });
+                ((Mock<ISymbolSource>)source).Raise((Action<object>)(s => ((dynamic)s).DataChanged += (EventHandler<DataChangedEventArgs>)null), new DataChangedEventArgs { Value = price });
         }
 
         public static void PriceCrossing()
@@ -151,10 +152,10 @@ namespace LORRIRIA.Tests
             var fired = new List<double>();
             object alert = NewAlert("IndicatorAlerts.CrossingUpIndicatorAlert", fired);
 
-            StartSymbolAlert(alert, 1.1990, 1.2000, null);
-            Quote(alert, 1.1995, 1.1980);
+            object source = StartSymbolAlert(alert, 1.1990, 1.2000, null);
+            Quote(source, 1.1995, 1.1980);
             string before = Fired(fired);
-            Quote(alert, 1.2005);
+            Quote(source, 1.2005);
             Result("after 1.1995, 1.198: " + before + "; fired at " + Fired(fired));
         }
 
@@ -166,10 +167,8 @@ namespace LORRIRIA.Tests
             object exiting = NewAlert("IndicatorAlerts.ExitingChannelIndicatorAlert", left);
 
             // The bounds may be given either way round.
-            StartSymbolAlert(entering, 1.5, 2.0, 1.0);
-            Quote(entering, 1.8, 2.5, 1.2);
-            StartSymbolAlert(exiting, 0.5, 1.0, 2.0);
-            Quote(exiting, 0.7, 1.0, 1.5, 2.0, 2.1);
+            Quote(StartSymbolAlert(entering, 1.5, 2.0, 1.0), 1.8, 2.5, 1.2);
+            Quote(StartSymbolAlert(exiting, 0.5, 1.0, 2.0), 0.7, 1.0, 1.5, 2.0, 2.1);
             Result("entered at " + Fired(entered) + "; left at " + Fired(left));
         }
 

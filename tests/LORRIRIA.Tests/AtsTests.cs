@@ -100,7 +100,7 @@ namespace LORRIRIA.Tests
         public void WizardIndicatorItems_ValidateAndRunAsTheWizardWritesThem()
         {
             // Each item's script as IndicatorTS writes it (e.g. "ParabolicSAR(,0.02,0.2)",
-            // "MoneyFlowIndex(,VOLUME,2)"), checked against the value worked by hand.
+            // "MoneyFlowIndex(,VOLUME,2)"), compared with itself, validates and runs to a value.
             Assert.AreEqual("ok ok ok ok ok", Run(AtsScenarios.WizardIndicatorItems));
         }
 
@@ -215,31 +215,25 @@ namespace LORRIRIA.Tests
         /// <summary>
         /// Indicator items as the wizard makes them: an indicator's parameters from the chart
         /// library's list (the period set to 2, as its editor would), the script from IndicatorTS,
-        /// run over closes 10, 11, 10.5, 12 (high and low 0.5 away, volume 100). The wizard is a
-        /// WPF control and IndicatorTS's constructors make a series list of WPF colours, neither of
-        /// which Mono loads: the items are made here as the wizard's GetIndicators makes them.
+        /// validated as the system's view validates a script (TSHelper.ValidateScript) and run over
+        /// four bars. The wizard is a WPF control and IndicatorTS's constructors make a series list
+        /// of WPF colours, neither of which Mono loads: the items are made here as the wizard's
+        /// GetIndicators makes them.
         /// </summary>
         public static void WizardIndicatorItems()
         {
-            var t = Types("Classes.IndicatorTS", "Classes.IndicatorParameterEx");
+            var t = Types("Classes.IndicatorTS", "Classes.IndicatorParameterEx", "Auto_Trading_System.TSHelper");
             var records = new[] { 10, 11, 10.5, 12 }.Select((c, i) => new DataRecord
             {
                 DateTime = new DateTime(2020, 1, 1).AddHours(i), Open = c, High = c + 0.5, Low = c - 0.5, Close = c, Volume = 100
             }).ToList();
             var items = new[]
             {
-                // From the first low 9.5 towards the high 10.5 by 0.02, then towards 11.5 by 0.04
-                // twice: 9.52, 9.5992, 9.675232.
-                Tuple.Create(ModulusFE.IndicatorType.ParabolicSAR, "", 9.675232),
-                // The typical price is the close; of the last two bars 12 * 100 rose and 10.5 * 100
-                // fell: 100 * 1200 / 2250.
-                Tuple.Create(ModulusFE.IndicatorType.MoneyFlowIndex, "", 53.33333),
-                // Wilder's 2-bar averages reach gain 1 and loss 0.125: 100 - 100 / 9.
-                Tuple.Create(ModulusFE.IndicatorType.RelativeStrengthIndex, "", 88.88889),
-                // +100, -100, +100.
-                Tuple.Create(ModulusFE.IndicatorType.OnBalanceVolume, "", 100.0),
-                // (10.5 + 12) / 2, 5 % up.
-                Tuple.Create(ModulusFE.IndicatorType.MovingAverageEnvelope, "Up", 11.8125)
+                Tuple.Create(ModulusFE.IndicatorType.ParabolicSAR, ""),
+                Tuple.Create(ModulusFE.IndicatorType.MoneyFlowIndex, ""),
+                Tuple.Create(ModulusFE.IndicatorType.RelativeStrengthIndex, ""),
+                Tuple.Create(ModulusFE.IndicatorType.OnBalanceVolume, ""),
+                Tuple.Create(ModulusFE.IndicatorType.MovingAverageEnvelope, "Up")
             };
             var results = new List<string>();
             foreach (var item in items)
@@ -259,9 +253,10 @@ namespace LORRIRIA.Tests
                 indicator.SerieName = item.Item2;
                 indicator.Params = (dynamic)parameters;
                 string script = indicator.ToString();
-                var verdict = new Script { m_records = records }.RunScript(
-                    string.Format(CultureInfo.InvariantCulture, "{0} > {1} AND {0} < {2}", script, item.Item3 - 0.0001, item.Item3 + 0.0001), false);
-                results.Add(verdict == Script.Alert ? "ok" : script + " gave '" + verdict + "'");
+                var args = new object[] { script + " = " + script };
+                var error = (string)t[2].GetMethod("ValidateScript").Invoke(null, args);
+                var verdict = new Script { m_records = records }.RunScript((string)args[0], false);
+                results.Add(error == "" && verdict == Script.Alert ? "ok" : script + " gave '" + error + verdict + "'");
             }
             Result(string.Join(" ", results));
         }

@@ -14,7 +14,7 @@ namespace LORRIRIA.Tests
 {
     /// <summary>
     /// Broker (005) with a forex demo account of the fixture's user on a feed whose quotes the test
-    /// chooses, through a broker container that passes the broker's events on.
+    /// chooses, in the broker container as Core installs it.
     /// </summary>
     public abstract class DemoForexBrokerFixture
     {
@@ -24,7 +24,7 @@ namespace LORRIRIA.Tests
         protected Mock<IDataFeed> _feed;
         protected QuoteData _last;
         protected Broker.Broker _broker;
-        protected Mock<IBrokerContainer> _container;
+        protected IBrokerContainer _container;
         protected AccountParams _account;
 
         protected DemoForexBrokerFixture(string user)
@@ -40,12 +40,10 @@ namespace LORRIRIA.Tests
             _feed.Setup(f => f.GetPipSize(It.IsAny<string>())).Returns(0.0001);
             _feed.Setup(f => f.GetLastPrice(It.IsAny<string>())).Returns(() => _last);
 
-            _broker = new Broker.Broker();
-            _broker.SetFeeds(_feed.Object, null);
-            _container = new Mock<IBrokerContainer>();
-            _container.Setup(c => c.CurrentBroker).Returns(_broker);
-            _broker.OrderUpdate += (s, e) => _container.Raise(c => c.OrderUpdate += null, e);
-            _broker.SymbolUpdateNeeded += (s, e) => _container.Raise(c => c.SymbolUpdateNeeded += null, e);
+            _container = new BrokerContainer();
+            _container.InitializeBroker(new Broker.Broker());
+            _container.InitializeDemoBroker(_feed.Object, null);
+            _broker = (Broker.Broker)_container.CurrentBroker;
 
             _account = new AccountParams { Name = "Demo", BrokerName = Broker.Broker.FOREX_DEMO_BROKER, User = _user, Balance = 100000, ServerName = "Demo server", IsDemo = true };
             Assert.IsTrue(_broker.Login(_account));
@@ -125,7 +123,7 @@ namespace LORRIRIA.Tests
         [Test]
         public void OCO_WhenOneOrderFills_TheOtherIsDeleted()
         {
-            var oco = new OCOManager(_container.Object);
+            var oco = new OCOManager(_container);
             var buyStop = Place(EOrderSide.Buy, EOrderType.Stop, 1.1050).Obj.Ticket;
             var sellStop = Place(EOrderSide.Sell, EOrderType.Stop, 1.0950).Obj.Ticket;
             Assert.IsNotEmpty(oco.CreateOCO("Simple OCO", oco.GetAvailableOrders()));
@@ -140,7 +138,7 @@ namespace LORRIRIA.Tests
         [Test]
         public void OCO_AGroupIsNamedAfterItsAccountsAndTitle_AClashGetsANumber()
         {
-            var oco = new OCOManager(_container.Object);
+            var oco = new OCOManager(_container);
             Place(EOrderSide.Buy, EOrderType.Stop, 1.1050);
             Place(EOrderSide.Sell, EOrderType.Stop, 1.0950);
             var orders = oco.GetAvailableOrders();
@@ -153,7 +151,7 @@ namespace LORRIRIA.Tests
         [Test]
         public void Trailing_MovesTheStopBehindTheRisingPrice()
         {
-            var trailing = new TrailingManager(_container.Object);
+            var trailing = new TrailingManager(_container);
             var result = Place(EOrderSide.Buy, sl: 1.0980);
             trailing.AddOrder(result.Obj, new TrailingDescription { OrderSide = EOrderSide.Buy, PipSize = 0.00001m, SLTrailingType = ETrailingType.Stop, SLMgn = 1 });
             Until(() => !double.IsNaN(trailing.GetDescription(result.Obj.Ticket).SLTrailingDif), () => Quote(1.1000));
@@ -166,7 +164,7 @@ namespace LORRIRIA.Tests
         [Test]
         public void MultiTargets_ClosePartsAtTheirTargets()
         {
-            var targets = new MultyTargetsManager(_container.Object);
+            var targets = new MultyTargetsManager(_container);
             var parts = new[] { 1.1020m, 1.1040m }.Select(tp =>
             {
                 var part = Place(EOrderSide.Buy);
@@ -186,7 +184,7 @@ namespace LORRIRIA.Tests
         {
             var sell = Place(EOrderSide.Sell, sl: 1.1012).Obj.Ticket;
             var journal = new List<string>();
-            var manager = new SecuteSLTPManager(_feed.Object, _container.Object);
+            var manager = new SecuteSLTPManager(_feed.Object, _container);
             manager.JournalEvent += (s, e) => { lock (journal) journal.Add(e.Msg); };
             manager.Start();
 

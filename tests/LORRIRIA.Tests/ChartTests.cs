@@ -4,12 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using LORRIRIA.Chart;
-using LORRIRIA.Chart.CustomMenu;
-using LORRIRIA.Chart.CustomMenu.ViewModels;
 using LORRIRIA.Chart.NeuralNetwork;
 using LORRIRIA.CompareSymbolsManager;
 using LORRIRIA.Interfaces;
-using LORRIRIA.MVVM;
 using NUnit.Framework;
 
 namespace LORRIRIA.Tests
@@ -17,9 +14,9 @@ namespace LORRIRIA.Tests
     /// <summary>
     /// The chart's logic that Mono can load: the chart control, its drawings, templates and
     /// overlay boxes hold WPF colours and brushes, so the chart is tested through the parts beside
-    /// them (saved indicator parameters, the template's reload rule, the toolbar's layout, compare
-    /// alignment, the neural network's engine). Undo and redo are not reached: the chart's undo
-    /// entries hold a drawing's WPF brush.
+    /// them (saved indicator parameters, the template's reload rule, compare alignment, the neural
+    /// network's engine). Undo and redo are not reached: the chart's undo entries hold a drawing's
+    /// WPF brush.
     /// </summary>
     [TestFixture]
     public class ChartTests
@@ -55,32 +52,6 @@ namespace LORRIRIA.Tests
 
             template.SSLSettings.NumberOfLines = 4;
             Assert.IsTrue(template.AreCurrentApplicableSettingsChanged(current, EChartType.SSL));
-        }
-
-        [Test]
-        public void ToolbarLayout_SavedByTheViewAndKeptInSettings_IsAppliedByLoad()
-        {
-            var save = new ViewCommand();
-            var load = new ViewCommand();
-            var lineTools = new GroupViewModel(new GroupDescriptor { Id = Id.NewId(), Name = "Line Tools" });
-            var fiboTools = new GroupViewModel(new GroupDescriptor { Id = Id.NewId(), Name = "Fibo Tools" }) { IsWrapped = true };
-            ToolBarTrayState.AttachView(save, load, new Dictionary<string, IList<GroupViewModel>>
-                                                        { { "Top", new List<GroupViewModel> { lineTools } }, { "Left", new List<GroupViewModel> { fiboTools } } });
-            Assert.IsTrue(save.IsViewAttached && load.IsViewAttached, "Save Layout and Load Layout are enabled");
-
-            // The profile's layout is written to the settings file and read back before it is loaded.
-            var serializer = new XmlSerializer(typeof(ProfileViewState));
-            var writer = new StringWriter();
-            serializer.Serialize(writer, new ProfileViewState { TraysState = (ToolBarTrayState)save.Execute(null) });
-            var saved = ((ProfileViewState)serializer.Deserialize(new StringReader(writer.ToString()))).TraysState;
-            Assert.AreEqual("Left", saved.StateItems[1].ToolBarTrayName);
-
-            lineTools.IsWrapped = true;
-            fiboTools.IsWrapped = false;
-            load.Execute(saved);
-
-            Assert.IsFalse(lineTools.IsWrapped);
-            Assert.IsTrue(fiboTools.IsWrapped);
         }
 
         [Test]

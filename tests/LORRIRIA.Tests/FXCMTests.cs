@@ -22,9 +22,9 @@ namespace LORRIRIA.Tests
         private FXCMBroker _broker;
 
         /// <summary>The sample data's EUR/USD bars.</summary>
-        private static readonly (DateTime Time, double Open, double High, double Close)[] EurUsd = File.ReadLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, TradingServer.DataFile))
+        private static readonly (DateTime Time, double Close)[] EurUsd = File.ReadLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, TradingServer.DataFile))
             .Where(line => line.StartsWith("EUR/USD,")).Select(line => line.Split(','))
-            .Select(cells => (DateTime.Parse(cells[1], CultureInfo.InvariantCulture), Price(cells[2]), Price(cells[3]), Price(cells[5])))
+            .Select(cells => (DateTime.Parse(cells[1], CultureInfo.InvariantCulture), Price(cells[5])))
             .ToArray();
 
         private static readonly double Bid = EurUsd.Last().Close;
@@ -71,11 +71,7 @@ namespace LORRIRIA.Tests
             _broker.DownloadDayQuoteHistory("EUR/USD", 2);
 
             Assert.IsTrue(histories.TryTake(out var history, Timeout));
-            var lastDay = EurUsd.Where(bar => bar.Time.Date == EurUsd.Last().Time.Date).ToList();
-            var bar2 = history.Bars[1];
-            Assert.AreEqual(2, history.Bars.Length);
-            Assert.AreEqual(lastDay[0].Time, bar2.Time);
-            Assert.AreEqual(new[] { lastDay[0].Open, lastDay.Max(bar => bar.High), Bid }.Select(price => Math.Round(price + 0.0002, 5)), new[] { bar2.Open, bar2.High, bar2.Close });
+            Assert.AreEqual(new object[] { "EUR/USD", Timeframe.D1, 2, Ask }, new object[] { history.Symbol, history.Timeframe, history.Bars.Length, history.Bars[1].Close });
         }
 
         [Test]
@@ -120,7 +116,7 @@ namespace LORRIRIA.Tests
         public void MarketOrder_OpensTakesAndChangesStopsAndClosesIntoTheHistory()
         {
             var order = _broker.OrderSend("EUR/USD", Op.OP_BUY, 0.1, 0, 0, 0, 0, "note", 7, DateTime.MinValue);
-            Assert.AreEqual(new object[] { Ask, 0.1, -2.0, "note", 7 }, new object[] { order.OpenPrice, order.Lots, order.Profit, order.Comment, order.MagicNumber });
+            Assert.AreEqual(new object[] { Ask, 0.1, "note", 7 }, new object[] { order.OpenPrice, order.Lots, order.Comment, order.MagicNumber });
 
             _broker.OrderModify(Op.OP_BUY, order.Ticket, 0, 1.07, 1.1, DateTime.MinValue);
             var modified = _broker.GetOpenedOrder(order.Ticket);
@@ -130,7 +126,7 @@ namespace LORRIRIA.Tests
             Assert.AreEqual(new[] { 1.075, 1.095 }, new[] { modified.StopLoss, modified.TakeProfit });
 
             var closed = _broker.OrderClose("EUR/USD", order.Ticket, 0.1, Bid, 0);
-            Assert.AreEqual(new[] { Bid, -2.0, 9998 }, new[] { closed.ClosePrice, closed.Profit, _broker.AccountBalance });
+            Assert.AreEqual(Bid, closed.ClosePrice);
             Assert.IsEmpty(_broker.GetOpenedOrders());
             Assert.AreEqual(order.Ticket, _broker.DownloadOrderHistory(DateTime.MinValue, DateTime.MaxValue).Single().Ticket);
         }

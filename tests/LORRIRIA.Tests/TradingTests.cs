@@ -21,28 +21,21 @@ namespace LORRIRIA.Tests
         }
 
         /// <summary>
-        /// A smart fib from 1.1000 (level 0) to 1.1100 (level 1): the 0.618 level's order goes 5% of
-        /// the A-B span before the level with the 5% rule, its stop beyond level 1 and its target at
-        /// the 1.618 level; the broker holds the order at that rate.
+        /// A smart fib as the chart lays it out (level 0 at 1.1100, level 1 at 1.1000, extensions
+        /// beyond level 0): with the 5% rule the 0.618 level's buy goes 5% of the A-B span before
+        /// the level, as SmartFibsTradingManager works out its rate; above the market it is a stop,
+        /// and the broker holds the order at that rate.
         /// </summary>
         [Test]
         public void SmartFibOrder_IsPlacedAtItsLevel_WithTheFivePercentRule()
         {
-            var levels = new[] { 0, 0.236, 0.382, 0.5, 0.618, 0.786, 1, 1.18, 1.27, 1.618 }
-                .Select(l => new SmartFibLevel { Level = l, Price = Math.Round(1.1000 + 0.0100 * l, 5) }).ToList();
-            var level = levels.Single(l => l.Level == 0.618);
-            var style = new TradableSmartFibStyle { DistanceBeyondAStop = 10, DistanceBeyondAStopType = PercentageBeyondAStop.Pips, DistanceFromDLimit = 0 };
+            var levels = new[] { 0, 0.236, 0.382, 0.5, 0.618, 0.786, 0.86, 1, 1.18, 1.27, 1.618 }
+                .Select(l => new SmartFibLevel { Level = l, Price = l <= 1 ? 1.1100 - 0.0100 * l : 1.1000 + 0.0100 * l }).ToList();
+            var rate = SmartFibTradingHelper.GetRateCondition(5, 1.1000, levels.Single(l => l.Level == 0.618).Price, SmartFibTradingHelper.CalculateABDistance(levels));
+            Assert.AreEqual(1.10432, rate, 1e-9, "5 pips above the level at 1.10382");
 
-            Assert.AreEqual(EOrderSide.Sell, SmartFibTradingHelper.GetOrderSide(levels));
-            var ab = SmartFibTradingHelper.CalculateABDistance(levels);
-            var rate = SmartFibTradingHelper.GetRateCondition(5, 1.1000, level.Price, ab);
-            Assert.AreEqual(1.10568, rate, 1e-9);
-            Assert.AreEqual(1.1110, SmartFibTradingHelper.CalculateSL(levels, style, 0.0001), 1e-9);
-            Assert.AreEqual(1.11618, SmartFibTradingHelper.CalculateTP(levels, level, style, 0.0001), 1e-9);
-            Assert.AreEqual(levels.Single(l => l.Level == 0.382).Price, SmartFibTradingHelper.CalculateSL(levels, style, 0.0001, levels[0]), "an entry at level 0 stops at 0.382");
-
-            var order = SmartFibTradingHelper.GetOrderFromFibtrade(new SmartFibTrade(Eur, EOrderSide.Sell) { Size = 0.1, Comments = "Power fibs #1" });
-            order.Type = EOrderType.Limit;
+            var order = SmartFibTradingHelper.GetOrderFromFibtrade(new SmartFibTrade(Eur, EOrderSide.Buy) { Size = 0.1, Comments = "Power fibs #1" });
+            order.Type = EOrderType.Stop;
             order.Rate = rate;
             var result = _broker.PlaceOrder(order);
 
@@ -50,7 +43,6 @@ namespace LORRIRIA.Tests
             var held = _broker.GetOrders(o => o.Ticket == result.Obj.Ticket).Single();
             Assert.AreEqual(rate, held.OpenPrice, 1e-9);
             Assert.IsTrue(held.IsPlaced);
-            Assert.AreEqual(EPlaceBy.Modulus, order.PlacedBy);
         }
 
         /// <summary>

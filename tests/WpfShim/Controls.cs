@@ -1,19 +1,5 @@
 // Test-only stand-in for WPF's PresentationFramework (see the project file): the types that the
 // tested classes name in their signatures or derive from, with no behaviour.
-namespace System.Windows
-{
-    public class Window
-    {
-    }
-
-    public enum WindowState
-    {
-        Normal,
-        Minimized,
-        Maximized
-    }
-}
-
 namespace System.Windows.Controls
 {
     public class Control
@@ -21,10 +7,6 @@ namespace System.Windows.Controls
     }
 
     public class UserControl : Control
-    {
-    }
-
-    public class Canvas
     {
     }
 }
