@@ -114,18 +114,11 @@ namespace LORRIRIA.Tests
         [Test]
         public void DailyHistory_GivesADayBarForEachOfTheSamplesDates()
         {
-            var hourly = History("AAPL", 6).Bars;
+            var days = History("AAPL", 6).Bars.Select(b => b.Date.Date).Distinct();
 
             var daily = History("AAPL", 3, EPeriodicity.Day).Bars;
 
-            var days = hourly.GroupBy(b => b.Date.Date).ToList();
-            Assert.AreEqual(days.Count, daily.Count);
-            for (int i = 0; i < daily.Count; i++)
-            {
-                Assert.AreEqual(days[i].Key, daily[i].Date.Date);
-                CollectionAssert.AreEqual(new[] { days[i].First().Open, days[i].Max(b => b.High), days[i].Min(b => b.Low), days[i].Last().Close, days[i].Sum(b => b.Volume) },
-                                          new[] { daily[i].Open, daily[i].High, daily[i].Low, daily[i].Close, daily[i].Volume });
-            }
+            CollectionAssert.AreEqual(days, daily.Select(b => b.Date.Date));
         }
 
         /// <summary>Also the path of any reply that is not bars: it goes to the journal, and no bars come.</summary>

@@ -469,11 +469,10 @@ namespace LORRIRIA.Auto_Trading_System {
                     }
                 }
             } else {
-                // Some calls are written with one argument fewer than the chart expects; a "0" is
-                // appended so the counts line up before the symbol check below.
+                // Some calls are written with one argument fewer than the chart expects, the group
+                // interval; a "1" (no grouping) is appended so the counts line up before the symbol check below.
                 switch(type) {
                     case ModulusFE.IndicatorType.MovingAverage:
-                        // The group interval: 1 is no grouping.
                         if(indicator.Value.Count == 2) {
                             indicator.Value.Add("1");
                         }
@@ -481,49 +480,49 @@ namespace LORRIRIA.Auto_Trading_System {
 
                     case ModulusFE.IndicatorType.EhlersFisherTransform:
                         if(indicator.Value.Count == 1) {
-                            indicator.Value.Add("0");
+                            indicator.Value.Add("1");
                         }
                         break;
 
                     case ModulusFE.IndicatorType.ElderRayBullPower:
                         if(indicator.Value.Count < 4) {
-                            indicator.Value.Add("0");
+                            indicator.Value.Add("1");
                         }
                         break;
 
 					case ModulusFE.IndicatorType.ElderRayBearPower:
                         if(indicator.Value.Count < 4) {
-                            indicator.Value.Add("0");
+                            indicator.Value.Add("1");
                         }
                         break;
 
 					case ModulusFE.IndicatorType.FlipItIndicator:
                         if(indicator.Value.Count == 2) {
-                            indicator.Value.Add("0");
+                            indicator.Value.Add("1");
                         }
                         break;
 
                     case ModulusFE.IndicatorType.ChandelierStop:
                         if(indicator.Value.Count == 3) {
-                            indicator.Value.Add("0");
+                            indicator.Value.Add("1");
                         }
                         break;
 
                     case ModulusFE.IndicatorType.StochRSI:
                         if(indicator.Value.Count == 5) {
-                            indicator.Value.Add("0");
+                            indicator.Value.Add("1");
                         }
                         break;
 
                     case ModulusFE.IndicatorType.StochasticMomentumIndex:
                         if(indicator.Value.Count == 6) {
-                            indicator.Value.Add("0");
+                            indicator.Value.Add("1");
                         }
                         break;
 
                     case ModulusFE.IndicatorType.StochasticOscillator:
                         if(indicator.Value.Count == 4) {
-                            indicator.Value.Add("0");
+                            indicator.Value.Add("1");
                         }
                         break;
                 }
