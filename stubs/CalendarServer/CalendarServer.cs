@@ -24,12 +24,10 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using fxstreetClient.Model;
 using Newtonsoft.Json;
+using StandInServers;
 
 namespace CalendarServer
 {
@@ -42,31 +40,24 @@ namespace CalendarServer
 
         private static readonly CultureInfo Ci = CultureInfo.InvariantCulture;
         private static readonly Regex Offset = new Regex(@"^([+-]\d+)(d|mo) (\d\d:\d\d(:\d\d)?)$");
-        private readonly HttpListener _listener = new HttpListener();
         private readonly string _token = "Bearer " + Guid.NewGuid().ToString("N");
+        private readonly LoopbackListener _http;
 
         /// <summary>Starts serving; port 0 takes a free one.</summary>
         public CalendarServer(int port)
         {
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            Address = "http://127.0.0.1:" + port;
-            _listener.Prefixes.Add(Address + "/");
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            _http = new LoopbackListener(port, Reply);
         }
 
         /// <summary>The calendar's address, e.g. "http://127.0.0.1:8088"; the token's is Address + "/GetToken".</summary>
-        public string Address { get; private set; }
+        public string Address
+        {
+            get { return _http.Address.TrimEnd('/'); }
+        }
 
         public void Dispose()
         {
-            _listener.Close();
+            _http.Dispose();
         }
 
         public static void Main(string[] args)
@@ -79,50 +70,28 @@ namespace CalendarServer
             }
         }
 
-        private void Serve()
+        private string Reply(HttpListenerContext context)
         {
-            while (true)
+            var request = context.Request;
+            if (request.Url.AbsolutePath == "/GetToken")
+                return JsonConvert.SerializeObject(_token);
+            if (request.Headers["Authorization"] != _token)
             {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                var request = context.Request;
-                int status = 200;
-                string reply;
-                if (request.Url.AbsolutePath == "/GetToken")
-                    reply = JsonConvert.SerializeObject(_token);
-                else if (request.Headers["Authorization"] != _token)
-                {
-                    status = 401;
-                    reply = "A valid token is needed.";
-                }
-                else
-                {
-                    try
-                    {
-                        reply = Answer(request.Url.AbsolutePath, request.QueryString);
-                        if (reply == null)
-                        {
-                            status = 404;
-                            reply = "Not found.";
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        status = 500;
-                        reply = ex.Message;
-                    }
-                }
-                context.Response.StatusCode = status;
-                var bytes = Encoding.UTF8.GetBytes(reply);
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                context.Response.StatusCode = 401;
+                return "A valid token is needed.";
+            }
+            try
+            {
+                var reply = Answer(request.Url.AbsolutePath, request.QueryString);
+                if (reply != null)
+                    return reply;
+                context.Response.StatusCode = 404;
+                return "Not found.";
+            }
+            catch (Exception ex)
+            {
+                context.Response.StatusCode = 500;
+                return ex.Message;
             }
         }
 

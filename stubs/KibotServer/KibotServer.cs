@@ -18,9 +18,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
+using StandInServers;
 
 namespace KibotServer
 {
@@ -36,11 +34,11 @@ namespace KibotServer
         private static readonly string[] Intervals = { "60", "daily", "weekly", "monthly", "yearly" };
         private static readonly TimeSpan SessionOpen = new TimeSpan(9, 30, 0);
         private readonly TimeZoneInfo _newYork = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
-        private readonly HttpListener _listener = new HttpListener();
         private readonly List<string[]> _rows;
         private readonly string _user;
         private readonly string _password;
         private readonly XigniteLastSale _xignite;
+        private readonly LoopbackListener _http;
 
         /// <summary>Starts serving; port 0 takes a free one.</summary>
         public KibotServer(int port, string user, string password)
@@ -50,25 +48,18 @@ namespace KibotServer
             _rows = File.ReadLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DataFile)).Skip(1)
                 .Select(line => line.Split(',')).ToList();
             _xignite = new XigniteLastSale(_rows, _newYork);
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            Address = "http://127.0.0.1:" + port + "/";
-            _listener.Prefixes.Add(Address);
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            _http = new LoopbackListener(port, Answer);
         }
 
         /// <summary>Base address, e.g. "http://127.0.0.1:8080/".</summary>
-        public string Address { get; private set; }
+        public string Address
+        {
+            get { return _http.Address; }
+        }
 
         public void Dispose()
         {
-            _listener.Close();
+            _http.Dispose();
         }
 
         public static void Main(string[] args)
@@ -82,34 +73,17 @@ namespace KibotServer
             }
         }
 
-        private void Serve()
+        private string Answer(HttpListenerContext context)
         {
-            while (true)
+            var query = context.Request.QueryString;
+            if (context.Request.Url.AbsolutePath == XigniteLastSale.Path)
             {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                var query = context.Request.QueryString;
-                string reply;
-                if (context.Request.Url.AbsolutePath == XigniteLastSale.Path)
-                {
-                    context.Response.ContentType = "text/xml; charset=utf-8";
-                    reply = _xignite.Answer(context.Request.InputStream);
-                }
-                else
-                    reply = context.Request.Url.AbsolutePath == "/login"
-                        ? (query["user"] == _user && query["password"] == _password ? "1: " + _user : "Invalid user or password.")
-                        : History(query["symbol"], query["interval"], int.Parse(query["days"]), query["session"]);
-                var bytes = Encoding.UTF8.GetBytes(reply);
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                context.Response.ContentType = "text/xml; charset=utf-8";
+                return _xignite.Answer(context.Request.InputStream);
             }
+            return context.Request.Url.AbsolutePath == "/login"
+                ? (query["user"] == _user && query["password"] == _password ? "1: " + _user : "Invalid user or password.")
+                : History(query["symbol"], query["interval"], int.Parse(query["days"]), query["session"]);
         }
 
         private string History(string symbol, string interval, int days, string session)
