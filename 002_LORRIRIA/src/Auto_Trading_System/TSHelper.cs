@@ -40,7 +40,7 @@ namespace LORRIRIA.Auto_Trading_System {
         /// Several names share one chart type; for example BBT, BBM and BBB all map to
         /// BollingerBands, so the band a script named is not kept.
         /// </summary>
-        public static readonly Dictionary<string, ModulusFE.IndicatorType> TsIndicator2SCXIndicatorMap = new Dictionary<string, ModulusFE.IndicatorType>() {
+        public static readonly Dictionary<string, ModulusFE.IndicatorType> TsIndicator2SCXIndicatorMap = new Dictionary<string, ModulusFE.IndicatorType>(StringComparer.OrdinalIgnoreCase) {
         {"R2", ModulusFE.IndicatorType.R2Indicator },
 			{"RSQUARED", ModulusFE.IndicatorType.R2Indicator },
 			{"SLOPE",ModulusFE.IndicatorType.SlopeIndicator},
@@ -274,7 +274,7 @@ namespace LORRIRIA.Auto_Trading_System {
 			{ "ICloud",ModulusFE.IndicatorType.IchimokuIndicator},
         };
 
-        private static readonly Dictionary<string, List<MapRecord>> _ts2scxMap = new Dictionary<string, List<MapRecord>>();
+        private static readonly Dictionary<string, List<MapRecord>> _ts2scxMap = new Dictionary<string, List<MapRecord>>(StringComparer.OrdinalIgnoreCase);
 
         public static List<DataRecord> _fakeRecords;
 
@@ -454,8 +454,7 @@ namespace LORRIRIA.Auto_Trading_System {
             IndicatorState indicatorState = new IndicatorState { IndicatorType = type };
 
             List<MapRecord> mapRecords;
-            // This lookup uses the upper-cased name, so map keys must be stored in upper case to
-            // be found.
+            // This lookup ignores case, so a mixed-case key such as ChaikinMoneyFlow is found.
             if(_ts2scxMap.TryGetValue(indicator.Key.ToUpper(), out mapRecords)) {
                 for(int i = 0; i < mapRecords.Count; i++) {
                     if(mapRecords[i].ParamIndex != null) {
