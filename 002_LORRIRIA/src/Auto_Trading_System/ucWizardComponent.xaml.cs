@@ -53,11 +53,13 @@ namespace LORRIRIA.Auto_Trading_System
 
                 if (obj1Item != null)
                 {
+                    obj1Item.Obj = this._row.Obj1;
                     this.cbxObject1.SelectedItem = obj1Item;
                     this.prevObj1 = this.cbxObject1.SelectedItem as Item;
                 }
                 if (obj2Item != null)
                 {
+                    obj2Item.Obj = this._row.Obj2;
                     this.cbxObject2.SelectedItem = obj2Item;
                     this.prevObj2 = this.cbxObject2.SelectedItem as Item;
                 }
@@ -136,7 +138,9 @@ namespace LORRIRIA.Auto_Trading_System
             // Each side gets its own list, built by its own call. Editing an item's settings
             // through the dialog then changes only that side.
             this._items1 = this.GetObjectItemsSource();
+            var cspView1 = this._cspCollectionView1;
             this._items2 = this.GetObjectItemsSource();
+            this._cspCollectionView1 = cspView1;
 
             this._collectionView1 = new ListCollectionView(this._items1);
             this._collectionView1.GroupDescriptions.Add(new PropertyGroupDescription("Category"));
@@ -216,7 +220,8 @@ namespace LORRIRIA.Auto_Trading_System
 
             // ToList gives each pattern-only view its own list, so the two views do not share
             // filtering or currency. The views hold only the candlestick pattern values. The
-            // second call to this method replaces the views made by the first.
+            // second call to this method replaces the views made by the first; InitalizeComboBoxes
+            // keeps the first call's left view, built from the left list's items.
             this._cspCollectionView1 = new ListCollectionView(list.ToList());
             this._cspCollectionView2 = new ListCollectionView(list.ToList());
 
