@@ -34,7 +34,7 @@ namespace LORRIRIA.Auto_Trading_System
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
             if (_action == PasswordAction.Change)
-                if (_old.Equals(pbOld.Password, StringComparison.InvariantCultureIgnoreCase) == false)
+                if (_old.Equals(pbOld.Password, StringComparison.Ordinal) == false)
                 {
                     MessageBox.Show("Current password is not correct.", "Warning", MessageBoxButton.OK,
                                   MessageBoxImage.Exclamation);
