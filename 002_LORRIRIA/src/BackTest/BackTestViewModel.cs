@@ -348,6 +348,7 @@ namespace LORRIRIA.BackTest
                 else if (alert.TradingAction is BasketOrderAction)
                 {
                     var basketOrder = ((BasketOrderAction)alert.TradingAction).BasketOrder;
+                    if (basketOrder == null) continue;
                     foreach (var s in basketOrder.Buy)
                     {
                         _symbols.Add(s);
@@ -517,16 +518,15 @@ namespace LORRIRIA.BackTest
 
                 // For each series, keep data from the last bar at or before commonStartTime, found
                 // by testing consecutive pairs. With bars at 10:00, 10:05 and 10:10 and a common
-                // start of 10:07, the series keeps 10:05 onward. Reaching index Count-2 without a
-                // match leaves the series empty, so the pair ending at the last bar is never
-                // tested.
+                // start of 10:07, the series keeps 10:05 onward. Reaching the last index without a
+                // match keeps only the last bar.
                 foreach (var pair in _symbol2bars)
                 {
                     for (int i = 0; i < pair.Value.Count; i++)
                     {
-                        if (i == pair.Value.Count - 2)
+                        if (i == pair.Value.Count - 1)
                         {
-                            xxx[pair.Key] = new List<BarData>();
+                            xxx[pair.Key] = pair.Value.Skip(i).ToList();
                             break;
                         }
 
@@ -794,7 +794,7 @@ namespace LORRIRIA.BackTest
                     }
 
                     // For pending orders, Rate holds a distance and is turned into a price from
-                    // the last quote of the selected Symbol. A buy limit with Rate 50, pipSize
+                    // the last quote of the order's symbol. A buy limit with Rate 50, pipSize
                     // 0.0001 and ask 1.2000 becomes 1.2000 - 50*0.0001/10 = 1.1995. Limits go
                     // below the ask for buys and above the bid for sells; stops do the opposite.
                     if (order.Type != EOrderType.Market)
@@ -802,7 +802,7 @@ namespace LORRIRIA.BackTest
                         var quote = new ManualResetEvent(false);
                         QuoteData resultQuote = null;
                         _core.DataManager.ResendLastQuote(
-                            Symbol,
+                            order.Symbol,
                             (o) =>
                             {
                                 resultQuote = o;
