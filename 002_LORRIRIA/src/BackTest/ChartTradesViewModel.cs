@@ -41,7 +41,8 @@ namespace LORRIRIA.BackTest {
             foreach (var symbol in input.Symbol2Bars.Keys) {
                 //add a trade history for this symbol
                 double pipSize = 0.0001;
-                input.Symbol2PipSize.TryGetValue(symbol, out pipSize);
+                if (!input.Symbol2PipSize.TryGetValue(symbol, out pipSize))
+                    pipSize = 0.0001;
                 var tradeHistory = new TradeHistory { Symbol = symbol, Bars = input.Symbol2Bars[symbol], MainSymbol2Indicators = input.MainSymbol2Indicators, PipSize = pipSize};
                 
                 //open orders
