@@ -84,7 +84,7 @@ namespace LORRIRIA.Behaviors
 
             var request = new Request {NewValue = AssociatedObject.SelectedItem};
             // If the command cannot run, the new selection is accepted without asking it.
-            if(!ChangeRequestCommand.CanExecute(SelectedItem))
+            if(!ChangeRequestCommand.CanExecute(request))
             {
                 UpdateInnerValue();
                 return;
