@@ -286,6 +286,7 @@ namespace LORRIRIA.Chart.Alerts
 			IsStopped = true;
 			WasRunning = false;
 			_frequencyTimer.Stop();
+			_expiryTimer.Stop();
 			OnStatusChanged();
 		}
 
@@ -415,6 +416,13 @@ namespace LORRIRIA.Chart.Alerts
 		private void ExpiryTimerOnElapsed(object sender, System.Timers.ElapsedEventArgs elapsedEventArgs)
 		{
 			if (IsStopped) return;
+			if (HasExpiryDate && ExpiryDateUtc.HasValue && ExpiryDateUtc.Value > DateTime.UtcNow)
+			{
+				var remaining = (ExpiryDateUtc.Value - DateTime.UtcNow).TotalMilliseconds;
+				_expiryTimer.Interval = Math.Max(1, Math.Min(remaining, int.MaxValue));
+				_expiryTimer.Start();
+				return;
+			}
 			Stop();
 		}
 		
