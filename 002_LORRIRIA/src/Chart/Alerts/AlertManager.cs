@@ -397,9 +397,9 @@ namespace LORRIRIA.Chart.Alerts
 
         public List<string> GetSymbols(string symbol)
         {
-            // SingleOrDefault throws if more than one symbol shares the name. An unknown or null
-            // name yields null here.
-            var indexSymbol = Core.GlobalCore.DataManager.AllSymbols.SingleOrDefault(symbol1 => symbol1.Name == symbol);
+            // FirstOrDefault takes the first match if more than one symbol shares the name. An
+            // unknown or null name yields null here.
+            var indexSymbol = Core.GlobalCore.DataManager.AllSymbols.FirstOrDefault(symbol1 => symbol1.Name == symbol);
 
             // A known symbol limits the list to symbols from the same data feed, sorted by name.
             // Otherwise every symbol is listed in source order.
