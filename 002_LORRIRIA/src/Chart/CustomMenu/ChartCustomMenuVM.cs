@@ -1569,6 +1569,11 @@ namespace LORRIRIA.Chart.CustomMenu
                 // throws away any unsaved edits made in the dialog.
                 _chartSettingsManager.Profiles.Clear();
                 _chartSettingsManager.LoadSettings();
+                if (_selectedProfile != null && !Equals(_selectedProfile, DefaultProfile))
+                {
+                    var selectedName = _selectedProfile.Name;
+                    _selectedProfile = _chartSettingsManager.Profiles.FirstOrDefault(p => p.Name.Equals(selectedName)) ?? _selectedProfile;
+                }
             }
         }
 
