@@ -138,17 +138,18 @@ namespace LORRIRIA.Chart.SoundManager
         }
 
         /// <summary>
-        /// Unlike the constructor, this does not check that the folders exist, so a missing folder
-        /// makes GetFiles throw.
+        /// Like the constructor, this skips a folder that does not exist.
         /// </summary>
         public void CheckSoundsExisting()
         {
             SoundSource = new ObservableCollection<string>();           
+            if (Directory.Exists("Alerts"))
             foreach (String file in Directory.GetFiles("Alerts", "*.wav"))
             {
                 this.SoundSource.Add(Path.GetFileNameWithoutExtension(file));
             }
             
+            if (Directory.Exists(Core.CustomAlertSoundsDirectory))
             foreach (var file in Directory.GetFiles(Core.CustomAlertSoundsDirectory, "*.wav"))
             {
                 this.SoundSource.Add(Path.GetFileNameWithoutExtension(file));
@@ -192,7 +193,7 @@ namespace LORRIRIA.Chart.SoundManager
                         string outputFile = Path.Combine(Core.CustomAlertSoundsDirectory, fileName + WAV_EXT);
                         Mp3ToWav(fullFileName, outputFile);
                     }
-                    catch { }
+                    catch { return "Sound file could not be added."; }
                    
                 }
                 else
@@ -202,11 +203,10 @@ namespace LORRIRIA.Chart.SoundManager
                         string path = Path.Combine(Core.CustomAlertSoundsDirectory, Path.GetFileName(fullFileName));
                         File.Copy(fullFileName, path);
                     }
-                    catch { }
+                    catch { return "Sound file could not be added."; }
                 }
                 
-                // The name is added even when conversion or copying failed, since those errors are
-                // swallowed.
+                // The name is added only after conversion or copying succeeded.
                 this.SoundSource.Add(fileName);
             }                
             else
@@ -221,14 +221,14 @@ namespace LORRIRIA.Chart.SoundManager
         {
             string messageBoxText = string.Empty;
             // Built-in sounds in "Alerts" are refused before any confirmation is shown.
-            String defaultFile = Directory.GetFiles("Alerts", "*.wav").FirstOrDefault(x => Path.GetFileNameWithoutExtension(x) == fileNameWithoutExtension);
+            String defaultFile = !Directory.Exists("Alerts") ? null : Directory.GetFiles("Alerts", "*.wav").FirstOrDefault(x => Path.GetFileNameWithoutExtension(x) == fileNameWithoutExtension);
             if (defaultFile != null)
             {
                 messageBoxText = "Default sound can not be removed.";
                 return messageBoxText;    
             }
             
-            String customFile = Directory.GetFiles(Core.CustomAlertSoundsDirectory, "*.wav").FirstOrDefault(x => Path.GetFileNameWithoutExtension(x) == fileNameWithoutExtension);                      
+            String customFile = !Directory.Exists(Core.CustomAlertSoundsDirectory) ? null : Directory.GetFiles(Core.CustomAlertSoundsDirectory, "*.wav").FirstOrDefault(x => Path.GetFileNameWithoutExtension(x) == fileNameWithoutExtension);                      
             // Asks for confirmation only when a matching custom file exists; otherwise an empty
             // message is returned and nothing changes.
             if (customFile != null && MessageBox.Show("Are you sure you want to remove sound?", "Question", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)           
