@@ -97,28 +97,29 @@ namespace LORRIRIA.Chart
                     }
                 }
 
-                // The auto-trading system is stopped here, after every confirmation has passed, so
-                // a refusal above leaves it running.
-                StopAndRemoveATSSystem();
-
-                // ParentWindow is dereferenced here without a null check, even though the prompt
-                // below and the earlier conditions test it for null.
-                if (ParentWindow.IsClosing)
+                // ParentWindow is tested for null here, as the prompt below and the earlier
+                // conditions do.
+                if (ParentWindow != null && ParentWindow.IsClosing)
                 {
                     var res = MessageBox.Show(string.Format("Do you want to save changes to {0}?", ParentWindow != null ? ParentWindow.Title : GetChartTitle()), "Close chart", MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
                     if (res == MessageBoxResult.Yes)
                     {
                         // Saving happens before any subscription or drawing is torn down, so the
-                        // saved chart still has its full state.
+                        // saved chart still has its full state. The auto-trading system is removed
+                        // first, so its indicators are not saved with the chart.
+                        StopAndRemoveATSSystem();
                         SaveChart_Execute(null);
                     }
                     else if (res == MessageBoxResult.Cancel)
                     {
-                        // Cancel aborts the close, but the auto-trading system has already been
-                        // stopped above.
+                        // Cancel aborts the close before the auto-trading system is stopped.
                         return false;
                     }
                 }
+
+                // The auto-trading system is stopped here, after every confirmation has passed, so
+                // a refusal above leaves it running.
+                StopAndRemoveATSSystem();
 
                 // Menu items can hold bindings and commands that point back to this chart.
                 // Clearing them lets the chart be collected, and a failure here must not stop the
