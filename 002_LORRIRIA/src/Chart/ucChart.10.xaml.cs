@@ -300,7 +300,7 @@ namespace LORRIRIA.Chart
                             // The line is put back to the current order values before the prompt,
                             // so the chart shows the broker's value until a modification is
                             // applied.
-                            priceLine.SetXYValues(priceLine.X1Value, order.Rate, priceLine.X2Value, order.SL);
+                            priceLine.SetXYValues(priceLine.X1Value, order.SL, priceLine.X2Value, order.SL);
 
                             if (MessageBox.Show(_core.MainWindow, string.Format("Change order #{0} SL value to ${1}?", order.Ticket, newPrice.ToString("0.00000")), "Question", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                             {
@@ -314,7 +314,7 @@ namespace LORRIRIA.Chart
                         else
                         {
                             priceLine.Selected = false;
-                            priceLine.SetXYValues(priceLine.X1Value, order.Rate, priceLine.X2Value, order.TP);
+                            priceLine.SetXYValues(priceLine.X1Value, order.TP, priceLine.X2Value, order.TP);
 
                             if (MessageBox.Show(_core.MainWindow, string.Format("Change order #{0} TP value to ${1}?", order.Ticket, newPrice.ToString("0.00000")), "Question", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                             {
