@@ -645,10 +645,10 @@ namespace LORRIRIA.Chart
             List <LineStudy> studies =
                 StockChartX.SelectedObjectsCollection.OfType<LineStudy>().Where(study => IsUserDrawing(study.Key, false)).ToList();
 
-            // A single selected line that is not a user drawing, such as an order or alert line,
-            // blocks the command. Without this check, the fallback below would wipe all drawings.
+            // Selected lines that are not user drawings, such as order or alert lines, with no user
+            // drawing selected, block the command. Without this check, the fallback below would wipe all drawings.
             if (StockChartX.SelectedObjectsCollection.OfType<LineStudy>().Any(study => !IsUserDrawing(study.Key, false)) &&
-                StockChartX.SelectedObjectsCollection.OfType<LineStudy>().Count() == 1) return;
+                studies.Count == 0) return;
 
             if (studies.Count == 1)
             {
@@ -845,9 +845,10 @@ namespace LORRIRIA.Chart
                 BitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                // GDI+ expects the stream to remain open for the Bitmap's lifetime. Here the
-                // stream is disposed right after the Bitmap is built.
-                bitmap = new Bitmap(outStream);
+                // GDI+ expects the stream to remain open for the Bitmap's lifetime, so a copy that
+                // does not depend on the stream is returned.
+                using (var streamBitmap = new Bitmap(outStream))
+                    bitmap = new Bitmap(streamBitmap);
             }
             return bitmap;
         }
