@@ -60,10 +60,15 @@ namespace LORRIRIA.Chart
             Indicator series;
 			CustomCalculatedIndicator customIndicator = null;
 			// Volume goes through AddVolumeIndicator. That call returns null when a volume
-			// indicator already exists, and the cast further down assumes it does not.
+			// indicator already exists, and then nothing more is restored for it.
 			if (indicator.Name.Equals(VOLUME))
             {
                 series = AddVolumeIndicator(StockChartX, chartPanel);
+                if (series == null)
+                {
+                    _logger.Warn("Volume indicator already exists");
+                    return null;
+                }
             }
             else
             {
@@ -343,8 +348,9 @@ namespace LORRIRIA.Chart
 				}
                 NotifyBarsChanged(false);                
 			}
-			catch
+			catch (Exception e)
 			{
+				_logger.Error(e);
 			}
 		}
 
