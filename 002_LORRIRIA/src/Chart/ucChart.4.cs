@@ -68,10 +68,12 @@ namespace LORRIRIA.Chart
             if (result == null || result == false)
                 return;
 
-            // Freeze and the quote flag must be undone together at the end; an exception before
-            // that point leaves the chart frozen and quotes buffered.
+            // Freeze and the quote flag must be undone together at the end; the finally block
+            // below does so even when the pass throws.
             StockChartX.Freeze();
             _skipRealTimeQuotes = true;
+            try
+            {
             //remove selected indicators
             foreach (var indicatorGroup in wndIndicators.Indicators2Remove.GroupBy(ex => ex.Group))
             {
@@ -346,16 +348,20 @@ namespace LORRIRIA.Chart
                 AddPatterns(pattern);
             }
             StockChartX.PanelsCollection.ForEach(p => p.RefreshTitileCollection());
-            StockChartX.Melt();
-            RefreshChartForce();
-            _skipRealTimeQuotes = false;
-            // Quotes that arrived while _skipRealTimeQuotes was set are replayed in order under
-            // the same lock that guards the queue.
-            lock (_quoteData)
+            }
+            finally
             {
-                while (_quoteData.Count > 0)
+                StockChartX.Melt();
+                RefreshChartForce();
+                _skipRealTimeQuotes = false;
+                // Quotes that arrived while _skipRealTimeQuotes was set are replayed in order under
+                // the same lock that guards the queue.
+                lock (_quoteData)
                 {
-                    OnQuote(_quoteData.Dequeue());
+                    while (_quoteData.Count > 0)
+                    {
+                        OnQuote(_quoteData.Dequeue());
+                    }
                 }
             }
         }
