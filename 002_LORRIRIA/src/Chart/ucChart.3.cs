@@ -719,7 +719,10 @@ namespace LORRIRIA.Chart
 	    public void ReloadChart()
 		{
 			// Clearing _lastBarTime makes the next history load take the last bar time afresh.
+			// _lastQuoteTime is cleared too, so quotes stamped in a new time zone are not
+			// dropped as older than the last one seen.
 			_lastBarTime = DateTime.MinValue;
+			_lastQuoteTime = DateTime.MinValue;
 			LoadChart(new ChartSelection {Symbol = Symbol, Periodicity = Periodicity, Interval = Interval, BarsAmount = BarsAmount,
                 IsGap = IsGap, StockRegularSession = !ShowPrePostMarket}, true);
 		}

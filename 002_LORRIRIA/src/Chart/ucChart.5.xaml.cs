@@ -26,12 +26,12 @@ namespace LORRIRIA.Chart
         {
             DateTime lastQuoteDate = this._lastQuoteTime;
 
-            _lastQuoteTime = quote.Date;
-
-            // An older quote is dropped, but _lastQuoteTime already holds its date, so the next
-            // quote is compared against this older time rather than the newest one seen.
-            if (_lastQuoteTime < lastQuoteDate)
+            // An older quote is dropped before _lastQuoteTime is set, so the next
+            // quote is compared against the newest time seen.
+            if (quote.Date < lastQuoteDate)
                 return;
+
+            _lastQuoteTime = quote.Date;
             var dateOnChart = _lastBarTime;
             // dateOnChart starts as the current bar time and is moved by IsNextBar to the slot the
             // quote belongs to. barState says whether the quote extends that bar (Current) or
