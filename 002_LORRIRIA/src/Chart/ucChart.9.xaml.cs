@@ -156,12 +156,12 @@ namespace LORRIRIA.Chart
             {
                 mnuSpreadInfo.Visibility = Visibility.Visible;
 
-                // Buy and Sell are enabled only when a valid price was captured above. This branch
-                // never disables them, so a click off the panel leaves them as they were.
-                if (_lastRightClickPrice > 0 && cmnBuy != null && cmnSell != null)
+                // Buy and Sell are enabled only when a valid price was captured above. A click off
+                // the panel disables them.
+                if (cmnBuy != null && cmnSell != null)
                 {
-                    cmnBuy.IsEnabled = true;
-                    cmnSell.IsEnabled = true;
+                    cmnBuy.IsEnabled = _lastRightClickPrice > 0;
+                    cmnSell.IsEnabled = _lastRightClickPrice > 0;
                 }
             }
             else
@@ -214,7 +214,7 @@ namespace LORRIRIA.Chart
             if (!IsRegularWsp) return;
 
             var mnuAddAlertOnObj = StockChartXView.Resources["mnuAddObjectAlert"] as MenuItem;
-            if (mnuAddAlertOnObj != null)
+            if (mnuAddAlertOnObj != null && study != null)
             {
                 mnuAddAlertOnObj.Visibility = DrawingsSupportObjectAlerts.Contains(study.GetType())
                                                    ? Visibility.Visible
@@ -223,7 +223,7 @@ namespace LORRIRIA.Chart
             }
 
             var mnuAddAlertOnObj1 = StockChartXView.Resources["mnuAddObjectAlert1"] as MenuItem;
-            if (mnuAddAlertOnObj1 != null)
+            if (mnuAddAlertOnObj1 != null && study != null)
             {
                 if (!DrawingsSupportObjectAlerts.Contains(study.GetType()))
                 {
