@@ -116,6 +116,8 @@ namespace LORRIRIA.Classes.AppColors
             FontSize = 12;
             _fillUpColor = Colors.Yellow;
             _fillDownColor = Colors.Yellow;
+            _autoDownFillUpColor = Colors.Yellow;
+            _autoDownFillDownColor = Colors.Yellow;
             _fillOpacity = 0.30;
         }
         #endregion
