@@ -137,7 +137,8 @@ namespace LORRIRIA.Classes.AppColors
                 // gets null.
                 style = CreateDefaultStyleByCandlestick (type);
                 
-                CandlestickSettings.Add (style);
+                if (style != null)
+                    CandlestickSettings.Add (style);
             }
 
             return style;
