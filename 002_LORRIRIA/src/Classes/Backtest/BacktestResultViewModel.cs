@@ -586,7 +586,7 @@ namespace LORRIRIA.Classes.Backtest
 			do
 			{
 				period.Gain = Math.Round(profit / accountInfo.Deposit * 100, dec++);
-			} while (period.Gain == 0 && profit != 0);
+			} while (period.Gain == 0 && profit != 0 && dec <= 15);
 			return period;
 		}
 		#endregion
