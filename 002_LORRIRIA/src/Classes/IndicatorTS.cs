@@ -171,6 +171,7 @@ namespace LORRIRIA.Classes {
             foreach (var item in Params) {
                 clone.Params.Add(item.Clone());
             }
+            clone.Series = Series == null ? null : new List<SeriesProperty>(Series);
             return clone;
         }
 
