@@ -445,8 +445,8 @@ namespace LORRIRIA.Classes
 
             if (changePercent.NearEquals(0))
             {
-                // A zero supplied percent is taken as Change divided by 100.
-                marketInfo.ChangePercent = marketInfo.Change / 100;
+                // A zero supplied percent is derived from last relative to the stored close.
+                marketInfo.ChangePercent = marketInfo.Close.NearEquals(0) ? 0 : (last - marketInfo.Close) / marketInfo.Close * 100;
             }
             else
             {
