@@ -75,12 +75,12 @@ namespace LORRIRIA.Classes
 
         /// <summary>
         /// Result is today's date plus the chosen hour and minute, so the original date is never
-        /// returned. Throws if a spinner is cleared, since Value would be null.
+        /// returned. A cleared spinner keeps the original hour or minute.
         /// </summary>
         public object GetValue()
         {
             DateTime res = DateTime.Now;
-            TimeSpan ts = new TimeSpan(_h.Value.Value, _m.Value.Value, 0);
+            TimeSpan ts = new TimeSpan(_h.Value ?? dt.Hour, _m.Value ?? dt.Minute, 0);
 
             return res.Date+ts;
         }
