@@ -168,7 +168,7 @@ namespace LORRIRIA
             {
               TimeZoneChanged(this, new EventArgs<TimeZoneInfo>(_timeZone));
               this.changedTimeZone = true;
-              _deltaTimeChart = TimeZone.BaseUtcOffset - _barChartTimeZone.BaseUtcOffset;
+              _deltaTimeChart = _barChartTimeZone.BaseUtcOffset - TimeZone.BaseUtcOffset;
             }
 
             if (Broker != null)
@@ -1560,7 +1560,7 @@ namespace LORRIRIA
       if (Broker.CurrentBroker == null)
         return;
 
-      foreach (AccountParams accountParam in AccountManager.Accounts.ToList().Where(p => p.UserName.EndsWith(Connector.UserName, StringComparison.InvariantCultureIgnoreCase)))
+      foreach (AccountParams accountParam in AccountManager.Accounts.ToList().Where(p => p.UserName.Equals(Connector.UserName, StringComparison.InvariantCultureIgnoreCase)))
         Broker.CurrentBroker.Accounts.Add(accountParam);
 
       if (filesToRemove.Count > 0)
