@@ -147,7 +147,7 @@ namespace LORRIRIA.CustomControls
                 List<ListItemWrapper> wrappers = _removed.Where(p => p.Params is IndicatorEx).ToList();
                 foreach (ListItemWrapper wrapper in _removed.Where(p => p.Type == ListObjectType.LockedItem))
                 {
-                    var indicators = wrapper.Params as List<object>;
+                    var indicators = wrapper.Params as IList;
                     if (indicators != null)
                     {
                         foreach (var indicator in indicators)
