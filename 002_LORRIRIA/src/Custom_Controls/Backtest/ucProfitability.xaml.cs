@@ -50,9 +50,9 @@ namespace LORRIRIA.Custom_Controls.Backtest
         /// </summary>
         private void WonsChangedHandler(object sender, EventArgs eventArgs)
         {
-            // With no wins the bar is set to zero directly, so a Trades value of 0 does not reach
-            // the division below.
-            if (Wons == 0)
+            // With no wins or no trades the bar is set to zero directly, so a Trades value of 0
+            // does not reach the division below.
+            if (Wons == 0 || Trades == 0)
             {
                 WonProgress.Width = 0;
             }
