@@ -469,11 +469,10 @@ namespace LORRIRIA.Custom_Controls
                         _data[tag.Index].Color = ((PopUpColorPicker)editor).Color;
                     }
                 }
-                else if (tag.Type == typeof(IndicatorDrawType))
+                else if (tag.Type == typeof(IndicatorDrawType) && ((ComboBox)editor).SelectedItem != null)
                 {
-                    // This assumes an item is always selected. If DrawType matches none of the
-                    // items, for example FillArea when ShowFillAreaOpacity is false, no item is
-                    // selected, SelectedItem is null and this line throws.
+                    // If DrawType matches none of the items, for example FillArea when
+                    // ShowFillAreaOpacity is false, no item is selected and DrawType is left as is.
                     _data[tag.Index].DrawType = (IndicatorDrawType)((ComboBox)editor).SelectedItem.GetType().GetProperty("Tag").GetValue((ComboBoxItem)((ComboBox)editor).SelectedItem, null);
                 }
                 else if (tag.Type == typeof(IndicatorDisplayType))
