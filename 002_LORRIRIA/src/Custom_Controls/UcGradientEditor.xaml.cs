@@ -35,7 +35,7 @@ namespace LORRIRIA.Custom_Controls
 
         public object GetValue()
         {
-            if (_cmbFont != null)
+            if (_cmbFont != null && _cmbFont.SelectedValue != null)
                 return _cmbFont.SelectedValue.ToString();
             return string.Empty;
         }
