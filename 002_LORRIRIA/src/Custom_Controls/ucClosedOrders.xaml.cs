@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using NLog;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using System.Windows;
@@ -316,25 +317,23 @@ namespace LORRIRIA.Custom_Controls
                 strBuilder.Append($"{item.BrokerID},");
                 strBuilder.Append($"{item.Ticket},");
                 strBuilder.Append($"{item.Symbol},");
-                // "N2" puts in group separators for the current culture, and on a comma-separator
-                // culture 1234.5 becomes "1,234.50". Replace then turns that into "1.234.50", not
-                // a comma-free number. Under a culture that uses a comma as the decimal mark, the
-                // value becomes "1.234.50" after the replace.
-                strBuilder.Append($"{item.Size.ToString("N2").Replace(',', '.')},");
+                // "F2" with the invariant culture writes no group separator and a dot as the
+                // decimal mark, so 1234.5 becomes "1234.50" whatever the current culture is.
+                strBuilder.Append($"{item.Size.ToString("F2", CultureInfo.InvariantCulture).Replace(',', '.')},");
                 strBuilder.Append($"{((item.Side == EOrderSide.Buy) ? "B" : "S")},");
-                strBuilder.Append($"{item.OpenPrice.ToString("N5").Replace(',', '.')},");
+                strBuilder.Append($"{item.OpenPrice.ToString("F5", CultureInfo.InvariantCulture).Replace(',', '.')},");
                 strBuilder.Append($"{item.OpenTime},");
-                strBuilder.Append($"{item.ClosePrice.ToString("N5").Replace(',', '.')},");
+                strBuilder.Append($"{item.ClosePrice.ToString("F5", CultureInfo.InvariantCulture).Replace(',', '.')},");
                 strBuilder.Append($"{item.CloseTime},");
                 //pips
                 if (item.OpenPrice == 0) strBuilder.Append($",");
                 else
                     if (item.Side == EOrderSide.Buy)
-                    strBuilder.Append($"{((item.ClosePrice - item.OpenPrice) / item.PipSize / 10).ToString("N1").Replace(',', '.')},");
+                    strBuilder.Append($"{((item.ClosePrice - item.OpenPrice) / item.PipSize / 10).ToString("F1", CultureInfo.InvariantCulture).Replace(',', '.')},");
                 else
-                        strBuilder.Append($"{((item.OpenPrice - item.ClosePrice) / item.PipSize / 10).ToString("N1").Replace(',', '.')},");
+                        strBuilder.Append($"{((item.OpenPrice - item.ClosePrice) / item.PipSize / 10).ToString("F1", CultureInfo.InvariantCulture).Replace(',', '.')},");
 
-                strBuilder.Append($"{item.Profit.ToString("N2").Replace(',', '.')},");
+                strBuilder.Append($"{item.Profit.ToString("F2", CultureInfo.InvariantCulture).Replace(',', '.')},");
                 strBuilder.Append($"{item.NamePlacedBy},");
                 strBuilder.Append($"{item.NameClosedBy},");
                 strBuilder.AppendLine($"{item.Comment},");
