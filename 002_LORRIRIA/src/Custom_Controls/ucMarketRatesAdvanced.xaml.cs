@@ -33,6 +33,8 @@ namespace LORRIRIA.Custom_Controls
         private double                   _lastWidth;
         private bool                     _isInitialized;
         private int                      _itemsInRow;
+        private int                      _loadVersion;
+        private Grid                     _shiftedGap;
         public ObservableCollection<MarketInfoViewModel> Items { get; set; }
 
         private SymbolLotsQuantityKeeper _lotsQuantityKeeper = new SymbolLotsQuantityKeeper();
@@ -142,6 +144,13 @@ namespace LORRIRIA.Custom_Controls
             // This is cleared so rate updates are ignored until the items for the new symbol list
             // exist.
             _isInitialized = false;
+            int version;
+            List<string> symbols;
+            lock (_locker)
+            {
+                version = _loadVersion;
+                symbols = _symbols.ToList();
+            }
 
             ThreadPool.QueueUserWorkItem(state =>
                 {
@@ -150,7 +159,7 @@ namespace LORRIRIA.Custom_Controls
                         Thread.Sleep(1000);
                     }
 
-                    foreach (var contractParams in _symbols)
+                    foreach (var contractParams in symbols)
                     {
                         var symbolParams = this._core.Broker.CurrentBroker.GetOrderParams(contractParams);
                         // Symbols the broker has no order parameters for get no tile.
@@ -159,22 +168,32 @@ namespace LORRIRIA.Custom_Controls
                             continue;
                         }
 
-                        AddItem(new MarketInfoViewModel(contractParams, symbolParams.Point)
+                        var item = new MarketInfoViewModel(contractParams, symbolParams.Point)
                         {
                             MinLot = symbolParams.MinLot,
                             MaxLot = symbolParams.MaxLot,
                             LotSize = symbolParams.MinLot
-                        });
+                        };
+                        this.Dispatcher.BeginInvoke((Action)(() =>
+                        {
+                            if (version == _loadVersion)
+                            {
+                                AddItem(item);
+                            }
+                        }));
                     }
                     // The margins are set here because items added after the last SizeChanged
-                    // would otherwise keep zero-width gaps. Items are added through BeginInvoke,
-                    // so some may not be in the collection yet when this runs.
-                    if (this.ActualWidth != 0)
+                    // would otherwise keep zero-width gaps. This is posted after the item adds,
+                    // so it runs once they are in the collection.
+                    this.Dispatcher.BeginInvoke((Action)(() =>
                     {
-                        SetControlsMargin((int)this.ActualWidth);
-                    }
+                        if (this.ActualWidth != 0)
+                        {
+                            SetControlsMargin((int)this.ActualWidth);
+                        }
+                    }));
                 
-                    foreach (var smb in _symbols)
+                    foreach (var smb in symbols)
                     {
                         // This requests 10 daily bars back from 10 days ago. HistoryCallback shows
                         // only the last bar's OHLC.
@@ -188,7 +207,7 @@ namespace LORRIRIA.Custom_Controls
                     var additionalFeed = _core.DataManager.GetAdditionalFeed();
                     if (_core.Broker.IsStock && additionalFeed != null)
                     {
-                        ((KibotXigniteDataFeed)additionalFeed).SpecialForStockDemoTrading(_id, _symbols.Distinct().ToList());
+                        ((KibotXigniteDataFeed)additionalFeed).SpecialForStockDemoTrading(_id, symbols.Distinct().ToList());
                     }
                 });
         }
@@ -285,8 +304,8 @@ namespace LORRIRIA.Custom_Controls
         }
 
         /// <summary>
-        /// Invoke is synchronous, so _symbols already holds the new list when LoadData reads it on
-        /// the pool thread. The update is ignored while disconnected.
+        /// Invoke is synchronous, so _symbols already holds the new list when LoadData copies it.
+        /// The update is ignored while disconnected.
         /// </summary>
         private void MarketRatesManagerOnAdvancedWatchListChanged(object sender, EventArgs<List<string>> eventArgs)
         {
@@ -301,6 +320,7 @@ namespace LORRIRIA.Custom_Controls
                                                             Items.Clear();
                                                             _symbols.Clear();
                                                             _symbols.AddRange(eventArgs.Value);
+                                                            _loadVersion++;
                                                         }
                                                     }));
                 }
@@ -311,6 +331,7 @@ namespace LORRIRIA.Custom_Controls
                         Items.Clear();
                         _symbols.Clear();
                         _symbols.AddRange(eventArgs.Value);
+                        _loadVersion++;
                     }
                 }
                 LoadData();
@@ -659,10 +680,11 @@ namespace LORRIRIA.Custom_Controls
                                         {
                                             // (id + 1) is the hovered item's index. A multiple of
                                             // _itemsInRow means it starts a row.
-                                            if ((id + 1)%_itemsInRow != 0)
+                                            if (_itemsInRow != 0 && _shiftedGap != g && (id + 1)%_itemsInRow != 0)
                                             {
                                                 Items[id].RightWidth = Items[id].RightWidth - 1;
                                                 Items[id+1].LeftWidth = Items[id+1].LeftWidth + 1;
+                                                _shiftedGap = g;
                                             }
                                   
                                         }
@@ -707,10 +729,11 @@ namespace LORRIRIA.Custom_Controls
                                         id = Items.IndexOf(iOver) - 1;
                                         if (id >= 0)
                                         {
-                                            if ((id + 1) % _itemsInRow != 0)
+                                            if (_shiftedGap == g && (id + 1) % _itemsInRow != 0)
                                             {
                                                 Items[id].RightWidth = Items[id].RightWidth + 1;
                                                 Items[id + 1].LeftWidth = Items[id + 1].LeftWidth - 1;
+                                                _shiftedGap = null;
                                             }
                                         }
                                     }
