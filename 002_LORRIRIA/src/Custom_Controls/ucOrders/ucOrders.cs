@@ -56,6 +56,7 @@ namespace LORRIRIA.Custom_Controls.ucOrders
             DataContext = this;
             DropManagedBy = DropManaged.NoOne;
             Tabs = new ObservableCollection<OrderTabItem>();
+            DetachTabCommand = new DelegateCommand(DetachTabCommandExecute);
         }
 
         /// <summary>
@@ -113,7 +114,7 @@ namespace LORRIRIA.Custom_Controls.ucOrders
                     });
                 }
             }
-            // DetachTabCommand is assigned only in this constructor.
+            // DetachTabCommand is assigned in both constructors.
             DetachTabCommand = new DelegateCommand(DetachTabCommandExecute);
         }
 
