@@ -472,11 +472,12 @@ namespace LORRIRIA.Custom_Controls
         {
             // Holds the row lock only while the order is read from the button; the close work
             // itself runs after confirmation.
+            ECEconomicEventTradeOrder order;
             lock (_sourceInfo)
             {
-                var order = (ECEconomicEventTradeOrder)(sender as Button).Tag;
-                CloseOrder(order);
+                order = (ECEconomicEventTradeOrder)(sender as Button).Tag;
             }
+            CloseOrder(order);
         }
 
         public MwiChild ParentWindow
