@@ -30,6 +30,7 @@ namespace LORRIRIA.DataFeedChecker
                 _chartSelection = new ChartSelection { BarsAmount = 1, Interval = 1, Periodicity = EPeriodicity.Minute, Symbol = "EUR/USD" };
                 _timer.Interval = TimeSpan.FromMinutes(3).TotalMilliseconds;
                 _timer.Elapsed += Timer_Elapsed;
+                _timer.Start();
             }
         }
 
