@@ -129,7 +129,10 @@ namespace LORRIRIA.DataManager
                 _subscribers.Add(parameters, item);
             }
 
-            item.Subscribers.Add(subscriber);
+            lock (item.Subscribers)
+            {
+                item.Subscribers.Add(subscriber);
+            }
 
             // A later subscriber asking for more bars than the builder holds restarts it with its
             // own selection, so the builder now serves the larger amount.
@@ -155,7 +158,10 @@ namespace LORRIRIA.DataManager
             if (Equals(EmptyValue, item))
                 return;
 
-            item.Value.Subscribers.Remove(subscriber);
+            lock (item.Value.Subscribers)
+            {
+                item.Value.Subscribers.Remove(subscriber);
+            }
 
             // The builder keeps running while any subscriber remains. The last one to leave stops
             // it, detaches it and removes the key.
