@@ -743,8 +743,8 @@ namespace LORRIRIA.DataManager
     [CanBeNull]
     public Symbol ResolveSymbolByName(string symbolName)
     {
-      // SingleOrDefault throws when both feeds list the same name.
-      return AllSymbols.SingleOrDefault(symbol => symbol.Name == symbolName);
+      // When both feeds list the same name, the main feed's symbol is returned.
+      return AllSymbols.FirstOrDefault(symbol => symbol.Name == symbolName);
     }
 
     public void ClearHistoryCallbacksHistory(Indicators.HistoryCallback onHistoryCallBack)
