@@ -17,7 +17,7 @@ namespace LORRIRIA
 {
     public static class GlobalHelper
     {
-        private static readonly TimeSpan _dailyBarStartTimeSpan = new TimeSpan(22, 0, 0, 0);
+        private static readonly TimeSpan _dailyBarStartTimeSpan = new TimeSpan(22, 0, 0);
 
         #region Screenshot
         static Logger _logger = NLog.LogManager.GetCurrentClassLogger();
@@ -210,10 +210,10 @@ namespace LORRIRIA
                                 if (isForex)
                                 {
                                     var forexUtcHour = _dailyBarStartTimeSpan - Core.GlobalCore.TimeZone.BaseUtcOffset;
-                                    lastBarStart = new DateTime(time.Year, time.Month, time.Day / interval * interval, forexUtcHour.Hours, 0, 0);
+                                    lastBarStart = new DateTime(time.Year, time.Month, (time.Day - 1) / interval * interval + 1, forexUtcHour.Hours, 0, 0);
                                 }
                                 else
-                                    lastBarStart = new DateTime(time.Year, time.Month, time.Day / interval * interval, 0, 0, 0);
+                                    lastBarStart = new DateTime(time.Year, time.Month, (time.Day - 1) / interval * interval + 1, 0, 0, 0);
                             }
                             else
                             {
@@ -223,7 +223,7 @@ namespace LORRIRIA
                                     lastBarStart = new DateTime(time.Year, time.Month, time.Day, forexUtcHour.Hours, 0, 0);
                                 }
                                 else
-                                    lastBarStart = new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0);
+                                    lastBarStart = new DateTime(time.Year, time.Month, time.Day, 0, 0, 0);
 
                             }
 
@@ -270,7 +270,7 @@ namespace LORRIRIA
                     {
                         if (lastBarStart == DateTime.MinValue)
                         {
-                            var multiple = (time.Month / interval) * interval;
+                            var multiple = ((time.Month - 1) / interval) * interval;
                             lastBarStart = new DateTime(time.Year, 1, 1).AddMonths(multiple);
                         }
                         else
