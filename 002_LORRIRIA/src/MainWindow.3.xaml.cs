@@ -418,6 +418,12 @@ namespace LORRIRIA
         /// </summary>
         private void ExpertWorkspaceManagerOnWorkspaceUpdated(object sender, ExpertWorkspacesEventArgs args)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => ExpertWorkspaceManagerOnWorkspaceUpdated(sender, args)));
+                return;
+            }
+
             var wspsToUpdate =
                 ExpertWorkspaces.Where(p => p.Value.Name.Equals(args.ExpertWorkspace.Name, StringComparison.InvariantCulture)
                     && p.Value.User.Equals(args.ExpertWorkspace.User, StringComparison.InvariantCulture)).ToList();
