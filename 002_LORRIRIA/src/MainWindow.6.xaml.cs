@@ -166,6 +166,13 @@ namespace LORRIRIA
             Core.MainWindow.AddChart(ch, string.Format("{0} - {1} - {2}", chSel.Symbol, chSel.Interval, chSel.Periodicity));
         }
 
+        private int GetWorkspaceTabCount()
+        {
+            if (Dispatcher.CheckAccess())
+                return TbWorkspaces.Items.Count;
+            return (int)Dispatcher.Invoke(DispatcherPriority.Normal, new Func<int>(() => TbWorkspaces.Items.Count));
+        }
+
         private void LoadWorkspaceFromCloud(WorkspaceSaveItem workspace, string name)
         {
             if (Dispatcher.CheckAccess())
@@ -183,14 +190,15 @@ namespace LORRIRIA
             // selectedIndex is never set before this check, so after a cloud load the last tab is
             // always selected.
             int? selectedIndex = null;
-            if (TbWorkspaces.Items.Count == 0)
+            if (GetWorkspaceTabCount() == 0)
             {
                 LoadDefaultWsp();
             }
 
-            if (!selectedIndex.HasValue && TbWorkspaces.Items.Count > 0)
+            var tabCount = GetWorkspaceTabCount();
+            if (!selectedIndex.HasValue && tabCount > 0)
             {
-                selectedIndex = TbWorkspaces.Items.Count - 1;
+                selectedIndex = tabCount - 1;
             }
 
             if (Dispatcher.CheckAccess())
@@ -276,20 +284,21 @@ namespace LORRIRIA
                 // used. When nothing matches, the last tab is selected below.
                 if (considerLastActiveWorkspace && item.Value.Equals(Settings.Default.LastActiveWorkspace))
                 {
-                    selectedIndex = TbWorkspaces.Items.Count - 1;
+                    selectedIndex = GetWorkspaceTabCount() - 1;
                 }
             }
 
             // If no file produced a tab, the default workspaces are built so the window is never
             // left without tabs.
-            if (TbWorkspaces.Items.Count == 0)
+            if (GetWorkspaceTabCount() == 0)
             {
                 LoadDefaultWsp();
             }
 
-            if (!selectedIndex.HasValue && TbWorkspaces.Items.Count > 0)
+            var tabCount = GetWorkspaceTabCount();
+            if (!selectedIndex.HasValue && tabCount > 0)
             {
-                selectedIndex = TbWorkspaces.Items.Count - 1;
+                selectedIndex = tabCount - 1;
             }
 
             if (Dispatcher.CheckAccess())
@@ -599,8 +608,9 @@ namespace LORRIRIA
                     continue;
                 }
                 var tab = TbWorkspaces.Items.OfType<CloseableTabItem>().FirstOrDefault(p => p.Equals(parent));
-                if (tab != null)
-                    wsps.Add(Path.Combine(dirName, tab.Header + WorkspaceSettingsManager.WorkspaceExtension), wsp);
+                var backupPath = Path.Combine(dirName, tab != null ? tab.Header + WorkspaceSettingsManager.WorkspaceExtension : string.Empty);
+                if (tab != null && !wsps.ContainsKey(backupPath))
+                    wsps.Add(backupPath, wsp);
             }
 
             // The save items are built on the calling thread because they read window and tab
