@@ -40,15 +40,18 @@ namespace LORRIRIA
         /// </summary>
         private void FillBottomTemplate()
         {
-            // Existing children get OnClosing before the grid is cleared. This lets each tool
+            // Docked tools get OnClosing before the grid is cleared. This lets each tool
             // release its resources before it is dropped from the visual tree.
-            foreach (var child in this.BottomGrid.Children)
+            foreach (var tabControl in this.BottomGrid.Children.OfType<TabControl>())
             {
-                var tmp = child as IMwiChildContent;
-
-                if (tmp != null)
+                foreach (var tabItem in tabControl.Items.OfType<TabItem>())
                 {
-                    tmp.OnClosing();
+                    var tmp = tabItem.Content as IMwiChildContent;
+
+                    if (tmp != null)
+                    {
+                        tmp.OnClosing();
+                    }
                 }
             }
 
@@ -137,18 +140,20 @@ namespace LORRIRIA
         /// </summary>
         private UIElement GetControlByType(EWindowType type)
         {
+            // Docked order views are not tabs of the orders window, so their OnClosing (called when
+            // the dock is rebuilt) must not attach a tab back into it.
             switch (type)
             {
                 case EWindowType.OpenOrders:
-                    return new ucOpenOrders();
+                    return new ucOpenOrders { IsChartAttachedControl = true };
                 case EWindowType.PFActual:
-                    return new ucPFActualOrders();
+                    return new ucPFActualOrders { IsChartAttachedControl = true };
                 case EWindowType.PFHistorical:
-                    return new ucPFOrderHistory();
+                    return new ucPFOrderHistory { IsChartAttachedControl = true };
                 case EWindowType.PendingOrders:
-                    return new ucPendingOrders(this.Core);
+                    return new ucPendingOrders(this.Core) { IsChartAttachedControl = true };
                 case EWindowType.OrdersHistory:
-                    return new ucClosedOrders();
+                    return new ucClosedOrders { IsChartAttachedControl = true };
                 case EWindowType.AccountInfo:
                     return new ucAccountInfo(this.Core);
                 case EWindowType.AdvancedMarketRate:
