@@ -657,6 +657,10 @@ NavigateTo([NotNull] string url)
         {
             var elem = item as IMwiChildContent;
             elem?.OnClosing();
+            var tabs = item as TabControl;
+            if (tabs != null)
+                foreach (var tabItem in tabs.Items.OfType<TabItem>())
+                    (tabItem.Content as IMwiChildContent)?.OnClosing();
         }
 
         LeftGrid.Children.Clear();
@@ -731,6 +735,10 @@ NavigateTo([NotNull] string url)
         {
             var elem = item as IMwiChildContent;
             elem?.OnClosing();
+            var tabs = item as TabControl;
+            if (tabs != null)
+                foreach (var tabItem in tabs.Items.OfType<TabItem>())
+                    (tabItem.Content as IMwiChildContent)?.OnClosing();
         }
         
         RightGrid.Children.Clear();
