@@ -306,6 +306,10 @@ namespace LORRIRIA.SettingsManagers
 
         private void RestoreDefaultTemplates()
         {
+            if (!_defaultTemplateDirectory.Exists)
+            {
+                Directory.CreateDirectory(_defaultTemplateDirectory.ToString());
+            }
             foreach (var key in _defaultTemplateToResource)
             {
                 var templateFile = _defaultTemplateDirectory.GetChildFileWithName(key.Key);
