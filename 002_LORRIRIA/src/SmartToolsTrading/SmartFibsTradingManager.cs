@@ -110,9 +110,9 @@ namespace LORRIRIA.SmartToolsTrading
                 }
             }
 
-            lock (_orders)
+            lock (_ordersNEW)
             {
-                _orders.Clear();
+                _ordersNEW.Clear();
                 foreach (var brokerOrder in newOrders)
                 {
                     _ordersNEW.Add(brokerOrder.Key, brokerOrder.Value);
@@ -552,13 +552,13 @@ namespace LORRIRIA.SmartToolsTrading
 
             ClearPendingsForFib(smartFibID);
 
-            lock (_ordersNEW)
+            lock (_ranges)
             {
-                // Range settings are kept while wrapped orders still exist for the fib. This lets
-                // OnQuote keep closing those orders when the range window hits.
-                if(!_ordersNEW.ContainsKey(smartFibID))
+                lock (_ordersNEW)
                 {
-                    lock (_ranges)
+                    // Range settings are kept while wrapped orders still exist for the fib. This lets
+                    // OnQuote keep closing those orders when the range window hits.
+                    if(!_ordersNEW.ContainsKey(smartFibID))
                     {
                         _ranges.Remove(smartFibID);
                     }
@@ -660,22 +660,19 @@ namespace LORRIRIA.SmartToolsTrading
 
         public void OnQuote(QuoteData quote)
         {
-            // The previous price is stored before CheckLimits runs, and quotes for a new symbol
-            // are recorded on first sight.
+            // The previous price is read before CheckLimits runs; CheckLimits stores the new
+            // price, and quotes for a new symbol are recorded on first sight.
             var previousPrice = 0.0;
             lock (previousPrices)
             {
-                if (!previousPrices.TryGetValue(quote.Symbol, out previousPrice))
-                {
-                    previousPrices.Add(quote.Symbol, quote.Price);
-                }
-                else
-                    previousPrices[quote.Symbol] = quote.Price;
+                previousPrices.TryGetValue(quote.Symbol, out previousPrice);
             }
             CheckLimits(quote);
             var processedKeys = new List<string>();
             lock (_trades)
             {
+               // _BLevels and shallowLevelPrices are changed under _trades in UpdateFiboTrades.
+               CheckBLevels(previousPrice, quote);
                // Only fibs that have at least one description on this quote's symbol are checked
                // in this pass. Their keys are collected so the second pass below skips them.
                foreach (var fibTrades in _trades.Where(p => p.Value.Any(q => q.FibTrade.Symbol.Equals(quote.Symbol, StringComparison.InvariantCultureIgnoreCase))).ToList())
@@ -703,11 +700,13 @@ namespace LORRIRIA.SmartToolsTrading
                         lock (_ordersNEW)
                         {
                             if (!_ordersNEW.ContainsKey(fibTrades.Key))
-                                return;
-
-                            orders = _ordersNEW[fibTrades.Key].Select(a => a.Order).ToList();
-                            _ordersNEW.Remove(fibTrades.Key);
-                            _ranges.Remove(fibTrades.Key);
+                                orders = new List<Order>();
+                            else
+                            {
+                                orders = _ordersNEW[fibTrades.Key].Select(a => a.Order).ToList();
+                                _ordersNEW.Remove(fibTrades.Key);
+                                _ranges.Remove(fibTrades.Key);
+                            }
                         }
                         foreach (var order in orders)
                         {
@@ -747,7 +746,7 @@ namespace LORRIRIA.SmartToolsTrading
                         {
                             var rangeSettings = rangeItem.Value;
                             if (rangeSettings.Is24)
-                                return;
+                                continue;
                             var isTimeAllowed = false;
                             var allTimesAllowed = true;
 
