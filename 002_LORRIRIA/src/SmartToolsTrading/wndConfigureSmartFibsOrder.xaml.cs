@@ -245,6 +245,11 @@ namespace LORRIRIA.SmartToolsTrading
             {
                 return;
             }
+            if (nudStop.Value == null || nudLimit.Value == null)
+            {
+                MessageBox.Show(Core.MainWindow, "Invalid order Stop or Limit.");
+                return;
+            }
 
             Order.Size = nudAmount.Value.Value;
             Order.SL = nudStop.Value.Value;
