@@ -56,11 +56,16 @@ namespace LORRIRIA.StockScanner
 
 			Task.Factory.StartNew(() =>
 			{
-				action();
-
-				// After the running action finishes, the next queued action, if any, is started.
-				_isRunning = false;
-				RunNext();
+				try
+				{
+					action();
+				}
+				finally
+				{
+					// After the running action finishes, the next queued action, if any, is started.
+					_isRunning = false;
+					RunNext();
+				}
 			});
 		}
 	}
