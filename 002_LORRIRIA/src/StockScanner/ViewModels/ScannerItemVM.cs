@@ -429,11 +429,7 @@ namespace LORRIRIA.StockScanner.ViewModels
 		/// </summary>
 		private void BuilderOnBarsUpdate(object sender, BarUpdateEventArgs args)
 		{
-			_scriptEngine.m_records.Clear();
-			foreach (var bar in args.Bars.Select(AutoTradingAlert.BarData2DataRecord))
-			{
-				_scriptEngine.m_records.Add(bar);
-			}
+			var records = args.Bars.Select(AutoTradingAlert.BarData2DataRecord).ToList();
 			IsPrimed = true;
 			_taskRunner.Run(() =>
 			{
@@ -465,6 +461,9 @@ namespace LORRIRIA.StockScanner.ViewModels
 				}
 				try
 				{
+					// Each run gets its own record list, so a later bar update never changes the
+					// list a running script reads.
+					_scriptEngine.m_records = records;
 					result = _scriptEngine.RunScript(script, false);
 				}
 				catch (Exception ex)
