@@ -43,8 +43,8 @@ namespace LORRIRIA.Windows
             btnOk.Visibility = Visibility.Collapsed;
             btnRename.Visibility = Visibility.Visible;
             btnReplace.Visibility = Visibility.Visible;
-            // After Reset, closing without a button reports Replace rather than Cancel.
-            this.Result = SaveFileResult.Replace;
+            // After Reset, closing without a button reports Cancel.
+            this.Result = SaveFileResult.Cancel;
         }
         public void SetOldPath(string oldPath)
         {
