@@ -378,12 +378,16 @@ namespace LORRIRIA.Windows
             }
             Order.Symbol = cbxSymbol.SelectedItem.ToString();
             txtInfo.Text=string.Format("{0} {1}", IsBuy() ? "Buying" : "Selling", Order.Symbol);
+            var symbol = Order.Symbol;
             ThreadPool.QueueUserWorkItem(state =>
             {
-                var quote = Core.Broker.CurrentBroker.GetQuote(Order.Symbol);
+                var quote = Core.Broker.CurrentBroker.GetQuote(symbol);
                 if (quote != null)
                 {
-                    Dispatcher.BeginInvoke(new Action(() => UpdateUI(quote.BidPrice, quote.AskPrice, quote.Symbol)));
+                    Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        if (symbol == Order.Symbol) UpdateUI(quote.BidPrice, quote.AskPrice, quote.Symbol);
+                    }));
                 }
             });
         }
@@ -1004,6 +1008,11 @@ namespace LORRIRIA.Windows
                 {
                     rate = nudRate.Value.Value;
                 }
+            }
+            if (!nudAmount.Value.HasValue)
+            {
+                MessageBox.Show(this.GetOwnerWindow(), "Invalid order Amount.");
+                return;
             }
             // Receives clones of the targets, so cancelling the window leaves _targets unchanged.
             // With no order params, the point is assumed to be 0.00001.
