@@ -225,16 +225,19 @@ namespace LORRIRIA.Windows
                     {
                         MessageBox.Show(this, string.Format("Can`t find broker with name '{0}'", account.BrokerName),
                             "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
-                        selectedItem = Brokers.First();
+                        selectedItem = Brokers.FirstOrDefault();
                     }
-                    SelectedBroker = selectedItem;
+                    if (selectedItem.Value != null && selectedItem.Equals(SelectedBroker))
+                        BrokerChanged();
+                    else
+                        SelectedBroker = selectedItem;
                     if (String.IsNullOrEmpty(SelectedBroker.Key) && Brokers.Count > 0)
                     {
                         SelectedBroker = Brokers.First();
                         if (SelectedBroker.Value.Count > 0)
                             SelectedServer = ServerList.First();
                     }
-                    else if (SelectedBroker.Value.Count > 0)
+                    else if (SelectedBroker.Value != null && SelectedBroker.Value.Count > 0)
                         SelectedServer = ServerList.FirstOrDefault(p => p.Name != null && p.Name.Equals(account.ServerName)) ?? ServerList.First();    
                 }
                 
@@ -507,12 +510,14 @@ namespace LORRIRIA.Windows
 			    }
                 else
                 {
+                    _selectedBrokerPlatform = null;
                     SelectedBrokerPlatform = FXCM_API_IMPLEMENTATION;
                 }
 			}
             else
             {
                 IsSupportCurrentPlatformAPI = false;
+                UseCurrentAPIImplementation = false;
             }
 		}
 	}
