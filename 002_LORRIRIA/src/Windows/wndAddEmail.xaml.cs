@@ -125,6 +125,7 @@ namespace LORRIRIA.Windows
                             "Info",
                             MessageBoxButton.OK,
                             MessageBoxImage.Information);
+                        IsEnabled = true;
                         ResetView();
                         return;
                     }
@@ -183,6 +184,7 @@ namespace LORRIRIA.Windows
                     {
                         MessageBox.Show(this, "Failed to remove email.", "Info",
                             MessageBoxButton.OK, MessageBoxImage.Information);
+                        IsEnabled = true;
                         return;
                     }
                     task.ContinueWith(t =>
@@ -245,6 +247,7 @@ namespace LORRIRIA.Windows
                             "Info",
                             MessageBoxButton.OK,
                             MessageBoxImage.Information);
+                        IsEnabled = true;
                         return;
                     }
                     task.ContinueWith(t =>
