@@ -209,6 +209,9 @@ namespace LORRIRIA.Windows
         private List<ServerConfig> ForexComServers()
         {
             // This is a relative path, resolved against the process's current directory.
+            if (!Directory.Exists("Meta Trader Servers\\FOREX.com"))
+                return new List<ServerConfig>();
+
             var files = Directory.GetFiles("Meta Trader Servers\\FOREX.com");
 
             var configs = new List<ServerConfig>();
@@ -400,8 +403,8 @@ namespace LORRIRIA.Windows
 
 			#region default provider logout warning
 			// The disconnect checks run in this order, and any answer other than Yes aborts. OCO
-			// groups and matrixes are removed as soon as their check is accepted, before the later
-			// checks run.
+			// groups are unlinked only after every check is accepted, and matrixes are removed as
+			// soon as their check, which is the last, is accepted.
 			if (account.IsDefault)
 			{
 				var res = MessageBox.Show(this, "Disconnect default broker account?", "Question", MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
@@ -412,6 +415,7 @@ namespace LORRIRIA.Windows
 			#endregion
 
 			#region OCO logout warning
+			var unlinkOco = false;
 			if (_core.OCOManager.CheckGroupByAccount(account.AccountID))
 			{
 				var res = MessageBox.Show(this,
@@ -422,7 +426,7 @@ namespace LORRIRIA.Windows
 				if (res != MessageBoxResult.Yes)
 					return;
 
-				_core.OCOManager.RemoveGroupsByAccount(account.AccountID);
+				unlinkOco = true;
 			}
 			#endregion
 
@@ -507,6 +511,9 @@ namespace LORRIRIA.Windows
             }
             #endregion
 			
+			if (unlinkOco)
+				_core.OCOManager.RemoveGroupsByAccount(account.AccountID);
+
 			EnabledWindow = false;
 			// Logout runs synchronously on the UI thread, unlike Connect.
 			_core.Broker.CurrentBroker.Logout(account);
