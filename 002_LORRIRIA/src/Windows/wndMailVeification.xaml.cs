@@ -152,9 +152,8 @@ namespace LORRIRIA.Windows
             if (result.Status)
             {
                 MessageBox.Show(this, "Verification code was sent.", "Info", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                // A successful resend also closes the dialog with true, the same result as a
-                // successful verification.
-                DialogResult = true;
+                // A successful resend keeps the dialog open so the new code can be entered.
+                tbxVerificationCode.Focus();
             }
             else
             {
