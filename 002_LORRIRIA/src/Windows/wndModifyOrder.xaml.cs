@@ -520,7 +520,10 @@ namespace LORRIRIA.Windows
 
             if (result.State)
             {
-                this.DialogResult = true;
+                if (this.IsVisible)
+                {
+                    this.DialogResult = true;
+                }
             }
             else
             {
