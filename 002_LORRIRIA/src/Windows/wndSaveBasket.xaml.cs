@@ -57,21 +57,24 @@ namespace LORRIRIA.Windows
                     return;
                 }
 
-                // The name is set on the caller's basket before saving, so it stays set even when
-                // the save fails.
+                // The name is set on the caller's basket before saving and put back when the save
+                // fails.
+                var oldName = _basketSave.Name;
                 _basketSave.Name = txtName.Text;
                 var saveResult = _core.SaveBasket(_basketSave);
                 if (!saveResult.Status)
                 {
+                    _basketSave.Name = oldName;
                     MessageBox.Show(saveResult.Error, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
                 }
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
-            // Also reached after a failed save or an exception, so the dialog still closes with a
-            // true result.
+            // Only reached after a successful save, so the dialog closes with a true result.
             DialogResult = true;
         }
 
