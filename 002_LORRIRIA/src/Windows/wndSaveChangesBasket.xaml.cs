@@ -27,8 +27,8 @@ namespace LORRIRIA.Windows
         
 
         /// <summary>
-        /// The dialog always closes with true, even when saving fails or throws, so callers cannot
-        /// tell from DialogResult whether the save happened.
+        /// The dialog closes with true only when saving succeeds; if saving fails or throws, it stays
+        /// open so the user can retry or cancel.
         /// </summary>
         private void btnOK_OnClick(object sender, RoutedEventArgs e)
         {
@@ -38,11 +38,13 @@ namespace LORRIRIA.Windows
                 if (!saveResult.Status)
                 {
                     MessageBox.Show(saveResult.Error, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
                 }
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
             DialogResult = true;
         }
