@@ -368,12 +368,19 @@ namespace LORRIRIA.Windows
 
 			// The first quote is fetched on a worker thread so the symbol list does not block. A
 			// null quote leaves the rate fields empty until the next broker update.
+			var requestedSymbol = Order1.Symbol;
 			ThreadPool.QueueUserWorkItem(state =>
 				{
-					var q = Core.Broker.CurrentBroker.GetQuote(Order1.Symbol);
+					var q = Core.Broker.CurrentBroker.GetQuote(requestedSymbol);
 					if(q != null)
 					{
-						Dispatcher.BeginInvoke((Action) (() => UpdateUI(q.BidPrice, q.AskPrice, q.Symbol)));
+						Dispatcher.BeginInvoke((Action) (() =>
+							{
+								if (string.Equals(requestedSymbol, Order1.Symbol, StringComparison.Ordinal))
+								{
+									UpdateUI(q.BidPrice, q.AskPrice, q.Symbol);
+								}
+							}));
 					}
 				});
 		}
