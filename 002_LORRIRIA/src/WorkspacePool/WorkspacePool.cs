@@ -158,7 +158,8 @@ namespace LORRIRIA.WorkspacePool
     public void TabAdded(CloseableTabItem tab, List<MwiChildStateItem> childList = null)
     {
       _tabs.Add(tab);
-      _childStates.Add(tab.ID, new List<MwiChildStateItem>());
+      lock (_childStates)
+        _childStates.Add(tab.ID, new List<MwiChildStateItem>());
       if (childList != null && childList.Count > 0)
       {
         // Works on a copy so that moving charts to the early list does not change the caller's
@@ -196,7 +197,8 @@ namespace LORRIRIA.WorkspacePool
         }
 
         FirstLoad(tab, chartWorkspaceStatesWithAlertsToLoadFirst);
-        _childStates[tab.ID].AddRange(copyChildList);
+        lock (_childStates)
+          _childStates[tab.ID].AddRange(copyChildList);
       }
       else
       {
@@ -210,13 +212,16 @@ namespace LORRIRIA.WorkspacePool
     {
       _tabs.Remove(tab);
       List<MwiChildStateItem> content = null;
-      if (_childStates.ContainsKey(tab.ID))
+      lock (_childStates)
       {
-        // Copied before the entry is dropped so the symbols of stored charts can be unsubscribed
-        // below. Open chart windows are only closed.
-        content = _childStates[tab.ID].ToList();
+        if (_childStates.ContainsKey(tab.ID))
+        {
+          // Copied before the entry is dropped so the symbols of stored charts can be unsubscribed
+          // below. Open chart windows are only closed.
+          content = _childStates[tab.ID].ToList();
+        }
+        _childStates.Remove(tab.ID);
       }
-      _childStates.Remove(tab.ID);
       if (_firstTimeLoaded.Contains(tab.ID))
       {
         _firstTimeLoaded.Remove(tab.ID);
@@ -297,8 +302,9 @@ namespace LORRIRIA.WorkspacePool
           }
         }
 
-        if (_childStates.ContainsKey(id))
-          items.AddRange(_childStates[id].ToList());
+        lock (_childStates)
+          if (_childStates.ContainsKey(id))
+            items.AddRange(_childStates[id].ToList());
 
         return new MwiWindowState
         {
@@ -357,6 +363,7 @@ namespace LORRIRIA.WorkspacePool
     public void ApplyNewTemplateForCharts(ChartTemplate template, bool doNotApplyIndicators, bool doNotApplyObjects)
     {
       var clone = template.Clone();
+      lock (_childStates)
       foreach (var childState in this._childStates.Values.SelectMany((List<MwiChildStateItem> list) => list))
       {
         if (childState.State != null && childState.State.ContentState != null)
@@ -409,9 +416,13 @@ namespace LORRIRIA.WorkspacePool
         _selectedTab = newSelection;
 
         List<MwiChildStateItem> children = null;
+        var hasChildren = false;
+        if (newSelection != null)
+          lock (_childStates)
+            hasChildren = _childStates.TryGetValue(newSelection.ID, out children);
         // When there is no stored entry, the tab is already loaded and only the previous tab gets
         // queued.
-        if (newSelection != null && _childStates.TryGetValue(newSelection.ID, out children))
+        if (hasChildren)
         {
           _disp.Invoke(DispatcherPriority.Send, new Action(() => (newSelection).IsUnloaded = false));
 
@@ -440,7 +451,8 @@ namespace LORRIRIA.WorkspacePool
           {
             // Sorts the stored list in place so that maximized children (true sorts after false)
             // load last. List.Sort is unstable, so the order among the other children may change.
-            children2.Sort((a, b) => a.State.IsMaxminized.CompareTo(b.State.IsMaxminized));
+            lock (_childStates)
+              children2.Sort((a, b) => a.State.IsMaxminized.CompareTo(b.State.IsMaxminized));
           }
 
           if (children2.Count >= 10)
@@ -471,7 +483,8 @@ namespace LORRIRIA.WorkspacePool
           Thread.Sleep(300);
           // Removing the entry marks the tab as loaded. Later selections add nothing until
           // unloading stores charts again.
-          _childStates.Remove(newSelection.ID);
+          lock (_childStates)
+            _childStates.Remove(newSelection.ID);
         }
 
         lock (_processingList)
@@ -543,18 +556,21 @@ namespace LORRIRIA.WorkspacePool
           if (window != null && !window.IsExpertWorkspace)
           {
             var toRemove = window.Children.ToList().Where(p => !p.IsWindowed && p.Content is ucChart && !((ucChart)p.Content).NeedUpdate()).ToList();
-            if (!_childStates.ContainsKey(tab.ID))
-              _childStates.Add(tab.ID, new List<MwiChildStateItem>());
-            // The states are appended before closing so the windows can be rebuilt on the next
-            // selection.
-            foreach (var child in toRemove)
-              _childStates[tab.ID].Add(new MwiChildStateItem
-              {
-                Left = Canvas.GetLeft(child),
-                Top = Canvas.GetTop(child),
-                ZIndex = Panel.GetZIndex(child),
-                State = child.SaveState()
-              });
+            lock (_childStates)
+            {
+              if (!_childStates.ContainsKey(tab.ID))
+                _childStates.Add(tab.ID, new List<MwiChildStateItem>());
+              // The states are appended before closing so the windows can be rebuilt on the next
+              // selection.
+              foreach (var child in toRemove)
+                _childStates[tab.ID].Add(new MwiChildStateItem
+                {
+                  Left = Canvas.GetLeft(child),
+                  Top = Canvas.GetTop(child),
+                  ZIndex = Panel.GetZIndex(child),
+                  State = child.SaveState()
+                });
+            }
 
             foreach (var child in toRemove.ToList())
               child.Close(false);
@@ -562,7 +578,8 @@ namespace LORRIRIA.WorkspacePool
         }
       }
 
-      return _childStates.Count;
+      lock (_childStates)
+        return _childStates.Count;
     }
 
     /// <summary>
