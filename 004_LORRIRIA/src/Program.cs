@@ -19,15 +19,16 @@ namespace LORRIRIA
 {
     class Program
     {
-        private static Logger _logger;
+        private static Logger _logger = LogManager.GetCurrentClassLogger();
 
         [STAThread]
         static void Main( )
         {
 
-            // The mutex is created with initial ownership, but the createdNew result is never
-            // read, so a second instance still starts.
-            Mutex mutex = new Mutex(true, "Ultimate Charting is running");
+            // The mutex is created with initial ownership, but the createdNew result only decides
+            // the release at shutdown, so a second instance still starts.
+            bool createdNew;
+            Mutex mutex = new Mutex(true, "Ultimate Charting is running", out createdNew);
             // Cleanup runs on pool threads while the licence and login dialogs are shown; any
             // failure is only logged.
             ThreadPool.UnsafeQueueUserWorkItem(s => RemoveObsoleteRegKeys(), null);
@@ -36,8 +37,8 @@ namespace LORRIRIA
             ThreadPool.UnsafeQueueUserWorkItem( s => RemoveObsoleteAppData( ), null );
 
 
-            // The logger is assigned after the cleanup work is queued, so a cleanup failing before
-            // this line would reach a null logger.
+            // The logger is assigned again here; the field initializer already set it before the
+            // cleanup work was queued.
             _logger = LogManager.GetCurrentClassLogger();
             bool autoLogin = false;
             try
@@ -98,7 +99,10 @@ namespace LORRIRIA
 
             core.ShutDown();
 
-            mutex.ReleaseMutex();
+            if (createdNew)
+            {
+                mutex.ReleaseMutex();
+            }
         }
 
         private static void RemoveObsoleteRegKeys()
