@@ -649,7 +649,10 @@ namespace LORRIRIA.Broker
                         {
                             currentOrder.ClosePrice = o.ClosePrice;
                         }
-                        _orders_history.Add(currentOrder);
+                        lock (_orders_history)
+                        {
+                            _orders_history.Add(currentOrder);
+                        }
                     }
                 }
             }
@@ -1764,7 +1767,9 @@ namespace LORRIRIA.Broker
             // The offset is whole hours between local UTC and the server clock. For example, at
             // 14:xx UTC with a server time of 16:xx it is 14 - 16 = -2. Only the hour fields are
             // compared; minutes are ignored.
-            int timezoneDifference = DateTime.UtcNow.Hour - serverTime.Hour;
+            // The hour difference is wrapped into -12..11 so clocks on opposite sides of midnight
+            // give the same offset.
+            int timezoneDifference = ((DateTime.UtcNow.Hour - serverTime.Hour + 36) % 24) - 12;
             var wrapper=new BrokerAccountContext(client, account, timezoneDifference);
             wrapper.GetAccountParams().AccountInfo = new AccountInfo(wrapper.GetBrokerClient());
             lock (_activeWrappedClients)
@@ -1809,8 +1814,15 @@ namespace LORRIRIA.Broker
             {
                 return;
             }
-            // Other accounts' IsDefault flags are not cleared here. CurrentWrapper takes the first
-            // flagged account in list order.
+            // Other accounts' IsDefault flags are cleared here, so CurrentWrapper finds only this
+            // account.
+            lock (_activeWrappedClients)
+            {
+                foreach (BrokerAccountContext other in _activeWrappedClients)
+                {
+                    other.GetAccountParams().IsDefault = false;
+                }
+            }
             account.IsDefault = true;
             try
             {
@@ -2069,9 +2081,14 @@ namespace LORRIRIA.Broker
             {
                 if (order.Expiration != UnixBeginEpocheTime && order.Expiration != DateTime.MinValue)
                 {
-                    // Unlike PlaceOrder, the expiration is only shifted by the account offset,
-                    // with no time zone conversion.
-                    exp = order.Expiration.AddHours(wrapper.GetAccountIndex() * (-1));
+                    // As in PlaceOrder, the expiration is converted from the broker zone to UTC
+                    // when a zone is set, then shifted back by the account offset.
+                    exp = DateTime.SpecifyKind(order.Expiration, DateTimeKind.Unspecified);
+                    if (_broketTimeZone != null)
+                    {
+                        exp = TimeZoneInfo.ConvertTimeToUtc(exp, _broketTimeZone);
+                    }
+                    exp = exp.AddHours(wrapper.GetAccountIndex() * (-1));
                 }
             }
             catch
@@ -2130,8 +2147,8 @@ namespace LORRIRIA.Broker
             try
             {
 
-                // A buy is closed at ask and a sell at bid, as GetPriceForCloseOrder returns.
-                double? currentPrice = GetPriceForCloseOrder(order.Side, order.Symbol, wrapper);
+                // A buy is closed at bid and a sell at ask, so the opposite side's price is requested.
+                double? currentPrice = GetPriceForCloseOrder(order.Side == EOrderSide.Buy ? EOrderSide.Sell : order.Side == EOrderSide.Sell ? EOrderSide.Buy : order.Side, order.Symbol, wrapper);
 
                 if (!currentPrice.HasValue)
                 {
@@ -2226,8 +2243,10 @@ namespace LORRIRIA.Broker
 
         public void ClearOrdersHistory()
         {
-            // Clears history without taking the history lock.
-            _orders_history.Clear();
+            lock (_orders_history)
+            {
+                _orders_history.Clear();
+            }
         }
 
         /// <summary>
