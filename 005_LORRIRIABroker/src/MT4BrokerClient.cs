@@ -126,7 +126,7 @@ namespace LORRIRIA.Broker {
 
       return new SymbolInfo {
         ContractSize = symInfo.ContractSize, Digits = symInfo.Digits, Point = symInfo.Point,
-        MinQuantity = groupParams.lot_min / 100d, MaxQuantity = groupParams.lot_max, StepQuantity = groupParams.lot_step / 100d
+        MinQuantity = groupParams.lot_min / 100d, MaxQuantity = groupParams.lot_max / 100d, StepQuantity = groupParams.lot_step / 100d
       };
     }
 
