@@ -163,7 +163,9 @@ namespace LORRIRIA.Broker
 		{
 			var orders = _broker.CurrentBroker.GetOrders(a => a.State == EOrderState.Placed);
 			// Orders already in any group are left out, compared by ticket.
-			var groupOrders = _groups.ToList().SelectMany(a => a.Orders).Select(a => a.Ticket);
+			List<int> groupOrders;
+			lock(_locker)
+				groupOrders = _groups.ToList().SelectMany(a => a.Orders).Select(a => a.Ticket).ToList();
 			return orders.Where(a => !groupOrders.Contains(a.Ticket)).ToList();
 		}
 
