@@ -121,15 +121,16 @@ namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
             }
             else if (parameters.Period == ECPeriod.LastWeek)
             {
-                // this week
+                // last week
                 DateTime today = DateTime.UtcNow.Date;
                 // DayOfWeek runs from Sunday=0 to Saturday=6, so subtracting it plus one lands on
                 // the Saturday before this week's Sunday. On a Wednesday (3) that is 4 days back.
-                // Adding 9 then ends on the Monday after this week, leaving a day of margin on
+                // Going 7 more days back reaches the Saturday before last week's Sunday.
+                // Adding 9 then ends on the Monday after last week, leaving a day of margin on
                 // each side.
                 int daysToSubtractBeforeSunday = (int)today.DayOfWeek + 1;
 
-                DateTime startDate = today.AddDays(-daysToSubtractBeforeSunday);
+                DateTime startDate = today.AddDays(-daysToSubtractBeforeSunday - 7);
                 DateTime endDate = startDate.AddDays(9);
 
                 uriString.Append(string.Format("&start={0:yyyyMMdd}&end={1:yyyyMMdd}", startDate, endDate));
