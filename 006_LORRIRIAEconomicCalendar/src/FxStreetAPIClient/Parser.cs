@@ -107,14 +107,14 @@ namespace LORRIRIA.EconomicCalendar.FxStreetAPIClient
             var dayOfWeek = now.DayOfWeek;
             // Subtracting DayOfWeek lands on Sunday, since Sunday is 0; e.g. on Wednesday it goes
             // back 3 days.
-            var mondayDate = now.AddDays(-(int)dayOfWeek);
+            var mondayDate = now.Date.AddDays(-(int)dayOfWeek);
             // The last second of the 7-day span; comparing Date against it still admits the whole
             // final day.
             var lastDayOfThisWeek = mondayDate.AddDays(7).AddSeconds(-1);
             var firstDayOfNextWeek = mondayDate.AddDays(7);
-            // This bound is a full 7 days after the next week's start, so the day after that week
-            // also passes the filter.
-            var lastDayOfNextWeek = firstDayOfNextWeek.AddDays(7);
+            // The last second of next week's 7-day span; comparing Date against it still admits
+            // the whole final day.
+            var lastDayOfNextWeek = firstDayOfNextWeek.AddDays(7).AddSeconds(-1);
 
             foreach (var ev in events)
             {
