@@ -132,8 +132,9 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
             // can still cap the restored amount.
             this.Amount = _eventHistoryDetails.Selection.Amount;
             // If the stored interval matches the field's default, the setter does nothing, so
-            // MaxAmount stays 0 and Amount is not capped.
+            // UpdateMaxAmount is called here as well to set MaxAmount and cap Amount.
             this.SelectedInterval = _eventHistoryDetails.Selection.Interval;
+            UpdateMaxAmount();
 
             ECEconomicEvent min = _eventHistoryDetails.EventWithLowestValue;
             if(min != null)
