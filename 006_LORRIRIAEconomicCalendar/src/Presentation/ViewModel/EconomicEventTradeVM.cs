@@ -765,6 +765,10 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
         private void GetValues()
         {
             _eventTrade.AlertMode = AlertMode;
+            if (_eventTrade.OrderInfo == null)
+            {
+                _eventTrade.OrderInfo = new ECOrderInfo { Symbol = _eventTrade.Symbol };
+            }
             _eventTrade.OrderInfo.Amount = Lotsize;
             _eventTrade.OrderInfo.SpreadProtector = SpreadProtector;
             _eventTrade.OrderInfo.ZoneEntryProtector = ZoneEntryProtector;
