@@ -716,6 +716,7 @@ namespace LORRIRIA.FXCM
                 {
                     _session.Dispose();
                     _session = null;
+                    Connected = false;
                 }
             }
             OnOnDisconnect(new DisconnectEventArgs());
@@ -1095,7 +1096,7 @@ namespace LORRIRIA.FXCM
         {
             // For an order, an attached contingent limit order takes precedence over the Limit
             // field on the order row itself.
-            var order = O2GTableHelper.Orders(TableManager).SingleOrDefault(tableRow => DoesOrderTpOrSlForOrder(tableRow, row.TradeID, LimitGroup));
+            var order = O2GTableHelper.Orders(TableManager).SingleOrDefault(tableRow => DoesOrderTpOrSlForOrder(tableRow, row.OrderID, LimitGroup));
             if (order != null)
             {
                 return order.Rate;
@@ -1107,7 +1108,7 @@ namespace LORRIRIA.FXCM
         {
             // An attached contingent stop order takes precedence over the Stop field on the order
             // row.
-            var order = O2GTableHelper.Orders(TableManager).SingleOrDefault(tableRow => DoesOrderTpOrSlForOrder(tableRow, row.TradeID, StopGroups));
+            var order = O2GTableHelper.Orders(TableManager).SingleOrDefault(tableRow => DoesOrderTpOrSlForOrder(tableRow, row.OrderID, StopGroups));
             if (order != null)
             {
                 return order.Rate;
@@ -2383,14 +2384,14 @@ namespace LORRIRIA.FXCM
                             OrderUpdateEventArgs lastStatus = new OrderUpdateEventArgs();
                             lock (_lastOrderStatus)
                             {
-                                // The null-returning SingleOrDefault result is compared through
-                                // Equals on a fresh instance. The first modify for a ticket is
+                                // SingleOrDefault returns null when no status is stored yet for
+                                // the ticket. The first modify for a ticket is
                                 // stored and always fired. Later ones fire only if a tracked field
                                 // changed.
                                 lastStatus = _lastOrderStatus.SingleOrDefault(a => a.Order.Ticket == args.Order.Ticket);
                             }
                 
-                            if (lastStatus.Equals(new OrderUpdateEventArgs()))
+                            if (lastStatus == null)
                             {
                                 lock (_lastOrderStatus)
                                 {

@@ -133,8 +133,7 @@ namespace TradingAPI.MT4Server
         public Bar[] Bars { get; set; }
     }
 
-    /// <summary>A value: FXCMBroker compares a missing entry, the default, with a fresh instance.</summary>
-    public struct OrderUpdateEventArgs
+    public class OrderUpdateEventArgs
     {
         public UpdateAction Action { get; set; }
         public Order Order { get; set; }
