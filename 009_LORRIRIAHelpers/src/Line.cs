@@ -87,12 +87,12 @@ namespace LORRIRIA.Helpers
                 y2 = 2 * y1;
 
             var l = new Line();
-            // When the x values are exactly equal the line is vertical. B is then 0, so the line's
-            // x position is lost.
+            // When the x values are exactly equal the line is vertical. B is then taken from the
+            // first point using the large finite tan of the angle, so the line's x position is kept.
             if (x1 == x2)
             {
                 l.Angle = Math.PI / 2;
-                l.B = 0;
+                l.B = y1 - Math.Tan(l.Angle) * x1;
             }
             else
             {
