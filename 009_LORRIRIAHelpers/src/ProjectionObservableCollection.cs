@@ -49,9 +49,12 @@ namespace LORRIRIA.Helpers
                     {
                         foreach (var item in e.OldItems.Cast<TSource>())
                         {
-                            // Removal uses equality on a freshly projected value, so T must
-                            // compare by value for this to find the item.
-                            Remove(_projection(item));
+                            // Removal goes by the source's index; only when no index is given does
+                            // it use equality on a freshly projected value, so T must compare by value.
+                            if (e.OldStartingIndex >= 0)
+                                RemoveAt(e.OldStartingIndex);
+                            else
+                                Remove(_projection(item));
                         }
                         return;
                     }
