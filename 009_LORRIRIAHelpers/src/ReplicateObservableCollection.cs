@@ -37,6 +37,35 @@ namespace LORRIRIA.Helpers
                         }
                         break;
                     }
+                case NotifyCollectionChangedAction.Remove:
+                    {
+                        foreach (var item in e.OldItems.OfType<TChild>())
+                        {
+                            Remove(item);
+                        }
+                        break;
+                    }
+                case NotifyCollectionChangedAction.Replace:
+                    {
+                        foreach (var item in e.OldItems.OfType<TChild>())
+                        {
+                            Remove(item);
+                        }
+                        foreach (var item in e.NewItems.OfType<TChild>().Reverse())
+                        {
+                            Insert(e.NewStartingIndex, item);
+                        }
+                        break;
+                    }
+                case NotifyCollectionChangedAction.Reset:
+                    {
+                        Clear();
+                        foreach (var item in _collection.OfType<TChild>())
+                        {
+                            Add(item);
+                        }
+                        break;
+                    }
                 case NotifyCollectionChangedAction.Move:
                     {
                         foreach (var oldItem in e.OldItems)
