@@ -125,9 +125,9 @@ namespace LORRIRIA.Indicators
                 Gbis[j] = 0;
             }
 
-            // This loop starts at maxBars, so intmm[j - 1] is valid only while maxBars is at least
-            // 1; with maxBars 0 the first pass reads index -1 and throws.
-            for (j = maxBars; j < len; j++)
+            // This loop starts at maxBars, or at 1 when maxBars is 0, so intmm[j - 1] always
+            // stays inside the array.
+            for (j = Math.Max(maxBars, 1); j < len; j++)
             {
                 double im = intmm[j - 1];
                 double pi = intmm[j];
@@ -156,6 +156,11 @@ namespace LORRIRIA.Indicators
             int chmi; // bar index
             double dmi, trendil, ATR, alfa, pdi, mdi, dx;
 
+            if (num == 0)
+            {
+                return;
+            }
+
             // initialisation
             smoothedpl[0] = 0;
             smoothedmm[0] = 0;
@@ -165,8 +170,8 @@ namespace LORRIRIA.Indicators
             // 0.133, so each bar keeps about 87% of the prior smoothed value.
             alfa = (double)2 / (period + 1);
 
-            // With fewer than two bars the loop never runs and only index 0 is written, so an
-            // empty list throws at the initialisation above.
+            // With fewer than two bars the loop never runs and only index 0 is written; an
+            // empty list returns before the initialisation above.
             for (chmi = 1; chmi < num; chmi++)
             {
                 // Day value of SmoothedmD
