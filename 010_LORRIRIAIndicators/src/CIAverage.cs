@@ -497,9 +497,9 @@ namespace LORRIRIA.Indicators
             double num = 0.0;
             double num2 = 0.0;
             double value = 0.0;
-            // Only period - 1 terms are summed, with sine weights taken over period + 1 steps, and
+            // All period terms are summed, with sine weights taken over period + 1 steps, and
             // the largest weight falls mid-window.
-            for (int j = 0; j < period - 1; j++)
+            for (int j = 0; j < period; j++)
             {
                 num2 += Math.Sin(Math.PI * (j + 1) / (period + 1));
                 num += fieldItem.Value(index - j).Value * Math.Sin(Math.PI * (j + 1) / (period + 1));
@@ -623,13 +623,13 @@ namespace LORRIRIA.Indicators
         private double DoubleEma(int stateIndex, double value, int period, double factor, int index)
         {
             double result = 0.0;
-            if (index == 2)
+            if (index == period + 1)
             {
                 result = value;
                 emaStates[index, stateIndex]         = result;
                 emaStates[index, stateIndex + 1]     = result;
             }
-            else if (index > 2)
+            else if (index > period + 1)
             {
                 emaStates[index, stateIndex]     = emaStates[index - 1, stateIndex] + 2.0 / (1 + period) * (value - emaStates[index - 1, stateIndex]);
                 emaStates[index, stateIndex + 1] = emaStates[index - 1, stateIndex + 1] + 2.0 / (1 + period) * (emaStates[index, stateIndex] - emaStates[index - 1, stateIndex + 1]);
@@ -642,7 +642,7 @@ namespace LORRIRIA.Indicators
         private double TillsonT3(double value, int period, double factor, int index)
         {
             double result = 0.0;
-            if (index == 2)
+            if (index == period + 1)
             {
                 result = value;
                 for (int j = 0; j <= 5; j++)
@@ -650,7 +650,7 @@ namespace LORRIRIA.Indicators
                     emaStates[index, j] = result;
                 }
             }
-            else if (index > 2)
+            else if (index > period + 1)
             {
                 double first  = DoubleEma(0, value, period, factor, index);
                 double second = DoubleEma(2, first, period, factor, index);
@@ -685,15 +685,15 @@ namespace LORRIRIA.Indicators
 
         private double Median(Field fieldItem, int period, int index)
         {
-            double[] values = new double[period + 1];
+            double[] values = new double[period];
             for (int i = 0; i < period; i++)
             {
                 values[i] = fieldItem.Value(index - i).Value;
             }
 
             Array.Sort(values);
-            // The division is integer, so Round does nothing. The array has an extra zero slot, so
-            // after sorting that zero comes first whenever all prices are positive.
+            // The division is integer, so Round does nothing. The array holds exactly period
+            // values, so mid points at the middle of the sorted window.
             int mid = (int)Math.Round((double)((period - 1) / 2));
             double result;
             if (period % 2 > 0)
@@ -785,13 +785,12 @@ namespace LORRIRIA.Indicators
         {
             double result = 0.0;
             double denominator = 0.0;
-            for (int j = 1; j < period; j++)
+            for (int j = 0; j < period; j++)
             {
-                // Volume is indexed from the end of the series, counting backward from index,
-                // while prices go back from index.
-                denominator += weightField.Value(weightField.RecordCount - index - 1 + j).Value;
+                // Volume and price are both taken from the same bar, going back from index.
+                denominator += weightField.Value(index - j).Value;
                 result += fieldItem.Value(index - j).Value
-                    * weightField.Value(weightField.RecordCount - index - 1 + j).Value;
+                    * weightField.Value(index - j).Value;
             }
 
             return denominator > 0.0 ? result / denominator : 0.0;
