@@ -99,11 +99,11 @@ namespace LORRIRIA.Indicators
         /// <returns>list of errors</returns>
         public static List<string> ValidateParameters(List<object> parameters, int dataLength)
         {
-            // A list that passes this check has only indices 0 and 1, so reading parameters[2]
-            // below always throws ArgumentOutOfRangeException.
-            if (parameters.Count != 2)
+            // A list that passes this check holds indices 0 to 4, matching the parameters read
+            // during calculation; index 2 is the period.
+            if (parameters.Count != 5)
             {
-                throw new ArgumentException("Parameters count must be 2 for CenterOfGravity indicator.");
+                throw new ArgumentException("Parameters count must be 5 for CenterOfGravity indicator.");
             }
 
             List<string> errors = new List<string>();
