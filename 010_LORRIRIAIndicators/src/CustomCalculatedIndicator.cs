@@ -459,10 +459,10 @@ namespace LORRIRIA.Indicators
             values[values.Length - 1] = sourceValues.Last();
             for (int i = values.Length - 2; i >= 0; --i)
             {
-                // The position can go below zero for early slots; GetValue then casts toward zero
-                // and may index a negative record.
+                // The position can go below zero for early slots; GetValue then casts toward zero,
+                // and slots at or below -1 have no record and are left null.
                 originalPosition -= periodFactor;
-                values[i] = GetValue(sourceValues, originalPosition);
+                values[i] = originalPosition > -1 ? GetValue(sourceValues, originalPosition) : NULL_VALUE;
             }
             return values;
         }
