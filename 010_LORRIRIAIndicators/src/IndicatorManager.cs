@@ -819,7 +819,7 @@ namespace LORRIRIA.Indicators
             // uses the lowest non-negative number not already taken, and 0 gives an empty suffix.
             // For example, if "RSI-1" and "RSI-2" exist, 0 is free, so the result is "RSI-". Trim
             // removes only whitespace, so the dash stays.
-            var names = StockChartX.IndicatorsCollection.Where(i => i.Name.Contains(requestedName)).Select(n => n.Name).Select(s => s.Split('-').Last()).ToList();
+            var names = StockChartX.IndicatorsCollection.Where(i => i.Name.Contains(requestedName)).Select(n => n.Name).Select(s => s.Split('-').Last()).Select(s => s == string.Empty ? "0" : s).ToList();
             int score = 0;
             while (names.Contains(score.ToString()))
                 score++;
@@ -946,7 +946,7 @@ namespace LORRIRIA.Indicators
             }
             AtsIndicaroeSaveItem mainItem;
             // The main series always comes first, with an empty name. Each extra series follows
-            // only if a chart series named "<name> <series>" exists, so the list may be shorter
+            // only if a chart series named "<name>-<series>" exists, so the list may be shorter
             // than the definition. Thickness is truncated, so 1.5 is saved as 1.
             result.Add(mainItem = new AtsIndicaroeSaveItem
             {
@@ -984,7 +984,7 @@ namespace LORRIRIA.Indicators
             foreach (var seriesName in seriesNames)
             {
                 var ind =
-                    StockChartX.IndicatorsCollection.FirstOrDefault(item => item.Name.Equals(string.Format("{0} {1}", name, seriesName).Trim()));
+                    StockChartX.IndicatorsCollection.FirstOrDefault(item => item.Name.Equals(string.Format("{0}-{1}", name, seriesName).Trim()));
                 if (ind != null)
                 {
                     result.Add(new AtsIndicaroeSaveItem
