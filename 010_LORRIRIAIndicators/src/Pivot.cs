@@ -219,9 +219,8 @@ namespace LORRIRIA.Indicators
             var closeNum = bars[0].Close;
             var dayHigh = bars[0].High;
             var dayLow = bars[0].Low;
-            // Only the first anchor drops its time part. Later anchors keep the full bar time,
-            // which daily and weekly frame checks depend on.
-            var day = bars[0].Date.Date;
+            // Every anchor keeps the full bar time, which daily and weekly frame checks depend on.
+            var day = bars[0].Date;
 
             double? prevHigh = null;
             double? prevLow = null;
