@@ -53,10 +53,10 @@ namespace LORRIRIA.Indicators
             }
 
             var errors = new List<string>();
-            // Validation reads index 1 as slow and index 2 as fast, the reverse of the
-            // calculation, so swapping either side changes which rule each period must meet.
-            var slowPeriod = (int) paramList[1];
-            var fastPeriod = (int) paramList[2];
+            // Validation reads index 1 as fast and index 2 as slow, matching the
+            // calculation.
+            var slowPeriod = (int) paramList[2];
+            var fastPeriod = (int) paramList[1];
             var indicatorType = (IndicatorType) paramList[3];
 
             // Slow must be at least 3 and fast at least 2 and below slow; both are capped at half
