@@ -285,6 +285,8 @@ namespace LORRIRIA.Indicators
                 case IndicatorType.Performance:
                 case IndicatorType.WilliamsPctR:
                 case IndicatorType.BalanceOfPower:
+                case IndicatorType.Bollinger:
+                case IndicatorType.LRS:
                     break;
                 default:
                     // Each series gets fresh list copies, as in the initial projection.
