@@ -50,7 +50,7 @@ namespace LORRIRIA.Indicators
         /// </summary>
         public static List<string> ValidateParameters(List<object> parameters, int maxBar)
         {
-            if (parameters.Count != 2)
+            if (parameters.Count != 3)
             {
                 throw new ArgumentException("Invalid Parameters.");
             }
