@@ -47,6 +47,7 @@ namespace LORRIRIA.Indicators
         private double definingRangeHighest;
         private double definingRangeLowest;
         private List<IndicatorSupplyNDemandItem> previousResult;
+        private int cachedParamMask = -1;
         private readonly Dictionary<DateTime, Color> patternColors = new Dictionary<DateTime, Color>();
 
         public SupplyAndDemand(IndicatorManager indicatorManager)
@@ -333,7 +334,7 @@ namespace LORRIRIA.Indicators
             TimePoint timePoint2 = new TimePoint()
             {
                 DateTime = bar[index].Date,
-                Y = point1Y
+                Y = point2Y
             };
             double close = bar[startIndex + offset].Close;
             return new IndicatorSupplyNDemandItem() { StartPoint = startPoint, StartPointTime = timePoint1, EndPoint = endPoint, EndPointTime = timePoint2, EntryLevel = close, Crossed = zoneCrossed, PatternName = this.patternName };
@@ -344,14 +345,15 @@ namespace LORRIRIA.Indicators
             // Returns the cached list when the history start is unchanged and the last bar stayed
             // within the high/low range it had last time. New ticks inside the forming bar
             // therefore skip a full rescan.
-            if (bars.Count > 3 && bars[0].Equals(cachedFirstBar) && (bars[bars.Count - 3].Equals(this.cachedThirdLastBar) && bars[bars.Count - 2].Equals(this.cachedSecondLastBar)) && (definingRangeHighest >= bars[bars.Count - 1].High && definingRangeLowest <= bars[bars.Count - 1].Low && previousResult != null))
-                return previousResult;
-            List<IndicatorSupplyNDemandItem> itemList = new List<IndicatorSupplyNDemandItem>();
             bool showContinuation = ParamBool(1);
             bool showReversal = ParamBool(2);
             bool showSwitch = ParamBool(3);
             bool showBasedContinuation = ParamBool(4);
             bool showGamble = ParamBool(5);
+            int paramMask = (showContinuation ? 1 : 0) | (showReversal ? 2 : 0) | (showSwitch ? 4 : 0) | (showBasedContinuation ? 8 : 0) | (showGamble ? 16 : 0);
+            if (bars.Count > 3 && bars[0].Equals(cachedFirstBar) && (bars[bars.Count - 3].Equals(this.cachedThirdLastBar) && bars[bars.Count - 2].Equals(this.cachedSecondLastBar)) && (definingRangeHighest >= bars[bars.Count - 1].High && definingRangeLowest <= bars[bars.Count - 1].Low && previousResult != null) && paramMask == cachedParamMask)
+                return previousResult;
+            List<IndicatorSupplyNDemandItem> itemList = new List<IndicatorSupplyNDemandItem>();
             this.ResetState();
             // Scans from newest to oldest, so the later bars are already in second and third when
             // a bar becomes first. Index 0 is never used as first.
@@ -405,6 +407,7 @@ namespace LORRIRIA.Indicators
                 definingRangeHighest = bars[bars.Count - 1].High;
                 definingRangeLowest = bars[bars.Count - 1].Low;
                 previousResult = itemList;
+                cachedParamMask = paramMask;
             }
             else
             {
