@@ -90,7 +90,7 @@ namespace LORRIRIA.Indicators
 
             sum /= periods;
 
-            EMA = (pSource[i] * (1.0 - k1)) + (sum * k1);
+            EMA = sum;
 
             // The first EMA value is placed on the last index of the seed window, and recursion
             // continues from the next index.
