@@ -256,21 +256,19 @@ namespace LORRIRIA.Interfaces
         [DataMember]
         public string NamePlacedBy
         {
-            get { return string.IsNullOrEmpty(_namePlacedBy) ? PlacedBy.ToString() : _namePlacedBy; }
+            get { return PlacedBy == EPlaceBy.Tester && !string.IsNullOrEmpty(_namePlacedBy) ? _namePlacedBy : PlacedBy.ToString(); }
             set
             {
-                // The name is kept only while PlacedBy is Tester. For any other value the set is
-                // dropped and the getter returns PlacedBy's name, so PlacedBy must be assigned
-                // first.
-                if (PlacedBy == EPlaceBy.Tester)
-                    _namePlacedBy = value;
+                // The name is always stored but read only while PlacedBy is Tester. For any other
+                // value the getter returns PlacedBy's name, so the assignment order does not
+                // matter.
+                _namePlacedBy = value;
             }
         }
         [DataMember]
         public string NameClosedBy
         {
-            // An empty name reads as "SRV", and copying that value into another order stores "SRV"
-            // there for good.
+            // An empty name reads as "SRV".
             get { return string.IsNullOrEmpty(_nameClosedBy) ? "SRV" : _nameClosedBy; }
             // Write-once: after a non-empty name is stored, later sets are ignored, including
             // those from CopyValuesFrom.
@@ -416,10 +414,10 @@ namespace LORRIRIA.Interfaces
             Proximity = order.Proximity;
             PipSize = order.PipSize;
             PlacedBy = order.PlacedBy;
-            // Must follow PlacedBy. The source's getter value is copied, so a fallback such as the
+            // The source's getter value is copied, so a fallback such as the
             // enum text is what gets offered.
             NamePlacedBy = order.NamePlacedBy;
-            NameClosedBy = order.NameClosedBy;
+            NameClosedBy = order._nameClosedBy;
         }
 
         #endregion
