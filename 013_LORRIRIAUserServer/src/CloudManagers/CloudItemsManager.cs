@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using LORRIRIA.Interfaces;
 using LORRIRIA.Interfaces.CloudEntities;
 
@@ -52,9 +53,12 @@ namespace LORRIRIA.UserServer.CloudManagers
 
             task.ContinueWith(t =>
             {
-                // t.Result rethrows inside the continuation if the task faulted. In that case Set
-                // is never called, and the caller waits the full 30 seconds.
-                result = t.Result;
+                // The result is read only when the task completed. Set is always called, so a
+                // faulted task does not keep the caller waiting the full 30 seconds.
+                if (t.Status == TaskStatus.RanToCompletion)
+                {
+                    result = t.Result;
+                }
                 resetEvent.Set();
             });
             // If the 30 seconds pass before the continuation runs, the wait gives up and result is
@@ -77,7 +81,10 @@ namespace LORRIRIA.UserServer.CloudManagers
 
             task.ContinueWith(t =>
             {
-                result = t.Result;
+                if (t.Status == TaskStatus.RanToCompletion)
+                {
+                    result = t.Result;
+                }
                 resetEvent.Set();
             });
             resetEvent.WaitOne(TimeSpan.FromSeconds(30));
@@ -98,7 +105,10 @@ namespace LORRIRIA.UserServer.CloudManagers
 
             task.ContinueWith(t =>
             {
-                result = t.Result;
+                if (t.Status == TaskStatus.RanToCompletion)
+                {
+                    result = t.Result;
+                }
                 resetEvent.Set();
             });
             resetEvent.WaitOne(TimeSpan.FromSeconds(30));
@@ -121,7 +131,10 @@ namespace LORRIRIA.UserServer.CloudManagers
 
             task.ContinueWith(t =>
             {
-                buff = t.Result;
+                if (t.Status == TaskStatus.RanToCompletion)
+                {
+                    buff = t.Result;
+                }
                 resetEvent.Set();
             });
             resetEvent.WaitOne(TimeSpan.FromSeconds(30));
