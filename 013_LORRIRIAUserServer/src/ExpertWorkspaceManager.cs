@@ -84,9 +84,9 @@ namespace LORRIRIA.UserServer
             AutoResetEvent resetEvent = new AutoResetEvent(false);
             task.ContinueWith(task1 =>
             {
-                // Reading Result on a faulted task throws inside the continuation, so Set is
-                // skipped and the caller waits the full timeout.
-                result = task1.Result;
+                // A faulted or cancelled task leaves the result null, and Set still runs.
+                if (task1.Exception == null && !task1.IsCanceled)
+                    result = task1.Result;
                 resetEvent.Set();
             });
             resetEvent.WaitOne(TimeSpan.FromSeconds(30));
@@ -109,7 +109,8 @@ namespace LORRIRIA.UserServer
             AutoResetEvent resetEvent = new AutoResetEvent(false);
             task.ContinueWith(task1 =>
             {
-                result = task1.Result;
+                if (task1.Exception == null && !task1.IsCanceled)
+                    result = task1.Result;
                 resetEvent.Set();
             });
             resetEvent.WaitOne(TimeSpan.FromSeconds(30));
@@ -130,7 +131,8 @@ namespace LORRIRIA.UserServer
             AutoResetEvent resetEvent = new AutoResetEvent(false);
             task.ContinueWith(task1 =>
             {
-                buff = task1.Result;
+                if (task1.Exception == null && !task1.IsCanceled)
+                    buff = task1.Result;
                 resetEvent.Set();
             });
             resetEvent.WaitOne(TimeSpan.FromSeconds(30));
@@ -156,7 +158,8 @@ namespace LORRIRIA.UserServer
             AutoResetEvent resetEvent = new AutoResetEvent(false);
             task.ContinueWith(task1 =>
             {
-                buff = task1.Result;
+                if (task1.Exception == null && !task1.IsCanceled)
+                    buff = task1.Result;
                 resetEvent.Set();
             });
             resetEvent.WaitOne(TimeSpan.FromSeconds(60));
