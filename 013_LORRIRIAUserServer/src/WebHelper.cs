@@ -19,7 +19,7 @@ namespace LORRIRIA.UserServer
                 throw new ArgumentNullException("url");
             }
 
-            if (!url.StartsWith(HttpProtocol))
+            if (!url.StartsWith(HttpProtocol) && !url.StartsWith("https://"))
             {
                 url = HttpProtocol + url;
             }
