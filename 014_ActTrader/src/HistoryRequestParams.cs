@@ -119,7 +119,7 @@ namespace LORRIRIA.ActTrader
                     // monthly bars, so 2 years is stored as 24.
                     OriginalInterval = selection.Interval*12;
                     selection.Periodicity = EPeriodicity.Month;
-                    selection.BarsAmount = selection.BarsAmount*(12 + selection.Interval) + 15;
+                    selection.BarsAmount = selection.BarsAmount*(12 * selection.Interval) + 15;
                 }
                 selection.Interval = 1;
             }
