@@ -316,12 +316,12 @@ namespace LORRIRIA.Chart
             else
                 PredefinedSymbols = _core.DataManager.AdditionalSymbols;
             // The flag marks this selection change as internal, so symbol-change handlers can tell
-            // it apart from a user choice. The finally block makes sure it is reset even if
-            // SingleOrDefault throws because two symbols share a name.
+            // it apart from a user choice. The finally block makes sure it is reset even if the
+            // assignment throws. When both feeds list the name, the main feed's symbol is taken.
             _internalSymbolChange = true;
             try
             {
-                SelectedSymbol = _core.DataManager.AllSymbols.SingleOrDefault(symbol => symbol.Name == Symbol);
+                SelectedSymbol = _core.DataManager.AllSymbols.FirstOrDefault(symbol => symbol.Name == Symbol);
             }
             finally
             {
