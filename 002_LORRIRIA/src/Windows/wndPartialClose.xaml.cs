@@ -51,7 +51,10 @@ namespace LORRIRIA.Windows
                 {
                     if (res.State)
                     {
-                        DialogResult = true;
+                        // Cancel may have closed the window while the close was sent; DialogResult
+                        // on a closed window throws.
+                        if (IsVisible)
+                            DialogResult = true;
                         return;
                     }
                     btnOK.IsEnabled = true;
