@@ -52,7 +52,10 @@ namespace LORRIRIA.Windows
             }
 
             MessageBox.Show(this, "Password changed.", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
-            DialogResult = true;
+            // Cancel may have closed the window while the request ran; DialogResult on a closed
+            // window throws.
+            if (IsVisible)
+                DialogResult = true;
         }
     }
 }
