@@ -6,6 +6,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
 using LORRIRIA.Interfaces;
 using LORRIRIA.TradeScript;
 using NUnit.Framework;
@@ -102,6 +103,12 @@ namespace LORRIRIA.Tests
             // Each item's script as IndicatorTS writes it (e.g. "ParabolicSAR(,0.02,0.2)",
             // "MoneyFlowIndex(,VOLUME,2)"), compared with itself, validates and runs to a value.
             Assert.AreEqual("ok ok ok ok ok", Run(AtsScenarios.WizardIndicatorItems));
+        }
+
+        [Test]
+        public void ScannerTaskRunner_RunsTheNextActionAfterOneThatThrew()
+        {
+            Assert.AreEqual("second ran", Run(AtsScenarios.ScannerRunnerAfterAFailedAction));
         }
 
         static string Run(CrossAppDomainDelegate scenario)
@@ -259,6 +266,19 @@ namespace LORRIRIA.Tests
                 results.Add(error == "" && verdict == Script.Alert ? "ok" : script + " gave '" + error + verdict + "'");
             }
             Result(string.Join(" ", results));
+        }
+
+        /// <summary>
+        /// A scanner item's runner (ScannerItemVM runs each scan through it): an action that throws,
+        /// then another. The item itself builds its bars through Core, which Mono doesn't load.
+        /// </summary>
+        public static void ScannerRunnerAfterAFailedAction()
+        {
+            dynamic runner = New(Types("StockScanner.ContinuousTaskRunner")[0]);
+            var ran = new ManualResetEventSlim();
+            runner.Run((Action)(() => { throw new InvalidOperationException("scan failed"); }));
+            runner.Run((Action)ran.Set);
+            Result(ran.Wait(5000) ? "second ran" : "second never ran");
         }
 
         /// <summary>
