@@ -51,5 +51,20 @@ namespace LORRIRIA.Tests
             Assert.AreEqual(ECEconomicEventOrderState.Canceled, trade.State);
             Assert.AreEqual(1, trade.CreateHistoricalOrdersFromRemoved("no trade").Count);
         }
+
+        [Test]
+        public void Order_PlacedByNameFollowsPlacedBy_AndACopyLeavesTheClosedByNameToBeSet()
+        {
+            var order = new Order { PlacedBy = EPlaceBy.Tester, NamePlacedBy = "Alice" };
+            Assert.AreEqual("Alice", order.NamePlacedBy);
+            order.PlacedBy = EPlaceBy.API;
+            Assert.AreEqual("API", order.NamePlacedBy);
+
+            // The source has no closer yet; the copy takes its closer when the order is closed.
+            var copy = new Order();
+            copy.CopyValuesFrom(new Order { Ticket = 7 });
+            copy.NameClosedBy = "Bob";
+            Assert.AreEqual("Bob", copy.NameClosedBy);
+        }
     }
 }
