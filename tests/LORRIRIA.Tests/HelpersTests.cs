@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using LORRIRIA.Helpers;
@@ -52,6 +53,20 @@ namespace LORRIRIA.Tests
             Assert.AreEqual(1000, DemoTradingHelper.CalculateProfit(1000, "EUR/GBP", quote), "no GBP rate quoted: unchanged");
             Assert.AreEqual(1 / 0.9, (double)DemoTradingHelper.CalculateTransferRate("CHF/JPY", quote), 1e-9);
             Assert.AreEqual(2200, DemoTradingHelper.CalculateMarginForOrder("EUR/GBP", 1, DemoTradingHelper.CalculateTransferRate("EUR/GBP", quote)), 1e-9);
+        }
+
+        [Test]
+        public void ReplicateObservableCollection_MirrorsRemoveReplaceAndClear()
+        {
+            var parent = new ObservableCollection<object> { "a", "b", "c" };
+            var replica = new ReplicateObservableCollection<object, string>(parent);
+
+            parent.Remove("b");
+            CollectionAssert.AreEqual(new[] { "a", "c" }, replica);
+            parent[0] = "x";
+            CollectionAssert.AreEqual(new[] { "x", "c" }, replica);
+            parent.Clear();
+            CollectionAssert.IsEmpty(replica);
         }
     }
 }
