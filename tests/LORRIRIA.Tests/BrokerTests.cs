@@ -121,6 +121,21 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
+        public void SetDefaultConnection_ToASecondAccount_LeavesOnlyItDefault_AndOrdersGoToIt()
+        {
+            var second = new AccountParams { Name = "Demo 2", BrokerName = Broker.Broker.FOREX_DEMO_BROKER, User = "1003", Balance = 100000, ServerName = "Demo server", IsDemo = true };
+            Assert.IsTrue(_broker.Login(second));
+
+            _broker.SetDefaultConnection(second);
+
+            Assert.IsTrue(second.IsDefault);
+            Assert.IsFalse(_account.IsDefault, "the earlier default is cleared");
+            var result = Place(EOrderSide.Buy);
+            Assert.IsTrue(result.State, result.Msg);
+            Assert.AreEqual("1003", result.AccountID);
+        }
+
+        [Test]
         public void OCO_WhenOneOrderFills_TheOtherIsDeleted()
         {
             var oco = new OCOManager(_container);
