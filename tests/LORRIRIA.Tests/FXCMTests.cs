@@ -64,6 +64,18 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
+        public void Disconnect_LeavesTheBrokerNotConnected()
+        {
+            var broker = new FXCMBroker("trader", "secret", "Demo");
+            broker.Connect();
+            Assert.IsTrue(broker.Connected);
+
+            broker.Disconnect();
+
+            Assert.IsFalse(broker.Connected);
+        }
+
+        [Test]
         public void DownloadDayQuoteHistory_SendsTheLastDailyAskBars()
         {
             var histories = new BlockingCollection<QuoteHistoryEventArgs>();
