@@ -75,6 +75,27 @@ namespace LORRIRIA.Tests
             }
         }
 
+        /// <summary>Two-year bars are built from monthly bars: 24 months a bar, and 15 more.</summary>
+        [Test]
+        public void TwoYearHistory_AsksTheServerFor24MonthsABar()
+        {
+            // Five years of one hourly bar a month, each of volume 1, so the volumes count the months served.
+            PriceServer.DataFile = Path.Combine(Path.GetTempPath(), "bars-" + Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllLines(PriceServer.DataFile, new[] { "Symbol,Time,Open,High,Low,Close,Volume" }.Concat(
+                Enumerable.Range(0, 60).Select(m => "EUR/USD," + new DateTime(2022, 1, 3).AddMonths(m).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) + ",1.1,1.1,1.1,1.1,1")));
+            try
+            {
+                Login();
+                var bars = History("EUR/USD", EPeriodicity.Year, 2, 1).Bars;
+
+                Assert.AreEqual(1 * 24 + 15, bars.Sum(b => b.Volume));
+            }
+            finally
+            {
+                File.Delete(PriceServer.DataFile);
+            }
+        }
+
         [Test]
         public void QuotesOfASymbolSubscribedBeforeLogin_ReachOnQuote()
         {
