@@ -118,6 +118,29 @@ namespace LORRIRIA.Tests
             Assert.AreEqual(new DateTime(1970, 1, 2), workspace.UploadDate);
         }
 
+        /// <summary>Replies whose fields don't parse fault the server's tasks; the managers give up at once.</summary>
+        [Test]
+        public void CloudAndWorkspaceManagers_ReturnNothingAtOnceOnAMalformedReply()
+        {
+            SignIn();
+            _peer.RawReplies[CloudItemAddRequest.Type] = "{\"MsgType\":\"CloudItemAddResponse\",\"Status\":\"yes\"}";
+            _peer.RawReplies[CloudItemRequest.Type] = "{\"MsgType\":\"CloudItemResponse\",\"Data\":{\"a\":1}}";
+            _peer.RawReplies[ExpertWorkspaceAddRequest.Type] = "{\"MsgType\":\"ExpertWorkspaceAddResponse\",\"Status\":\"yes\"}";
+            _peer.RawReplies[ExpertWorkspaceRequest.Type] = "{\"MsgType\":\"ExpertWorkspaceResponse\",\"Data\":{\"a\":1}}";
+            var cloud = new CloudItemsManager(_server);
+            var workspaces = new ExpertWorkspaceManager(_server);
+            var item = new CloudDescriptor { ID = "i1", Name = "EURUSD H1", Extension = "stt", ItemType = ItemType.Template, Buffer = "<template/>" };
+            var workspace = new ExpertWorkspace { ID = "w1", Name = "Breakouts", Description = "H1 breakouts" };
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+
+            Assert.IsNull(cloud.UploadCloudItem(item));
+            Assert.IsEmpty(cloud.DownloadCloudItem(item));
+            Assert.Less(watch.Elapsed, TimeSpan.FromSeconds(10), "the cloud items manager waited for its timeout");
+            Assert.IsNull(workspaces.Upload("<workspace/>", workspace));
+            Assert.IsEmpty(workspaces.Download(workspace));
+            Assert.Less(watch.Elapsed, TimeSpan.FromSeconds(20), "the workspace manager waited for its timeout");
+        }
+
         [Test]
         public void TradingAccountInfoManager_SkipsDemoAccountsAndSendsAtMostOnceAMinute()
         {
@@ -164,6 +187,8 @@ namespace LORRIRIA.Tests
             public readonly List<CloudItem> Items = new List<CloudItem>();
             public readonly List<Workspace> Workspaces = new List<Workspace>();
             public readonly Dictionary<string, string> Codes = new Dictionary<string, string>();
+            /// <summary>Request type to a reply's JSON, sent as it is instead of the usual answer.</summary>
+            public readonly Dictionary<string, string> RawReplies = new Dictionary<string, string>();
             public UserGroup[] Groups;
             public SubscriptionDates[] SubscriptionDates;
 
@@ -259,6 +284,10 @@ namespace LORRIRIA.Tests
                 var type = JsonSerializeHelper.Deserialize<Message>(frame).MsgType;
                 var known = SecurityHelper.EncryptSHA265("secret");
 
+                string raw;
+                if (RawReplies.TryGetValue(type, out raw))
+                    return Pack(raw);
+
                 if (type == TryLoginRequest.Type)
                 {
                     var request = JsonSerializeHelper.Deserialize<TryLoginRequest>(frame);
@@ -304,6 +333,20 @@ namespace LORRIRIA.Tests
                 if (type == ExpertWorkspacesRequest.Type)
                     return JsonSerializeHelper.Serialize(new ExpertWorkspacesResponse { Workspaces = Workspaces });
                 return null;
+            }
+
+            /// <summary>A frame as JsonSerializeHelper writes one: the JSON GZip-compressed, in base64.</summary>
+            private static string Pack(string json)
+            {
+                using (var packed = new MemoryStream())
+                {
+                    using (var zip = new System.IO.Compression.GZipStream(packed, System.IO.Compression.CompressionMode.Compress))
+                    {
+                        var bytes = Encoding.UTF8.GetBytes(json);
+                        zip.Write(bytes, 0, bytes.Length);
+                    }
+                    return Convert.ToBase64String(packed.ToArray());
+                }
             }
 
             private static long UnixMilliseconds(DateTime utc)
