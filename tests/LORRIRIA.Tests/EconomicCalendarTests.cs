@@ -93,6 +93,22 @@ namespace LORRIRIA.Tests
             Assert.AreEqual("Jobs added outside farming. Source", nfp.Description);
         }
 
+        /// <summary>Weeks start on Sunday in the time zone; events at local 01:00 on the edge days.</summary>
+        [Test]
+        public void GetCalendar_AWeekRunsFromItsFirstDaysStartToItsLastDaysEnd()
+        {
+            var today = TimeZoneInfo.ConvertTime(DateTime.UtcNow, Zone).Date;
+            var sunday = today.AddDays(-(int)today.DayOfWeek).AddHours(1);
+            File.WriteAllText(_dataFile, _calendar.Replace("$A", Offset(sunday.AddHours(-5))).Replace("$B", Offset(sunday.AddDays(7).AddHours(-5)))
+                .Replace("$C", Offset(sunday.AddDays(14).AddHours(-5))).Replace("$D", Offset(sunday.AddHours(-7))));
+            var results = new BlockingCollection<ECEconomicCalendar>();
+
+            _manager.GetCalendar(new ECParameters { Period = ECPeriod.ThisWeek }, results.Add);
+            CollectionAssert.AreEqual(new[] { "nfp-a" }, Take(results).EconomicEvents.Select(e => e.EventIDUnique), "this week");
+            _manager.GetCalendar(new ECParameters { Period = ECPeriod.NextWeek }, results.Add);
+            CollectionAssert.AreEqual(new[] { "cpi-b" }, Take(results).EconomicEvents.Select(e => e.EventIDUnique), "next week");
+        }
+
         [Test]
         public void GetSimpleHistory_GivesTheEventsPastValuesInTheTimeZone()
         {
