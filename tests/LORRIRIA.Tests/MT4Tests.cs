@@ -64,6 +64,17 @@ namespace LORRIRIA.Tests
             CollectionAssert.AreEqual(new[] { UpdateAction.PositionOpen, UpdateAction.PositionClose }, updates);
         }
 
+        /// <summary>The server gives lot limits in hundredths of a lot: 1 to 10000 in steps of 1 for a pair.</summary>
+        [Test]
+        public void SymbolInfo_GivesTheLotLimitsInLots()
+        {
+            Connect();
+
+            var info = _client.GetSymbolInfo("EURUSD");
+
+            Assert.AreEqual(new[] { 0.01, 100, 0.01 }, new[] { info.MinQuantity, info.MaxQuantity, info.StepQuantity });
+        }
+
         /// <summary>
         /// An MT4 account's pending order changed and deleted as the program does it: through the
         /// broker (005), whose client for the account is MT4BrokerClient. The broker rounds the new
