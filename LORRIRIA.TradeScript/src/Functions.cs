@@ -351,7 +351,7 @@ namespace LORRIRIA.TradeScript
             Add("OBV|ONBALANCEVOLUME", "Ss", a => a.Out(Indices.OnBalanceVolume(Nav, a.F(0), a.Volume(1), Result), Result));
             Add("TVI|TRADEVOLUMEINDEX", "SvN", a => a.Out(Indices.TradeVolumeIndex(Nav, a.F(0), a.Volume(1), a.D(2), Result), Result));
             Add("CCI|COMMODITYCHANNELINDEX", "SNn", a => a.Out(Indices.CommodityChannelIndex(Nav, a.F(0), a.I(1), a.D(2, 0.015), Result), Result));
-            // The swing index has one line (010), which the wizard's long and short lines both name.
+            // The swing index has one line (LORRIRIA.Indicators), which the wizard's long and short lines both name.
             Add("SI|SWINGINDEX|SWINGINDEXLONG|SWINGINDEXSHORT", "N", a => a.Out(Indices.SwingIndex(Nav, a.Bars(), a.D(0), Result), Result));
             // ASI(limit move): the running total of the swing index.
             Add("ASI|ACCUMULATIVESWINGINDEX", "N", a =>
@@ -375,7 +375,7 @@ namespace LORRIRIA.TradeScript
             Add("SSL", "NNN", a => a.Out(Indices.SentimentStrengthLine(Nav, a.Bars(), a.I(0), a.I(1), a.I(2), Result), Result));
             Add("MPD", "NNN", a => a.Out(Indices.MicroPriceDetector(Nav, a.Bars(), a.D(0), a.I(1), a.I(2), Result), Result));
 
-            // The program's own indicators (010), see Indicators. A yes/no argument is TRUE or FALSE.
+            // The program's own indicators (LORRIRIA.Indicators), see Indicators. A yes/no argument is TRUE or FALSE.
             // TRSUM(periods): Wilder's sum of the true range of the directional movement system.
             Add("TRSUM", "N", a => Indicators.TrueRangeSum(a.Records, a.I(0)));
             // Volatility stop (series, periods, multiplier): the stop while the direction is up or down.

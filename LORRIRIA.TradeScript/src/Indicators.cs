@@ -9,9 +9,9 @@ using Chart = LORRIRIA.Indicators;
 namespace LORRIRIA.TradeScript
 {
     /// <summary>
-    /// The program's own chart indicators (010) worked out on the records, for the functions that
-    /// read one of their lines: with 010's own calculations where they can be called on bars, else
-    /// as 010 works them out inside its chart-bound indicators. Values are 0-based per record;
+    /// The program's own chart indicators (LORRIRIA.Indicators) worked out on the records, for the functions that
+    /// read one of their lines: with LORRIRIA.Indicators's own calculations where they can be called on bars, else
+    /// as LORRIRIA.Indicators works them out inside its chart-bound indicators. Values are 0-based per record;
     /// Tasdk fields are 1-based, so a read of field record i is the value of record i - 1, as in
     /// 010.
     /// </summary>
@@ -36,7 +36,7 @@ namespace LORRIRIA.TradeScript
         }
 
         /// <summary>
-        /// The records as the bars 010's calculations take.
+        /// The records as the bars LORRIRIA.Indicators's calculations take.
         /// </summary>
         internal static List<BarData> Bars(List<DataRecord> records)
         {
@@ -46,7 +46,7 @@ namespace LORRIRIA.TradeScript
         /// <summary>
         /// Works out on bars grouped by interval records' time (interval times the smallest gap of
         /// the first ten records) when interval is over 1, each record getting its group's value.
-        /// 010's Grouper can't serve here: it hands back one value per group bar, and with an
+        /// LORRIRIA.Indicators's Grouper can't serve here: it hands back one value per group bar, and with an
         /// interval of 1 it leaves out the last two bars.
         /// </summary>
         internal static double?[] Grouped(List<DataRecord> records, int interval, Func<List<DataRecord>, double?[]> compute)
@@ -237,7 +237,7 @@ namespace LORRIRIA.TradeScript
             if (bars.Count == 0)
                 return result;
             double close = bars[0].Close, high = bars[0].High, low = bars[0].Low;
-            // As in 010, the first period is the one of the first record's midnight.
+            // As in LORRIRIA.Indicators, the first period is the one of the first record's midnight.
             var period = PivotPeriod(bars[0].DateTime.Date, timeFrame);
             double? h = null, l = null, c = null;
             for (int s = 1; s < bars.Count; s++)

@@ -41,7 +41,7 @@ namespace ModulusFE
 		VolOscillator, VolRateOfChange, VolWeightedAvg, VolatilityCycle, VolatilityStop, VolumeByPriceVertical, VolumeOscillator, VolumeROC,
 		VolumeRateOfChange, WeightedClose, WeightedMA, WeightedMovingAverage, WellesWilderSmoothing, WilliamsAccumDistribution, WilliamsAccumulationDistribution, WilliamsPctR,
 		WilliamsPerOfR, WodkaKlosoff,
-		// The names the program's indicator map (TSHelper) gives the indicators that 010 registers under another name.
+		// The names the program's indicator map (TSHelper) gives the indicators that LORRIRIA.Indicators registers under another name.
 		R2Indicator = LinearRegressionRSquared, SlopeIndicator = LinearRegressionSlope, InterceptIndicator = LinearRegressionIntercept, ForecastIndicator = LinearRegressionForecast,
 		MovingAverage = SimpleMovingAverage, AverageExponential = ExponentialMovingAverage, AverageTimeSeries = TimeSeriesMovingAverage, AverageVariable = VariableMovingAverage,
 		AverageTriangular = TriangularMovingAverage, AverageWeighted = WeightedMovingAverage, AverageWilder = WellesWilderSmoothing, DX = DirectionalMovementSystem,

@@ -171,7 +171,7 @@ namespace ModulusFE.Tasdk
 		}
 
 		/// <summary>
-		/// (close - SMA(close)) / EMA(true range), over periods, plus 1: the chart's indicator (010)
+		/// (close - SMA(close)) / EMA(true range), over periods, plus 1: the chart's indicator (LORRIRIA.Indicators)
 		/// takes 1 off every value.
 		/// </summary>
 		public Recordset PrettyGoodOscillator(Navigator navigator, Recordset recordset, int periods, string name)

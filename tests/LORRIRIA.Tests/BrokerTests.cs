@@ -13,7 +13,7 @@ using NUnit.Framework;
 namespace LORRIRIA.Tests
 {
     /// <summary>
-    /// Broker (005) with a forex demo account of the fixture's user on a feed whose quotes the test
+    /// Broker (LORRIRIA.Broker) with a forex demo account of the fixture's user on a feed whose quotes the test
     /// chooses, in the broker container as Core installs it.
     /// </summary>
     public abstract class DemoForexBrokerFixture
@@ -261,7 +261,7 @@ namespace LORRIRIA.Tests
     }
 
     /// <summary>
-    /// Without the MT4 server library Core installs the empty broker (001) in the broker container,
+    /// Without the MT4 server library Core installs the empty broker (EmptyBroker) in the broker container,
     /// and trading is not available: the demo account Core adds on a first start is not kept nor
     /// logged in, and orders are refused.
     /// </summary>

@@ -12,7 +12,7 @@ using TradingAPI.MT4Server;
 namespace LORRIRIA.Tests
 {
     /// <summary>
-    /// FXCMBroker (007) and its dispatchers over the in-process ForexConnect replacement, which
+    /// FXCMBroker (LORRIRIA.FXCM) and its dispatchers over the in-process ForexConnect replacement, which
     /// prices EUR/USD at its last sample bar: the bid is that close, the ask 0.0002 above.
     /// </summary>
     [TestFixture]

@@ -77,7 +77,7 @@ namespace LORRIRIA.Tests
 
         /// <summary>
         /// An MT4 account's pending order changed and deleted as the program does it: through the
-        /// broker (005), whose client for the account is MT4BrokerClient. The broker rounds the new
+        /// broker (LORRIRIA.Broker), whose client for the account is MT4BrokerClient. The broker rounds the new
         /// rate to the symbol's digits, and its own copy of the order follows the server's updates.
         /// </summary>
         [Test]

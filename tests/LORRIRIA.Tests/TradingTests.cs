@@ -10,7 +10,7 @@ using NUnit.Framework;
 namespace LORRIRIA.Tests
 {
     /// <summary>
-    /// The trading windows' logic that Mono can load, over the demo forex broker (005's Broker with a
+    /// The trading windows' logic that Mono can load, over the demo forex broker (LORRIRIA.Broker's Broker with a
     /// demo account, on a feed whose quotes the test chooses).
     /// </summary>
     [TestFixture]
