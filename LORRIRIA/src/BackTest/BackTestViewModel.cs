@@ -371,22 +371,22 @@ namespace LORRIRIA.BackTest
             // Every symbol is converted to data-feed format. A pair without USD also needs a USD
             // pair for conversion, which is added only if the data manager lists it. EUR/GBP adds
             // EUR/USD, while CAD/JPY and CHF/JPY add USD/CAD and USD/CHF.
-            List<string> L = _symbols.ToList();
+            List<string> requestedSymbols = _symbols.ToList();
             _symbols.Clear();
-            foreach (String original in L)
+            foreach (String original in requestedSymbols)
             {
-                String iS = _core.SymbolToDataFeedFormat(original);
-                _symbols.Add(iS);
-                if (!iS.Contains("USD"))
+                String feedSymbol = _core.SymbolToDataFeedFormat(original);
+                _symbols.Add(feedSymbol);
+                if (!feedSymbol.Contains("USD"))
                 {
-                    String[] split = iS.Split('/');
+                    String[] split = feedSymbol.Split('/');
                     if (split.Length == 2)
                     {
-                        bool Crossyen = iS.Equals("CAD/JPY", StringComparison.InvariantCultureIgnoreCase) || iS.Equals("CHF/JPY", StringComparison.InvariantCultureIgnoreCase);
-                        String dependentS = Crossyen ? "USD/" + split[0] : split[0] + "/USD";
-                        if (Core.GlobalCore.DataManager.MainSymbols.Any(symbol1 => symbol1.Name == dependentS))
+                        bool usdQuotedFirst = feedSymbol.Equals("CAD/JPY", StringComparison.InvariantCultureIgnoreCase) || feedSymbol.Equals("CHF/JPY", StringComparison.InvariantCultureIgnoreCase);
+                        String usdPair = usdQuotedFirst ? "USD/" + split[0] : split[0] + "/USD";
+                        if (Core.GlobalCore.DataManager.MainSymbols.Any(symbol1 => symbol1.Name == usdPair))
                         {
-                            _symbols.Add(dependentS);
+                            _symbols.Add(usdPair);
                         }
                     }
                 }
@@ -514,7 +514,7 @@ namespace LORRIRIA.BackTest
                 // The latest first-bar date across all symbols is the earliest time every series
                 // has data, so every series is aligned to it.
                 var commonStartTime = _symbol2bars.Select(pair => pair.Value[0].Date).Max();
-                var xxx = new Dictionary<string, List<BarData>>(); 
+                var alignedBars = new Dictionary<string, List<BarData>>(); 
 
                 // For each series, keep data from the last bar at or before commonStartTime, found
                 // by testing consecutive pairs. With bars at 10:00, 10:05 and 10:10 and a common
@@ -526,13 +526,13 @@ namespace LORRIRIA.BackTest
                     {
                         if (i == pair.Value.Count - 1)
                         {
-                            xxx[pair.Key] = pair.Value.Skip(i).ToList();
+                            alignedBars[pair.Key] = pair.Value.Skip(i).ToList();
                             break;
                         }
 
                         if (pair.Value[i].Date <= commonStartTime && pair.Value[i + 1].Date >= commonStartTime)
                         {
-                            xxx[pair.Key] = pair.Value.Skip(i).ToList();
+                            alignedBars[pair.Key] = pair.Value.Skip(i).ToList();
                             break;
                         }
                     }
@@ -542,7 +542,7 @@ namespace LORRIRIA.BackTest
                 // HistoryBars holds this instance. Replacing it would leave the broker replaying
                 // the unaligned series.
                 _symbol2bars.Clear();
-                foreach (var pair in xxx)
+                foreach (var pair in alignedBars)
                 {
                     _symbol2bars.Add(pair.Key, pair.Value);
                 }
