@@ -412,8 +412,8 @@ namespace LORRIRIA.Chart
             // A new ATS entry may hold a single ATSIndicator or a list of them; lists are
             // flattened so callers get one flat add list.
             ATSIndicators2Add = this.IndicatorsList.SelectedATSIndicators.Where(p => p.IsNew && p.Params is List<ATSIndicator>).Select(p => p.Params).Cast<List<ATSIndicator>>().SelectMany(o=>o).ToList();
-            var xyz = this.IndicatorsList.SelectedATSIndicators.Where(p => p.IsNew && p.Params is ATSIndicator).Select(p => p.Params).Cast<ATSIndicator>().ToList();
-            ATSIndicators2Add.AddRange(xyz);
+            var newSingleAtsIndicators = this.IndicatorsList.SelectedATSIndicators.Where(p => p.IsNew && p.Params is ATSIndicator).Select(p => p.Params).Cast<ATSIndicator>().ToList();
+            ATSIndicators2Add.AddRange(newSingleAtsIndicators);
             // Existing ATS entries are cast straight to ATSIndicator, so a non-new entry holding a
             // list would throw here.
             ATSIndicators2Update = this.IndicatorsList.SelectedATSIndicators.Where(p => !p.IsNew).Select(p => p.Params).Cast<ATSIndicator>().ToList();
