@@ -31,12 +31,12 @@ namespace LORRIRIA.Chart
       this.p1_18 = this.CalcPoint(1.18);
     }
 
-    private double CalcPoint(double pVal)
+    private double CalcPoint(double ratio)
     {
-      double num1 = this.BPrice - this.APrice;
+      double swing = this.BPrice - this.APrice;
       // Ratios up to 1 retrace back from B toward A, larger ones extend past B from A. Example:
       // A=100, B=110 gives 0.786 -> 102.14 and 1.618 -> 116.18.
-      return pVal <= 1.0 ? this.BPrice - pVal * num1 : this.APrice + pVal * num1;
+      return ratio <= 1.0 ? this.BPrice - ratio * swing : this.APrice + ratio * swing;
     }
 
     public bool CanPlot()
