@@ -571,23 +571,23 @@ namespace LORRIRIA.Chart
         /// </summary>
         private void ZoomIn_Execute(object sender)
         {
-           int pr = StockChartX.VisibleRecordCount;
-            if (pr<9)
+           int visibleSpan = StockChartX.VisibleRecordCount;
+            if (visibleSpan<9)
             {
-                int cc = StockChartX.LastScrollRecord;
-                if (cc>StockChartX.RecordCount)
+                int lastScrollRecord = StockChartX.LastScrollRecord;
+                if (lastScrollRecord>StockChartX.RecordCount)
                 {
                     // Example: with 100 records and the last scroll record at 110, this moves it
                     // back by 5, to 105.
-                    StockChartX.LastScrollRecord-=(cc - StockChartX.RecordCount) / 2;
+                    StockChartX.LastScrollRecord-=(lastScrollRecord - StockChartX.RecordCount) / 2;
                 }
                 return;
             }
             // Any drawing in progress is cancelled before zooming, so a half-placed drawing is not
             // left at the old scale.
             StockChartX.CancelDrawing();
-            int x = pr / 2;
-            StockChartX.ZoomIn(pr-x < 8 ? pr-8:x);
+            int x = visibleSpan / 2;
+            StockChartX.ZoomIn(visibleSpan-x < 8 ? visibleSpan-8:x);
         }
 
         /// <summary>
@@ -598,28 +598,28 @@ namespace LORRIRIA.Chart
         private void ZoomOut_Execute(object sender)
         {
             // Abs keeps the span positive whichever of the two records is larger.
-            int pr = Math.Abs(StockChartX.LastScrollRecord - StockChartX.FirstVisibleRecord);
-            if (pr >= StockChartX.MaxVisibleRecords)
+            int visibleSpan = Math.Abs(StockChartX.LastScrollRecord - StockChartX.FirstVisibleRecord);
+            if (visibleSpan >= StockChartX.MaxVisibleRecords)
                 return;
-            int cc = StockChartX.LastScrollRecord;
-            if (StockChartX.MaxVisibleRecords-pr*2<=0)
+            int savedLastScrollRecord = StockChartX.LastScrollRecord;
+            if (StockChartX.MaxVisibleRecords-visibleSpan*2<=0)
             {
-                pr = StockChartX.MaxVisibleRecords - pr;
+                visibleSpan = StockChartX.MaxVisibleRecords - visibleSpan;
             }
             StockChartX.CancelDrawing();
-            StockChartX.ZoomOut(pr);
+            StockChartX.ZoomOut(visibleSpan);
             // When the view now touches either end of the data, the last scroll record is
             // recomputed from the new visible range, provided it was within the data. Otherwise
             // the previous last scroll record is put back.
             if (StockChartX.RecordCount - StockChartX.FirstVisibleRecord - StockChartX.MaxVisibleRecords == 0 || StockChartX.FirstVisibleRecord == 0)
             {
-                if (cc<=StockChartX.RecordCount)
+                if (savedLastScrollRecord<=StockChartX.RecordCount)
                 {
                     StockChartX.LastScrollRecord = StockChartX.FirstVisibleRecord + StockChartX.VisibleRecordCount; 
                     return;   
                 }
             }
-            StockChartX.LastScrollRecord = cc;
+            StockChartX.LastScrollRecord = savedLastScrollRecord;
         }
 
         private void ResetZoom_Execute(object sender)
