@@ -279,7 +279,7 @@ namespace LORRIRIA.Chart
 
             // The timer is stopped even when teardown threw, because the outer catch swallows
             // every exception. A true result therefore means "closed", not "closed without error".
-            t.Stop();
+            _updateTimer.Stop();
             return true;
         }
 

@@ -801,7 +801,7 @@ namespace LORRIRIA.Chart
         /// <summary>
         /// This timer fires every 1000 ms on a thread-pool thread, not the UI thread.
         /// </summary>
-        private System.Timers.Timer t = new System.Timers.Timer(1000);
+        private System.Timers.Timer _updateTimer = new System.Timers.Timer(1000);
         private MarketInfoViewModel _marketItem = new MarketInfoViewModel("", 1);
         private DateTime _lastUpdate = DateTime.Now;
         private bool _settingsApplied = true;
@@ -869,8 +869,8 @@ namespace LORRIRIA.Chart
             StockChartX.RemoveIndicator += StockChartXOnRemoveIndicator;
 
             // The timer starts inside the constructor and runs from then on.
-            t.Elapsed += UpdatingTimerOnElapsed;
-            t.Start();
+            _updateTimer.Elapsed += UpdatingTimerOnElapsed;
+            _updateTimer.Start();
 
             AtsLaunchSettings = new ATSLaunchSettings();
             _timeframeOverlayBuilder = new TimeframeOverlayBuilder(this);
