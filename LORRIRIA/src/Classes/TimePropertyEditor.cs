@@ -11,9 +11,9 @@ namespace LORRIRIA.Classes
     /// </summary>
     internal class TimePropertyEditor : ICustomEditor
     {
-        private IntegerUpDown _h;
-        private IntegerUpDown _m;
-        private DateTime dt;
+        private IntegerUpDown _hourUpDown;
+        private IntegerUpDown _minuteUpDown;
+        private DateTime _time;
         private System.Windows.Controls.Grid _grid;
 
         public event RoutedEventHandler OnDataChanged;
@@ -26,18 +26,18 @@ namespace LORRIRIA.Classes
             
             // Throws if the edited value is not a DateTime. Only hour and minute are shown;
             // seconds and the date are dropped.
-            dt = (DateTime)value;
+            _time = (DateTime)value;
 
             // Range 0-23 and 0-59 matches what the TimeSpan in GetValue accepts.
-            _h = new IntegerUpDown() { Minimum = 0, Increment = 1, Maximum = 23, Value = dt.Hour,Margin = new Thickness(10,3,20,3)};
-            _m = new IntegerUpDown() { Minimum = 0, Increment = 1, Maximum = 59, Value = dt.Minute, Margin = new Thickness(10, 3, 20, 3) };
+            _hourUpDown = new IntegerUpDown() { Minimum = 0, Increment = 1, Maximum = 23, Value = _time.Hour,Margin = new Thickness(10,3,20,3)};
+            _minuteUpDown = new IntegerUpDown() { Minimum = 0, Increment = 1, Maximum = 59, Value = _time.Minute, Margin = new Thickness(10, 3, 20, 3) };
 
-            _h.Uid = uid;
-            _m.Uid = uid;
+            _hourUpDown.Uid = uid;
+            _minuteUpDown.Uid = uid;
 
-            _h.ValueChanged += HOnValueChanged;
+            _hourUpDown.ValueChanged += HOnValueChanged;
             // Both spinners share one handler that forwards to OnDataChanged.
-            _m.ValueChanged += HOnValueChanged;
+            _minuteUpDown.ValueChanged += HOnValueChanged;
 
             _grid.RowDefinitions.Add(new RowDefinition() {Height = GridLength.Auto});
             _grid.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
@@ -52,16 +52,16 @@ namespace LORRIRIA.Classes
             Grid.SetColumn(tm, 0);
             Grid.SetRow(tm, 1);
 
-            Grid.SetColumn(_h, 1);
-            Grid.SetRow(_h, 0);
-            Grid.SetColumn(_m, 1);
-            Grid.SetRow(_m, 1);
+            Grid.SetColumn(_hourUpDown, 1);
+            Grid.SetRow(_hourUpDown, 0);
+            Grid.SetColumn(_minuteUpDown, 1);
+            Grid.SetRow(_minuteUpDown, 1);
 
 
             _grid.Children.Add(th);
             _grid.Children.Add(tm);
-            _grid.Children.Add(_h);
-            _grid.Children.Add(_m);
+            _grid.Children.Add(_hourUpDown);
+            _grid.Children.Add(_minuteUpDown);
             return _grid;
         }
 
@@ -80,7 +80,7 @@ namespace LORRIRIA.Classes
         public object GetValue()
         {
             DateTime res = DateTime.Now;
-            TimeSpan ts = new TimeSpan(_h.Value ?? dt.Hour, _m.Value ?? dt.Minute, 0);
+            TimeSpan ts = new TimeSpan(_hourUpDown.Value ?? _time.Hour, _minuteUpDown.Value ?? _time.Minute, 0);
 
             return res.Date+ts;
         }
