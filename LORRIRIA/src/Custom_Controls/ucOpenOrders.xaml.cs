@@ -114,7 +114,7 @@ namespace LORRIRIA.Custom_Controls
 		private OpenOrdersTotal _openOrdersTotal;
 		private MwiChild _parentWindow;
 		private bool _isReloading;
-		private Timer _t;
+		private Timer _statusRefreshTimer;
 
 		private string _symbolOrig = string.Empty;
 		
@@ -157,9 +157,9 @@ namespace LORRIRIA.Custom_Controls
 				menutItemAddMatrix.IsEnabled = Core.GlobalCore.PermissionManager[PermissionType.Matrix];
 			}
 
-			_t = new Timer(3000);
-			_t.Elapsed += TOnElapsed;
-			_t.Start();
+			_statusRefreshTimer = new Timer(3000);
+			_statusRefreshTimer.Elapsed += TOnElapsed;
+			_statusRefreshTimer.Start();
 		}
 
 		private void TOnElapsed(object sender, System.Timers.ElapsedEventArgs elapsedEventArgs)
@@ -359,10 +359,10 @@ namespace LORRIRIA.Custom_Controls
 			_core.Broker.BrokerChanged -= BrokerOnBrokerChanged;
 			_core.Broker.AccountUpdateNeaded -= Broker_AccountUpdateNeaded;
 
-			_t.Stop();
-			_t.Dispose();
+			_statusRefreshTimer.Stop();
+			_statusRefreshTimer.Dispose();
 			// The timer is cleared here, so OnClosing must not run twice on the same instance.
-			_t = null;
+			_statusRefreshTimer = null;
 
 			return true;
 		}
