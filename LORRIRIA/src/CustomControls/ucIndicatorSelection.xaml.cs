@@ -840,8 +840,8 @@ namespace LORRIRIA.CustomControls
             // wraps around.
             if (!ChangeSelection(e.Key.ToString()))
             {
-                _i = 0;
-                _j = 0;
+                _searchRootIndex = 0;
+                _searchChildIndex = 0;
                 ChangeSelection(e.Key.ToString());
             }
         }
@@ -858,10 +858,10 @@ namespace LORRIRIA.CustomControls
         {
             var source = (ObservableCollection<TreeItemWrapper>)trvIndicators.ItemsSource;
             // Only the second level is searched, meaning the children of the root nodes, starting
-            // from the stored cursor (_i, _j). _j restarts at 0 for each following root.
-            for (int i = _i; i < source.Count; ++i)
+            // from the stored cursor (_searchRootIndex, _searchChildIndex). _searchChildIndex restarts at 0 for each following root.
+            for (int i = _searchRootIndex; i < source.Count; ++i)
             {
-                for (int j = _j; j < source[i].Children.Count; ++j)
+                for (int j = _searchChildIndex; j < source[i].Children.Count; ++j)
                 {
                     if (source[i].Children[j].Name.StartsWith(key, StringComparison.OrdinalIgnoreCase))
                     {
@@ -869,13 +869,13 @@ namespace LORRIRIA.CustomControls
                         return true;
                     }
                 }
-                _j = 0;
+                _searchChildIndex = 0;
             }
             return false;
         }
 
         /// <summary>
-        /// This moves the (_i, _j) cursor to the item after the current selection, advancing to the
+        /// This moves the (_searchRootIndex, _searchChildIndex) cursor to the item after the current selection, advancing to the
         /// next root when a child list ends. It wraps to (0, 0) after the last root. If a root node
         /// itself is selected, the cursor points at its first child.
         /// </summary>
@@ -883,30 +883,30 @@ namespace LORRIRIA.CustomControls
         {
             var source = (ObservableCollection<TreeItemWrapper>)trvIndicators.ItemsSource;
             bool finishFor = false;
-            for (int i = _i; i < source.Count; ++i)
+            for (int i = _searchRootIndex; i < source.Count; ++i)
             {
                 if (source[i].Equals(trvIndicators.SelectedItem))
                 {
-                    _i = i;
-                    _j = 0;
+                    _searchRootIndex = i;
+                    _searchChildIndex = 0;
                     break;
                 }
 
-                for (int j = _j; j < source[i].Children.Count; ++j)
+                for (int j = _searchChildIndex; j < source[i].Children.Count; ++j)
                 {
                     if (source[i].Children[j].Equals(trvIndicators.SelectedItem))
                     {
-                        _i = i;
-                        _j = j + 1;
-                        if (_j >= source[i].Children.Count)
+                        _searchRootIndex = i;
+                        _searchChildIndex = j + 1;
+                        if (_searchChildIndex >= source[i].Children.Count)
                         {
-                            _i++;
-                            _j = 0;
+                            _searchRootIndex++;
+                            _searchChildIndex = 0;
                         }
-                        if (_i >= source.Count)
+                        if (_searchRootIndex >= source.Count)
                         {
-                            _i = 0;
-                            _j = 0;
+                            _searchRootIndex = 0;
+                            _searchChildIndex = 0;
                         }
                         finishFor = true;
                         break;
@@ -919,7 +919,7 @@ namespace LORRIRIA.CustomControls
             }
         }
 
-        private int _i, _j;
+        private int _searchRootIndex, _searchChildIndex;
         private bool _txtSearchGotFocuse;
         private CustomIndicatorManager _manager;
 
