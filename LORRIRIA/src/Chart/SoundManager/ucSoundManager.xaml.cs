@@ -39,7 +39,7 @@ namespace LORRIRIA.Chart.SoundManager
 
       set
       {
-        // A new value runs OnSoundSettingsChanged, which gives GG a fresh SoundManagerViewModel
+        // A new value runs OnSoundSettingsChanged, which gives RootGrid a fresh SoundManagerViewModel
         // that edits that SoundSet directly. Setting the same instance again does not rebuild it.
         // A null value makes the view model fall back to SoundSet.GetDefault().
         SetValue(SoundSettingProperty, value);
@@ -61,7 +61,7 @@ namespace LORRIRIA.Chart.SoundManager
     /// </param>
     private static void OnSoundSettingsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-      ((ucSoundManager)d).GG.DataContext = new SoundManagerViewModel((SoundSet)e.NewValue);
+      ((ucSoundManager)d).RootGrid.DataContext = new SoundManagerViewModel((SoundSet)e.NewValue);
     }
 
     #endregion
