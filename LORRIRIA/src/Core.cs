@@ -1579,12 +1579,12 @@ namespace LORRIRIA
 
       if (Broker.CurrentBroker.Accounts.Count == 0)
       {
-        var ac = Broker.CreateDemoForex();
-        ac.UserName = Connector.UserName;
-        Broker.CurrentBroker.Accounts.Add(ac);
-        var ac2 = Broker.CreateDemoStock();
-        ac2.UserName = Connector.UserName;
-        Broker.CurrentBroker.Accounts.Add(ac2);
+        var demoForexAccount = Broker.CreateDemoForex();
+        demoForexAccount.UserName = Connector.UserName;
+        Broker.CurrentBroker.Accounts.Add(demoForexAccount);
+        var demoStockAccount = Broker.CreateDemoStock();
+        demoStockAccount.UserName = Connector.UserName;
+        Broker.CurrentBroker.Accounts.Add(demoStockAccount);
       }
     }
 
