@@ -1946,10 +1946,10 @@ namespace LORRIRIA
       return tradingSystem;
     }
 
-    internal ATSSystem LoadTradingSystem(string name, bool foolName = false)
+    internal ATSSystem LoadTradingSystem(string name, bool isFullPath = false)
     {
       var file = name;
-      if (!foolName)
+      if (!isFullPath)
         file = Path.Combine(TradingSystemsDirectory, name + TradingSystemExtension);
 
       ATSSystem tradingSystem = null;
