@@ -388,9 +388,9 @@ namespace LORRIRIA
         _core.MainWindow.AddECEventNotification(alert);
 
       if (trade.AlertSettings.SendEmails && trade.AlertSettings.Emails != null)
-        foreach (var vr in trade.AlertSettings.Emails)
+        foreach (var email in trade.AlertSettings.Emails)
         {
-          MailHelper.SendEmail(Core.SenderMailOptions, vr, "Economic Event Notification", alert.ToString(), new Attachment[0]);
+          MailHelper.SendEmail(Core.SenderMailOptions, email, "Economic Event Notification", alert.ToString(), new Attachment[0]);
         }
     }
 
@@ -474,9 +474,9 @@ namespace LORRIRIA
         lock (_eventTrades)
         {
           List<ECEconomicEventTrade> trades = new List<ECEconomicEventTrade>();
-          foreach (var vr in _eventTrades.Values)
+          foreach (var tradesOfEvent in _eventTrades.Values)
           {
-            foreach (var tr in vr)
+            foreach (var tr in tradesOfEvent)
             {
               if (tr.AlertSettings.ShowAlertPopUpBeforeEvent)
                 trades.Add(tr);
@@ -904,10 +904,10 @@ namespace LORRIRIA
       }
 
       // Times are pushed latest-first, so the earliest lands on top of the stack.
-      foreach (var ee in _calendar.GetEvents().Select(a => a.TimeUTC).Distinct().OrderByDescending(a => a).ToList())
+      foreach (var eventTime in _calendar.GetEvents().Select(a => a.TimeUTC).Distinct().OrderByDescending(a => a).ToList())
       {
-        if (ee > DateTime.UtcNow)
-          _economicEvents.Push(ee);
+        if (eventTime > DateTime.UtcNow)
+          _economicEvents.Push(eventTime);
       }
     }
 
@@ -921,15 +921,15 @@ namespace LORRIRIA
       if (_economicEvents.Count == 0)
         return;
       var update = false;
-      var ee = _economicEvents.Peek();
+      var eventTime = _economicEvents.Peek();
 
-      while (ee <= DateTime.UtcNow)
+      while (eventTime <= DateTime.UtcNow)
       {
         _economicEvents.Pop();
         update = true;
         if (_economicEvents.Count == 0)
           break;
-        ee = _economicEvents.Peek();
+        eventTime = _economicEvents.Peek();
       }
 
 
