@@ -536,17 +536,17 @@ namespace LORRIRIA.Windows
                                                  var orderClone = Order.Clone();
                                                  orderClone.BrokerID = accountID;
 
-                                                var accaunt = Core.Broker.CurrentBroker.Accounts.FirstOrDefault(p => p.AccountID == accountID);
+                                                var account = Core.Broker.CurrentBroker.Accounts.FirstOrDefault(p => p.AccountID == accountID);
                                                 // An account may list the instrument under a
                                                 // differently written name. The first name that
                                                 // CurrencyHelper.AreSymbolsEqual matches is used; if
                                                 // none matches, the symbol is sent unchanged.
-                                                if (accaunt != null && !accaunt.AccountInfo.AllowedSymbols.Contains(orderClone.Symbol))
+                                                if (account != null && !account.AccountInfo.AllowedSymbols.Contains(orderClone.Symbol))
                                                 {
-                                                    var sumulus = accaunt.AccountInfo.AllowedSymbols.FirstOrDefault(p => CurrencyHelper.AreSymbolsEqual(p, orderClone.Symbol));
-                                                    if (!string.IsNullOrEmpty(sumulus))
+                                                    var accountSymbol = account.AccountInfo.AllowedSymbols.FirstOrDefault(p => CurrencyHelper.AreSymbolsEqual(p, orderClone.Symbol));
+                                                    if (!string.IsNullOrEmpty(accountSymbol))
                                                     {
-                                                        orderClone.Symbol = sumulus;
+                                                        orderClone.Symbol = accountSymbol;
                                                     }
                                                 }
                                                  var action = Core.Broker.CurrentBroker.PlaceOrder(orderClone);
