@@ -279,7 +279,7 @@ namespace LORRIRIA
             if (!result.HasValue || !result.Value ||
                     wnd.CloudItemsViewModel.SelectedItem == null) return;
 
-            using (var indicatoor = new BusyIndicator(true))
+            using (var busyIndicator = new BusyIndicator(true))
             {
                 var chart = LoadCloudChart(wnd.CloudItemsViewModel.SelectedItem);
                 
