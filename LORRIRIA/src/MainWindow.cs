@@ -623,7 +623,7 @@ namespace LORRIRIA
             var orderType = (string)o;
             switch (orderType)
             {
-                case (OrderApathetically):
+                case (OrderAlphabetically):
                     orderedWsps = items.OrderBy(item => item.Header).ToList();
                     break;
                 case (OrderOpened):

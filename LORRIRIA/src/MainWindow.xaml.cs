@@ -84,7 +84,7 @@ namespace LORRIRIA {
         /// Order state strings used as literal values; changing the text changes what is compared
         /// or stored wherever these are used.
         /// </summary>
-        public const string OrderApathetically = "Apathetically";
+        public const string OrderAlphabetically = "Apathetically";
         public const string OrderOpened = "Opened";
         internal Core Core;
         private IAccountInfo _defaultAccount;
