@@ -23,8 +23,8 @@ namespace LORRIRIA.Indicators
         {
             IndicatorManager.StockChartX.BarBrush(DateTime.Now, Brushes.Red);
 
-            int a = ParamInt(1);
-            int b = ParamInt(2);
+            int averageEmaPeriod = ParamInt(1);
+            int smoothedEmaPeriod = ParamInt(2);
 
             // An empty history still gets zero-length arrays for all three twin series and the
             // result, so later readers never see null Values from this path.
@@ -37,42 +37,42 @@ namespace LORRIRIA.Indicators
                 return new double?[numBars];
             }
 
-            double?[] Tvalues = new double?[numBars];
-            double?[] Hvalues = new double?[numBars];
+            double?[] averages = new double?[numBars];
+            double?[] smoothedAverages = new double?[numBars];
 
             // The first bar has no predecessor, so its smoothed value starts from the average of
             // open and close.
-            Tvalues[0] = (bars[0].Open + bars[0].High + bars[0].Low + bars[0].Close) / 4;
-            Hvalues[0] = (bars[0].Open + bars[0].Close) / 2;
+            averages[0] = (bars[0].Open + bars[0].High + bars[0].Low + bars[0].Close) / 4;
+            smoothedAverages[0] = (bars[0].Open + bars[0].Close) / 2;
 
             for (int i = 1; i < numBars; i++)
             {
-                Tvalues[i] = (bars[i].Open + bars[i].High + bars[i].Low + bars[i].Close) / 4;
+                averages[i] = (bars[i].Open + bars[i].High + bars[i].Low + bars[i].Close) / 4;
                 // Each smoothed value lags one bar: it averages the previous smoothed value with
                 // the previous four-price average. Example: previous smoothed 10 and previous
                 // average 12 give 11.
-                Hvalues[i] = (Hvalues[i - 1] + Tvalues[i - 1]) / 2; //--Smooth-it
+                smoothedAverages[i] = (smoothedAverages[i - 1] + averages[i - 1]) / 2; //--Smooth-it
             }
-            var Tema1 = CustomCalculatedIndicator.ToField("X", Tvalues);
-            var TsourceIndicator = CustomCalculatedIndicator.CreateNavigator(Tema1);
+            var averageField = CustomCalculatedIndicator.ToField("X", averages);
+            var averageNavigator = CustomCalculatedIndicator.CreateNavigator(averageField);
             // Both series are smoothed again with separate EMA periods, the first parameter for
             // the four-price average and the second for the lagged series.
-            var Tudu = CustomCalculatedIndicator.MovingAverage.ExponentialMovingAverage(TsourceIndicator, Tema1, a, "result");
-            var Tiua = CustomCalculatedIndicator.FromField(Tudu.GetField("result"), (i, d) => d);
+            var averageEma = CustomCalculatedIndicator.MovingAverage.ExponentialMovingAverage(averageNavigator, averageField, averageEmaPeriod, "result");
+            var averageEmaValues = CustomCalculatedIndicator.FromField(averageEma.GetField("result"), (i, d) => d);
 
-            var Hema1 = CustomCalculatedIndicator.ToField("X", Hvalues);
-            var HsourceIndicator = CustomCalculatedIndicator.CreateNavigator(Hema1);
-            var Hudu = CustomCalculatedIndicator.MovingAverage.ExponentialMovingAverage(HsourceIndicator, Hema1, b, "result");
-            var Hiua = CustomCalculatedIndicator.FromField(Hudu.GetField("result"), (i, d) => d);
+            var smoothedField = CustomCalculatedIndicator.ToField("X", smoothedAverages);
+            var smoothedNavigator = CustomCalculatedIndicator.CreateNavigator(smoothedField);
+            var smoothedEma = CustomCalculatedIndicator.MovingAverage.ExponentialMovingAverage(smoothedNavigator, smoothedField, smoothedEmaPeriod, "result");
+            var smoothedEmaValues = CustomCalculatedIndicator.FromField(smoothedEma.GetField("result"), (i, d) => d);
 
             double?[] values = new double?[numBars];
             for (int i = 0; i < numBars; i++)
             {
                 // A bar gets a trend value only once both EMAs have produced one; earlier bars
                 // stay null.
-                if (Tiua[i].HasValue && Hiua[i].HasValue)
+                if (averageEmaValues[i].HasValue && smoothedEmaValues[i].HasValue)
                 {
-                    values[i] = (Tiua[i].Value + Hiua[i].Value) / 2;
+                    values[i] = (averageEmaValues[i].Value + smoothedEmaValues[i].Value) / 2;
                 }
                 else
                 {
@@ -80,7 +80,7 @@ namespace LORRIRIA.Indicators
                 }
             }
 
-            double?[] bar = new double?[numBars];
+            double?[] belowTrendValues = new double?[numBars];
             double?[] blankPaintedBars = new double?[numBars];
             for (int i = 0; i < numBars; i++)
             {
@@ -88,14 +88,14 @@ namespace LORRIRIA.Indicators
                 {
                     // Typical price (high + low + close) / 3 decides the side. Example: 12, 8 and
                     // 10 give 10.
-                    double thechecl = (bars[i].High + bars[i].Low + bars[i].Close) / 3;
-                    if (thechecl < values[i])
+                    double typicalPrice = (bars[i].High + bars[i].Low + bars[i].Close) / 3;
+                    if (typicalPrice < values[i])
                     {
-                        bar[i] = values[i];
+                        belowTrendValues[i] = values[i];
                         // When the side changes, the previous bar's value is copied into the new
                         // series too, so the two line pieces join without a gap.
-                        if (i > 0 && bar[i - 1] == null)
-                            bar[i - 1] = values[i - 1];
+                        if (i > 0 && belowTrendValues[i - 1] == null)
+                            belowTrendValues[i - 1] = values[i - 1];
                     }
                     else
                     {
@@ -107,7 +107,7 @@ namespace LORRIRIA.Indicators
             }
             // Twin 1 holds bars at or above the trend, twin 2 bars below it.
             Twins[1].Values = blankPaintedBars;
-            Twins[2].Values = bar;
+            Twins[2].Values = belowTrendValues;
 
             // Colours are rebuilt after the twin values are set, because ChangeColor reads them.
             ChangeColor();
