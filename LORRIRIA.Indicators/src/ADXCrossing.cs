@@ -97,13 +97,13 @@ namespace LORRIRIA.Indicators
 
             len = bars.Count;
 
-            Nullable<double>[] G = new Nullable<double>[len]; // result
+            Nullable<double>[] result = new Nullable<double>[len]; // result
 
-            Nullable<double>[] Gbis = new Nullable<double>[len];
+            Nullable<double>[] secondResult = new Nullable<double>[len];
 
-            double[] MAPDIMDM;
-            double[] MMMD;
-            double[] intmm;
+            double[] smoothedDx;
+            double[] smoothedMinusDI;
+            double[] smoothedPlusDI;
 
             // Clamping keeps the zero-fill loop inside the arrays when the requested history is
             // longer than the bar list; with 50 requested and 30 bars, all 30 become 0.
@@ -112,51 +112,51 @@ namespace LORRIRIA.Indicators
                 maxBars = len;
             }
 
-            MAPDIMDM = new double[len];
-            MMMD = new double[len];
-            intmm = new double[len];
+            smoothedDx = new double[len];
+            smoothedMinusDI = new double[len];
+            smoothedPlusDI = new double[len];
 
-            Calculating_MA(bars, period, ref MAPDIMDM, ref MMMD, ref intmm);
+            Calculating_MA(bars, period, ref smoothedDx, ref smoothedMinusDI, ref smoothedPlusDI);
 
             for (j = 0; j < maxBars; j++)
             {
                 // up to maximum history we do not have any value
-                G[j] = 0;
-                Gbis[j] = 0;
+                result[j] = 0;
+                secondResult[j] = 0;
             }
 
-            // This loop starts at maxBars, or at 1 when maxBars is 0, so intmm[j - 1] always
+            // This loop starts at maxBars, or at 1 when maxBars is 0, so smoothedPlusDI[j - 1] always
             // stays inside the array.
             for (j = Math.Max(maxBars, 1); j < len; j++)
             {
-                double im = intmm[j - 1];
-                double pi = intmm[j];
-                double mi = MMMD[j - 1];
-                double i_1 = MMMD[j - 1];
+                double im = smoothedPlusDI[j - 1];
+                double pi = smoothedPlusDI[j];
+                double mi = smoothedMinusDI[j - 1];
+                double i_1 = smoothedMinusDI[j - 1];
             }
 
 
 
             // Only the first maxBars entries are set to 0; every later entry stays null because
-            // the loop above writes nothing into G.
-            return G;
+            // the loop above writes nothing into result.
+            return result;
         } // ADXCrossing
 
         
         /// <summary>
         /// The result arrays are filled in place and must each hold at least bars.Count entries.
-        /// maxPDI receives the smoothed DX, smoothedmm the smoothed -DI and smoothedpl the smoothed
+        /// smoothedDx receives the smoothed DX, smoothedmm the smoothed -DI and smoothedpl the smoothed
         /// +DI. Index 0 is always 0 because bar 0 has no prior bar.
         /// </summary>
-        private void Calculating_MA(List<BarData> bars, int period, ref double[] maxPDI,
+        private void Calculating_MA(List<BarData> bars, int period, ref double[] smoothedDx,
             ref double[] smoothedmm, ref double[] smoothedpl)
         {
             // http://www.traders.com/Documentation/FEEDbk_docs/2005/01/HERNANDEZ/ADR.html
-            int num = bars.Count;
-            int chmi; // bar index
-            double dmi, trendil, ATR, alfa, pdi, mdi, dx;
+            int barCount = bars.Count;
+            int barIndex; // bar index
+            double plusDM, minusDM, ATR, alfa, pdi, mdi, dx;
 
-            if (num == 0)
+            if (barCount == 0)
             {
                 return;
             }
@@ -164,7 +164,7 @@ namespace LORRIRIA.Indicators
             // initialisation
             smoothedpl[0] = 0;
             smoothedmm[0] = 0;
-            maxPDI[0] = 0;
+            smoothedDx[0] = 0;
 
             // This is an exponential weight, not Wilder's 1/period; with period 14, alfa = 2/15 ≈
             // 0.133, so each bar keeps about 87% of the prior smoothed value.
@@ -172,34 +172,34 @@ namespace LORRIRIA.Indicators
 
             // With fewer than two bars the loop never runs and only index 0 is written; an
             // empty list returns before the initialisation above.
-            for (chmi = 1; chmi < num; chmi++)
+            for (barIndex = 1; barIndex < barCount; barIndex++)
             {
                 // Day value of SmoothedmD
-                var currL = bars[chmi].Low;
-                var currH = bars[chmi].High;
-                var Hh = currH - bars[chmi - 1].High;
-                var Ll = bars[chmi - 1].Low - currL;
+                var currL = bars[barIndex].Low;
+                var currH = bars[barIndex].High;
+                var Hh = currH - bars[barIndex - 1].High;
+                var Ll = bars[barIndex - 1].Low - currL;
 
-                dmi = (Hh < 0) ? 0 : Hh;
-                trendil = (Ll < 0) ? 0 : Ll;
+                plusDM = (Hh < 0) ? 0 : Hh;
+                minusDM = (Ll < 0) ? 0 : Ll;
                 // When up and down moves are equal, including both 0, neither counts; otherwise
                 // only the larger one is kept.
-                if (dmi.Equals(trendil))
+                if (plusDM.Equals(minusDM))
                 {
-                    dmi = 0;
-                    trendil = 0;
+                    plusDM = 0;
+                    minusDM = 0;
                 }
                 else
-                    if (dmi < trendil)
-                        dmi = 0;
+                    if (plusDM < minusDM)
+                        plusDM = 0;
                     else
-                        if (trendil < dmi)
-                            trendil = 0;
+                        if (minusDM < plusDM)
+                            minusDM = 0;
 
                 // True range uses the current bar's span and its distance from the prior close;
                 // e.g. high 12, low 10, prior close 9 gives max(2, 3, 1) = 3.
-                ATR = Math.Max(Math.Abs(currH - currL), Math.Abs(currH - bars[chmi - 1].Close));
-                ATR = Math.Max(ATR, Math.Abs(currL - bars[chmi - 1].Close));
+                ATR = Math.Max(Math.Abs(currH - currL), Math.Abs(currH - bars[barIndex - 1].Close));
+                ATR = Math.Max(ATR, Math.Abs(currL - bars[barIndex - 1].Close));
                 // A range of zero gives both directional values 0 instead of dividing by zero.
                 if (ATR.Equals(0))
                 {
@@ -208,27 +208,27 @@ namespace LORRIRIA.Indicators
                 }
                 else
                 {
-                    pdi = 100 * dmi / ATR;
-                    mdi = 100 * trendil / ATR;
+                    pdi = 100 * plusDM / ATR;
+                    mdi = 100 * minusDM / ATR;
                 }
 
-                smoothedpl[chmi] = pdi * alfa + smoothedpl[chmi - 1] * (1 - alfa);
-                smoothedmm[chmi] = mdi * alfa + smoothedmm[chmi - 1] * (1 - alfa);
+                smoothedpl[barIndex] = pdi * alfa + smoothedpl[barIndex - 1] * (1 - alfa);
+                smoothedmm[barIndex] = mdi * alfa + smoothedmm[barIndex - 1] * (1 - alfa);
 
                 // Day Value of smoothedPlus
-                var currpl = Math.Abs(smoothedpl[chmi] + smoothedmm[chmi]); //adding +DI and _DI
+                var diSum = Math.Abs(smoothedpl[barIndex] + smoothedmm[barIndex]); //adding +DI and _DI
                 // Both smoothed lines are never negative, so their sum is 0 only when both are 0,
                 // and DX is then set to 0 to avoid dividing by zero.
-                if (currpl.Equals(0))
+                if (diSum.Equals(0))
                 {
                     dx = 0;
                 }
                 else
                 {
                     
-                    dx =  100 * ( Math.Abs (smoothedpl[chmi] - smoothedmm[chmi])/currpl ); // absol
+                    dx =  100 * ( Math.Abs (smoothedpl[barIndex] - smoothedmm[barIndex])/diSum ); // absol
                 }
-                maxPDI[chmi] = dx * alfa + maxPDI[chmi - 1] * (1 - alfa);
+                smoothedDx[barIndex] = dx * alfa + smoothedDx[barIndex - 1] * (1 - alfa);
             } // for
         }
 
