@@ -45,22 +45,22 @@ namespace LORRIRIA.Indicators
 			double?[] flipitData;
 			var highPriceF = ToField(FieldName.High, GetSourceData(sourceName + "." + FieldName.High, barsGrouper));
 			var lowPriceF = ToField(FieldName.Low, GetSourceData(sourceName + "." + FieldName.Low, barsGrouper));
-			var diffPriceF = ToField(FieldName.Close, GetSourceData(sourceName + "." + FieldName.Close, barsGrouper));
+			var closeField = ToField(FieldName.Close, GetSourceData(sourceName + "." + FieldName.Close, barsGrouper));
 			// The pip parameter is counted in pips and is scaled here into a price difference.
 			pip *= IndicatorManager.StockChartX.Pips;
-			var smmaCalc = new MovingAverage();
-			var tempNavButtsware1 = new Recordset();
-			var tempNavButtsware2 = new Recordset();
-			var tempNavButtsware3 = new Recordset();
-			var tempRecordOSet = new Recordset();
-			tempNavButtsware2.AddField(lowPriceF);
-			tempNavButtsware1.AddField(highPriceF);
-			var newNav = new Navigator() { Recordset_ = tempNavButtsware1 };
+			var movingAverage = new MovingAverage();
+			var highs = new Recordset();
+			var lows = new Recordset();
+			var lowSma = new Recordset();
+			var highSma = new Recordset();
+			lows.AddField(lowPriceF);
+			highs.AddField(highPriceF);
+			var highNav = new Navigator() { Recordset_ = highs };
 			// The high series is averaged into the first line and the low series into the second,
 			// both over the same number of bars.
-			tempRecordOSet = smmaCalc.SimpleMovingAverage(newNav, highPriceF, days, Name + FlipLines);
-			var newNav2 = new Navigator() { Recordset_ = tempNavButtsware2 };
-			tempNavButtsware3 = smmaCalc.SimpleMovingAverage(newNav2, lowPriceF, days, Name + FlipLines2);
+			highSma = movingAverage.SimpleMovingAverage(highNav, highPriceF, days, Name + FlipLines);
+			var lowNav = new Navigator() { Recordset_ = lows };
+			lowSma = movingAverage.SimpleMovingAverage(lowNav, lowPriceF, days, Name + FlipLines2);
 			double? downPrice, upPrice, diff;
 			bool? trend = null;
 			flipitData = new double?[barCount];
@@ -76,9 +76,9 @@ namespace LORRIRIA.Indicators
 			// inside the arrays; with fewer than days + 4 bars nothing is drawn.
 			for (index = days + 1; index < barCount - 2; index++)
 			{
-				downPrice = tempRecordOSet.Value(Name + FlipLines, index);
-				upPrice = tempNavButtsware3.Value(Name + FlipLines2, index);
-				diff = diffPriceF.Value(index + 2);
+				downPrice = highSma.Value(Name + FlipLines, index);
+				upPrice = lowSma.Value(Name + FlipLines2, index);
+				diff = closeField.Value(index + 2);
 				if (diff.HasValue && downPrice.HasValue && upPrice.HasValue)
 				{
 					// Until a trend is known both lines are drawn; after that only the line of the
