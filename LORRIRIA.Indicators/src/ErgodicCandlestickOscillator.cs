@@ -40,7 +40,7 @@ namespace LORRIRIA.Indicators
 			var hF = ToField(FieldName.High, high);
 			var lF = ToField(FieldName.Low, low);
 			var cF = ToField(FieldName.Close, close);
-			var navigatorButtsware = CreateNavigator(oF, hF, lF, cF);
+			var navigator = CreateNavigator(oF, hF, lF, cF);
 			// Parameter 0 is never read here; indexes 1 to 7 hold the two price sources and the
 			// five period counts.
 			var sourceTypeForSignal = ParamPriceType(1);
@@ -52,7 +52,7 @@ namespace LORRIRIA.Indicators
 			var macdSignalPeriods = ParamInt(7);
 			// The order of arguments must match what the library call expects; the slow MACD
 			// period is passed before the fast one.
-			var calculatedErgodicCandlestickResult = Oscillator.ErgodicCandlestickOscillator(navigatorButtsware, navigatorButtsware.Recordset_, sourceTypeForSignal, sourceTypeForLine, fastEmaPeriods, slowEmaPeriods, macdSlowPeriods, macdFastPeriods, macdSignalPeriods);
+			var calculatedErgodicCandlestickResult = Oscillator.ErgodicCandlestickOscillator(navigator, navigator.Recordset_, sourceTypeForSignal, sourceTypeForLine, fastEmaPeriods, slowEmaPeriods, macdSlowPeriods, macdFastPeriods, macdSignalPeriods);
 			Field bufferPassthroughConvert = calculatedErgodicCandlestickResult.GetField(Convert_Ergodic_Candlestick_Buffer);
 			// The converted buffer is written to the twin series, and the main buffer is what is
 			// returned for the bars.

@@ -26,8 +26,8 @@ namespace LORRIRIA.Indicators
 		private double?[] calculateEMA(int periods, double?[] source)
 		{
 			var navigatorF = ToField(FieldName.Source, source);
-			var navigatorButtsware = CreateNavigator(navigatorF);
-			return FromField(MovingAverage.ExponentialMovingAverage(navigatorButtsware, navigatorF, periods, MovingAverageBuffer).GetField(MovingAverageBuffer), (index, value) => value);
+			var navigator = CreateNavigator(navigatorF);
+			return FromField(MovingAverage.ExponentialMovingAverage(navigator, navigatorF, periods, MovingAverageBuffer).GetField(MovingAverageBuffer), (index, value) => value);
 		}
 
 		public static List<string> ValidateParameters(List<object> parameters, int valuesCount)
