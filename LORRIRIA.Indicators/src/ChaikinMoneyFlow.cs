@@ -13,7 +13,7 @@ namespace LORRIRIA.Indicators
     /// </summary>
     internal class ChaikinMoneyFlow : CustomCalculatedIndicator
     {
-        public ChaikinMoneyFlow(IndicatorManager msci) : base (msci, ModulusFE.IndicatorType.ChaikinMoneyFlow) { }
+        public ChaikinMoneyFlow(IndicatorManager indicatorManager) : base (indicatorManager, ModulusFE.IndicatorType.ChaikinMoneyFlow) { }
 
         #region Base Class Overrides
 

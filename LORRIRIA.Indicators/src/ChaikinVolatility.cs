@@ -13,7 +13,7 @@ namespace LORRIRIA.Indicators
     /// </summary>
     internal class ChaikinVolatility : CustomCalculatedIndicator
     {
-        public ChaikinVolatility(IndicatorManager msci) : base (msci, ModulusFE.IndicatorType.ChaikinVolatility) { }
+        public ChaikinVolatility(IndicatorManager indicatorManager) : base (indicatorManager, ModulusFE.IndicatorType.ChaikinVolatility) { }
 
         #region Base Class Overrides
 

@@ -11,7 +11,7 @@ namespace LORRIRIA.Indicators
     /// </summary>
     internal class ChandeForecastOscillator : CustomCalculatedIndicator
     {
-        public ChandeForecastOscillator(IndicatorManager msci) : base (msci, ModulusFE.IndicatorType.ChandeForecastOscillator) { }
+        public ChandeForecastOscillator(IndicatorManager indicatorManager) : base (indicatorManager, ModulusFE.IndicatorType.ChandeForecastOscillator) { }
 
         #region Base Class Overrides
 

@@ -11,7 +11,7 @@ namespace LORRIRIA.Indicators
     /// </summary>
     internal class ChandeMomentumOscillator : CustomCalculatedIndicator
     {
-        public ChandeMomentumOscillator(IndicatorManager msci) : base (msci, ModulusFE.IndicatorType.ChandeMomentumOscillator) { }
+        public ChandeMomentumOscillator(IndicatorManager indicatorManager) : base (indicatorManager, ModulusFE.IndicatorType.ChandeMomentumOscillator) { }
 
         #region Base Class Overrides
 
