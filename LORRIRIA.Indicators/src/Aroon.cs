@@ -19,15 +19,15 @@ namespace LORRIRIA.Indicators
 		{
 			var highs = bars.Select( b => b.High ).Cast<double?>().ToArray();
 			var lows = bars.Select( b => b.Low ).Cast<double?>().ToArray();
-			var heds = bars.Select( b => b.MedianPrice ).Cast<double?>().ToArray();
+			var medians = bars.Select( b => b.MedianPrice ).Cast<double?>().ToArray();
 			var volumes = bars.Select( b => b.Volume ).Cast<double?>().ToArray();
 
 			// Parameter 1 is the lookback length; parameter 0 is not read here, so the period
 			// check below applies only to index 1.
-			return ProcessHistoryAndCalculate( ParamInt( 1 ), highs, lows, heds, volumes );
+			return ProcessHistoryAndCalculate( ParamInt( 1 ), highs, lows, medians, volumes );
 		}
 
-		double? [] ProcessHistoryAndCalculate( int aPeriods, double? [] highs, double? [] lows, double? [] heds, double? [] volumes )
+		double? [] ProcessHistoryAndCalculate( int aPeriods, double? [] highs, double? [] lows, double? [] medians, double? [] volumes )
 		{
 			if( highs.Length == 0 )
 				return new double?[ highs.Length ];
@@ -40,7 +40,7 @@ namespace LORRIRIA.Indicators
 
 			var highField = ToField( "High", highs );
 			var lowField = ToField( "Low", lows );
-			var medField = ToField( "Med", heds );
+			var medField = ToField( "Med", medians );
 			var volField = ToField( "Vol", volumes );
 
 			var navigator = CreateNavigator( new[] {highField, lowField, medField, volField} );

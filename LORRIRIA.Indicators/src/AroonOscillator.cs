@@ -19,21 +19,21 @@ namespace LORRIRIA.Indicators
 		{
 			var highs = bars.Select( b => b.High ).Cast<double?>().ToArray();
 			var lows = bars.Select( b => b.Low ).Cast<double?>().ToArray();
-			var heds = bars.Select( b => b.MedianPrice ).Cast<double?>().ToArray();
+			var medians = bars.Select( b => b.MedianPrice ).Cast<double?>().ToArray();
 			var volumes = bars.Select( b => b.Volume ).Cast<double?>().ToArray();
 
-			return ProcessHistoryAndCalculate( highs, lows, heds, volumes, ParamInt( 1 ) );
+			return ProcessHistoryAndCalculate( highs, lows, medians, volumes, ParamInt( 1 ) );
 		}
 
 		/// <summary>
 		/// Unlike Aroon, this overload does not check the period range before calling the library,
 		/// so it relies on ValidateParameters having rejected bad values.
 		/// </summary>
-		double? [] ProcessHistoryAndCalculate( double? [] highs, double? [] lows, double? [] heds, double? [] volumes, int periods )
+		double? [] ProcessHistoryAndCalculate( double? [] highs, double? [] lows, double? [] medians, double? [] volumes, int periods )
 		{
 			var highField = ToField( "High", highs );
 			var lowField = ToField( "Low", lows );
-			var medField = ToField( "Med", heds );
+			var medField = ToField( "Med", medians );
 			var volField = ToField( "Vol", volumes );
 			var navigator = CreateNavigator( new[] {highField, lowField, medField, volField} );
 
