@@ -471,18 +471,18 @@ namespace LORRIRIA.Indicators
         /// </summary>
         private double Lwma(Field fieldItem, int period, int index)
         {
-            double num = 0.0;
-            double num2 = 0.0;
+            double weightedSum = 0.0;
+            double weightSum = 0.0;
             double value = 0.0;
             for (int j = 0; j < period; j++)
             {
-                num2 += period - j;
-                num += fieldItem.Value(index - j).Value * (period - j);
+                weightSum += period - j;
+                weightedSum += fieldItem.Value(index - j).Value * (period - j);
             }
 
-            if (num2 > 0.0)
+            if (weightSum > 0.0)
             {
-                value = num / num2;
+                value = weightedSum / weightSum;
             }
             else
             {
@@ -494,20 +494,20 @@ namespace LORRIRIA.Indicators
 
         private double SineWma(Field fieldItem, int period, int index)
         {
-            double num = 0.0;
-            double num2 = 0.0;
+            double weightedSum = 0.0;
+            double weightSum = 0.0;
             double value = 0.0;
             // All period terms are summed, with sine weights taken over period + 1 steps, and
             // the largest weight falls mid-window.
             for (int j = 0; j < period; j++)
             {
-                num2 += Math.Sin(Math.PI * (j + 1) / (period + 1));
-                num += fieldItem.Value(index - j).Value * Math.Sin(Math.PI * (j + 1) / (period + 1));
+                weightSum += Math.Sin(Math.PI * (j + 1) / (period + 1));
+                weightedSum += fieldItem.Value(index - j).Value * Math.Sin(Math.PI * (j + 1) / (period + 1));
             }
 
-            if (num2 > 0.0)
+            if (weightSum > 0.0)
             {
-                value = num / num2;
+                value = weightedSum / weightSum;
             }
             else
             {
@@ -519,28 +519,28 @@ namespace LORRIRIA.Indicators
 
         private double SmaOfSma(Field fieldItem, int period, int index)
         {
-            double num;
+            double innerSma;
             // The inner length is ceil((period + 1)/2), with an extra 1 added when period + 1 is
             // odd; period 5 gives 3 and period 4 gives 4.
-            int num2 = (period + 1) % 2 == 0 ? (period + 1) / 2 : (period + 1) / 2 + 1;
+            int innerPeriod = (period + 1) % 2 == 0 ? (period + 1) / 2 : (period + 1) / 2 + 1;
             double result = 0.0;
-            for (int k = 0; k < num2; k++)
+            for (int k = 0; k < innerPeriod; k++)
             {
-                num = Sma(fieldItem, num2, index - k);
-                result += num;
+                innerSma = Sma(fieldItem, innerPeriod, index - k);
+                result += innerSma;
             }
 
-            return result / num2;
+            return result / innerPeriod;
         }
 
         private double Lsma(Field fieldItem, int period, int index)
         {
             double result = 0.0;
-            for (int num = period; num >= 1; num--)
+            for (int position = period; position >= 1; position--)
             {
-                // Weights are num - (period + 1)/3, so the oldest values in the window can get
+                // Weights are position - (period + 1)/3, so the oldest values in the window can get
                 // negative weights.
-                result += (num - (period + 1) / 3.0) * fieldItem.Value(index - period + num).Value;
+                result += (position - (period + 1) / 3.0) * fieldItem.Value(index - period + position).Value;
             }
 
             return result * 6.0 / (period * (period + 1));
@@ -555,15 +555,15 @@ namespace LORRIRIA.Indicators
             }
             else if (index > period)
             {
-                double num = 0.0;
+                double windowSum = 0.0;
                 for (int j = 0; j < period; j++)
                 {
-                    num += fieldItem.Value(index - j).Value;
+                    windowSum += fieldItem.Value(index - j).Value;
                 }
 
                 // The window sum is taken again in full, then the previous output is subtracted
                 // and the newest value is added once more.
-                result = (num - previous[index - 1].Value + fieldItem.Value(index).Value) / period;
+                result = (windowSum - previous[index - 1].Value + fieldItem.Value(index).Value) / period;
             }
 
             return result;
