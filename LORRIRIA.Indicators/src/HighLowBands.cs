@@ -19,17 +19,17 @@ namespace LORRIRIA.Indicators
         {
             // The period comes from parameter 1, the same slot ValidateParameters checks.
             int period = ParamInt(1);
-            List<BarData> tmpREsult = bars;
+            List<BarData> barList = bars;
             double?[] low = (from b in bars select b.Low).Cast<double?>().ToArray();
-            double?[] high = (from b in tmpREsult select b.High).Cast<double?>().ToArray();
+            double?[] high = (from b in barList select b.High).Cast<double?>().ToArray();
 
             double?[] close = (from b in bars select b.Close).Cast<double?>().ToArray();
 
-            return HighLomBand(period, low, high, close);
+            return HighLowBand(period, low, high, close);
             
         }
 
-        double?[] HighLomBand(int period,double?[] low, double?[] high, double?[] close)
+        double?[] HighLowBand(int period,double?[] low, double?[] high, double?[] close)
         {
             ModulusFE.Tasdk.Field LowField = ToField("Low", low);
             ModulusFE.Tasdk.Field HighField = ToField("High", high);
@@ -42,12 +42,12 @@ namespace LORRIRIA.Indicators
                 
                 throw new Exception("Exception somwhere in miserable logic in program");
             // Values pass through unchanged.
-            Func<int, double?, double?> fetcher = (index, defvalue) => defvalue;
-            Twins[0].Values = FromField(result.GetField("Lower"), fetcher);
-            Twins[1].Values = FromField(result.GetField("Upper"), fetcher); 
+            Func<int, double?, double?> passThrough = (index, value) => value;
+            Twins[0].Values = FromField(result.GetField("Lower"), passThrough);
+            Twins[1].Values = FromField(result.GetField("Upper"), passThrough); 
 
             // The main series takes the Both field.
-            return FromField(result.GetField("Both"), fetcher);
+            return FromField(result.GetField("Both"), passThrough);
         }
 
 
