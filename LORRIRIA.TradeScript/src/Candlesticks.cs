@@ -48,17 +48,17 @@ namespace LORRIRIA.TradeScript
 
         private class Bars
         {
-            private readonly List<DataRecord> _r;
+            private readonly List<DataRecord> _records;
 
             public Bars(List<DataRecord> records)
             {
-                _r = records;
+                _records = records;
             }
 
-            double O(int i) { return _r[i].Open; }
-            double H(int i) { return _r[i].High; }
-            double L(int i) { return _r[i].Low; }
-            double C(int i) { return _r[i].Close; }
+            double O(int i) { return _records[i].Open; }
+            double H(int i) { return _records[i].High; }
+            double L(int i) { return _records[i].Low; }
+            double C(int i) { return _records[i].Close; }
             double Body(int i) { return Math.Abs(C(i) - O(i)); }
             double Range(int i) { return H(i) - L(i); }
             double Top(int i) { return Math.Max(O(i), C(i)); }
