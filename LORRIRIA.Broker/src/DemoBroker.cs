@@ -130,33 +130,33 @@ namespace LORRIRIA.Broker
 			add
 			{
 				EventHandler<AccountInfoEventArgs> handler = _accountUpdateNeeded;
-				EventHandler<AccountInfoEventArgs> comparand;
+				EventHandler<AccountInfoEventArgs> current;
 
 				// Handlers are combined and swapped in with compare-exchange. If another thread
 				// changed the field in between, the loop retries, so no subscription is lost
 				// without a lock.
 				do
 				{
-					comparand = handler;
-					EventHandler<AccountInfoEventArgs> value2 = (EventHandler<AccountInfoEventArgs>)Delegate.Combine(comparand, value);
-					handler = Interlocked.CompareExchange(ref _accountUpdateNeeded, value2, comparand);
+					current = handler;
+					EventHandler<AccountInfoEventArgs> combined = (EventHandler<AccountInfoEventArgs>)Delegate.Combine(current, value);
+					handler = Interlocked.CompareExchange(ref _accountUpdateNeeded, combined, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 			remove
 			{
 				EventHandler<AccountInfoEventArgs> handler = _accountUpdateNeeded;
-				EventHandler<AccountInfoEventArgs> comparand;
+				EventHandler<AccountInfoEventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<AccountInfoEventArgs> value2 = (EventHandler<AccountInfoEventArgs>)Delegate.Remove(comparand, value);
-					handler = Interlocked.CompareExchange(ref _accountUpdateNeeded, value2, comparand);
+					current = handler;
+					EventHandler<AccountInfoEventArgs> remaining = (EventHandler<AccountInfoEventArgs>)Delegate.Remove(current, value);
+					handler = Interlocked.CompareExchange(ref _accountUpdateNeeded, remaining, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 		}
 
@@ -169,30 +169,30 @@ namespace LORRIRIA.Broker
 			add
 			{
 				EventHandler<SymbolUpdateNeadedEventArgs> handler = _symbolUpdateNeeded;
-				EventHandler<SymbolUpdateNeadedEventArgs> comparand;
+				EventHandler<SymbolUpdateNeadedEventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<SymbolUpdateNeadedEventArgs> value2 = (EventHandler<SymbolUpdateNeadedEventArgs>)Delegate.Combine(comparand, value);
-					handler = Interlocked.CompareExchange(ref _symbolUpdateNeeded, value2, comparand);
+					current = handler;
+					EventHandler<SymbolUpdateNeadedEventArgs> combined = (EventHandler<SymbolUpdateNeadedEventArgs>)Delegate.Combine(current, value);
+					handler = Interlocked.CompareExchange(ref _symbolUpdateNeeded, combined, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 			remove
 			{
 				EventHandler<SymbolUpdateNeadedEventArgs> handler = _symbolUpdateNeeded;
-				EventHandler<SymbolUpdateNeadedEventArgs> comparand;
+				EventHandler<SymbolUpdateNeadedEventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<SymbolUpdateNeadedEventArgs> value2 = (EventHandler<SymbolUpdateNeadedEventArgs>)Delegate.Remove(comparand, value);
-					handler = Interlocked.CompareExchange(ref _symbolUpdateNeeded, value2, comparand);
+					current = handler;
+					EventHandler<SymbolUpdateNeadedEventArgs> remaining = (EventHandler<SymbolUpdateNeadedEventArgs>)Delegate.Remove(current, value);
+					handler = Interlocked.CompareExchange(ref _symbolUpdateNeeded, remaining, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 		}
 
@@ -204,30 +204,30 @@ namespace LORRIRIA.Broker
 			add
 			{
 				EventHandler<OrderUpdateEventArgs> handler = _orderUpdate;
-				EventHandler<OrderUpdateEventArgs> comparand;
+				EventHandler<OrderUpdateEventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<OrderUpdateEventArgs> value2 = (EventHandler<OrderUpdateEventArgs>)Delegate.Combine(comparand, value);
-					handler = Interlocked.CompareExchange(ref _orderUpdate, value2, comparand);
+					current = handler;
+					EventHandler<OrderUpdateEventArgs> combined = (EventHandler<OrderUpdateEventArgs>)Delegate.Combine(current, value);
+					handler = Interlocked.CompareExchange(ref _orderUpdate, combined, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 			remove
 			{
 				EventHandler<OrderUpdateEventArgs> handler = _orderUpdate;
-				EventHandler<OrderUpdateEventArgs> comparand;
+				EventHandler<OrderUpdateEventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<OrderUpdateEventArgs> value2 = (EventHandler<OrderUpdateEventArgs>)Delegate.Remove(comparand, value);
-					handler = Interlocked.CompareExchange(ref _orderUpdate, value2, comparand);
+					current = handler;
+					EventHandler<OrderUpdateEventArgs> remaining = (EventHandler<OrderUpdateEventArgs>)Delegate.Remove(current, value);
+					handler = Interlocked.CompareExchange(ref _orderUpdate, remaining, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 		}
 
@@ -239,30 +239,30 @@ namespace LORRIRIA.Broker
 			add
 			{
 				EventHandler<EventArgs> handler = _ordersCollectionChanged;
-				EventHandler<EventArgs> comparand;
+				EventHandler<EventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)Delegate.Combine(comparand, value);
-					handler = Interlocked.CompareExchange(ref _ordersCollectionChanged, value2, comparand);
+					current = handler;
+					EventHandler<EventArgs> combined = (EventHandler<EventArgs>)Delegate.Combine(current, value);
+					handler = Interlocked.CompareExchange(ref _ordersCollectionChanged, combined, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 			remove
 			{
 				EventHandler<EventArgs> handler = _ordersCollectionChanged;
-				EventHandler<EventArgs> comparand;
+				EventHandler<EventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)Delegate.Remove(comparand, value);
-					handler = Interlocked.CompareExchange(ref _ordersCollectionChanged, value2, comparand);
+					current = handler;
+					EventHandler<EventArgs> remaining = (EventHandler<EventArgs>)Delegate.Remove(current, value);
+					handler = Interlocked.CompareExchange(ref _ordersCollectionChanged, remaining, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 		}
 
@@ -274,30 +274,30 @@ namespace LORRIRIA.Broker
 			add
 			{
 				EventHandler<ConnectionsChangedEventArgs> handler = _connectionsCollectionChenged;
-				EventHandler<ConnectionsChangedEventArgs> comparand;
+				EventHandler<ConnectionsChangedEventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<ConnectionsChangedEventArgs> value2 = (EventHandler<ConnectionsChangedEventArgs>)Delegate.Combine(comparand, value);
-					handler = Interlocked.CompareExchange(ref _connectionsCollectionChenged, value2, comparand);
+					current = handler;
+					EventHandler<ConnectionsChangedEventArgs> combined = (EventHandler<ConnectionsChangedEventArgs>)Delegate.Combine(current, value);
+					handler = Interlocked.CompareExchange(ref _connectionsCollectionChenged, combined, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 			remove
 			{
 				EventHandler<ConnectionsChangedEventArgs> handler = _connectionsCollectionChenged;
-				EventHandler<ConnectionsChangedEventArgs> comparand;
+				EventHandler<ConnectionsChangedEventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<ConnectionsChangedEventArgs> value2 = (EventHandler<ConnectionsChangedEventArgs>)Delegate.Remove(comparand, value);
-					handler = Interlocked.CompareExchange(ref _connectionsCollectionChenged, value2, comparand);
+					current = handler;
+					EventHandler<ConnectionsChangedEventArgs> remaining = (EventHandler<ConnectionsChangedEventArgs>)Delegate.Remove(current, value);
+					handler = Interlocked.CompareExchange(ref _connectionsCollectionChenged, remaining, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 		}
 
@@ -310,30 +310,30 @@ namespace LORRIRIA.Broker
 			add
 			{
 				EventHandler<EventArgs> handler = _brokerConnected;
-				EventHandler<EventArgs> comparand;
+				EventHandler<EventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)Delegate.Combine(comparand, value);
-					handler = Interlocked.CompareExchange(ref _brokerConnected, value2, comparand);
+					current = handler;
+					EventHandler<EventArgs> combined = (EventHandler<EventArgs>)Delegate.Combine(current, value);
+					handler = Interlocked.CompareExchange(ref _brokerConnected, combined, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 			remove
 			{
 				EventHandler<EventArgs> handler = _brokerConnected;
-				EventHandler<EventArgs> comparand;
+				EventHandler<EventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)Delegate.Remove(comparand, value);
-					handler = Interlocked.CompareExchange(ref _brokerConnected, value2, comparand);
+					current = handler;
+					EventHandler<EventArgs> remaining = (EventHandler<EventArgs>)Delegate.Remove(current, value);
+					handler = Interlocked.CompareExchange(ref _brokerConnected, remaining, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 		}
 
@@ -345,30 +345,30 @@ namespace LORRIRIA.Broker
 			add
 			{
 				EventHandler<EventArgs> handler = _brokerDisconnected;
-				EventHandler<EventArgs> comparand;
+				EventHandler<EventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)Delegate.Combine(comparand, value);
-					handler = Interlocked.CompareExchange(ref _brokerDisconnected, value2, comparand);
+					current = handler;
+					EventHandler<EventArgs> combined = (EventHandler<EventArgs>)Delegate.Combine(current, value);
+					handler = Interlocked.CompareExchange(ref _brokerDisconnected, combined, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 			remove
 			{
 				EventHandler<EventArgs> handler = _brokerDisconnected;
-				EventHandler<EventArgs> comparand;
+				EventHandler<EventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)Delegate.Remove(comparand, value);
-					handler = Interlocked.CompareExchange(ref _brokerDisconnected, value2, comparand);
+					current = handler;
+					EventHandler<EventArgs> remaining = (EventHandler<EventArgs>)Delegate.Remove(current, value);
+					handler = Interlocked.CompareExchange(ref _brokerDisconnected, remaining, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 		}
 
@@ -380,30 +380,30 @@ namespace LORRIRIA.Broker
 			add
 			{
 				EventHandler<BrokerJournalEventArgs> handler = _brokerJournal;
-				EventHandler<BrokerJournalEventArgs> comparand;
+				EventHandler<BrokerJournalEventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<BrokerJournalEventArgs> value2 = (EventHandler<BrokerJournalEventArgs>)Delegate.Combine(comparand, value);
-					handler = Interlocked.CompareExchange(ref _brokerJournal, value2, comparand);
+					current = handler;
+					EventHandler<BrokerJournalEventArgs> combined = (EventHandler<BrokerJournalEventArgs>)Delegate.Combine(current, value);
+					handler = Interlocked.CompareExchange(ref _brokerJournal, combined, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 			remove
 			{
 				EventHandler<BrokerJournalEventArgs> handler = _brokerJournal;
-				EventHandler<BrokerJournalEventArgs> comparand;
+				EventHandler<BrokerJournalEventArgs> current;
 
 				do
 				{
-					comparand = handler;
-					EventHandler<BrokerJournalEventArgs> value2 = (EventHandler<BrokerJournalEventArgs>)Delegate.Remove(comparand, value);
-					handler = Interlocked.CompareExchange(ref _brokerJournal, value2, comparand);
+					current = handler;
+					EventHandler<BrokerJournalEventArgs> remaining = (EventHandler<BrokerJournalEventArgs>)Delegate.Remove(current, value);
+					handler = Interlocked.CompareExchange(ref _brokerJournal, remaining, current);
 				}
 
-				while (handler != comparand);
+				while (handler != current);
 			}
 		}
 		#endregion
