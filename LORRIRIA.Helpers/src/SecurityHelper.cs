@@ -9,7 +9,7 @@ namespace LORRIRIA.Helpers
         /// Returns the lowercase hex SHA-256 of the UTF-8 text, 64 characters long. Null and empty
         /// input give an empty string.
         /// </summary>
-        public static string EncryptSHA265(string text)
+        public static string HashSHA256(string text)
         {
             if (string.IsNullOrEmpty(text)) return string.Empty;
 

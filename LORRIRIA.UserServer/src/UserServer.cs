@@ -357,7 +357,7 @@ namespace LORRIRIA.UserServer
                 var tryLoginRequest = new TryLoginRequest
                 {
                     Login = user,
-                    Password = SecurityHelper.EncryptSHA265(password)
+                    Password = SecurityHelper.HashSHA256(password)
                 };
 
                 _client.Send(JsonSerializeHelper.Serialize(tryLoginRequest));
@@ -396,7 +396,7 @@ namespace LORRIRIA.UserServer
             loginRequest = new LoginRequest
             {
                 Login = user,
-                Password = SecurityHelper.EncryptSHA265(password),
+                Password = SecurityHelper.HashSHA256(password),
                 Version = version,
                 Kick = kick
             };
@@ -1289,8 +1289,8 @@ namespace LORRIRIA.UserServer
                 JsonSerializeHelper.Serialize(
                     new ChangePasswordRequest
                         {
-                            OldPassword = SecurityHelper.EncryptSHA265(oldPassword),
-                            NewPassword = SecurityHelper.EncryptSHA265(newPassword)
+                            OldPassword = SecurityHelper.HashSHA256(oldPassword),
+                            NewPassword = SecurityHelper.HashSHA256(newPassword)
                         }));
 
             return _changePassword.Task;
@@ -1839,7 +1839,7 @@ namespace LORRIRIA.UserServer
                 var loginRequest = new LoginRequest
                     {
                         Login = this.UserName,
-                        Password = SecurityHelper.EncryptSHA265(this._password),
+                        Password = SecurityHelper.HashSHA256(this._password),
                         Version = this._version,
                         Kick = true
                     };

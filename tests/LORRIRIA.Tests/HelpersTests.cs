@@ -38,8 +38,8 @@ namespace LORRIRIA.Tests
         [Test]
         public void SecurityHelper_HashesThePasswordAsLowercaseSha256Hex()
         {
-            Assert.AreEqual("5e884898da28047151d0e56f8dc6292773603d0d6aabbdd62a11ef721d1542d8", SecurityHelper.EncryptSHA265("password"));
-            Assert.AreEqual(string.Empty, SecurityHelper.EncryptSHA265(null));
+            Assert.AreEqual("5e884898da28047151d0e56f8dc6292773603d0d6aabbdd62a11ef721d1542d8", SecurityHelper.HashSHA256("password"));
+            Assert.AreEqual(string.Empty, SecurityHelper.HashSHA256(null));
         }
 
         [Test]

@@ -282,7 +282,7 @@ namespace LORRIRIA.Tests
                 lock (_frames)
                     _frames.Add(frame);
                 var type = JsonSerializeHelper.Deserialize<Message>(frame).MsgType;
-                var known = SecurityHelper.EncryptSHA265("secret");
+                var known = SecurityHelper.HashSHA256("secret");
 
                 string raw;
                 if (RawReplies.TryGetValue(type, out raw))
