@@ -497,7 +497,7 @@ namespace LORRIRIA.Auto_Trading_System
         internal static void AddTrailing(AtsOrder order, AtsOrder orderCopy, ActionResult result)
         {
             var op = Core.GlobalCore.Broker.CurrentBroker.GetOrderParams(order.Symbol);
-            Core.GlobalCore.TrailingManager.AddOrder((Order)result.Obj.Clone(), new TrailingDescription
+            Core.GlobalCore.TrailingManager.AddOrder(result.Obj.Clone(), new TrailingDescription
             {
                 OrderSide = orderCopy.Side,
                 PipSize = op != null ? (decimal)op.Point : 0.00001m,
