@@ -41,19 +41,19 @@ namespace LORRIRIA.Indicators
         TimeSpan GetInterval(List<BarData> bars)
         {
             List<long> tickList = bars.Take(10)
-              .Select(b => (long)b.Date.Ticks).ToList();
+              .Select(b => b.Date.Ticks).ToList();
             long mostPossibleDifference = 0;
             if (tickList != null && tickList.Count >= 10)
             {
                 long prevDate;
                 mostPossibleDifference = long.MaxValue;
-                prevDate = (long)tickList[0];
+                prevDate = tickList[0];
                 for (int i = 1; i < 10; i++)
                 {
-                    if ((long)tickList[i] - prevDate < mostPossibleDifference)
-                        mostPossibleDifference = (long)tickList[i] - prevDate;
+                    if (tickList[i] - prevDate < mostPossibleDifference)
+                        mostPossibleDifference = tickList[i] - prevDate;
 
-                    prevDate = (long)tickList[i];   
+                    prevDate = tickList[i];   
 
                 }
                             
