@@ -153,7 +153,7 @@ namespace LORRIRIA
                     {
                         if (lastBarStart == DateTime.MinValue)
                         {
-                            lastBarStart = new DateTime(time.Year, time.Month, time.Day, time.Hour, (int)(time.Minute / interval) * interval, 0);   //即為若為3分鐘bar，則當是2時，2分-5分視為一組
+                            lastBarStart = new DateTime(time.Year, time.Month, time.Day, time.Hour, (time.Minute / interval) * interval, 0);   //即為若為3分鐘bar，則當是2時，2分-5分視為一組
                         }
                         else
                         {
@@ -180,7 +180,7 @@ namespace LORRIRIA
                     {
                         if (lastBarStart == DateTime.MinValue)
                         {
-                            lastBarStart = new DateTime(time.Year, time.Month, time.Day, (int)(time.Hour / interval) * interval, 0, 0);
+                            lastBarStart = new DateTime(time.Year, time.Month, time.Day, (time.Hour / interval) * interval, 0, 0);
                         }
                         else
                         {
