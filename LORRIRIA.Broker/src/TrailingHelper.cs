@@ -18,7 +18,7 @@ namespace LORRIRIA.Broker
       {
         var sLDelta = (decimal)(sl - description.CurrentPrice - description.SLTrailingDif);
         slRange = sLDelta / (description.PipSize * 10);
-        slRange = (decimal)Math.Round(slRange, 1);
+        slRange = Math.Round(slRange, 1);
         // StopProximity is updated on every call, even when the level does not move.
         description.StopProximity = description.SLMgn - slRange;
         if (slRange < description.SLMgn)
@@ -35,7 +35,7 @@ namespace LORRIRIA.Broker
       // sell order's is measured from stop down to price.
       slRange = (decimal)(description.CurrentPrice - sl - description.SLTrailingDif);
       slRange = slRange / (description.PipSize * 10);
-      slRange = (decimal)Math.Round(slRange, 1);
+      slRange = Math.Round(slRange, 1);
       description.StopProximity = description.SLMgn - slRange;
       if (slRange < description.SLMgn)
       {
@@ -58,7 +58,7 @@ namespace LORRIRIA.Broker
       {
         decimal tpDelta = (decimal)(tp - description.CurrentPrice - description.TPTrailingDif);
         tpRange = tpDelta / (description.PipSize * 10);
-        tpRange = (decimal)Math.Round(tpRange, 1);
+        tpRange = Math.Round(tpRange, 1);
         description.LimitProximity = description.TPMgn - tpRange;
         if (tpRange < description.TPMgn)
         {
@@ -71,7 +71,7 @@ namespace LORRIRIA.Broker
 
       tpRange = (decimal)(description.CurrentPrice - tp - description.TPTrailingDif);
       tpRange = tpRange / (description.PipSize * 10);
-      tpRange = (decimal)Math.Round(tpRange, 1);
+      tpRange = Math.Round(tpRange, 1);
       description.LimitProximity = description.TPMgn - tpRange;
       if (tpRange < description.TPMgn)
       {
