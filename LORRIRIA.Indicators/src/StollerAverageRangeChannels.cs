@@ -81,7 +81,7 @@ namespace LORRIRIA.Indicators
         /// </summary>
         public static List<string> ValidateParameters(List<object> parameters, int valuesCount)
         {
-            if (parameters.Count != (int)InputIndex_Count)
+            if (parameters.Count != InputIndex_Count)
             {
                 throw new ArgumentException("INTERNAL ERROR.");
             }
