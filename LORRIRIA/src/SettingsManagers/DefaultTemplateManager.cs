@@ -194,7 +194,7 @@ namespace LORRIRIA.SettingsManagers
                             // picks a remaining entry. With no entries left, no default is set.
                             if (Templates.Count > 0)
                             {
-                                var newDefault = (TemplateInfo) Templates.Cast<TemplateInfo>().First();
+                                var newDefault = Templates.Cast<TemplateInfo>().First();
                                 newDefault.IsDefault = true;
                             }
                         }
@@ -208,7 +208,7 @@ namespace LORRIRIA.SettingsManagers
                         {
                             if (Templates.Count > 0)
                             {
-                                var newDefault = (TemplateInfo)Templates.Cast<TemplateInfo>().First();
+                                var newDefault = Templates.Cast<TemplateInfo>().First();
                                 newDefault.IsDefault = true;
                             }
                         }
