@@ -393,7 +393,7 @@ namespace LORRIRIA.Indicators
 
                     Values = ProcessHistoryAndCalculate(bars);
 
-                    if ((WrappedIndicator as ModulusFE.Indicators.CustomIndicator).IsSupplyAndDemand)
+                    if (WrappedIndicator.IsSupplyAndDemand)
                         supplyNDemand = (this as SupplyAndDemand).ProcessHistoryAndCalculate1(bars);
                 }
 
