@@ -494,7 +494,7 @@ namespace LORRIRIA.GridTrading
 
                 this.ActivationAlert.GetType();
 
-                var clear = DeepCopyBySerialization(this.ActivationAlert, knownAlerts) as Alert;
+                var clear = DeepCopyBySerialization(this.ActivationAlert, knownAlerts);
                 // The copy must not carry the trading action, so firing it only signals the grid.
                 clear.TradingAction = null;
 
