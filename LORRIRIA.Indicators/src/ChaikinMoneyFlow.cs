@@ -23,11 +23,11 @@ namespace LORRIRIA.Indicators
         /// </summary>
         protected override double?[] ProcessHistoryAndCalculate(List<BarData> bars)
         {
-            var openData = (bars.Select(p => (double?)p.Open)).Cast<double?>().ToArray();
-            var highData = (bars.Select(p => (double?)p.High)).Cast<double?>().ToArray();
-            var lowData = (bars.Select(p => (double?)p.Low)).Cast<double?>().ToArray();
-            var closeData = (bars.Select(p => (double?)p.Close)).Cast<double?>().ToArray();
-            var volumeData = (bars.Select(p => (double?)p.Volume)).Cast<double?>().ToArray();
+            var openData = bars.Select(p => (double?)p.Open).ToArray();
+            var highData = bars.Select(p => (double?)p.High).ToArray();
+            var lowData = bars.Select(p => (double?)p.Low).ToArray();
+            var closeData = bars.Select(p => (double?)p.Close).ToArray();
+            var volumeData = bars.Select(p => (double?)p.Volume).ToArray();
             int stockPeriods = this.ParamInt(2);
 
             return Calculate(openData, highData, lowData, closeData, volumeData, stockPeriods);

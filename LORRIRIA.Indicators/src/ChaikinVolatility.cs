@@ -19,11 +19,11 @@ namespace LORRIRIA.Indicators
 
         protected override double?[] ProcessHistoryAndCalculate(List<BarData> bars)
         {
-            var openData = (bars.Select(p => (double?)p.Open)).Cast<double?>().ToArray();
-            var highData = (bars.Select(p => (double?)p.High)).Cast<double?>().ToArray();
-            var lowData = (bars.Select(p => (double?)p.Low)).Cast<double?>().ToArray();
-            var closeData = (bars.Select(p => (double?)p.Close)).Cast<double?>().ToArray();
-            var volumeData = (bars.Select(p => (double?)p.Volume)).Cast<double?>().ToArray();
+            var openData = bars.Select(p => (double?)p.Open).ToArray();
+            var highData = bars.Select(p => (double?)p.High).ToArray();
+            var lowData = bars.Select(p => (double?)p.Low).ToArray();
+            var closeData = bars.Select(p => (double?)p.Close).ToArray();
+            var volumeData = bars.Select(p => (double?)p.Volume).ToArray();
 
             // Parameter 1 is the rate-of-change period, 2 the smoothing period and 3 the
             // moving-average type; ValidateParameters checks the same indexes.
