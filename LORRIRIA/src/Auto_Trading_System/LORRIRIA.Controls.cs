@@ -237,8 +237,7 @@ namespace LORRIRIA.Auto_Trading_System
 
         public override TradingActionBase Clone()
         {
-            var clone = new ClosePositionAction { AllBuys = AllBuys };
-            return clone;
+            return new ClosePositionAction { AllBuys = AllBuys };
         }
 
         public override string ToString()
@@ -286,7 +285,7 @@ namespace LORRIRIA.Auto_Trading_System
             // The clone gets a copy of the order and CurrentOrderID reset to -1, so the copy is
             // not tied to the order the source action is tracking; the ATR and limit flags are
             // copied as they stand.
-            var clone = new OpenOrderAction
+            return new OpenOrderAction
             {
                 Order = Order.Clone(),
                 CurrentOrderID = -1,
@@ -294,7 +293,6 @@ namespace LORRIRIA.Auto_Trading_System
                 UseATRLimit = UseATRLimit,
                 UseDLimit = UseDLimit
             };
-            return clone;
         }
 
         public override string ToString()
