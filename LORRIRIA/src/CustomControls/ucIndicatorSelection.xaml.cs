@@ -673,8 +673,7 @@ namespace LORRIRIA.CustomControls
 
         private List<ATSIndicatorParams> LoadIndicatorParams(string sysName)
         {
-            List<ATSIndicatorParams> paramses = new List<ATSIndicatorParams>();
-            return paramses;
+            return new List<ATSIndicatorParams>();
         }
 
         private TreeItemWrapper LoadCustomIndicators()
