@@ -325,8 +325,7 @@ namespace LORRIRIA
 				return null;
 			}
 
-			var cs = Core.GlobalCore.LoadChart(buffer);
-			return  cs;
+			return Core.GlobalCore.LoadChart(buffer);
 		}
 
 		private void ExecuteSaveWspToCloud()
