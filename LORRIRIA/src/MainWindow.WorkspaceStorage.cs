@@ -552,7 +552,7 @@ namespace LORRIRIA
         {
             var tabItem =
                 TbWorkspaces.Items.OfType<CloseableTabItem>().ToList().FirstOrDefault(p => p.ID == id);
-            WorkspaceSaveItem wsp = new WorkspaceSaveItem
+            return new WorkspaceSaveItem
                                         {
                                             MwiWindowState = WorkspacesPool.GetWorkspaceSaveStateItem(id),
                                             Position = new Point(this.Left, this.Top),
@@ -561,7 +561,6 @@ namespace LORRIRIA
                                             State = WindowState,
                                             TabColor = tabItem != null ? tabItem.TabBackground : System.Windows.Media.Colors.Transparent
                                         };
-            return wsp;
         }
 
         private void SaveBackupWorkspaces()
