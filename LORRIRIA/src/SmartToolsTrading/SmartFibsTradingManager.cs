@@ -520,8 +520,7 @@ namespace LORRIRIA.SmartToolsTrading
         {
             lock (_trades)
             {
-                var result = new List<KeyValuePair<decimal, double>>();
-                return result;
+                return new List<KeyValuePair<decimal, double>>();
             }
         }
 
