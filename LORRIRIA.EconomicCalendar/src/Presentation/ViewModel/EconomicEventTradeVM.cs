@@ -1680,14 +1680,13 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
         /// </summary>
         private ECEconomicEventAlertSettings GetAlertSettings()
         {
-            var result = new ECEconomicEventAlertSettings()
+            return new ECEconomicEventAlertSettings()
                 {
                     Emails = Emails.Where(d => d.IsSelected).Select(d => d.Email).ToList(),
                     SendEmails = SendEmails,
                     ShowAlertPopUp = ShowPopUP,
                     ShowAlertPopUpBeforeEvent = ShowPopUPBeforeEvent
                 };
-            return result;
         }
 
         public ObservableCollection<EmailSelectableVM> Emails { get; set; }
