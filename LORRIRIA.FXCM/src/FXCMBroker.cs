@@ -348,10 +348,9 @@ namespace LORRIRIA.FXCM
 
         private O2GOrderTableRow GetMainOrderForTpOrSl(O2GOrderTableRow row)
         {
-            var mainOrder = O2GTableHelper.Orders(TableManager)
+            return O2GTableHelper.Orders(TableManager)
                 .Where(IsMain)
                 .SingleOrDefault(tableRow => tableRow.OrderID == row.ContingentOrderID);
-            return mainOrder;
         }
 
         private O2GOrderTableRow GetTpForTrade(O2GTradeRow row)
