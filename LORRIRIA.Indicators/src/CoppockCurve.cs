@@ -33,8 +33,7 @@ namespace LORRIRIA.Indicators
         /// </summary>
         public static List<string> ValidateParameters(List<object> parameters, int valuesAmount)
         {
-            var errors = new List<string>();
-            return errors;
+            return new List<string>();
         }
     }
 }

@@ -121,8 +121,7 @@ namespace LORRIRIA.Indicators
 		/// </summary>
 		public static List<string> ValidateParameters(List<object> parameters, int valuesCount)
 		{
-			var error = new List<string>();
-			return error;
+			return new List<string>();
 		}
 	}
 }

@@ -40,8 +40,7 @@ namespace LORRIRIA.Indicators
         /// </summary>
         public static List<string> ValidateParameters(List<object> paramList, int dataSize)
         {
-            var errors = new List<string>();
-            return errors;
+            return new List<string>();
         }
     }
 }

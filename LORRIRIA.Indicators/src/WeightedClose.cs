@@ -52,8 +52,7 @@ namespace LORRIRIA.Indicators
         /// </summary>
         public static List<string> ValidateParameters(List<object> parameters, int valuesCount)
         {
-            var result = new List<string>();
-            return result;
+            return new List<string>();
         }
     }
 }
