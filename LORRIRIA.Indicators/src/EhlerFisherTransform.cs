@@ -52,8 +52,7 @@ namespace LORRIRIA.Indicators
                                         ToField(FieldName.Low, sl), 
                                         ToField(FieldName.Close, sc),
                                         ToField(FieldName.Volume, sm));
-            var result = Oscillator.EhlerFisherTransform(nav, nav.Recordset_, periods, IndicatorName);
-            return result;
+            return Oscillator.EhlerFisherTransform(nav, nav.Recordset_, periods, IndicatorName);
         }
 
         public static List<string> ValidateParameters(List<object> parameters, int barCount)
