@@ -40,8 +40,7 @@ namespace LORRIRIA.Indicators
 
 		    // Spreads the grouped results back over the original bars, so the returned array
 		    // matches the length of the input list.
-		    var ungroupedValues = grouper.UnGroup(values, false);
-		    return ungroupedValues;
+		    return grouper.UnGroup(values, false);
 	    }
     
 	    private double?[] Calculate(double?[] open, double?[] high, double?[] low, double?[] close, double?[] volume, int period, IndicatorType maIndicator)

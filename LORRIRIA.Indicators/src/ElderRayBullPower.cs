@@ -42,8 +42,7 @@ namespace LORRIRIA.Indicators
             var values = Calculate(open, high, low, close, volume, ParamInt(1), ParamIndicatorType(2));
 
             // Every raw bar in a group gets that group's value, keeping one value per input bar.
-            var ungroupedValues = grouper.UnGroup(values, false);
-            return ungroupedValues;
+            return grouper.UnGroup(values, false);
         }
 
         private double?[] Calculate(double?[] open, double?[] high, double?[] low, double?[] close, double?[] volume, int period, IndicatorType maIndicator)
