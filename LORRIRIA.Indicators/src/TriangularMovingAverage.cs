@@ -28,8 +28,7 @@ namespace LORRIRIA.Indicators
             var ema = CustomCalculatedIndicator.ToField("X", sourceData);
             var sourceNavigator = CustomCalculatedIndicator.CreateNavigator(ema);
             var movingAverage = CustomCalculatedIndicator.MovingAverage.TriangularMovingAverage(sourceNavigator, ema, period, "Result");
-            var values = CustomCalculatedIndicator.FromField(movingAverage.GetField("Result"), (i, d) => d);
-            return values;
+            return CustomCalculatedIndicator.FromField(movingAverage.GetField("Result"), (i, d) => d);
         }
 
         public static List<string> ValidateParameters(List<object> paramList, int dataSize)

@@ -39,8 +39,7 @@ namespace LORRIRIA.Indicators
             var volumeField = CustomCalculatedIndicator.ToField("InputIndicator", volume);
             var sourceNavigator = CustomCalculatedIndicator.CreateNavigator(openField, highField, lowField, closeField, volumeField);
             var movingAverage = CustomCalculatedIndicator.Index.TwiggsMoneyFlow(sourceNavigator, sourceNavigator.Recordset_, period, "result");
-            var values = CustomCalculatedIndicator.FromField(movingAverage.GetField("result"), (i, d) => d);
-            return values;
+            return CustomCalculatedIndicator.FromField(movingAverage.GetField("result"), (i, d) => d);
         }
 
         public static List<string> ValidateParameters(List<object> paramList, int dataSize)
