@@ -850,8 +850,7 @@ namespace LORRIRIA
               if (_eventTrades.ContainsKey(tradeOrder.EventIDUnique))
               {
                 var lst = _eventTrades[tradeOrder.EventIDUnique];
-                var etrade = lst.FirstOrDefault(a => a.Symbol == filteredSymbol);
-                trade = etrade;
+                trade = lst.FirstOrDefault(a => a.Symbol == filteredSymbol);
                 if (trade == null)
                   return;
                 trade.RemoveOrderForBroker(orderUpdateEventArgs.Order.BrokerID, false);
