@@ -207,7 +207,7 @@ namespace LORRIRIA.Tests
         }
 
         /// <summary>
-        /// An alert's order action (issues 23 and 33): the add-alert window stores the order and the
+        /// An alert's order action: the add-alert window stores the order and the
         /// chosen accounts on the alert, and when it fires Core.ProcessAlertTradingAction copies the
         /// order for each account, gives an "[Auto]" symbol the chart's ("EUR/USD"), makes it ready
         /// with ATSSystem.PreProcessAtsOrder, maps it to the account's symbol and has the broker
