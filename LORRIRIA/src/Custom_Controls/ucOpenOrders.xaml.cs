@@ -291,37 +291,39 @@ namespace LORRIRIA.Custom_Controls
 
 		private void ClosePosition_OnClick(object sender, RoutedEventArgs e)
 		{
+			// The lock covers only the lookup, so the confirmation dialog and the close don't hold it.
+			Order row;
 			lock (_sourceInfo)
 			{
 				var button = sender as Button;
 				// The button's Tag must hold the order ticket as a boxed int, otherwise the cast
 				// throws.
 				var tiket = (int)button.Tag;
-				var row = _sourceInfo.FirstOrDefault(p => p.Ticket == tiket);
-				if (row == null)
-				{
-					return;
-				}
-				if (!ConfirmationMessage.ProcessConfirm("Are you sure you want to close order #" + row.Ticket + "?", "Close"))
-				{
-					return;
-				}
-				// The broker call runs off the UI thread; only a failure message is marshalled
-				// back with a blocking Invoke.
-				ThreadPool.QueueUserWorkItem(state =>
-				{
-					var res = _core.Broker.CurrentBroker.CloseOrder(row);
-					if (!res.State)
-					{
-						Dispatcher.Invoke(new Action(() =>
-					{
-						MessageBox.Show(_core.MainWindow, string.Format("Broker ID #{0}: {1}", res.AccountID, res.Msg),
-							"Can't Close order", MessageBoxButton.OK, MessageBoxImage.Error);
-					}));
-					}
-				});
-				
+				row = _sourceInfo.FirstOrDefault(p => p.Ticket == tiket);
 			}
+			if (row == null)
+			{
+				return;
+			}
+			if (!ConfirmationMessage.ProcessConfirm("Are you sure you want to close order #" + row.Ticket + "?", "Close"))
+			{
+				return;
+			}
+			// The broker call runs off the UI thread; only a failure message is marshalled
+			// back with a blocking Invoke.
+			ThreadPool.QueueUserWorkItem(state =>
+			{
+				var res = _core.Broker.CurrentBroker.CloseOrder(row);
+				if (!res.State)
+				{
+					Dispatcher.Invoke(new Action(() =>
+				{
+					MessageBox.Show(_core.MainWindow, string.Format("Broker ID #{0}: {1}", res.AccountID, res.Msg),
+						"Can't Close order", MessageBoxButton.OK, MessageBoxImage.Error);
+				}));
+				}
+			});
+			
 
 		}
 		#region IMwiChildContent Members
