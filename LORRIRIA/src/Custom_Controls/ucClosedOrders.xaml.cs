@@ -319,21 +319,21 @@ namespace LORRIRIA.Custom_Controls
                 strBuilder.Append($"{item.Symbol},");
                 // "F2" with the invariant culture writes no group separator and a dot as the
                 // decimal mark, so 1234.5 becomes "1234.50" whatever the current culture is.
-                strBuilder.Append($"{item.Size.ToString("F2", CultureInfo.InvariantCulture).Replace(',', '.')},");
+                strBuilder.Append($"{item.Size.ToString("F2", CultureInfo.InvariantCulture)},");
                 strBuilder.Append($"{((item.Side == EOrderSide.Buy) ? "B" : "S")},");
-                strBuilder.Append($"{item.OpenPrice.ToString("F5", CultureInfo.InvariantCulture).Replace(',', '.')},");
+                strBuilder.Append($"{item.OpenPrice.ToString("F5", CultureInfo.InvariantCulture)},");
                 strBuilder.Append($"{item.OpenTime},");
-                strBuilder.Append($"{item.ClosePrice.ToString("F5", CultureInfo.InvariantCulture).Replace(',', '.')},");
+                strBuilder.Append($"{item.ClosePrice.ToString("F5", CultureInfo.InvariantCulture)},");
                 strBuilder.Append($"{item.CloseTime},");
                 //pips
                 if (item.OpenPrice == 0) strBuilder.Append($",");
                 else
                     if (item.Side == EOrderSide.Buy)
-                    strBuilder.Append($"{((item.ClosePrice - item.OpenPrice) / item.PipSize / 10).ToString("F1", CultureInfo.InvariantCulture).Replace(',', '.')},");
+                    strBuilder.Append($"{((item.ClosePrice - item.OpenPrice) / item.PipSize / 10).ToString("F1", CultureInfo.InvariantCulture)},");
                 else
-                        strBuilder.Append($"{((item.OpenPrice - item.ClosePrice) / item.PipSize / 10).ToString("F1", CultureInfo.InvariantCulture).Replace(',', '.')},");
+                        strBuilder.Append($"{((item.OpenPrice - item.ClosePrice) / item.PipSize / 10).ToString("F1", CultureInfo.InvariantCulture)},");
 
-                strBuilder.Append($"{item.Profit.ToString("F2", CultureInfo.InvariantCulture).Replace(',', '.')},");
+                strBuilder.Append($"{item.Profit.ToString("F2", CultureInfo.InvariantCulture)},");
                 strBuilder.Append($"{item.NamePlacedBy},");
                 strBuilder.Append($"{item.NameClosedBy},");
                 strBuilder.AppendLine($"{item.Comment},");

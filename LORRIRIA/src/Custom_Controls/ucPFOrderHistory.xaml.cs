@@ -229,23 +229,23 @@ namespace LORRIRIA.Custom_Controls
                 // "F" with the invariant culture writes no group separator and a dot as the decimal
                 // mark, so no value is split into two CSV columns. For example, 1234.5 becomes
                 // 1234.5, not 1.234.5.
-                csv.Append(String.Format("{0},", item.OrderInfo.Amount.ToString("F1", CultureInfo.InvariantCulture).Replace(',', '.')));
+                csv.Append(String.Format("{0},", item.OrderInfo.Amount.ToString("F1", CultureInfo.InvariantCulture)));
                 // A zero price is written as "-" rather than 0.00000. Zero here means no fill
                 // price.
-                csv.Append(String.Format("{0},", (item.OpenPrice == 0.0) ? "-" : item.OpenPrice.ToString("F5", CultureInfo.InvariantCulture).Replace(',', '.')));
-                csv.Append(String.Format("{0},", (item.ClosePrice == 0.0) ? "-" : item.ClosePrice.ToString("F5", CultureInfo.InvariantCulture).Replace(',', '.')));
+                csv.Append(String.Format("{0},", (item.OpenPrice == 0.0) ? "-" : item.OpenPrice.ToString("F5", CultureInfo.InvariantCulture)));
+                csv.Append(String.Format("{0},", (item.ClosePrice == 0.0) ? "-" : item.ClosePrice.ToString("F5", CultureInfo.InvariantCulture)));
                 csv.Append(String.Format("{0},", item.OpenTime.ToString("g")));
                 csv.Append(String.Format("{0},", item.CloseTime.ToString("g")));
                 // For rows with side None, SL and TP come from the order settings as a pip shift,
                 // for example "20 pips shift". Other rows show the actual price level to 5
                 // decimals.
-                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? item.OrderInfo.StopLoss + " pips shift" : item.SL.ToString("F5", CultureInfo.InvariantCulture).Replace(',', '.')));
-                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? item.OrderInfo.TakeProfit + " pips shift" :item.TP.ToString("F5", CultureInfo.InvariantCulture).Replace(',', '.')));
+                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? item.OrderInfo.StopLoss + " pips shift" : item.SL.ToString("F5", CultureInfo.InvariantCulture)));
+                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? item.OrderInfo.TakeProfit + " pips shift" :item.TP.ToString("F5", CultureInfo.InvariantCulture)));
                 // NetPL and PipPL have no meaning without a side, so None rows show "-".
-                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? "-" : item.NetPL.ToString("F5", CultureInfo.InvariantCulture).Replace(',', '.')));
-                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? "-" : item.PipPL.ToString("F2", CultureInfo.InvariantCulture).Replace(',', '.')));
-                csv.Append(String.Format("{0},", item.OrderInfo.SpreadProtector.ToString("F1", CultureInfo.InvariantCulture).Replace(',', '.')));
-                csv.Append(String.Format("{0},", item.OrderInfo.ZoneEntryProtector.ToString("F1", CultureInfo.InvariantCulture).Replace(',', '.')));
+                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? "-" : item.NetPL.ToString("F5", CultureInfo.InvariantCulture)));
+                csv.Append(String.Format("{0},", (item.Side == EOrderSide.None) ? "-" : item.PipPL.ToString("F2", CultureInfo.InvariantCulture)));
+                csv.Append(String.Format("{0},", item.OrderInfo.SpreadProtector.ToString("F1", CultureInfo.InvariantCulture)));
+                csv.Append(String.Format("{0},", item.OrderInfo.ZoneEntryProtector.ToString("F1", CultureInfo.InvariantCulture)));
                 csv.Append(String.Format("{0}", item.Comment));
                 csv.Append(Environment.NewLine);
             }
