@@ -111,8 +111,8 @@ namespace LORRIRIA.Auto_Trading_System
                         var pipsize = Core.GlobalCore.DataManager.GetPipSize(chart.Symbol);
                         // For a non-market order, Rate is read as an offset and replaced by a
                         // price. For example, Rate 20 with pip size 0.0001 and ask 1.1000 gives a
-                        // Buy Stop at 1.1000 - 20 * 0.0001 / 10 = 1.0998.
-                        if (order.Type == EOrderType.Stop)
+                        // Buy Limit at 1.1000 - 20 * 0.0001 / 10 = 1.0998.
+                        if (order.Type == EOrderType.Limit)
                         {
                             if (order.Side == EOrderSide.Buy)
                                 order.Rate = quote.AskPrice - order.Rate * pipsize / 10;
