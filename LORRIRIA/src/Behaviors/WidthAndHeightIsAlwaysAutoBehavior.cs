@@ -30,12 +30,12 @@ namespace LORRIRIA.Behaviors
 
         private void HeightChanged(object sender, EventArgs e)
         {
-            SetWidthToAuto();
+            SetHeightToAuto();
         }
 
         private void WidthChanged(object sender, EventArgs eventArgs)
         {
-            SetHeightToAuto();
+            SetWidthToAuto();
         }
 
         /// <summary>
