@@ -97,7 +97,7 @@ namespace LORRIRIA.MVVM
 
         /// <summary>
         /// Copies the whole list that is currently shown. Favourites take precedence over stock,
-        /// and forex is used when neither is selected. Items already present are skipped by
+        /// then crypto, and forex is used when none is selected. Items already present are skipped by
         /// Contains.
         /// </summary>
         private void AddAllSymbolsOnExecute(object obj)
@@ -121,7 +121,7 @@ namespace LORRIRIA.MVVM
             }
             else
             {
-                foreach (object item in SymbolsViewModel.ForexSymbols)
+                foreach (object item in SymbolsViewModel.IsCryptoSelected ? SymbolsViewModel.CryptoSymbols : SymbolsViewModel.ForexSymbols)
                 {
                     if (SelectedSymbolsCollection.Contains(item)) continue;
                     SelectedSymbolsCollection.Add((Symbol)item);
