@@ -348,8 +348,9 @@ namespace LORRIRIA
             BasketOrder.Buy.AddRange(_buy);
             BasketOrder.Sell.Clear();
             BasketOrder.Sell.AddRange(_sell);
-            // The cast throws if the amount field is empty.
-            BasketOrder.Amount = (double)nudAmount.Value;
+            // An empty amount field keeps the last amount, as an empty SL or TP field does.
+            if (nudAmount.Value != null)
+                BasketOrder.Amount = nudAmount.Value.Value;
             if (chbxSL.IsChecked != null)
             {
                 BasketOrder.UseSL = chbxSL.IsChecked.Value;
