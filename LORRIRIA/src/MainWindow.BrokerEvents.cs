@@ -479,8 +479,8 @@ namespace LORRIRIA
                 chart.AddOrderHorizontalLine(order.Ticket.ToString(CultureInfo.InvariantCulture), order.OpenPrice, FormOrderLineText(order, order.OpenPrice), LORRIRIA.Chart.EHLineType.OpenOrder);
             }
 
-           // The matrix is looked up by chart.Name, not by symbol as in the event handler.
-           var matrixInfo = GlobalCore.GridTradingManager.GetMatrixInfo(chart.Name);
+           // The matrix is looked up by the chart's symbol, as in the event handler.
+           var matrixInfo = GlobalCore.GridTradingManager.GetMatrixInfo(chart.Symbol);
             if (matrixInfo != null)
             {
                 if (matrixInfo.StealthOrdersSet != null)
