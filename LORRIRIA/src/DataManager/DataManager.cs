@@ -505,16 +505,17 @@ namespace LORRIRIA.DataManager
                                                  request.RequestSelection.Interval, ref barDate,
                                                  Core.GlobalCore.DataManager.MainSymbols.Any(p => p.Name.Equals(request.RequestSelection.Symbol, StringComparison.InvariantCultureIgnoreCase)));
               // Bars in the current period are folded into the last merged bar. Bars that
-              // IsNextBar marks as neither current nor next are dropped.
+              // IsNextBar marks as neither current nor next are dropped. A merged bar starts as a
+              // copy, so the feed's bars reach the cache unchanged.
               if (state == BarState.Current)
               {
                 if (newBars.Count != 0)
                   UpdateBar(newBars.Last(), bar);
                 else
-                  newBars.Add(bar);
+                  newBars.Add(CopyBar(bar));
               }
               else if (state == BarState.Next)
-                newBars.Add(bar);
+                newBars.Add(CopyBar(bar));
               else
                 continue;
             }
@@ -579,6 +580,11 @@ namespace LORRIRIA.DataManager
         bar.Low = updateBar.Low;
       bar.Close = updateBar.Close;
       bar.Volume += updateBar.Volume;
+    }
+
+    private static BarData CopyBar(BarData bar)
+    {
+      return new BarData { Date = bar.Date, Open = bar.Open, High = bar.High, Low = bar.Low, Close = bar.Close, Volume = bar.Volume, IsPostMarketData = bar.IsPostMarketData };
     }
 
     private void SendNoHistory(HistoryRequest request)
