@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using LORRIRIA.EconomicCalendar.FxStreetAPIClient;
+using LORRIRIA.EconomicCalendar.Presentation.ViewModel;
 using LORRIRIA.Interfaces.EconomicCalendar;
 using NUnit.Framework;
 
@@ -162,6 +163,20 @@ namespace LORRIRIA.Tests
                 _manager.EventActualValueKnown -= released.Add;
                 _manager.AddToJournal -= journal.Add;
             }
+        }
+
+        /// <summary>OK (which can warn through a WPF message box, so Mono can't run it) saves the mode with the limits.</summary>
+        [Test]
+        public void ManualSettings_OpensInTheSavedModeWithItsPercents()
+        {
+            var settings = new ECEventTradeManualSettings
+            {
+                ManualTradeType = ECManualTradeOn.PercentOfConsensus, Consensus = 2, PercentHigh = 0.1, PercentLow = -0.05, GeneralHigh = 2.2, GeneralLow = 1.9
+            };
+
+            var dialog = new ManualSettingsVM(settings);
+            Assert.AreEqual(ECManualTradeOn.PercentOfConsensus, dialog.SelectedManualTradeOn);
+            Assert.AreEqual(new[] { 0.1, -0.05 }, new[] { dialog.ConsensusPercentHigh, dialog.ConsensusPercentLow });
         }
     }
 }

@@ -526,6 +526,8 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
       /// </summary>
       void SetSettings() 
       {
+         SelectedManualTradeOn = _settings.ManualTradeType;
+
          if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.Value)
          {
             ManualHigh = _settings.GeneralHigh;
@@ -556,6 +558,8 @@ namespace LORRIRIA.EconomicCalendar.Presentation.ViewModel
       /// </summary>
       void SaveSettings() 
       {
+         _settings.ManualTradeType = SelectedManualTradeOn;
+
          if (SelectedManualTradeOn == Interfaces.EconomicCalendar.ECManualTradeOn.Value)
          {
             _settings.GeneralHigh = ManualHigh;
