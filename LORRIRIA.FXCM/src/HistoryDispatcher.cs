@@ -408,9 +408,11 @@ namespace LORRIRIA.FXCM
             // time.
             Bar firstBar = historyRequest.IncomeBars.FirstOrDefault();
             historyRequest.LastBarTime = firstBar == null ? DateTime.Now : firstBar.Date;
-            // The result is ignored here. If this send fails, no callback is made and the request
-            // stays in the list.
-            SendSubRequest(historyRequest);
+            // A failed send ends the request with an error, as a failed first send does.
+            if (!SendSubRequest(historyRequest))
+            {
+                TransformBarsAndSend(historyRequest, "Error while sending history request");
+            }
         }
 
         /// <summary>

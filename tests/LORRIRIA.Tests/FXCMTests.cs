@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using fxcore2;
 using LORRIRIA.FXCM;
+using Moq;
 using NUnit.Framework;
 using TradingAPI.MT4Server;
 
@@ -116,6 +117,37 @@ namespace LORRIRIA.Tests
                 Assert.AreEqual(Guid.Empty, dispatcher.GetHistory("EUR/USD", 10, FXCMTimeFrame.Min_1));
                 Assert.IsTrue(answers.TryTake(out var failed, Timeout));
                 StringAssert.Contains("Error", failed.Error);
+            }
+            finally
+            {
+                TradingServer.MaxSnapshotBars = cap;
+                session.Dispose();
+            }
+        }
+
+        [Test]
+        public void History_EndsWithAnErrorWhenTheSessionLogsOutBeforeTheNextPart()
+        {
+            var session = O2GTransport.createSession();
+            session.useTableManager(O2GTableManagerMode.Yes, null);
+            session.login("trader", "secret", "http://www.fxcorporate.com/Hosts.jsp", "Demo");
+            Assert.IsTrue(SpinWait.SpinUntil(() => session.getSessionStatus() == O2GSessionStatusCode.Connected, Timeout));
+            // Heard before the dispatcher: the session logs out as the first part arrives.
+            var logout = new Mock<IO2GResponseListener>();
+            logout.Setup(listener => listener.onRequestCompleted(It.IsAny<string>(), It.IsAny<O2GResponse>())).Callback(session.logout);
+            session.subscribeResponse(logout.Object);
+            var dispatcher = new FXCMDispatcher(session);
+            var answers = new BlockingCollection<BarEventArgs>();
+            dispatcher.HistoryReceived += (sender, args) => answers.Add(args);
+
+            var cap = TradingServer.MaxSnapshotBars;
+            TradingServer.MaxSnapshotBars = 20;
+            try
+            {
+                var id = dispatcher.GetHistory("EUR/USD", 50, FXCMTimeFrame.Hour_1);
+                Assert.IsTrue(answers.TryTake(out var answer, Timeout));
+                Assert.AreEqual(new object[] { id, 20 }, new object[] { answer.RequestId, answer.Bars.Count });
+                StringAssert.Contains("Error", answer.Error);
             }
             finally
             {
