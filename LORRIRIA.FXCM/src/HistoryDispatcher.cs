@@ -56,7 +56,8 @@ namespace LORRIRIA.FXCM
         private readonly Logger _logger = LogManager.GetCurrentClassLogger();
         /// <summary>
         /// Shared by the caller's thread and the response callbacks, so it is touched only under
-        /// its own lock. The HistoryRequest objects inside it are changed without the lock.
+        /// its own lock. Their sub request id lists are changed under it too; the rest of each
+        /// HistoryRequest is changed without the lock.
         /// </summary>
         private readonly List<HistoryRequest> _requests = new List<HistoryRequest>();
 
@@ -165,7 +166,10 @@ namespace LORRIRIA.FXCM
 
             // Recorded before sending, as the response may arrive before sendRequest returns. A
             // failed send takes the id out again, so it cannot be matched later.
-            historyRequest.SubRequestList.Add(request.RequestID);
+            lock (_requests)
+            {
+                historyRequest.SubRequestList.Add(request.RequestID);
+            }
             // Send request
             try
             {
@@ -173,7 +177,10 @@ namespace LORRIRIA.FXCM
             }
             catch (Exception ex)
             {
-                historyRequest.SubRequestList.Remove(request.RequestID);
+                lock (_requests)
+                {
+                    historyRequest.SubRequestList.Remove(request.RequestID);
+                }
                 _logger.Error("Error while sending request: " + ex);
                 return false;
             }
