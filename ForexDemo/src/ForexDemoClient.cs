@@ -339,10 +339,11 @@ namespace ForexDemo
 
             lock (_orders)
                 _orders.Add(order);
-            AccountBalance -= GetOrderCost(order);
 
             if (operation == Op.Buy || operation == Op.Sell)
             {
+                // A pending order is charged its cost only when it triggers.
+                AccountBalance -= GetOrderCost(order);
                 FireOnOrderUpdate(order, UpdateAction.Open);
             }
             else

@@ -148,6 +148,21 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
+        public void PendingOrders_PayTheirCostOnlyWhenTheyFill()
+        {
+            Trade(10000,
+                q =>
+                {
+                    _demo.OrderSend("EUR/USD", Op.BuyLimit, 1, 1.095, 0, 0, 0, "", 0, DateTime.MinValue);
+                    _demo.OrderSend("EUR/USD", Op.BuyStop, 1, 1.2, 0, 0, 0, "", 0, DateTime.UtcNow.AddMilliseconds(50));
+                },
+                q => { },
+                q => { });
+
+            Assert.AreEqual(10000 - 1.095, _demo.AccountBalance, 1e-9, "the limit filled, the stop expired");
+        }
+
+        [Test]
         public void TakeProfit_ClosesTheBuyAtTheBid()
         {
             Order order = null;
