@@ -555,12 +555,12 @@ namespace StockDemo
                 _orders.Add(order);
             }
 
-            // The notional is deducted when the order is placed, including pending orders. Closing
-            // adds back only Profit, not this cost, and deleting a pending order returns nothing.
-            AccountBalance -= GetOrderCost(order);
-
             if (operation == Op.Buy || operation == Op.Sell)
             {
+                // The notional is deducted when a market order is placed; a pending order pays it
+                // when it fills, so deleting one returns nothing. Closing adds back only Profit,
+                // not this cost.
+                AccountBalance -= GetOrderCost(order);
                 FireOnOrderUpdate(order, UpdateAction.PositionOpen);
             }
             else

@@ -287,6 +287,52 @@ namespace LORRIRIA.Tests
             while (!match(symbols));
         }
 
+        /// <summary>
+        /// Opens a stock demo account of 10000 and runs step on each AAPL quote, on the feed's
+        /// thread, until it returns true.
+        /// </summary>
+        StockDemoClient TradeAapl(Func<StockDemoClient, TradingAPI.MT4Server.QuoteEventArgs, bool> step)
+        {
+            var feed = new KibotXigniteDataFeed();
+            try
+            {
+                Assert.IsTrue(feed.LoginAdditional("trader,secret,xignite-user"));
+                var demo = new StockDemoClient(feed, "Stock demo", 10000, "Demo", "trader");
+                var done = new ManualResetEventSlim();
+                demo.OnQuote += (s, q) => { if (q.Symbol == "AAPL" && !done.IsSet && step(demo, q)) done.Set(); };
+                demo.Connect();
+                feed.Subscribe("AAPL");
+                Assert.IsTrue(done.Wait(Wait), "the AAPL quotes stopped");
+                demo.Disconnect();
+                return demo;
+            }
+            finally
+            {
+                feed.Logout();
+            }
+        }
+
+        [Test]
+        public void StockDemo_ChargesAPendingOrderItsCostOnceWhenItFills()
+        {
+            Order filled = null;
+            double balance = 0;
+            // On the next bid either the sell limit just above it or the sell stop just below fills.
+            TradeAapl((demo, q) =>
+            {
+                if (demo.GetOpenedOrders().Length == 0)
+                {
+                    demo.OrderSend("AAPL", Op.SellLimit, 10, q.Bid + 0.001, 0, 0, 0, "", 0, DateTime.MinValue);
+                    demo.OrderSend("AAPL", Op.SellStop, 10, q.Bid - 0.001, 0, 0, 0, "", 0, DateTime.MinValue);
+                }
+                filled = demo.GetOpenedOrders().FirstOrDefault(o => o.Type == Op.Sell);
+                balance = demo.AccountBalance;
+                return filled != null;
+            });
+
+            Assert.AreEqual(10000 - filled.OpenPrice * 10, balance, 1e-6);
+        }
+
         [Test]
         public void StockDemo_HasTheStockFeedPollTheSymbolsOfItsOpenOrders()
         {
