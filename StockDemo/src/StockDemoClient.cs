@@ -558,8 +558,8 @@ namespace StockDemo
             if (operation == Op.Buy || operation == Op.Sell)
             {
                 // The notional is deducted when a market order is placed; a pending order pays it
-                // when it fills, so deleting one returns nothing. Closing adds back only Profit,
-                // not this cost.
+                // when it fills, so deleting one returns nothing. Closing gives it back with the
+                // Profit.
                 AccountBalance -= GetOrderCost(order);
                 FireOnOrderUpdate(order, UpdateAction.PositionOpen);
             }
@@ -674,6 +674,8 @@ namespace StockDemo
             // ProcessPriceChanged. The price, slippage and symbol arguments are not used.
             var left = ((decimal)order.Lots) - ((decimal)volume);
             order.Profit = order.Profit * volume / order.Lots;
+            // The whole position's notional comes back; a remainder reopened below pays its own.
+            AccountBalance += GetOrderCost(order);
             order.Lots = volume;
             order.CloseTime = DateTime.UtcNow;
 
@@ -983,7 +985,7 @@ namespace StockDemo
                         _ordersHistory.Add(order);
                     }
 
-                    AccountBalance += order.Profit;
+                    AccountBalance += order.Profit + GetOrderCost(order);
 
                     FireOnOrderUpdate(order, UpdateAction.PositionClose);
                 }
@@ -1199,7 +1201,7 @@ namespace StockDemo
                         _ordersHistory.Add(order);
                     }
 
-                    AccountBalance += order.Profit;
+                    AccountBalance += order.Profit + GetOrderCost(order);
                     FireOnOrderUpdate(order, UpdateAction.PositionClose);
                 }   
             }

@@ -334,6 +334,26 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
+        public void StockDemo_GivesTheNotionalBackWhenAPositionCloses()
+        {
+            Order order = null, closed = null;
+            double balance = 0;
+            TradeAapl((demo, q) =>
+            {
+                if (order == null)
+                {
+                    order = demo.OrderSend("AAPL", Op.Buy, 10, 0, 0, 0, 0, "", 0, DateTime.MinValue);
+                    return false;
+                }
+                closed = demo.OrderClose("AAPL", order.Ticket, 10, 0, 0);
+                balance = demo.AccountBalance;
+                return true;
+            });
+
+            Assert.AreEqual(10000 + closed.Profit, balance, 1e-6);
+        }
+
+        [Test]
         public void StockDemo_HasTheStockFeedPollTheSymbolsOfItsOpenOrders()
         {
             var feed = new KibotXigniteDataFeed();
