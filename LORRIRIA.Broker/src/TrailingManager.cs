@@ -40,7 +40,8 @@ namespace LORRIRIA.Broker
       if(e.Action == EUpdateAction.Opened || 
          e.Action == EUpdateAction.Accepted ||
          e.Action == EUpdateAction.Changed ||
-         e.Action == EUpdateAction.Closed)
+         e.Action == EUpdateAction.Closed ||
+         e.Action == EUpdateAction.Deleted)
       {
         lock (_orderToTrailing)
         {
@@ -49,7 +50,7 @@ namespace LORRIRIA.Broker
             return;
           // A level the broker reports as zero turns its trailing off. A changed level resets the
           // trailing distance to the new gap from the current price.
-          if (e.Action == EUpdateAction.Changed || e.Action == EUpdateAction.Closed)
+          if (e.Action != EUpdateAction.Closed && e.Action != EUpdateAction.Deleted)
           {
             if ((decimal)e.Order.SL == 0)
               _orderToTrailing[order].SLTrailingType = ETrailingType.None;
@@ -73,7 +74,7 @@ namespace LORRIRIA.Broker
           }
           else
           {
-            // New and open updates remove the order from tracking.
+            // Closed and deleted orders are no longer tracked.
             _orderToTrailing.Remove(order);
           }
         }

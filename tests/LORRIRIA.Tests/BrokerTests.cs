@@ -177,6 +177,18 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
+        public void Trailing_AClosedOrderIsNoLongerTracked()
+        {
+            var trailing = new TrailingManager(_container);
+            var result = Place(EOrderSide.Buy, sl: 1.0980);
+            trailing.AddOrder(result.Obj.Clone(), new TrailingDescription { OrderSide = EOrderSide.Buy, PipSize = 0.00001m, SLTrailingType = ETrailingType.Stop, SLMgn = 1 });
+
+            Assert.IsTrue(_broker.CloseOrder(result.Obj).State);
+
+            Until(() => trailing.GetDescription(result.Obj.Ticket) == null);
+        }
+
+        [Test]
         public void MultiTargets_ClosePartsAtTheirTargets()
         {
             var targets = new MultyTargetsManager(_container);
