@@ -122,15 +122,19 @@ namespace LORRIRIA.Broker
           order.CurrentPrice = order.Side == EOrderSide.Buy ? e.Ask : e.Bid; // get the latest price
         }
         
-        // This read of the dictionary happens outside the lock, so it throws if the order was
-        // removed after the snapshot was taken.
-        _orderToTrailing[order].CurrentPrice = order.CurrentPrice;
-        // NaN means the distance is not known yet; it is set from the first price seen, so the
-        // trailing distance equals the gap that was in place when tracking began.
-        if (double.IsNaN(_orderToTrailing[order].SLTrailingDif))
-          _orderToTrailing[order].SLTrailingDif = (double)Math.Abs((decimal)order.CurrentPrice - (decimal)order.SL);
-        if (double.IsNaN(_orderToTrailing[order].TPTrailingDif))
-          _orderToTrailing[order].TPTrailingDif = (double)Math.Abs((decimal)order.CurrentPrice - (decimal)order.TP);
+        lock (_orderToTrailing)
+        {
+          // An order removed after the snapshot was taken is skipped.
+          if (!_orderToTrailing.ContainsKey(order))
+            continue;
+          _orderToTrailing[order].CurrentPrice = order.CurrentPrice;
+          // NaN means the distance is not known yet; it is set from the first price seen, so the
+          // trailing distance equals the gap that was in place when tracking began.
+          if (double.IsNaN(_orderToTrailing[order].SLTrailingDif))
+            _orderToTrailing[order].SLTrailingDif = (double)Math.Abs((decimal)order.CurrentPrice - (decimal)order.SL);
+          if (double.IsNaN(_orderToTrailing[order].TPTrailingDif))
+            _orderToTrailing[order].TPTrailingDif = (double)Math.Abs((decimal)order.CurrentPrice - (decimal)order.TP);
+        }
       }
       System.Threading.ThreadPool.QueueUserWorkItem(o =>
       {

@@ -189,6 +189,19 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
+        public void Trailing_AnOrderRemovedWhileAQuoteIsPricingIt_LeavesTheOthersTrailing()
+        {
+            var trailing = new TrailingManager(_container);
+            var removed = Place(EOrderSide.Buy, sl: 1.0980).Obj.Clone();
+            var kept = Place(EOrderSide.Buy, sl: 1.0980).Obj;
+            foreach (var order in new[] { removed, kept })
+                trailing.AddOrder(order, new TrailingDescription { OrderSide = EOrderSide.Buy, PipSize = 0.00001m, SLTrailingType = ETrailingType.Stop, SLMgn = 1 });
+            removed.PropertyChanged += (s, e) => trailing.RemoveOrder(removed.Ticket);
+
+            Until(() => !double.IsNaN(trailing.GetDescription(kept.Ticket).SLTrailingDif), () => Quote(1.1000));
+        }
+
+        [Test]
         public void MultiTargets_ClosePartsAtTheirTargets()
         {
             var targets = new MultyTargetsManager(_container);
