@@ -117,9 +117,10 @@ namespace LORRIRIA.Broker
 				else
 					order.CurrentPrice = order.Side == EOrderSide.Buy ? e.Ask:e.Bid;
 
-				lock (_orderToTrailing)
+				lock (_orderToTarget)
 				{// обновляем traling price
-					if (_orderToTrailing.ContainsKey(order))
+					// An order removed after the snapshot was taken is skipped.
+					if (_orderToTrailing.ContainsKey(order) && _orderToTarget.ContainsKey(order))
 					{
 						_orderToTrailing[order].CurrentPrice = order.CurrentPrice;
 						trailings.Add(order, _orderToTrailing[order]);

@@ -220,6 +220,19 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
+        public void MultiTargets_AnOrderRemovedWhileAQuoteIsPricingIt_LeavesTheOthersTargets()
+        {
+            var targets = new MultyTargetsManager(_container);
+            var removed = Place(EOrderSide.Buy).Obj.Clone();
+            targets.AddOrder(removed, removed.BrokerID, new TargetDescription { Side = EOrderSide.Buy, Points = 0.00001, SLTrailigType = ETrailingType.Stop });
+            removed.PropertyChanged += (s, e) => targets.RemoveOrder(removed.Ticket);
+            var kept = Place(EOrderSide.Buy);
+            targets.AddOrder(kept.Obj, kept.AccountID, new TargetDescription { Side = EOrderSide.Buy, Points = 0.00001, UseTP = true, TP = 1.1020m });
+
+            Until(() => Held(kept.Obj.Ticket) == null, () => Quote(1.1025));
+        }
+
+        [Test]
         public void SecureSLTP_ClosesOnAFeedQuoteThatReachesTheStop()
         {
             var sell = Place(EOrderSide.Sell, sl: 1.1012).Obj.Ticket;
