@@ -40,6 +40,7 @@ namespace LORRIRIA.Broker
       if(e.Action == EUpdateAction.Opened || 
          e.Action == EUpdateAction.Accepted ||
          e.Action == EUpdateAction.Changed ||
+         e.Action == EUpdateAction.PendingOrderModified ||
          e.Action == EUpdateAction.Closed ||
          e.Action == EUpdateAction.Deleted)
       {

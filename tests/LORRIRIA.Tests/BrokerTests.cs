@@ -202,6 +202,22 @@ namespace LORRIRIA.Tests
         }
 
         [Test]
+        public void Trailing_APendingOrdersModifiedStopIsTakenUp()
+        {
+            var trailing = new TrailingManager(_container);
+            var pending = Place(EOrderSide.Buy, EOrderType.Stop, 1.1050, sl: 1.0980).Obj;
+            var tracked = pending.Clone();
+            trailing.AddOrder(tracked, new TrailingDescription { OrderSide = EOrderSide.Buy, PipSize = 0.00001m, SLTrailingType = ETrailingType.Stop, SLMgn = 50 });
+            Until(() => !double.IsNaN(trailing.GetDescription(pending.Ticket).SLTrailingDif), () => Quote(1.1000));
+            var modified = pending.Clone();
+            modified.SL = 1.0990;
+
+            Assert.IsTrue(_broker.ModifyOrder(modified).State);
+
+            Until(() => tracked.SL == 1.0990);
+        }
+
+        [Test]
         public void MultiTargets_ClosePartsAtTheirTargets()
         {
             var targets = new MultyTargetsManager(_container);
