@@ -631,7 +631,7 @@ sealed partial class LastSaleQuoteFeed
                     }
                     // Symbols from both subscription sets are merged and duplicates removed before
                     // the single GetLastSales request.
-                    string symbolList = string.Join("<htm", symbols.Distinct());
+                    string symbolList = string.Join(",", symbols.Distinct());
                     quotes = _wsClient.GetLastSales(_header, symbolList);
                 }
                 catch (Exception)

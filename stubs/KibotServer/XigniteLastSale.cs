@@ -3,8 +3,8 @@
 // can't be had here, so KibotServer answers it at Path on its own address, from the same sample file:
 //   ListTradedSymbols  the file's stocks (its symbols without a slash), at most Count of them, each
 //                      named by its symbol, as the file holds no company names;
-//   GetLastSales       a last sale for each listed stock that the poll names ("<htm" between them,
-//                      as the feed joins them): the n-th poll replays each stock's n-th bar (from
+//   GetLastSales       a last sale for each listed stock that the poll names (a comma between
+//                      them): the n-th poll replays each stock's n-th bar (from
 //                      its first again after its last), its close as the last sale and the bar
 //                      before's as the previous close, stamped n hours after the file's last hour,
 //                      in New York time, so the quotes go on from the history. Other symbols get none.
@@ -50,7 +50,7 @@ namespace KibotServer
             {
                 var poll = _polls++;
                 var time = TimeZoneInfo.ConvertTimeFromUtc(_end.AddHours(poll + 1), _newYork);
-                foreach (var symbol in ((string)call.Element(Xignite + "Symbols")).Split(new[] { "<htm" }, StringSplitOptions.None).Where(_stocks.ContainsKey))
+                foreach (var symbol in ((string)call.Element(Xignite + "Symbols")).Split(',').Where(_stocks.ContainsKey))
                 {
                     var bars = _stocks[symbol];
                     var bar = bars[poll % bars.Count];
