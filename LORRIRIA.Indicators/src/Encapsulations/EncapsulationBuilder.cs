@@ -16,7 +16,7 @@ namespace LORRIRIA.Indicators.Encapsulations
         private readonly IChart chart;
         private readonly string key;
         private readonly object regionLocker = new object();
-        private readonly List<EncapsulationRectangle> rectangles = new List<EncapsulationRectangle>();
+        private readonly List<Region> rectangles = new List<Region>();
         public readonly TimeZoneInfo _timeZone = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
         private CancellationTokenSource regionScannerCancellationSource;
         private int lastBarCount;
@@ -104,11 +104,11 @@ namespace LORRIRIA.Indicators.Encapsulations
                                 // region whose bars are unchanged but whose Max or Min moved is
                                 // not redrawn.
                                 foreach (var _ in dcopy
-                                    .Where(_ => !rectangles.Exists(d => d.Region.StartBarDate == _.StartBarDate && d.Region.EndBarDate == _.EndBarDate)))
+                                    .Where(_ => !rectangles.Exists(d => d.StartBarDate == _.StartBarDate && d.EndBarDate == _.EndBarDate)))
                                 {
                                     DisplayRegion(chart, _);
                                 }
-                                rectangles.RemoveAll(d => !dcopy.Exists(_ => d.Region.StartBarDate == _.StartBarDate && d.Region.EndBarDate == _.EndBarDate));
+                                rectangles.FindAll(d => !dcopy.Exists(_ => d.StartBarDate == _.StartBarDate && d.EndBarDate == _.EndBarDate)).ForEach(d => { chart.RemoveObject(d.Rectangle); rectangles.Remove(d); });
                             }
                         }));
                     }
@@ -214,7 +214,7 @@ namespace LORRIRIA.Indicators.Encapsulations
             return regions;
         }
 
-        private static void DisplayRegion(IChart chart, Region region)
+        private void DisplayRegion(IChart chart, Region region)
         {
             region.UpdateRequired = false;
             var startIndex = chart.GetTimeStampIndex(region.StartBarDate);
@@ -226,6 +226,12 @@ namespace LORRIRIA.Indicators.Encapsulations
             // 10 to 14 span 9.5 to 14.5.
             double index1 = startIndex - 0.5;
             double index2 = endIndex + 0.5;
+            region.Rectangle = (Rectangle)chart.CreateLineStudy(LineStudy.StudyTypeEnum.Rectangle, chart.GenerateUniqueName(key), lastRectangleProperties.Stroke);
+            region.Rectangle.Selectable = false;
+            region.Rectangle.IsSaveable = false;
+            region.Rectangle.StrokeThickness = lastRectangleProperties.StrokeThickness;
+            region.Rectangle.StrokeType = lastRectangleProperties.LinePattern;
+            rectangles.Add(region);
             region.Rectangle.SetXYValues(index1, region.Max, index2, region.Min);
         }
 
@@ -233,7 +239,7 @@ namespace LORRIRIA.Indicators.Encapsulations
         {
             foreach (var _ in rectangles)
             {
-                chart.RemoveObject(_);
+                chart.RemoveObject(_.Rectangle);
             }
             rectangles.Clear();
             chart.Update();
@@ -273,7 +279,7 @@ namespace LORRIRIA.Indicators.Encapsulations
 
         public double Min { get; set; }
 
-        public EncapsulationRectangle Rectangle { get; set; }
+        public Rectangle Rectangle { get; set; }
 
         public bool UpdateRequired { get; set; }
     }
