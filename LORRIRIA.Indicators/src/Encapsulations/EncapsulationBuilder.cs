@@ -100,15 +100,15 @@ namespace LORRIRIA.Indicators.Encapsulations
                             // cancelled while the call was queued.
                             if (!token.IsCancellationRequested)
                             {
-                                // Regions are matched on their first and last bar dates only, so a
-                                // region whose bars are unchanged but whose Max or Min moved is
-                                // not redrawn.
+                                // Regions are matched on their first and last bar dates and their
+                                // Max and Min, so a region whose last bar's range grew is drawn
+                                // again and its old rectangle removed.
                                 foreach (var _ in dcopy
-                                    .Where(_ => !rectangles.Exists(d => d.StartBarDate == _.StartBarDate && d.EndBarDate == _.EndBarDate)))
+                                    .Where(_ => !rectangles.Exists(d => d.StartBarDate == _.StartBarDate && d.EndBarDate == _.EndBarDate && d.Max == _.Max && d.Min == _.Min)))
                                 {
                                     DisplayRegion(chart, _);
                                 }
-                                rectangles.FindAll(d => !dcopy.Exists(_ => d.StartBarDate == _.StartBarDate && d.EndBarDate == _.EndBarDate)).ForEach(d => { chart.RemoveObject(d.Rectangle); rectangles.Remove(d); });
+                                rectangles.FindAll(d => !dcopy.Exists(_ => d.StartBarDate == _.StartBarDate && d.EndBarDate == _.EndBarDate && d.Max == _.Max && d.Min == _.Min)).ForEach(d => { chart.RemoveObject(d.Rectangle); rectangles.Remove(d); });
                             }
                         }));
                     }
