@@ -104,6 +104,13 @@ namespace LORRIRIA.Chart.TimeframeOverlay
 
         private void Callback(Request request, List<BarData> result)
         {
+            // The boxes are drawn on the UI thread, so the lock below is never held while waiting
+            // for it; Restyle and StopAndClear take the same lock there.
+            if (!_chart.Dispatcher.CheckAccess())
+            {
+                _chart.Dispatcher.BeginInvoke(new Action(() => Callback(request, result)));
+                return;
+            }
             if (request.Id != _guid)
                 return;
             var firstVisibleDateOnChart = _chart.Bars.First().Date;
