@@ -957,7 +957,7 @@ namespace StockDemo
             }
 
             // market part
-            var sum = 0.0;
+            var sum = GetOpenedAndPendingOrders().Where(p => (p.Type == Op.Buy || p.Type == Op.Sell) && !orders.Contains(p)).Sum(p => p.ClosePrice * p.Lots);
             foreach (var order in orders.Where(p => p.Type == Op.Buy || p.Type == Op.Sell))
             {
                 order.ClosePrice = (order.Type == Op.Buy) ? bid : ask;
@@ -965,8 +965,7 @@ namespace StockDemo
                 // 10, so the helper always receives 1 here.
                 order.Profit = DemoTradingHelper.CalculateTotalProfit(order.Type == Op.Buy ? EOrderSide.Buy : EOrderSide.Sell, order.OpenPrice, order.ClosePrice, order.Lots, (int)GetContractSize(order.Symbol)/10);
                 // Used buying power is the current exit-side price times lots, summed over market
-                // orders of this symbol only. Orders on other symbols are not counted, so the
-                // value reflects the symbol of the latest quote.
+                // orders; those on other symbols count at the exit price of their last quote.
                 sum += (((order.Type == Op.Buy) ? bid : ask) * order.Lots);
 
                 // SL/TP is tested after Profit is set, so a closed order carries the profit at the

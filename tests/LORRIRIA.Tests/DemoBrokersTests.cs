@@ -288,8 +288,8 @@ namespace LORRIRIA.Tests
         }
 
         /// <summary>
-        /// Opens a stock demo account of 10000 and runs step on each AAPL quote, on the feed's
-        /// thread, until it returns true.
+        /// Opens a stock demo account of 10000, has the feed quote AAPL and MSFT, and runs step on
+        /// each AAPL quote, on the feed's thread, until it returns true.
         /// </summary>
         StockDemoClient TradeAapl(Func<StockDemoClient, TradingAPI.MT4Server.QuoteEventArgs, bool> step)
         {
@@ -301,6 +301,7 @@ namespace LORRIRIA.Tests
                 var done = new ManualResetEventSlim();
                 demo.OnQuote += (s, q) => { if (q.Symbol == "AAPL" && !done.IsSet && step(demo, q)) done.Set(); };
                 demo.Connect();
+                feed.Subscribe("MSFT");
                 feed.Subscribe("AAPL");
                 Assert.IsTrue(done.Wait(Wait), "the AAPL quotes stopped");
                 demo.Disconnect();
@@ -351,6 +352,29 @@ namespace LORRIRIA.Tests
             });
 
             Assert.AreEqual(10000 + closed.Profit, balance, 1e-6);
+        }
+
+        [Test]
+        public void StockDemo_CountsTheBuyingPowerOfEveryPositionOnAQuoteForOne()
+        {
+            Order aapl = null, msft = null;
+            double used = 0, expected = 0;
+            TradeAapl((demo, q) =>
+            {
+                if (aapl == null)
+                {
+                    if (demo.GetQuote("MSFT") == null)
+                        return false;
+                    aapl = demo.OrderSend("AAPL", Op.Buy, 10, 0, 0, 0, 0, "", 0, DateTime.MinValue);
+                    msft = demo.OrderSend("MSFT", Op.Buy, 5, 0, 0, 0, 0, "", 0, DateTime.MinValue);
+                    return false;
+                }
+                used = demo.AccountUsedBuyingPower;
+                expected = aapl.ClosePrice * 10 + msft.ClosePrice * 5;
+                return msft.ClosePrice != 0;
+            });
+
+            Assert.AreEqual(expected, used, 1e-6);
         }
 
         [Test]
