@@ -796,9 +796,9 @@ namespace LORRIRIA.Broker
 
 				if (current.Type == EOrderType.Market)
 				{
-					// Only market orders add their profit to the balance on close. A pending order
-					// never touched the balance.
-					connection.AccountInfo.Balance += current.Profit;
+					// Only market orders give their value back with their profit on close; a
+					// remainder reopened below pays its own. A pending order never touched the balance.
+					connection.AccountInfo.Balance += current.Profit + GetCurrentOrderValue(current);
 				}
 
 				current.CloseTime = DateTime.Now;

@@ -314,6 +314,31 @@ namespace LORRIRIA.Tests
         }
     }
 
+    [TestFixture]
+    public class DemoBrokerTests
+    {
+        /// <summary>The whole position's value comes back at a close; a remainder reopened pays only its own.</summary>
+        [Test]
+        public void DemoBroker_PartialClose_ChargesOnlyTheRemaindersValue()
+        {
+            var feed = new Mock<IDataFeed>();
+            feed.Setup(f => f.Name).Returns("Test");
+            feed.Setup(f => f.GetPipSize(It.IsAny<string>())).Returns(0.0001);
+            feed.Setup(f => f.AllowedSymbols).Returns(new ReadOnlyCollection<Symbol>(new List<Symbol> { new Symbol { Name = "EUR/USD" } }));
+            var broker = new DemoBroker(feed.Object, null);
+            feed.Raise(f => f.OnQuote += null, new QuoteEventArgs(new QuoteData { Symbol = "EUR/USD", BidPrice = 1.1, AskPrice = 1.1, PipSize = 0.0001, Date = DateTime.UtcNow, FeedName = "Test" }));
+            var account = broker.Accounts.Single();
+            var start = account.AccountInfo.Balance;
+
+            var order = broker.PlaceOrder(new Order { BrokerID = "-1", Symbol = "EUR/USD", Side = EOrderSide.Buy, Type = EOrderType.Market, Size = 1 }).Obj;
+            Assert.AreEqual(start - order.OpenPrice, account.AccountInfo.Balance, 1e-9);
+            order.Size = 0.4;
+            Assert.IsTrue(broker.CloseOrder(order).State);
+
+            Assert.AreEqual(start - order.OpenPrice * 0.6, account.AccountInfo.Balance, 1e-9);
+        }
+    }
+
     /// <summary>
     /// Without the MT4 server library Core installs the empty broker (EmptyBroker) in the broker container,
     /// and trading is not available: the demo account Core adds on a first start is not kept nor
