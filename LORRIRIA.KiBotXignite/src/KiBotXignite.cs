@@ -235,10 +235,11 @@ sealed class HistoricalBarFeed
 
             bool parsed = false;
             DateTime date;
-            // A reply counts as data only when it starts with a date and time in
-            // "yyyy-MM-dd,HH:mm" form. Any other reply, including the empty string SynchGetText
-            // returns on failure, is sent to the journal and yields an empty list.
-            if (csv.Length >= 16 && DateTime.TryParseExact(csv.Substring(0, 16), @"yyyy-MM-dd,HH:mm", _ci, DateTimeStyles.None, out date))
+            // A reply counts as data only when it starts with a date in "yyyy-MM-dd" form, which
+            // intraday rows follow with their time and daily, weekly and monthly rows with their
+            // prices. Any other reply, including the empty string SynchGetText returns on failure,
+            // is sent to the journal and yields an empty list.
+            if (csv.Length >= 10 && DateTime.TryParseExact(csv.Substring(0, 10), @"yyyy-MM-dd", _ci, DateTimeStyles.None, out date))
             {
                 parsed = true;
             }
@@ -353,13 +354,11 @@ sealed class HistoricalBarFeed
             var isIntraday = false;
             DateTime date;
 
-            // Six fields means the date and time came together in barVals[0]. Since the row is
-            // split on ',', a single field cannot match "yyyy-MM-dd,HH:mm", so six-field rows are
-            // always skipped.
+            // Six fields means a daily, weekly or monthly row: barVals[0] holds its date alone.
             if (barVals.Count() == 6)
             {
                 isIntraday = true;
-                if (!DateTime.TryParseExact(barVals[0], @"yyyy-MM-dd,HH:mm", _ci, DateTimeStyles.None, out date))
+                if (!DateTime.TryParseExact(barVals[0], @"yyyy-MM-dd", _ci, DateTimeStyles.None, out date))
                     continue;
             }
             else if (barVals.Count() != 7 ||
@@ -474,7 +473,7 @@ sealed partial class LastSaleQuoteFeed
         try
         {
             // The symbol list is fetched only on the first connect. Later connects reuse the
-            // cached symbols but still start a new worker thread.
+            // cached symbols but still start a new worker thread, which replaces the last one.
             if (GetSymbols() == null || GetSymbols().Count == 0)
             {
                 RemoteNASDAQLastSale.SymbolList csvSymbolResult = _wsClient.ListTradedSymbols(_header, 100000, "UserAndPassword", "<xignite-key>");
@@ -600,9 +599,10 @@ sealed partial class LastSaleQuoteFeed
     {
         List<RemoteNASDAQLastSale.LastSaleQuote> changedQuotes;
         var lastQuotes = new Dictionary<string, RemoteNASDAQLastSale.LastSaleQuote>();
-        // Setting _wsClient to null is the only stop signal. The loop notices it at the next pass,
-        // which can be up to 15 seconds later after an error.
-        while (_wsClient != null)
+        // Setting _wsClient to null stops the worker, and so does a later Connect, which starts
+        // the next one. The loop notices it at the next pass, which can be up to 15 seconds later
+        // after an error.
+        while (_wsClient != null && _thread == Thread.CurrentThread)
         {
             try
             {
