@@ -7,8 +7,8 @@
 //       the symbol's bars of its last <days> dates as CSV rows "yyyy-MM-dd,HH:mm,open,high,low,close,volume"
 //       in New York time, oldest first; session "bars" keeps the regular session (09:30-16:00).
 //       Interval 60 gives the file's own hourly bars; daily, weekly, monthly and yearly group them
-//       into bars of a day, a week from Sunday, a month or a year, each stamped at 09:30 (the
-//       regular session's open) of its first day. Minute intervals get an error text.
+//       into bars of a day, a week from Sunday, a month or a year, each a row of its first day's
+//       date alone ("yyyy-MM-dd,open,high,low,close,volume"). Minute intervals get an error text.
 // It also answers Xignite's last-sale service (XigniteLastSale) at <address>xNASDAQLastSale.asmx.
 // Run "KibotServer <port> <user> <password>" and point the two settings and the Xignite endpoint at
 // the addresses it prints.
@@ -98,7 +98,7 @@ namespace KibotServer
                 return "Symbol " + symbol + " not found.";
             var dates = bars.Select(b => b.Time.Date).Distinct().OrderByDescending(d => d).Take(days).ToList();
             return string.Concat(bars.Where(b => dates.Contains(b.Time.Date)).GroupBy(b => Start(b.Time, interval))
-                .Select(g => g.Key.ToString("yyyy-MM-dd,HH:mm", Ci) + "," + string.Join(",", new[]
+                .Select(g => g.Key.ToString(interval == "60" ? "yyyy-MM-dd,HH:mm" : "yyyy-MM-dd", Ci) + "," + string.Join(",", new[]
                 {
                     g.First().Values[0], g.Max(b => b.Values[1]), g.Min(b => b.Values[2]), g.Last().Values[3], g.Sum(b => b.Values[4])
                 }.Select(v => v.ToString(Ci))) + "\r\n"));

@@ -110,7 +110,7 @@ namespace LORRIRIA.Tests
             }
         }
 
-        /// <summary>Kibot's daily rows carry a time like its intraday ones; the feed reads them as day bars.</summary>
+        /// <summary>Kibot's daily rows carry their date alone (six fields); the feed reads them as day bars.</summary>
         [Test]
         public void DailyHistory_GivesADayBarForEachOfTheSamplesDates()
         {
@@ -160,6 +160,23 @@ namespace LORRIRIA.Tests
             Assert.GreaterOrEqual(poll, 0);
             Assert.AreEqual(closes[poll % closes.Count], quote.Price);
             Assert.AreEqual(closes[(poll + closes.Count - 1) % closes.Count], quote.Close);
+        }
+
+        /// <summary>A second login replaces the last-sale poller, so each poll's quote is raised once, by one thread.</summary>
+        [Test]
+        public void LastSales_ComeFromOnePollerAfterASecondLogin()
+        {
+            var threads = new BlockingCollection<int>();
+            _feed.OnQuote += (s, e) => threads.Add(Thread.CurrentThread.ManagedThreadId);
+            Assert.IsTrue(_feed.LoginAdditional("trader,secret,xignite-user"));
+            Assert.IsTrue(_feed.LoginAdditional("trader,secret,xignite-user"));
+            _feed.Subscribe("MSFT");
+
+            int poller;
+            Assert.IsTrue(threads.TryTake(out poller, Wait), "no quote");
+            Thread.Sleep(TimeSpan.FromSeconds(3));
+
+            CollectionAssert.AreEqual(new[] { poller }, threads.Distinct());
         }
 
         /// <summary>The feed takes a login reply not starting "1:" or "CREATED" as a refusal.</summary>
