@@ -2358,9 +2358,15 @@ namespace LORRIRIA.Broker
                 logger.Warn("Wrong timeframe.");
                 return;
             }
-            // The key must match OnHistoryDownload's key: the upper-cased symbol plus the
-            // timeframe string.
-            string tickers = symbol.ToUpper() + timeFrame;
+            // The first active account serves history requests. When none is active, the callback
+            // stays registered and is never called.
+            BrokerAccountContext wrapper = _activeWrappedClients.FirstOrDefault(item => item.GetAccountParams().IsActive);
+            string accountSymbol = wrapper == null ? symbol : RecognizeAccountDependSymbol(wrapper, symbol);
+            // The key must match OnHistoryDownload's key: the upper-cased symbol that the account's
+            // server names plus the timeframe string.
+            string tickers = accountSymbol.ToUpper() + timeFrame;
+            // The caller is answered under the symbol it asked for.
+            LoadQuoteCallback answer = (s, bars) => callback(symbol, bars);
 
             lock (_cachedHistory)
             {
@@ -2380,20 +2386,17 @@ namespace LORRIRIA.Broker
                 // so all of them fire on the first download.
                 if (!_quoteCallbacks.ContainsKey(tickers))
                 {
-                    _quoteCallbacks.Add(tickers, callback);
+                    _quoteCallbacks.Add(tickers, answer);
                 }
                 else
                 {
-                    _quoteCallbacks[tickers] += callback;
+                    _quoteCallbacks[tickers] += answer;
                 }
             }
 
-            // The first active account serves history requests. When none is active, the callback
-            // stays registered and is never called.
-            BrokerAccountContext wrapper = _activeWrappedClients.FirstOrDefault(item => item.GetAccountParams().IsActive);
             if (wrapper != null)
             {
-                wrapper.GetBrokerClient().DownloadDayQuoteHistory(RecognizeAccountDependSymbol(wrapper, symbol), count);
+                wrapper.GetBrokerClient().DownloadDayQuoteHistory(accountSymbol, count);
             }
         }
 
