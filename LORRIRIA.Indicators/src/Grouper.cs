@@ -171,6 +171,10 @@ namespace LORRIRIA.Indicators
                         break;
                     
                 }
+                // A list of one bar or none starts no group: nothing is normalized, and UnGroup
+                // gives the values back unchanged.
+                if (index.Count == 0)
+                    return;
                 //normalizing index
                 index = index.Select(k => k - 1).ToList();
                 // The shift above turns the first entry into -1, so it is reset to make the first

@@ -68,6 +68,12 @@ namespace LORRIRIA.Tests
             Assert.AreEqual(10, grouper.Group(bars, 1, null).Count);
             CollectionAssert.AreEqual(new double?[] { 0, 10, 20, 30, 40, 50, 60, 70, 80, 90 },
                 grouper.UnGroup(new double?[] { 0, 10, 20, 30, 40, 50, 60, 70, 80, 90 }, true));
+
+            // A chart's first bar alone starts no group, and its value stays as it is.
+            var first = new Grouper();
+            first.Group(bars.Take(1).ToList(), 1, null);
+            var value = new double?[] { 5 };
+            Assert.AreSame(value, first.UnGroup(value, false));
         }
 
         class BarsSource : IBarsSource
