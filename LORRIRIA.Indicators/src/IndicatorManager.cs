@@ -764,13 +764,13 @@ namespace LORRIRIA.Indicators
         public static bool IsOverlay(string name)
         {
 
-            // Matching is by name prefix, so one entry covers several names. For example, "Linear
-            // Regression" covers all four regression indicators, including R-Squared, and "Chande"
-            // covers both Chande oscillators.
+            // Matching is by name prefix, so one entry covers several names. For example, "Simple"
+            // covers every simple moving average. The Chande oscillators and R-Squared are not
+            // overlays: they get their own panels and the fixed scales that AddIndicator gives them.
             return new[]
                 {
                     "Parabolic","Wells","Exp","High Low Bands","Envelope","Simple","Time Series","Triangular","Variable Moving","VIDYA","Weighted","Bollinger",
-                    "Linear Regression","Rainbow","Chande","High-Minus","Weighted Close","Flipit",
+                    "Linear Regression Forecast","Linear Regression Intercept","Linear Regression Slope","Rainbow","Chandelier","High-Minus","Weighted Close","Flipit",
                 }
                 .Any(name.StartsWith);
         }
