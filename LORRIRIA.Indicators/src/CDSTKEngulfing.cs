@@ -31,14 +31,14 @@ namespace LORRIRIA.Indicators
 
         private void FindEngulfing(List<BarData> bars)
         {
-            // Parameter 1 chooses the rule: true compares the new close against the prior high or
-            // low, false compares it against the prior open.
+            // Parameter 1 chooses the rule: true compares the new close against the prior open
+            // (the bodies), false against the prior high or low.
             var useBodies = (bool)((Indicator)WrappedIndicator).GetParameterValue(1);
             // Both date lists are rebuilt on every calculation, so patterns that are no longer
             // found stop being coloured.
             _bullishEngulfingDates.Clear();
             _bearishEngulfingDates.Clear();
-            if (useBodies)
+            if (!useBodies)
             {
                 for (int i = 1; i < bars.Count; i++)
                 {
